@@ -1,0 +1,42 @@
+using System.Runtime.InteropServices;
+
+namespace ElriNex
+{
+    /// <summary>
+    /// Settings for creating a hard disk image; layout must match the native struct field for
+    /// field.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TCreateHDDImage")]
+    public struct TCreateHDDImage
+    {
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsFileName;
+        /// <summary>
+        /// Size is 64-bit so images over 2 GB fit.
+        /// </summary>
+        public long nImageSize;
+        /// <summary>
+        /// These flags are BOOLs: zero false, nonzero true.
+        /// </summary>
+        public int bDynamicSizeImage;
+        public int bIsFixed;
+        public int bCrypted;
+        /// <summary>
+        /// Algorithm IDs are passed through as plain ints.
+        /// </summary>
+        public int nHashAlgId;
+        public int nCryptAlgId;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsPassword;
+        public EHDDFSType formatFS;
+        public int bQuickFormat;
+        public int DriveBootRecord;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsLabel;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsKeyfiles;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsSID;
+    };
+}

@@ -1,0 +1,24 @@
+using System.Runtime.InteropServices;
+
+namespace ElriNex
+{
+    /// <summary>
+    /// A category of shared files; type is a plain int rather than an enum.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFSCategory")]
+    public struct TFSCategory
+    {
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsPath;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsName;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsFormattedPath;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsReadablePath;
+        public int type;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsStructure;
+    };
+}

@@ -1,0 +1,25 @@
+using System.Runtime.InteropServices;
+
+namespace ElriNex
+{
+    /// <summary>
+    /// Settings for the file transfer service; port is an int and showNamespace a BOOL flag.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 8)]
+    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFTParameters")]
+    public struct TFTParameters
+    {
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsDevName;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsStorage;
+        public int port;
+        public int showNamespace;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsDevicesAuth;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsInterface;
+        [MarshalAs(UnmanagedType.BStr)]
+        public string bsSharedFolders;
+    };
+}

@@ -1,0 +1,15 @@
+using ObneVik.License;
+
+namespace ObneVik.Utils
+{
+    public enum ImagesType
+    {
+        AllDiscImages,
+        AllDiscImagesExcludeAudio,
+        AudioOnly,
+        AllImagesAndVhd,
+        AllImagesAndVhdAndIscsi,
+        BurnEditAvailiableImages,
+        DtImages
+    }
+}

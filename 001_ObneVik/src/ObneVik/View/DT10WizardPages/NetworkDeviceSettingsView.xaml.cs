@@ -1,0 +1,177 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using JalraLia.NET.Common.Localization;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using DotNetCommon.Utils;
+using ObneVik.ViewModel.Wizards.Pages;
+
+namespace ObneVik.View.DT10WizardPages
+{
+    public class NetworkDeviceSettingsView : UserControl, System.Windows.Markup.IComponentConnector
+    {
+        private NetworkDeviceSettingsVM _dataContext;
+
+        internal Button btnBrowseFolder;
+        internal TextBlock LabelFindedServers;
+        internal JalraLia.NET.Common.View.Controls.Buttons.RecolorableImageButton RemoveAuthDevice;
+        internal DataGrid AuthDevicesListView;
+        internal DataGridTextColumn Column;
+        private bool _contentLoaded;
+
+        public NetworkDeviceSettingsView()
+        {
+            InitializeComponent();
+
+            Loaded += (sender, args) =>
+            {
+                _dataContext = (NetworkDeviceSettingsVM)DataContext;
+                new SenderGoogleAnalytics().SendMessageEvent("Wizards", "Catch", "Opened");
+            };
+        }
+
+        private void btnBrowseFolder_Click(object sender, RoutedEventArgs e)
+        {
+            var browseFolder = new System.Windows.Forms.FolderBrowserDialog
+            {
+                RootFolder = Environment.SpecialFolder.MyComputer,
+                SelectedPath = _dataContext.SavingFolder
+            };
+
+            if (browseFolder.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                DirectoryInfo directoryInfo = new DirectoryInfo(browseFolder.SelectedPath);
+
+                if (directoryInfo.Parent == null)
+                {
+                    DTMessageBox.Show(DTLocalization.GetString(6267));
+                    return;
+                }
+
+                var windowsFolder = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
+                var programFilesFolder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).TrimEnd('\\');
+                var programFilesX86Folder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86).TrimEnd('\\');
+                var perfLogFolder = @"C:\PerfLogs";
+
+                bool isWindowsFolder = directoryInfo.FullName.ToLower().Contains(windowsFolder.ToLower());
+                bool isProgramFilesFolder = directoryInfo.FullName.ToLower().Contains(programFilesFolder.ToLower());
+                bool isProgramFilesX86Folder = directoryInfo.FullName.ToLower().Contains(programFilesX86Folder.ToLower());
+                bool isPerfLogFolder = directoryInfo.FullName.ToLower().Contains(perfLogFolder.ToLower());
+
+                if (isWindowsFolder || isProgramFilesFolder || isProgramFilesX86Folder || isPerfLogFolder)
+                {
+                    DTMessageBox.Show(DTLocalization.GetString(6268));
+                    return;
+                }
+
+                _dataContext.SavingFolder = browseFolder.SelectedPath;
+            }
+        }
+
+        private void AuthDevicesListView_OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            var hitTestResult = VisualTreeHelper.HitTest(this, e.GetPosition(this));
+            var uiElement = hitTestResult.VisualHit;
+
+            if (hitTestResult.VisualHit.GetType() == typeof(ScrollViewer))
+            {
+                _dataContext.SelectedDevice = null;
+                e.Handled = true;
+            }
+        }
+
+        private void AuthDevicesListView_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (Keyboard.IsKeyDown(Key.Delete) && _dataContext.RemoveAuthDeviceCommand.CanExecute(null))
+            {
+                _dataContext.RemoveAuthDeviceCommand.Execute(null);
+                AuthDevicesListView.Focus();
+            }
+        }
+
+        private void MenuItem_OnClick(object sender, RoutedEventArgs e)
+        {
+            if (_dataContext.RemoveAuthDeviceCommand.CanExecute(null))
+                _dataContext.RemoveAuthDeviceCommand.Execute(null);
+        }
+
+        private void AuthDevicesListView_OnMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            DependencyObject dep = (DependencyObject)e.OriginalSource;
+
+            while ((dep != null) && !(dep is DataGridCell))
+            {
+                dep = VisualTreeHelper.GetParent(dep);
+            }
+
+            if (dep == null)
+                return;
+
+            if (dep is DataGridCell)
+            {
+                var cell = dep as DataGridCell;
+                cell.Focus();
+
+                while ((dep != null) && !(dep is DataGridRow))
+                {
+                    dep = VisualTreeHelper.GetParent(dep);
+                }
+
+                DataGridRow row = dep as DataGridRow;
+                AuthDevicesListView.SelectedItem = row.DataContext;
+            }
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            Uri resourceLocater = new Uri("/DTLite;component/view/dt10wizardpages/networkdevicesettingsview" + ".xaml", UriKind.Relative);
+            Application.LoadComponent(this, resourceLocater);
+        }
+
+        [DebuggerNonUserCode]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    btnBrowseFolder = (Button)target;
+                    btnBrowseFolder.Click += btnBrowseFolder_Click;
+                    return;
+                case 2:
+                    LabelFindedServers = (TextBlock)(target);
+                    return;
+                case 3:
+                    RemoveAuthDevice = (JalraLia.NET.Common.View.Controls.Buttons.RecolorableImageButton)(target);
+                    return;
+                case 4:
+                    AuthDevicesListView = (DataGrid)(target);
+                    AuthDevicesListView.PreviewMouseDown += AuthDevicesListView_OnPreviewMouseDown;
+                    AuthDevicesListView.PreviewKeyDown += AuthDevicesListView_OnPreviewKeyDown;
+                    AuthDevicesListView.MouseRightButtonUp += AuthDevicesListView_OnMouseRightButtonUp;
+                    return;
+                case 5:
+                    ((MenuItem)(target)).Click += MenuItem_OnClick;
+                    return;
+                case 6:
+                    Column = ((DataGridTextColumn)(target));
+                    return;
+            }
+            _contentLoaded = true;
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using JalraLia.NET.Common.Breeze.Infrastructure.Helpers;
+using ObneVik.Model.AccessInterface.Controls;
+using ObneVik.Model.TransferOperations.General;
+using ObneVik.Utils.Constants;
+using ObneVik.ViewModel;
+using ObneVik.ViewModel.AccessInterface.Controls;
+using ObneVik.ViewModel.FilesOperations.General;
+using ObneVik.ViewModel.ImageCatalog.Items;
+using FileConflict = JalraLia.NET.Common.Enums.FileConflict;
+
+namespace ObneVik.View.NetworkDevices
+{
+    public partial class NetDeviceFilesView : UserControl
+    {
+        public NetDeviceFilesView()
+        {
+            InitializeComponent();
+        }
+
+        private void ScrollViewer_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // The listener also gets wheel events that the ListBox has already marked handled.
+            StoragesList.AddHandler(MouseWheelEvent, new RoutedEventHandler(ScrollHandler), true);
+        }
+
+        private void ScrollHandler(object sender, RoutedEventArgs e)                                          
+        {                                                                                                    
+            var delta = ((MouseWheelEventArgs)e).Delta;                                                    
+            var horizontalOffset = ScrollViewer.HorizontalOffset;
+            // Minus the delta: wheel up, with a positive delta such as 120, moves the list 120
+            // units left.
+            ScrollViewer.ScrollToHorizontalOffset(horizontalOffset - delta);
+        }
+
+        private void StoragesList_OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // Marking right button presses handled keeps them from selecting an item.
+            e.Handled = true;
+        }
+    }
+}

@@ -1,0 +1,251 @@
+#region Using Directives
+
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media;
+using JalraLia.NET.Common.Localization;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.Utils.Network;
+using JalraLia.NET.Common.View.Controls.Buttons;
+using JalraLia.NET.Common.View.Controls.CharacterRestrictingTextBoxes;
+using JalraLia.NET.Common.View.SecondaryWindows.Base;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using DotNetCommon.App;
+using DotNetCommon.Structs;
+using DotNetCommon.Utils.FileTransfer;
+using ObneVik.View.Controls;
+using ElriNex;
+
+#endregion
+
+namespace ObneVik.View.SecondaryWindows
+{
+    public class AddNetworkDeviceDialog : BaseSecondaryWindow, IComponentConnector
+    {
+        internal TextBlock LabelServersFound;
+        internal RecolorableImageButton RefreshServers;
+        internal ListBox ServersList;
+        internal Grid ServerAndPortPanel;
+        internal StackPanel ServerPanel;
+        internal BlackListCharactersTextBox ServerBox;
+        internal StackPanel PortPanel;
+        internal DigitBox PortBox;
+        internal Button OkButton;
+        internal Button CancelButton;
+        private bool _contentLoaded;
+
+        public AddNetworkDeviceDialog()
+        {
+            InitializeComponent();
+            DataContext = new AddNetworkDeviceDialogVM();
+            WindowResult = MessageBoxResult.None;
+            try
+            {
+                TFTParameters network;
+                BaseDSServiceApp.networkDeviceManager.GetParameters(out network);
+                ((BaseRestrictingTextBox)PortBox).Text = network.port.ToString();
+            }
+            catch (COMException e)
+            {
+                //ignore
+            }
+        }
+
+        private void ServersList_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (VisualTreeHelper.HitTest(this, e.GetPosition(this)).VisualHit.GetType() == typeof(ListBoxItem))
+                return;
+            ServersList.UnselectAll();
+        }
+
+        private void CloseButton_Click(object sender, RoutedEventArgs e)
+        {
+            WindowResult = MessageBoxResult.Cancel;
+            Close();
+        }
+
+        private void DataWindow_Closing(object sender, CancelEventArgs e)
+        {
+            ((AddNetworkDeviceDialogVM)DataContext).Unsubscribe();
+        }
+
+        protected override void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (string.IsNullOrEmpty(((BaseRestrictingTextBox)ServerBox).Text))
+                DTMessageBox.Show(DTLocalization.GetString(4597));
+            else
+            {
+                var match = Regex.Match(((BaseRestrictingTextBox)ServerBox).Text, "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
+                if (!DSUtils.IsFileFolderNameValid(((BaseRestrictingTextBox)ServerBox).Text) && !match.Success)
+                    DTMessageBox.Show(DTLocalization.GetString(4747));
+                else
+                {
+                    WindowResult = MessageBoxResult.OK;
+                    Close();
+                }
+            }
+        }
+
+        public NetworkDevice? TryGetSelectedItem()
+        {
+            foreach (NetworkDevice networkDevice in (ItemCollection)((ItemsControl)ServersList).Items)
+            {
+                if (ServersList.SelectedItem != null)
+                {
+                    if (networkDevice.Name.Equals(((BaseRestrictingTextBox)ServerBox).Text) || networkDevice.Ip.Equals(((BaseRestrictingTextBox)ServerBox).Text))
+                        return networkDevice;
+                }
+                else if (networkDevice.Name.ToLower().Equals(((BaseRestrictingTextBox)ServerBox).Text.ToLower()) || networkDevice.Ip.ToLower().Equals(((BaseRestrictingTextBox)ServerBox).Text.ToLower()))
+                {
+                    if (networkDevice.IsLiteInstalled)
+                        return networkDevice;
+                }
+            }
+            return new NetworkDevice?();
+        }
+
+        public string GetIP()
+        {
+            return ((BaseRestrictingTextBox)ServerBox).Text;
+        }
+
+        public int GetPort()
+        {
+            int result;
+            if (!int.TryParse(((BaseRestrictingTextBox)PortBox).Text, out result))
+            {
+                try
+                {
+                    result = BaseDSServiceApp.networkDeviceManager.DefaultPort;
+                }
+                catch (COMException ex)
+                {
+                    BaseDSServiceApp.OnServiceStopped();
+                }
+            }
+            return result;
+        }
+
+        private void RefreshServers_Click(object sender, RoutedEventArgs e)
+        {
+            ((AddNetworkDeviceDialogVM)DataContext).Refresh();
+        }
+
+        private void ListBoxSelectionChanged_Event(object sender, SelectionChangedEventArgs args)
+        {
+            CopyIPAdress();
+        }
+
+        private void ServersList_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (!CopyIPAdress())
+                return;
+            WindowResult = MessageBoxResult.OK;
+            Close();
+        }
+
+        private bool CopyIPAdress()
+        {
+            if (ServersList.SelectedItem == null)
+                return false;
+            var device = (NetworkDevice)ServersList.SelectedItem;
+            ((BaseRestrictingTextBox)ServerBox).Text = device.Name;
+            return true;
+        }
+
+        private void ServersList_OnPreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (!Keyboard.IsKeyDown(Key.Return))
+                return;
+            ServersList_OnMouseDoubleClick(null, null);
+            e.Handled = true;
+        }
+
+        public void OnDeviceDiscovered(string id)
+        {
+            ThreadHelper.ExecuteInMainDispatcher(() =>
+            {
+                try
+                {
+                    ServersList.Items.Add(BaseDSServiceApp.networkDeviceManager.GetDeviceById(id).bsName);
+                }
+                catch (COMException ex)
+                {
+                    BaseDSServiceApp.OnServiceStopped();
+                }
+            }, true);
+        }
+
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [DebuggerNonUserCode]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+                return;
+            _contentLoaded = true;
+            Application.LoadComponent(this, new Uri("/DTLite;component/view/secondarywindows/addnetworkdevicedialog.xaml", UriKind.Relative));
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [DebuggerNonUserCode]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    ((BaseSecondaryWindow)target).Closing += new CancelEventHandler(DataWindow_Closing);
+                    break;
+                case 2:
+                    LabelServersFound = (TextBlock)target;
+                    break;
+                case 3:
+                    RefreshServers = (RecolorableImageButton)target;
+                    ((ButtonBase)RefreshServers).Click += new RoutedEventHandler(RefreshServers_Click);
+                    break;
+                case 4:
+                    ServersList = (ListBox)target;
+                    ServersList.MouseDoubleClick += new MouseButtonEventHandler(ServersList_OnMouseDoubleClick);
+                    ServersList.MouseDown += new MouseButtonEventHandler(ServersList_MouseDown);
+                    ServersList.PreviewKeyDown += new KeyEventHandler(ServersList_OnPreviewKeyDown);
+                    ServersList.SelectionChanged += new SelectionChangedEventHandler(ListBoxSelectionChanged_Event);
+                    break;
+                case 5:
+                    ServerAndPortPanel = (Grid)target;
+                    break;
+                case 6:
+                    ServerPanel = (StackPanel)target;
+                    break;
+                case 7:
+                    ServerBox = (BlackListCharactersTextBox)target;
+                    break;
+                case 8:
+                    PortPanel = (StackPanel)target;
+                    break;
+                case 9:
+                    PortBox = (DigitBox)target;
+                    break;
+                case 10:
+                    OkButton = (Button)target;
+                    OkButton.Click += new RoutedEventHandler(OkButton_Click);
+                    break;
+                case 11:
+                    CancelButton = (Button)target;
+                    CancelButton.Click += new RoutedEventHandler(CloseButton_Click);
+                    break;
+                default:
+                    _contentLoaded = true;
+                    break;
+            }
+        }
+    }
+}

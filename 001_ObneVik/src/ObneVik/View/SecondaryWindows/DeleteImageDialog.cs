@@ -1,0 +1,154 @@
+#region Using Directives
+
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Markup;
+using JalraLia.NET.Common.Localization;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.Base;
+using ObneVik.View.Controls;
+
+#endregion
+
+namespace ObneVik.View.SecondaryWindows
+{
+    public class DeleteImageDialog : BaseSecondaryWindow, IComponentConnector
+    {
+        private RemoveResult Result = RemoveResult.None;
+        private bool _deleteFromPC;
+        private bool _isImageItem;
+        internal Image ErrorIcon;
+        internal TextBlock MessageBoxTitle;
+        internal AutomatableTextBlock MessageBoxText;
+        internal CheckBox cbDeleteFromPC;
+        internal Button ReplaceButton;
+        internal Button CancelButton;
+        private bool _contentLoaded;
+
+        public bool DeleteFromPC
+        {
+            get => _deleteFromPC;
+            set
+            {
+                if (_deleteFromPC == value)
+                    return;
+
+                _deleteFromPC = value;
+                OnPropertyChanged("ApplyToAllActions");
+            }
+        }
+
+        public bool IsImageItem
+        {
+            get => _isImageItem;
+            set
+            {
+                if (_isImageItem == value)
+                    return;
+
+                _isImageItem = value;
+                OnPropertyChanged("IsImageItem");
+            }
+        }
+
+        private DeleteImageDialog(Window owner, string imageName, bool isPhysDeleteAvailable)
+        {
+            InitializeComponent();
+            DataContext = (object)this;
+            string str = DTLocalization.GetString(526);
+            if (!string.IsNullOrEmpty(imageName))
+            {
+                str = DTLocalization.GetString(9003);
+                str = string.Format(str, (object)imageName);
+                str = str.Replace("\"", string.Empty);
+            }
+
+            MessageBoxText.Text = str;
+            Title = "DAEMON Tools Lite";
+            Owner = owner;
+            IsImageItem = isPhysDeleteAvailable;
+            Loaded += (sender, args) => CancelButton.Focus();
+        }
+
+        public static RemoveResult Show(Window owner, string imageName, bool isPhysDeleteAvailable)
+        {
+            var result = RemoveResult.None;
+            ThreadHelper.ExecuteInMainDispatcher(() =>
+            {
+                var dialog = new DeleteImageDialog(owner, imageName, isPhysDeleteAvailable);
+                dialog.ShowDialog();
+                result = dialog.Result;
+
+            }, true);
+
+            return result;
+        }
+
+        private void ReplaceButton_Click(object sender, RoutedEventArgs e)
+        {
+            Result = DeleteFromPC ? RemoveResult.DeleteFromPCAndRemove : RemoveResult.Remove;
+            Close();
+        }
+
+        protected override void CancelButton_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
+        protected override void WindowKeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Escape || !IsEscCloseEnabled)
+                return;
+
+            Close();
+        }
+
+        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+                return;
+
+            _contentLoaded = true;
+            var resourceLocator = new Uri("/DTLite;component/view/secondarywindows/dt10deleteimagedialog.xaml", UriKind.Relative);
+            Application.LoadComponent(this, resourceLocator);
+        }
+
+        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [EditorBrowsable(EditorBrowsableState.Never)]
+        void IComponentConnector.Connect(int connectionId, object target)
+        {
+            switch (connectionId)
+            {
+                case 1:
+                    ErrorIcon = (Image)target;
+                    break;
+                case 2:
+                    MessageBoxTitle = (TextBlock)target;
+                    break;
+                case 3:
+                    MessageBoxText = (AutomatableTextBlock)target;
+                    break;
+                case 4:
+                    cbDeleteFromPC = (CheckBox)target;
+                    break;
+                case 5:
+                    ReplaceButton = (Button)target;
+                    ReplaceButton.Click += new RoutedEventHandler(ReplaceButton_Click);
+                    break;
+                case 6:
+                    CancelButton = (Button)target;
+                    CancelButton.Click += new RoutedEventHandler(CancelButton_Click);
+                    break;
+                default:
+                    _contentLoaded = true;
+                    break;
+            }
+        }
+    }
+}

@@ -1,0 +1,22 @@
+/*
+ * Code-behind for the erase-disc page; its XAML is an empty Grid, so construction only loads that
+ * layout.
+ */
+using System.Windows.Controls;
+
+namespace ObneVik.View.WizardPages
+{
+    /// <summary>
+    /// Interaction logic for EraseDiscView.xaml
+    /// </summary>
+    public partial class EraseDiscView : UserControl
+    {
+        /// <summary>
+        /// DT10 Wizard:Erase Disc page
+        /// </summary>
+        public EraseDiscView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObneVik.ViewModel.ImageCatalog.Base
+{
+    public enum ItemType
+    {
+        IC,
+        RU,
+        ISCSI,
+        Backup
+    }
+    public enum Sorting { Ascending, Descending } //for columns sorting
+}

@@ -1,0 +1,12 @@
+namespace ObneVik.ViewModel.ImageCatalog.Items
+{
+    public enum TargetState
+    {
+        Disconnected,
+        Connected,
+        Connecting,
+        Refreshing,
+        Online,
+        Offline,
+    }
+}

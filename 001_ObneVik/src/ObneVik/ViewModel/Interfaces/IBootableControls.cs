@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using ObneVik.ViewModel.Base;
+using EngineLib;
+
+namespace ObneVik.ViewModel.Interfaces {
+    public interface IBootableControls {
+        bool IsBootable { get; }
+        string LoadSegment { get; set; }
+        uint SectorsCount { get; set; }
+        List<ViewModelItem<TEmulationType>> EmulationTypesCollection { get; }
+        ViewModelItem<TEmulationType> CurrentEmulationType { get; set; }
+    }
+}

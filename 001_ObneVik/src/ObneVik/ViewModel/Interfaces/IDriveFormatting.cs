@@ -1,0 +1,9 @@
+using BaseApp;
+
+namespace ObneVik.ViewModel.Interfaces {
+    public interface IDriveFormatting {
+        bool IsFormatting { get; }
+        string DriveLabel { get; set; }
+        HDDFS FileSystem { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using BaseApp;
+
+namespace ObneVik.ViewModel.Interfaces {
+    public interface ISizeSelectionControls {
+        bool IsSizeSelectionEnabled { get; }
+        SizeMeasurement SizeMeasurement { get; set; }
+        uint Size { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+/*
+ * Gallery category of a network device's files: it adds nothing to NetDeviceCategory and only
+ * passes the device to its constructor.
+ */
+using DotNetCommon.Structs;
+using ObneVik.ViewModel.NetworkDeviceFiles.Base;
+using ObneVik.ViewModel.SideBar;
+
+namespace ObneVik.ViewModel.NetworkDeviceFiles
+{
+    public class NetDeviceGalleryCategory : NetDeviceCategory
+    {
+        public NetDeviceGalleryCategory(NetworkDevice device)
+            : base(device)
+        {
+        }
+    }
+}

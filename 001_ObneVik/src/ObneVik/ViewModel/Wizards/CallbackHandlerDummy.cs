@@ -1,0 +1,8 @@
+using DTUltraHelper.SharedClasses;
+
+namespace ObneVik.ViewModel.Wizards
+{
+    public partial class CallbackHandlerDummy : IWriteUsbProgressCallback
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace ObneVik.ViewModel.Wizards.Pages
+{
+    public enum BackupTypeEnum { Local, Network };
+}

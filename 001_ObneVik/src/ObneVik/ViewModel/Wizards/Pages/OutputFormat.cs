@@ -1,0 +1,5 @@
+namespace ObneVik.ViewModel.Wizards.Pages {
+	enum OutputFormat {
+		MDX, MDS, ISO
+	}
+}

@@ -1,0 +1,109 @@
+#region
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using ElriNex;
+using ObneVik.Models;
+using ObneVik.Utils;
+using ObneVik.View.SecondaryWindows;
+using ObneVik.View.WizardPages;
+using ObneVik.ViewModel.Base;
+using ObneVik.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Pages;
+using EngineLib;
+
+#endregion
+
+namespace ObneVik.ViewModel.Wizards
+{
+    internal class WritebleROMWizard : DTWizardBase
+    {
+        #region Private fields
+
+        private WritableROMVM _writableRomVM;
+        private ProgressPageVM _progressPageVM;
+
+        #endregion
+
+        #region Ctor
+
+        public WritebleROMWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.WritableROM)
+        {
+            EventAggregator.OnWritableRomCreationFinished += EventAggregator_WritableRomSucceded;
+        }
+
+        #endregion
+        protected override void CreatePages()
+        {
+            base.CreatePages();
+            _writableRomVM = new WritableROMVM(this);
+            pages.Add(new WizardPageViewAndModel(new WritableROMView(), _writableRomVM));
+            _progressPageVM = new ProgressPageVM(this);
+            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+        }
+
+        public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
+        {
+            if (_progressPageVM == pageViewAndModelPair.Model && BaseApp.NextPressed)
+            {
+                if (!Settings.IsCustomFoldersChecked)
+                    Settings.SetString(@"Config\CustomFolders", "VirtualBurner", _writableRomVM.ImagePath.Remove(_writableRomVM.ImagePath.LastIndexOf(@"\") + 1));
+
+                EWritebleDiscType discType = EWritebleDiscType.enCDR;
+                switch (_writableRomVM.ImageTargetDiscType)
+                {
+                    case BaseApp.WritableDiscType.CD:
+                        discType = EWritebleDiscType.enCDR;
+                        break;
+                    case BaseApp.WritableDiscType.DVD:
+                        discType = EWritebleDiscType.enDVDR;
+                        break;
+                }
+                SetProgressDetailsDictionary();
+                BaseApp.dsBusService.DeviceManager.CreateWritebleODDDevice(_writableRomVM.ImagePath, "", 0, _progressPageVM, discType, "");
+
+                _writableRomVM.CurrentPlannedOperationFinished = true;
+            }
+            base.OnShowPage(pageViewAndModelPair);
+        }
+
+        private void EventAggregator_WritableRomSucceded(bool bCancelled, int result)
+        {
+            if (!bCancelled && Convert.ToBoolean(_writableRomVM.ShouldAddImageToIC) && result == 0)
+            {
+                ITreeItems itreeItems;
+                if (_writableRomVM.FolderItemInIc.treeItem != null)
+                    _writableRomVM.FolderItemInIc.treeItem.GetSubItems(out itreeItems);
+                else
+                    BaseApp.daemonEngine.GetImageCatalog().GetRootFolder(out itreeItems);
+                IImageCatalog ic = BaseApp.daemonEngine.GetImageCatalog();
+
+                ITreeItem treeItem = null;
+                string UniqueName = _writableRomVM.ImageNameInIC;
+                UniqueName = Path.GetFileNameWithoutExtension(_writableRomVM.ImagePath);
+                itreeItems.GetUniqueName(UniqueName, out UniqueName);
+                ic.AddItem(itreeItems, ref treeItem);
+                IImageInfo ImageInfo;
+                treeItem.GetImageInfo(out ImageInfo);
+                ImageInfo.Path = _writableRomVM.ImagePath;
+                ImageInfo.IsVirtualBurner = true;
+                ImageInfo.Validate();
+                treeItem.Name = UniqueName;
+            }
+        }
+
+        private void SetProgressDetailsDictionary()
+        {
+            Dictionary<string, string> dictionary = new Dictionary<string, string>();
+            dictionary.Add(Localization.GetString(5140), _writableRomVM.ImageTargetDiscType.ToString());
+            dictionary.Add(Localization.GetString(4635), _writableRomVM.ImagePath);
+            _progressPageVM.OperationDescriptionDictionary = dictionary;
+        }
+
+        public override string FeatureGUID => "writable-virtual-device";
+
+        public override bool IsVisibleLearnMoreBtn => !App.IsFeatureActivated("writable-virtual-device");
+    }
+}
