@@ -11,7 +11,6 @@ namespace ElriNex
     /// layout fits either packing.
     /// </summary>
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 4)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFileFormat")]
     public struct TFileFormat
     {
         public int width;
@@ -21,7 +20,6 @@ namespace ElriNex
 
 namespace ElriNex
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TIgnoreLock")]
     public enum TIgnoreLock : int
     {
         /// <summary>
@@ -41,7 +39,6 @@ namespace ElriNex
     /// field and corrupts the data on both sides.
     /// </summary>
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TMailParameters")]
     public struct TMailParameters
     {
         /// <summary>
@@ -78,7 +75,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TNetworkDevice")]
     public struct TNetworkDevice
     {
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
@@ -97,7 +93,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TPlaceholdersList")]
     public struct TPlaceholdersList
     {
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
@@ -108,7 +103,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TSaveTo")]
     public struct TSaveTo
     {
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
@@ -126,7 +120,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TSetBackupTaskParameters")]
     public struct TSetBackupTaskParameters
     {
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
@@ -172,7 +165,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TTaskIdent")]
     public struct TTaskIdent
     {
         public int taskId;
@@ -184,7 +176,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TTaskProgressInfo")]
     public struct TTaskProgressInfo
     {
         /// <summary>
@@ -210,7 +201,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TiSCSIConnectionParams")]
     public struct TiSCSIConnectionParams
     {
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
@@ -238,7 +228,6 @@ namespace ElriNex
 namespace ElriNex
 {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 8)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TiSCSISessionInfo")]
     public struct TiSCSISessionInfo
     {
         [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)]
@@ -254,7 +243,6 @@ namespace ElriNex
 
 namespace EngineLib
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.BoxArtImagePosition")]
     public enum BoxArtImagePosition : int
     {
         /// <summary>
@@ -269,7 +257,6 @@ namespace EngineLib
 
 namespace EngineLib
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.BoxArtImageSource")]
     public enum BoxArtImageSource : int
     {
         typeDefault = 0,
@@ -280,7 +267,6 @@ namespace EngineLib
 
 namespace EngineLib
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.FeatureLicenseStatus")]
     public enum FeatureLicenseStatus : int
     {
         /// <summary>
@@ -300,7 +286,6 @@ namespace EngineLib
     /// side compiled with, or TrialDaysLeft and licenseStatus are read from the wrong offsets.
     /// </summary>
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 4)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.FeatureState")]
     public struct FeatureState
     {
         /// <summary>
@@ -317,7 +302,6 @@ namespace EngineLib
 
 namespace EngineLib
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.FieldType")]
     public enum FieldType : int
     {
         /// <summary>
@@ -341,7 +325,6 @@ namespace EngineLib
     /// </summary>
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("9E3F4C8E-B40C-40F1-B5EA-82B8883B2192")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IDaemonProEngine
     {
         [System.Runtime.InteropServices.DispIdAttribute(1610743810)]
@@ -350,6 +333,18 @@ namespace EngineLib
                         [System.Runtime.InteropServices.InAttribute(), System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.I4)] TCheckType checkType
                         , out TCheckingResultInfo res);
         
+        [System.Runtime.InteropServices.DispIdAttribute(1610743811)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        void Initialization(System.IntPtr WndHandle, out int adminRequired, out int rebootRequired);
+
+        [System.Runtime.InteropServices.DispIdAttribute(1610743812)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        void CheckActivation(int purpose, int bForce, out TCheckingResultInfo res);
+
+        [System.Runtime.InteropServices.DispIdAttribute(1610743813)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        void ActivateLicense(LicenseType licenseType, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string bsSerial, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string bsEmail, out TCheckingResultInfo res);
+
         /// <summary>
         /// Returns a new COM reference each call; the runtime callable wrapper releases it when
         /// collected or when Marshal.ReleaseComObject is called.
@@ -359,6 +354,11 @@ namespace EngineLib
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ILanguageManager GetLanguageManager();
 
+        [System.Runtime.InteropServices.DispIdAttribute(1610743815)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
+        IMediaManager GetMediaManager();
+
         [System.Runtime.InteropServices.DispIdAttribute(1610743816)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void CheckSPTD(
@@ -366,6 +366,11 @@ namespace EngineLib
                         , out uint RequiredSPTDVersion
                         , out uint SCSISupport
                         , out uint IDESupport);
+
+        [System.Runtime.InteropServices.DispIdAttribute(1610743817)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
+        IDeviceManager GetDeviceManager();
 
         [System.Runtime.InteropServices.DispIdAttribute(1610743818)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
@@ -377,11 +382,25 @@ namespace EngineLib
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
         ISupportedImages GetSupportedImages();
         
+        [System.Runtime.InteropServices.DispIdAttribute(1610743821)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
+        ISupportedAudioFiles GetSupportedAudio();
+
         [System.Runtime.InteropServices.DispIdAttribute(1610743822)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
         void GetImageInfo(
                         [System.Runtime.InteropServices.InAttribute(), System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] string bsFileName
                         , [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] out IImageInfo ppImageInfo);
+
+        [System.Runtime.InteropServices.DispIdAttribute(1610743823)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)]
+        ITree CreateFilesTree();
+
+        [System.Runtime.InteropServices.DispIdAttribute(1610743824)]
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        void GetCryptInfo([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] out ICryptInfo ppCryptInfo);
 
         [System.Runtime.InteropServices.DispIdAttribute(1610743826)]
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
@@ -405,7 +424,6 @@ namespace EngineLib
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("E21663FE-198F-47B3-9DD3-2A868B0FF689")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IFileAssociationManager
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
@@ -415,6 +433,9 @@ namespace EngineLib
         void FileAssociationToString(
             [System.Runtime.InteropServices.In] SupportedFileType pFileType,
             [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.BStr)] out string pResult);
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
+        int EnableFileAssociation([System.Runtime.InteropServices.In] SupportedFileType pFileType, [System.Runtime.InteropServices.In] int bEnable);
     }
 }
 
@@ -423,7 +444,6 @@ namespace EngineLib
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("52798D4D-8828-4B6D-9129-1869CEB161A6")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IHashManager
     {
         /// <summary>
@@ -447,7 +467,6 @@ namespace EngineLib
 
 namespace EngineLib
 {
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.HashType")]
     public enum HashType : int
     {
         /// <summary>
@@ -463,7 +482,6 @@ namespace EngineLib
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("C2DFF4D1-A5D6-4566-8BF5-B9F730CECF71")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IHashParameters
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
@@ -485,7 +503,6 @@ namespace EngineLib
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("EF770E6B-DC8D-478B-8013-87214291EEB5")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IImageCatalog
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]
@@ -563,7 +580,6 @@ namespace EngineLib
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("547F653A-246F-418F-B327-1C486302D35A")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIUnknown)]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface IImageCatalogEvents
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.InternalCall, MethodCodeType = System.Runtime.CompilerServices.MethodCodeType.Runtime)]

@@ -7,7 +7,6 @@ namespace ElriNex
     /// ppTargets the found target names.
     /// </summary>
     [ComImport, Guid("CF86A2EB-8704-41C3-B017-86F3F0BF926F")]
-    [TypeIdentifier]
     public interface IDSAsyncDiscoverTargetsResultHandler
     {
         //HRESULT OnDiscoverTargetsFinished(DWORD nErrorCode,

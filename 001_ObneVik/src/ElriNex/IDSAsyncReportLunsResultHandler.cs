@@ -7,7 +7,6 @@ namespace ElriNex
     /// LUNs found.
     /// </summary>
     [ComImport, Guid("D5A1F5A5-1C8B-4C4E-9E43-22C8B7FB84F0")]
-    [TypeIdentifier]
     public interface IDSAsyncReportLunsResultHandler
     {
         //HRESULT OnReportLunsFinished(DWORD nErrorCode,

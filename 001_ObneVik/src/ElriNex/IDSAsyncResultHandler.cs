@@ -7,7 +7,6 @@ namespace ElriNex
     /// native vtable.
     /// </summary>
     [ComImport, Guid("0895902C-131B-4AA1-98B4-2A5B1CEA3EA6")]
-    [TypeIdentifier]
     public interface IDSAsyncResultHandler
     {
         //HRESULT OnActionProcess(DWORD nPercent, BOOL* pbIsCanceled);

@@ -7,7 +7,6 @@ namespace ElriNex
     /// not be reordered.
     /// </summary>
     [ComImport, Guid("B79717BE-29C9-43F6-90D5-EB0D8BDB0456")]
-    [TypeIdentifier]
     public interface IDSBackupManager
     {
         //STDMETHOD(get_TasksCount)(unsigned int *pTasksCount);

@@ -7,7 +7,6 @@ namespace ElriNex
     /// one.
     /// </summary>
     [ComImport, Guid("38C26606-33D1-4EEE-801F-FCEFB8B9EB3D")]
-    [TypeIdentifier]
     public interface IDSiSCSIDiscoveryTargets
     {
         //HRESULT GetCount(DWORD* pCount);

@@ -6,7 +6,6 @@ namespace ElriNex
     /// Read-only list of LUNs reported by a target, indexed from zero to GetCount minus one.
     /// </summary>
     [ComImport, Guid("081D87E3-4600-4563-BE08-1215C32EB2FF")]
-    [TypeIdentifier]
     public interface IDSiSCSITargetLuns
     {
         //HRESULT GetCount(DWORD* pCount);

@@ -6,7 +6,6 @@ namespace ElriNex
     /// Callback the file transfer service uses to report state changes.
     /// </summary>
     [ComImport, Guid("89C69D6C-973B-4885-91E6-41D9687EB874")]
-    [TypeIdentifier]
     public interface IFileTransferServiceEventsHandler
     {
         //HRESULT OnServiceStateChanged(EFTServiceStatus status);

@@ -4,7 +4,6 @@ namespace ElriNex
 
 	#pragma warning disable 1591
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EBackupEventType")]
 	public enum EBackupEventType
 	{
 		ebetShutdown = 0x00000001,
@@ -13,7 +12,6 @@ namespace ElriNex
 		ebetHypernate = 0x00000008,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EBackupStartEventType")]
 	public enum EBackupStartEventType
 	{
 		eseTimePeriod = 0x00000000,
@@ -22,7 +20,6 @@ namespace ElriNex
 		eseIdle       = 0x00000003,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EBackupTaskChangingEvent")]
 	public enum EBackupTaskChangingEvent
 	{
 		ebcStarted                  = 0x00000001,
@@ -40,7 +37,6 @@ namespace ElriNex
 		ebcCanceled                 = 0x0000006A,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EBackupTaskStatus")]
 	public enum EBackupTaskStatus
 	{
 		ebtsStopped           = 0x00000000,
@@ -50,7 +46,6 @@ namespace ElriNex
 		ebtsWaitingForRemote  = 0x00000004,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EDeviceType")]
 	public enum EDeviceType
 	{
 		enNotDefined = unchecked((int)-1),
@@ -60,7 +55,6 @@ namespace ElriNex
 		enOther      = 0x00000003,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EFTError")]
 	public enum EFTError
 	{
 		FT_SUCCESS        = 0x00000000,
@@ -68,7 +62,6 @@ namespace ElriNex
 		FT_PORT_IN_USE    = 0x00000002,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EFTServiceStatus")]
 	public enum EFTServiceStatus
 	{
 		efsStarted      = 0x00000000,
@@ -76,7 +69,6 @@ namespace ElriNex
 		efsFailedInit   = 0x00000002,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EHDDFSType")]
 	public enum EHDDFSType
 	{
 		enNone    = 0x00000000,
@@ -85,7 +77,6 @@ namespace ElriNex
 		enFAT     = 0x00000003,
 	}
 
-	[TypeIdentifier(@"7E6FA6B5-48E9-4941-935E-C0959D86BA9A", @"ElriNex.EPostDownloadAction")]
 	public enum EPostDownloadAction
 	{
 		epdaNone              = 0x00000000,

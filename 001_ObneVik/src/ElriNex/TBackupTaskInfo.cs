@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 namespace ElriNex
 {
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TBackupTaskInfo")]
     public struct TBackupTaskInfo
     {
         /// <summary>

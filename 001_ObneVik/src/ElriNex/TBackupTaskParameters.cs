@@ -8,7 +8,6 @@ namespace ElriNex
     /// additions must go at the matching position.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TBackupTaskParameters")]
     public struct TBackupTaskParameters
     {
         [MarshalAs(UnmanagedType.BStr)]

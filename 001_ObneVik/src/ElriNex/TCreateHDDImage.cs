@@ -7,7 +7,6 @@ namespace ElriNex
     /// field.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TCreateHDDImage")]
     public struct TCreateHDDImage
     {
         [MarshalAs(UnmanagedType.BStr)]

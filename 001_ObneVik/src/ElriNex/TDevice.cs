@@ -6,7 +6,6 @@ namespace ElriNex
     /// Describes one virtual device as reported by the service.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TDevice")]
     public struct TDevice
     {
         [MarshalAs(UnmanagedType.BStr)]

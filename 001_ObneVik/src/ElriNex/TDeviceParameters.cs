@@ -7,7 +7,6 @@ namespace ElriNex
     /// setting unchanged.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TDeviceParameters")]
     public struct TDeviceParameters
     {
         public int bSetDvdRegion;

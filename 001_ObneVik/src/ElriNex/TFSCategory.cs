@@ -6,7 +6,6 @@ namespace ElriNex
     /// A category of shared files; type is a plain int rather than an enum.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFSCategory")]
     public struct TFSCategory
     {
         [MarshalAs(UnmanagedType.BStr)]

@@ -6,7 +6,6 @@ namespace ElriNex
     /// One file or folder entry in a listing.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFSItem")]
     public struct TFSItem
     {
         [MarshalAs(UnmanagedType.BStr)]

@@ -6,7 +6,6 @@ namespace ElriNex
     /// Settings for the file transfer service; port is an int and showNamespace a BOOL flag.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 8)]
-    [TypeIdentifier("7E6FA6B5-48E9-4941-935E-C0959D86BA9A", "ElriNex.TFTParameters")]
     public struct TFTParameters
     {
         [MarshalAs(UnmanagedType.BStr)]

@@ -10,7 +10,6 @@ namespace EngineLib
     /// Predefined parameters for manual loop, track hold, etc
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack=4)]
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TProfileParams")]
     public struct TProfileParams
     {
         
@@ -86,7 +85,6 @@ namespace EngineLib
     }
     
     [StructLayout(LayoutKind.Sequential, Pack=8)]
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TTrackInfo")]
     public struct TTrackInfo
     {
         
@@ -116,7 +114,6 @@ namespace EngineLib
     }
     
     [StructLayout(LayoutKind.Sequential, Pack=8)]
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TSpeed")]
     public struct TSpeed
     {
         
@@ -128,7 +125,6 @@ namespace EngineLib
     /// <summary>
     /// Type of virtual disk state
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TypeDeviceState")]
     public enum TypeDeviceState
     {
         
@@ -151,7 +147,6 @@ namespace EngineLib
     /// <summary>
     /// Result of mount operation for image file
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.MountResult")]
     public enum MountResult
     {
         
@@ -179,7 +174,6 @@ namespace EngineLib
     /// <summary>
     /// Emulation type for boot image
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TEmulationType")]
     public enum TEmulationType
     {
         
@@ -212,7 +206,6 @@ namespace EngineLib
     /// <summary>
     /// Media type
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.MediaType")]
     public enum MediaType
     {
         
@@ -320,7 +313,6 @@ namespace EngineLib
     /// <summary>
     /// Type of each item in the Track collection
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TTrackType")]
     public enum TTrackType
     {
         
@@ -358,7 +350,6 @@ namespace EngineLib
     /// <summary>
     /// License type
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.LicenseType")]
     public enum LicenseType
     {
         
@@ -404,7 +395,6 @@ namespace EngineLib
     }
     
     [StructLayout(LayoutKind.Sequential, Pack=1)]
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TDiskFileSystem")]
     public struct TDiskFileSystem
     {
         
@@ -418,7 +408,6 @@ namespace EngineLib
     }
     
     [StructLayout(LayoutKind.Sequential, Pack=4)]
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.InstanceInfo")]
     public struct InstanceInfo
     {
         
@@ -443,7 +432,6 @@ namespace EngineLib
     /// <summary>
     /// Type of virtual device
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TDeviceTypes")]
     public enum TDeviceTypes
     {
         
@@ -476,7 +464,6 @@ namespace EngineLib
     /// <summary>
     /// Describe state of media disk in VD
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TMediaDiskStatus")]
     public enum TMediaDiskStatus
     {
         
@@ -498,7 +485,6 @@ namespace EngineLib
     
     [ComImport()]
     [Guid("BA5516E7-98B1-4963-B732-AA0B5395F679")]
-    [TypeIdentifier()]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISaveImageParameters
     {
@@ -536,7 +522,6 @@ namespace EngineLib
     
     [ComImport()]
     [Guid("1B770A85-F1EF-4009-8B15-CCB6181C61BD")]
-    [TypeIdentifier()]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISupportedAudio
     {
@@ -552,7 +537,6 @@ namespace EngineLib
     
     [ComImport()]
     [Guid("ED939A8C-25EC-464E-BA4A-301B25DBA9AA")]
-    [TypeIdentifier()]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISupportedAudioFiles
     {
@@ -567,7 +551,6 @@ namespace EngineLib
     
     [ComImport()]
     [Guid("1DF875C6-3817-43B5-AAC8-69B1D59D0DAF")]
-    [TypeIdentifier()]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ITree
     {

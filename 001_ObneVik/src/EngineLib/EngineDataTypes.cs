@@ -2,21 +2,20 @@ using System.Runtime.InteropServices;
 
 namespace EngineLib
 {
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.BootableImageOS")]
 	public enum BootableImageOS
 	{
 		osWIN = 0,
 		osUbuntu,
+		IMAGE_OS_WINDOWS = osWIN,
+		IMAGE_OS_LINUX = osUbuntu,
 	}
 
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.BurnType")]
 	public enum BurnType
 	{
 		btTAO = 0,
 		btDAO,
 	}
 
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.DiskFileSystemType")]
 	public enum DiskFileSystemType
 	{
 		fsISO9660 = 0,
@@ -27,7 +26,6 @@ namespace EngineLib
 		fsNone,
 	}
 
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.DiskType")]
 	public enum DiskType
 	{
 		dtUNKNOWN,
@@ -55,7 +53,6 @@ namespace EngineLib
 		dtHDDVDRW,
 	}
 
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.EraseDiskType")]
 	public enum EraseDiskType
 	{
 		edQuick = 0,

@@ -7,7 +7,6 @@ namespace EngineLib;
 [ComImport]
 [Guid("0BDEEDDF-B549-447F-BA86-0CFF75590384")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IEraseParameters
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -29,7 +28,6 @@ public interface IEraseParameters
 [ComImport]
 [Guid("66C5F962-9B7D-45D7-9585-19F70DDCA9B3")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IGrabParameters
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -72,7 +70,6 @@ public interface IGrabParameters
 [ComImport]
 [Guid("4642678A-FA4E-4886-9832-BF8745A29981")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IGrabberProfile
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -91,7 +88,6 @@ public interface IGrabberProfile
 [ComImport]
 [Guid("5B422B91-D690-4D78-9097-18A5466DC65E")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IGrabberProfiles
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -108,7 +104,6 @@ public interface IGrabberProfiles
 [ComImport]
 [Guid("02E06802-E28F-4021-B74B-50072AB28DD7")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IMediaManager
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -185,12 +180,29 @@ public interface IMediaManager
 
 	[MethodImpl(MethodImplOptions.InternalCall)]
 	int CreateTrueCryptKeyFile([In][MarshalAs(UnmanagedType.BStr)] string bsFileName);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	int CreateMBR([In][MarshalAs(UnmanagedType.BStr)] string bsPhysicalDeviceName, [In] int nMbrType, [In] ulong nDiskSize);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	int CreatePartition([In][MarshalAs(UnmanagedType.BStr)] string bsPhysicalDeviceName, [In][MarshalAs(UnmanagedType.BStr)] string bsDriveLetter, [In][MarshalAs(UnmanagedType.BStr)] string bsLabel, [In] int bIsWindows, [In][MarshalAs(UnmanagedType.BStr)] string bsPartitionScheme, [In][MarshalAs(UnmanagedType.BStr)] string bsBootType, [In][MarshalAs(UnmanagedType.BStr)] string bsFileSystem, [In] ulong nDiskSize);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	int SetMarkerOfBootablePartition([In][MarshalAs(UnmanagedType.BStr)] string bsDriveLetter);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	void DismountFS([In] sbyte cDriveLetter);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	int RePlugVolume([In][MarshalAs(UnmanagedType.BStr)] string bsDriveLetter);
+
+	[MethodImpl(MethodImplOptions.InternalCall)]
+	void CreateBootableFlash([In][MarshalAs(UnmanagedType.BStr)] string bsImagePath, [In][MarshalAs(UnmanagedType.BStr)] string bsDrive, [In][MarshalAs(UnmanagedType.BStr)] string bsPassword, [In] BootableImageOS os, [In][MarshalAs(UnmanagedType.Interface)] IMediaProcessLogHandler pLogHandler, [In][MarshalAs(UnmanagedType.Interface)] IProgressEvents pProgressEvents, [In] int bAsynch);
 }
 
 [ComImport]
 [Guid("D51197CE-6D1A-4447-8250-94E282000961")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface INode
 {
 	[DispId(1610678272)]
@@ -294,7 +306,6 @@ public interface INode
 [ComImport]
 [Guid("A8317200-5236-43FB-A08A-393EE66790CA")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface INodeList
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -317,7 +328,6 @@ public interface INodeList
 [ComImport]
 [Guid("85645F3F-5257-4374-BFE3-2D98FBF9ED7E")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IProgressEvents
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]
@@ -336,7 +346,6 @@ public interface IProgressEvents
 [ComImport]
 [Guid("341B0647-B7C2-4E28-82B9-3C46460ED99B")]
 [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-[TypeIdentifier]
 public interface IReplaceItemEvents
 {
 	[MethodImpl(MethodImplOptions.InternalCall)]

@@ -9,7 +9,6 @@ namespace EngineLib
     /// </summary>
     [Guid("4BA1A44F-7A5B-471F-8BFA-46DA7CE35D99")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     [ComImport]
     public interface ILanguage
     {
@@ -33,7 +32,6 @@ namespace EngineLib
     /// </summary>
     [Guid("A857AA74-512F-438B-9A54-16FF6F0FCD18")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     [ComImport]
     public interface ILanguageManager
     {
@@ -56,10 +54,8 @@ namespace EngineLib
     }
     
     /// <summary>
-    /// The TypeIdentifier scope and name let this local copy count as the same type as the type
-    /// library's enum. The numeric values must match the native ones exactly.
+    /// The numeric values must match the type library's native ones exactly.
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.ImageValidation")]
     public enum ImageValidation
     {
         /// <summary>
@@ -76,7 +72,6 @@ namespace EngineLib
     /// <summary>
     /// Type of Image check.
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TCheckType")]
     public enum TCheckType
     {
         Regular = 0,
@@ -87,7 +82,6 @@ namespace EngineLib
     [ComImport]
     [Guid("6DD934FE-018A-40C5-870F-1D544F26FFA4")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IMediaProcessLogHandler
     {
         /// <summary>
@@ -145,7 +139,6 @@ namespace EngineLib
     [ComImport]
     [Guid("4FFB7200-5B7A-4636-A3D9-72439CCF2B1F")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface INetImageInfo
     {
         /// <summary>
@@ -230,7 +223,6 @@ namespace EngineLib
     /// <summary>
     /// Numbering starts at 1, so default(SupportedFileType) is 0, which is not a named member.
     /// </summary>
-    [TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.SupportedFileType")]
     public enum SupportedFileType
     {
         sftMDS = 1,
@@ -267,7 +259,6 @@ namespace EngineLib
     [ComImport]
     [Guid("65356C4E-774C-43AA-80FD-C7AB9EB55064")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     public interface IPhysicalDevice
     {
         /// <summary>
@@ -284,7 +275,6 @@ namespace EngineLib
     
     [Guid("A8ECFCE5-8B55-47AF-BB7B-EF549FBD17F5")]
     [ComImport]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISearchImagesParameters
     {
@@ -336,7 +326,6 @@ namespace EngineLib
     
     [Guid("70A2A954-20EF-4936-9956-3674E52A1625")]
     [ComImport]
-    [TypeIdentifier]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ITreeItem
     {
@@ -378,7 +367,6 @@ namespace EngineLib
     
     [Guid("0F383BCC-7B65-456F-A109-F095E63E80BA")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    [TypeIdentifier]
     [ComImport]
     public interface ITreeItems
     {

@@ -6,7 +6,6 @@ namespace EngineLib
 	[ComImport]
 	[Guid("113FB72F-571C-42AE-9191-7917F2C63017")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-	[TypeIdentifier()]
 	public interface IAudioFile
 	{
 		[DispId(0x60010000)]

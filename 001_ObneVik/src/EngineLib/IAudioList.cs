@@ -5,7 +5,6 @@ namespace EngineLib
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("4C3AA838-9BCA-435F-B5B0-2C8D97A30A64")]
-	[TypeIdentifier()]
 	public interface IAudioList
 	{
 		[DispId(0x60010000)]

@@ -5,7 +5,6 @@ namespace EngineLib
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("E80D58E9-8C36-43D9-A288-875642F0FE0F")]
-	[TypeIdentifier()]
 	public interface IBurnParameters
 	{
 		void SetDevice([In, MarshalAs(UnmanagedType.Interface)] IPhysicalDevice pDevice);

@@ -5,7 +5,6 @@ namespace EngineLib
 	[ComImport]
 	[Guid("41B28D70-CC8C-463B-98F7-49813AF66B51")]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-	[TypeIdentifier()]
 	public interface IConvertCollection
 	{
 		void SetLogHandler([In, MarshalAs(UnmanagedType.Interface)] IMediaProcessLogHandler pVal);

@@ -5,7 +5,6 @@ namespace EngineLib
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("9BED3731-6F29-4349-9A1D-71CFDFC658D6")]
-	[TypeIdentifier()]
 	public interface IConvertParameters
 	{
 		void SetSourceImage([In, MarshalAs(UnmanagedType.BStr)] string sourceImagePath);

@@ -6,7 +6,6 @@ namespace EngineLib
 	[ComImport()]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("8B371DA3-4D39-4D41-9D7F-77B47C13F1D4")]
-	[TypeIdentifier()]
 	public interface ICryptInfo
 	{
 		[DispId(0x60010000)]
@@ -31,7 +30,6 @@ namespace EngineLib
 	[ComImport]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     [Guid("AC265ACE-C759-4596-95FE-A31881C71213")]
-	[TypeIdentifier()]
 	public interface IDeviceInfo
 	{
 		[return: MarshalAs(UnmanagedType.BStr)]
@@ -94,7 +92,6 @@ namespace EngineLib
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[Guid("60BED6CE-3E3B-4205-971C-627F48DA6D56")]
-	[TypeIdentifier()]
 	public interface IDiskCopyParameters
 	{
 		void SetReadDevice([In, MarshalAs(UnmanagedType.Interface)] IPhysicalDevice pDevice);

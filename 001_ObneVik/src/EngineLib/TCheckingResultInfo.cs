@@ -8,7 +8,6 @@ namespace EngineLib
 	/// Layout must match the engine's native struct byte for byte; Pack = 4 and the field order set
 	/// every later offset, so never reorder, insert or resize fields.
 	/// </summary>
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TCheckingResultInfo")]
 	[StructLayout(LayoutKind.Sequential, Pack = 4)]
 	public struct TCheckingResultInfo
 	{

@@ -8,7 +8,6 @@ namespace EngineLib
 	/// Values are positional and shared with the engine, so new members go only at the end and none
 	/// may be removed or reordered.
 	/// </summary>
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TLicenseCheckingResult")]
 	public enum TLicenseCheckingResult
 	{
 		/// <summary>

@@ -7,7 +7,6 @@ namespace EngineLib
 	/// <summary>
 	/// Underlying values cross to the engine as numbers.
 	/// </summary>
-	[TypeIdentifier("36EDDFF6-EBFB-41CC-BD63-B84833AA20A1", "EngineLib.TLicenseType")]
 	public enum TLicenseType
 	{
 		ltNotSelected,

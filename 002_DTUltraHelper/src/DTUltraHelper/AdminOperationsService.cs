@@ -120,7 +120,7 @@ namespace DTUltraHelper
 
         public void SendShutdownCommand()
         {
-            UacHelperBaseApp.TraceWrite("Recieved Server shutdown command");
+            App.TraceWrite("Recieved Server shutdown command");
             ClosePending = true;
         }
 
@@ -145,8 +145,8 @@ namespace DTUltraHelper
             }
             catch (Exception exception)
             {
-                UacHelperBaseApp.TraceWrite(" got Expected exception in InstallBusService");
-                UacHelperBaseApp.TraceException(exception);
+                App.TraceWrite(" got Expected exception in InstallBusService");
+                App.TraceException(exception);
             }
             finally
             {
@@ -227,7 +227,7 @@ namespace DTUltraHelper
             if (result != 0
                 && Callback.AskUserConfirmation(WriteFlashResult.Failed_VOLUME_IN_USE))
             {
-                UacHelperBaseApp.TraceWrite("USB is in use trying to drop handles");
+                App.TraceWrite("USB is in use trying to drop handles");
 
                 //Drop handles if any open
                 EnsureRunInUIThread(o =>
@@ -264,7 +264,7 @@ namespace DTUltraHelper
                 if (result != 0
                 && Callback.AskUserConfirmation(WriteFlashResult.Failed_VOLUME_IN_USE))
                 {
-                    UacHelperBaseApp.TraceWrite("USB is in use trying to drop handles");
+                    App.TraceWrite("USB is in use trying to drop handles");
 
                     //Drop handles if any open
                     EnsureRunInUIThread(o =>
@@ -312,7 +312,7 @@ namespace DTUltraHelper
             if (result != 0
                 && Callback.AskUserConfirmation(WriteFlashResult.Failed_VOLUME_IN_USE))
             {
-                UacHelperBaseApp.TraceWrite("USB is in use trying to drop handles");
+                App.TraceWrite("USB is in use trying to drop handles");
 
                 //Drop handles if any open
                 EnsureRunInUIThread(o =>
@@ -352,7 +352,7 @@ namespace DTUltraHelper
                 if (result != 0
                 && Callback.AskUserConfirmation(WriteFlashResult.Failed_VOLUME_IN_USE))
                 {
-                    UacHelperBaseApp.TraceWrite("USB is in use trying to drop handles");
+                    App.TraceWrite("USB is in use trying to drop handles");
 
                     //Drop handles if any open
                     EnsureRunInUIThread(o =>
@@ -409,13 +409,13 @@ namespace DTUltraHelper
         private WriteFlashResult Format(string driveLetter, string fsType, string label,
          int quickFormat, int clusterSize)
         {
-            UacHelperBaseApp.TraceWrite("Starting USB Flash Formatting");
+            App.TraceWrite("Starting USB Flash Formatting");
 
             RunningTasksCounter += 1;
 
-            UacHelperBaseApp.TraceWrite("FileSystemType: " + fsType);
-            UacHelperBaseApp.TraceWrite("Label: " + label);
-            UacHelperBaseApp.TraceWrite("Cluster Size: " + clusterSize + " 0 - means default cluster size");
+            App.TraceWrite("FileSystemType: " + fsType);
+            App.TraceWrite("Label: " + label);
+            App.TraceWrite("Cluster Size: " + clusterSize + " 0 - means default cluster size");
 
             autoEvent.Reset();
 
@@ -430,7 +430,7 @@ namespace DTUltraHelper
             if (_writeFlashResult == WriteFlashResult.Failed_VOLUME_IN_USE &&
                 Callback.AskUserConfirmation(_writeFlashResult))
             {
-                UacHelperBaseApp.TraceWrite("USB is in use trying to drop handles");
+                App.TraceWrite("USB is in use trying to drop handles");
 
                 EnsureRunInUIThread(o =>
                 {
@@ -492,7 +492,7 @@ namespace DTUltraHelper
 
         private Int32 formatCallBack(CallbackCommand callBackCommand, Int32 subActionCommand, IntPtr action)
         {
-            UacHelperBaseApp.TraceWrite("FormatCallbackCommand: " + callBackCommand.ToString());
+            App.TraceWrite("FormatCallbackCommand: " + callBackCommand.ToString());
 
             switch (callBackCommand)
             {
@@ -546,9 +546,9 @@ namespace DTUltraHelper
 
         public bool CreateBootableFlash(string imagePath, string drive, string password, BootableImageOS os, int async)
         {
-            UacHelperBaseApp.TraceWrite("Starting bootable flash creation");
-            UacHelperBaseApp.TraceWrite("Image path: " + imagePath);
-            UacHelperBaseApp.TraceWrite("USB Device letter: " + drive);
+            App.TraceWrite("Starting bootable flash creation");
+            App.TraceWrite("Image path: " + imagePath);
+            App.TraceWrite("USB Device letter: " + drive);
 
             RunningTasksCounter ++;
 

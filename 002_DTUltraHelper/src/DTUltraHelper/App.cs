@@ -5,6 +5,7 @@ using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.Threading;
 using DTUltraHelper.SharedClasses;
+using UacHelper.SharedClasses;
 
 namespace DTUltraHelper
 {

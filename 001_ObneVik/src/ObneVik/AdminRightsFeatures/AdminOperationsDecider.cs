@@ -9,6 +9,7 @@ using System.Reflection;
 using System.ServiceModel.Description;
 using DTUltraHelper;
 using DTUltraHelper.SharedClasses;
+using UacHelper.SharedClasses;
 using System.Windows;
 using System.Security.Principal;
 using System.Threading;

@@ -97,12 +97,21 @@ namespace UacHelper.SharedClasses
         Failed_VOLUME_IN_USE,
         Failed_ACCESS_DENIED,
         Failed,
-        Succes
+        Succes,
+        NotFormated,
+        CommmunicationError,
+        FlashWriteNotEnoughSpace,
+        FlashWriteDiskError,
+        FlashWriteSuccess = Succes,
+        FlashWriteError = Failed,
+        FlashWriteAccessDenied = Failed_ACCESS_DENIED
     }
 
     public enum GenericUacOperationResult
     {
         Failed,
         Succes,
+        OK = Succes,
+        ErrorOccured = Failed
     }
 }
