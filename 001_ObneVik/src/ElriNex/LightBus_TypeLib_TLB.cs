@@ -53,6 +53,7 @@ namespace ElriNex
 		enHDD        = 0x00000001,
 		enUSB        = 0x00000002,
 		enOther      = 0x00000003,
+		enDVD        = enODD,
 	}
 
 	public enum EFTError

@@ -11,6 +11,9 @@ namespace ElriNex
         etNotDefine = -1,
         etStandard = 0,
         etSCSI = 2,
-        etIDE = 3
+        etIDE = 3,
+        DeviceEmulationType_Standard = etStandard,
+        DeviceEmulationType_SCSI = etSCSI,
+        DeviceEmulationType_IDE = etIDE
     }
 }

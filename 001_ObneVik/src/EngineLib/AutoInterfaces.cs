@@ -169,6 +169,8 @@ namespace EngineLib
         /// User not authorized to perform this operation
         /// </summary>
         mrAccessDenied = 3,
+
+        mrOk = mrSuccess,
     }
     
     /// <summary>

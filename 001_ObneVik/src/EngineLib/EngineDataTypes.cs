@@ -29,6 +29,7 @@ namespace EngineLib
 	public enum DiskType
 	{
 		dtUNKNOWN,
+		dtUnknown = dtUNKNOWN,
 		dtCDROM,
 		dtCDR,
 		dtCDRW,

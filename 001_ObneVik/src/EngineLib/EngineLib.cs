@@ -271,6 +271,21 @@ namespace EngineLib
         [MethodImpl(MethodImplOptions.InternalCall)]
         [return: MarshalAs(UnmanagedType.BStr)]
         string GetDeviceId();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.Interface)]
+        IDeviceInfo GetDeviceInfo([In] TypeVolumeProperties properties);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetMediaLabel();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        TypeDeviceState GetState();
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [return: MarshalAs(UnmanagedType.BStr)]
+        string GetId();
     }
     
     [Guid("A8ECFCE5-8B55-47AF-BB7B-EF549FBD17F5")]
@@ -394,6 +409,14 @@ namespace EngineLib
         void FindItem(
             [In][MarshalAs(UnmanagedType.BStr)] string bsField,
             [In] FieldType ftType,
+            [MarshalAs(UnmanagedType.Interface)] out ITreeItem ppTreeItem);
+
+        // Find item by field; bIgnoreCase compares the field without case
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void FindItem(
+            [In][MarshalAs(UnmanagedType.BStr)] string bsField,
+            [In] FieldType ftType,
+            [In][MarshalAs(UnmanagedType.Bool)] bool bIgnoreCase,
             [MarshalAs(UnmanagedType.Interface)] out ITreeItem ppTreeItem);
 
         // Returns number of items with path specified.

@@ -24,6 +24,20 @@ namespace ObneVik.AdminRightsFeatures
             return OsVersion >= 6;
         }
 
+        public static bool IsWindows8OrHigher()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version >= new Version(6, 2);
+        }
+
+        /// <summary>
+        /// Windows reports 6.2 to programs without a manifest, so the registry's major version is read.
+        /// </summary>
+        public static bool IsWindows10OrHigher()
+        {
+            object major = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentMajorVersionNumber", null);
+            return Environment.OSVersion.Platform == PlatformID.Win32NT && major is int version && version >= 10;
+        }
+
         public static bool IsUACTurnedOn()
         {
             object oValue = Registry.GetValue(

@@ -19,6 +19,14 @@ namespace ObneVik.Utils
 		[DllImport("DTCommonRes.dll", EntryPoint = "ShowFileDialogEx", CharSet = CharSet.Auto)]
 		static extern void ShowFileDialogEx(string lpszTitle, string lpszFilter, out IntPtr UnmanagedStringArray, out int iStringsCountReceiver);
 
+		/// <summary>
+		/// The engine the program got at start.
+		/// </summary>
+		public static IDaemonProEngine DaemonEngine
+		{
+			get { return BaseApp.daemonEngine; }
+		}
+
 		public static string GetPhysicalDeviceName(IPhysicalDevice physicalDevice)
 		{
 			char drive = Convert.ToChar(physicalDevice.GetLetter());
@@ -707,6 +715,14 @@ namespace ObneVik.Utils
 		{
 			string fileExtension = Path.GetExtension(imagePath);
 			return (!String.IsNullOrEmpty(fileExtension) && (fileExtension.ToLowerInvariant() == ".zip"));
+		}
+
+		/// <summary>
+		/// Checks the file extension for archive files (ZIP is the archive format the engine opens)
+		/// </summary>
+		public static bool IsArchive(string imagePath)
+		{
+			return IsZIP(imagePath);
 		}
 
 		/// <summary>

@@ -6,7 +6,6 @@
  * synchronously on the calling thread, in the order they were attached. Because the events are
  * static, a listener stays referenced here until it detaches with -=.
  */
-using ObneVik.Common;
 using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.Utils
@@ -266,6 +265,61 @@ namespace ObneVik.Utils
         {
             if (OnLicenseStateSavedAndReady != null)
                 OnLicenseStateSavedAndReady();
+        }
+
+        // Signals without arguments that the main window, its view model and the pages listen to.
+        public delegate void SignalHandler();
+
+        public static event SignalHandler OnTransparencyChanged;
+        public static void FireTransparencyChanged()
+        {
+            if (OnTransparencyChanged != null)
+                OnTransparencyChanged();
+        }
+
+        public static event SignalHandler OnRecheckWinIntegration;
+        public static void FireRecheckWinIntegration()
+        {
+            if (OnRecheckWinIntegration != null)
+                OnRecheckWinIntegration();
+        }
+
+        public static event SignalHandler OnBeforeMainContentChanged;
+        public static void FireBeforeMainContentChanged()
+        {
+            if (OnBeforeMainContentChanged != null)
+                OnBeforeMainContentChanged();
+        }
+
+        public static event SignalHandler OnShowWizardPanel;
+        public static void FireShowWizardPanel()
+        {
+            if (OnShowWizardPanel != null)
+                OnShowWizardPanel();
+        }
+
+        public static event SignalHandler OnUpdateIsAvailable;
+        public static void FireUpdateIsAvailable()
+        {
+            if (OnUpdateIsAvailable != null)
+                OnUpdateIsAvailable();
+        }
+
+        public static event SignalHandler OnBackupSourceCategoryChanged;
+        public static void FireBackupSourceCategoryChanged()
+        {
+            if (OnBackupSourceCategoryChanged != null)
+                OnBackupSourceCategoryChanged();
+        }
+
+        /// <summary>
+        /// The backup's target device changed; the source page re-reads what depends on it.
+        /// </summary>
+        public static event SignalHandler OnBackupSourceDeviceChanged;
+        public static void FireBackupDeviceChanged()
+        {
+            if (OnBackupSourceDeviceChanged != null)
+                OnBackupSourceDeviceChanged();
         }
 
     }

@@ -10,6 +10,8 @@ namespace ObneVik.Utils
         AllImagesAndVhd,
         AllImagesAndVhdAndIscsi,
         BurnEditAvailiableImages,
-        DtImages
+        DtImages,
+        VirtualDisk,
+        All
     }
 }

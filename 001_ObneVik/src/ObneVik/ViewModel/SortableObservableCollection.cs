@@ -3,12 +3,48 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 
 namespace ObneVik.ViewModel
 {
     public class SortableObservableCollection<T> : ObservableCollection<T> 
     {
         private bool _suppressNotification = false;
+        private readonly SortDescription _sortDescription;
+
+        public SortableObservableCollection()
+        {
+        }
+
+        /// <summary>
+        /// Holds the items ordered by the described property; while AutoSortEnabled, an added item
+        /// goes to its place in that order.
+        /// </summary>
+        public SortableObservableCollection(SortDescription sortDescription, IEnumerable<T> items)
+        {
+            _sortDescription = sortDescription;
+            AutoSortEnabled = true;
+            AddRange(items);
+        }
+
+        public bool AutoSortEnabled { get; set; }
+
+        protected override void InsertItem(int index, T item)
+        {
+            if (AutoSortEnabled && _sortDescription.PropertyName != null)
+            {
+                int sign = _sortDescription.Direction == ListSortDirection.Ascending ? 1 : -1;
+                index = 0;
+                while (index < Count && sign * Comparer.Default.Compare(SortKey(this[index]), SortKey(item)) <= 0)
+                    index++;
+            }
+            base.InsertItem(index, item);
+        }
+
+        private object SortKey(T item)
+        {
+            return item == null ? null : item.GetType().GetProperty(_sortDescription.PropertyName)?.GetValue(item);
+        }
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {

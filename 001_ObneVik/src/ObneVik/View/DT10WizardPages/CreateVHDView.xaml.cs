@@ -6,7 +6,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Views;
 using ObneVik.Global;
 using HelpLib;

@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Wizards.Pages;
 using Microsoft.Win32;

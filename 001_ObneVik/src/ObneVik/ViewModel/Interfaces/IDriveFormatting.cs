@@ -1,4 +1,4 @@
-using BaseApp;
+using static DotNetCommon.BaseApp;
 
 namespace ObneVik.ViewModel.Interfaces {
     public interface IDriveFormatting {

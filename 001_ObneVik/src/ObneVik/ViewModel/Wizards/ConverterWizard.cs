@@ -13,7 +13,6 @@ using ElriNex;
 using YourOtherToolsUltraHelper.Localization;
 using EngineLib;
 using D = ObneVik.Daemon.Diagnostics;
-using BaseApp = ObneVik.Daemon.BaseApp;
 using Localization = YourOtherToolsUltraHelper.Localization.Localization;
 
 namespace ObneVik.ViewModel.Wizards

@@ -8,7 +8,6 @@ using ElriNex;
 using EngineLib;
 using D = ObneVik.Daemon.Diagnostics;
 using Localization = YourOtherToolsUltraHelper.Localization.Localization;
-using BaseApp = ObneVik.Daemon.BaseApp;
 
 namespace ObneVik.ViewModel.Wizards
 {

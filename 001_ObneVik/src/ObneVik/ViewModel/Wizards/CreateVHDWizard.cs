@@ -16,7 +16,6 @@ using EngineLib;
 using YourOtherToolsUltraHelper.Localization;
 using System.IO;
 using D = ObneVik.Daemon.Diagnostics;
-using BaseApp = ObneVik.Daemon.BaseApp;
 using Localization = YourOtherToolsUltraHelper.Localization.Localization;
 
 namespace ObneVik.ViewModel.Wizards

@@ -9,7 +9,6 @@ using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
 using EngineLib;
 using Localization = YourOtherToolsUltraHelper.Localization.Localization;
-using BaseApp = ObneVik.Daemon.BaseApp;
 
 namespace ObneVik.ViewModel.Wizards
 {

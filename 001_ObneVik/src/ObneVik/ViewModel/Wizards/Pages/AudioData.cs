@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using ObneVik.Utils;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Input;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Localization;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
@@ -79,7 +79,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         return;
 
                     IImageInfo imgInfo;
-                    BaseApp.BaseApp.daemonEngine.GetImageInfo(_imagePath, out imgInfo);
+                    BaseApp.daemonEngine.GetImageInfo(_imagePath, out imgInfo);
                     if (imgInfo != null
                         && imgInfo.ImageValidation == ImageValidation.ivNetImage)
                     {
@@ -382,7 +382,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         {
             string newImageName = "";
             ITreeItems treeItem;
-            BaseApp.BaseApp.daemonEngine.GetImageCatalog().GetRootFolder(out treeItem);
+            BaseApp.daemonEngine.GetImageCatalog().GetRootFolder(out treeItem);
             treeItem.GetUniqueName(System.IO.Path.GetFileNameWithoutExtension(ImagePath), out newImageName);
 
             DestinationImagePath = Settings.ImagesCustomFolder;
@@ -441,7 +441,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 {
                     totalSize += ii.lSize;
                     IImageInfo imgInfo;
-                    BaseApp.BaseApp.daemonEngine.GetImageInfo(ii.Path, out imgInfo);
+                    BaseApp.daemonEngine.GetImageInfo(ii.Path, out imgInfo);
                     IMediaInfo mdinfo = imgInfo.GetMediaInfo();
                     if (mdinfo != null)
                     {
@@ -511,7 +511,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
         public override bool MoveNextPageCommandExecute()
         {
-            BaseApp.BaseApp.m_License.CheckLicense();
+            BaseApp.m_License.CheckLicense();
             if (!Wizard.CheckFeatureState())
                 return false;
             String destFolder = DestinationImagePath;

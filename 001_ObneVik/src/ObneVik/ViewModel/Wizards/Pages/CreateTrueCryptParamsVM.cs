@@ -6,7 +6,7 @@ using System.Linq;
 using System.Management;
 using System.Windows;
 using System.Windows.Input;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Utils;
 using ObneVik.View.Wizards.PageTemplates;
 using ObneVik.ViewModel.Base;

@@ -2,7 +2,7 @@ using System;
 using System.Management;
 using System.Windows;
 using System.Windows.Input;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Utils;
 using ObneVik.View.Wizards.PageTemplates;
 using ObneVik.ViewModel.Base;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using ObneVik.ViewModel.Base;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Localization;
 using ObneVik.ViewModel.Interfaces;
 using System.Windows;
@@ -102,7 +102,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     }
                 }
 
-                BaseApp.BaseApp.CurrentDevice = PhysicalDevices.IndexOf(CurrentPhysicalDevice);
+                BaseApp.CurrentDevice = PhysicalDevices.IndexOf(CurrentPhysicalDevice);
             }
 
             return base.MoveNextPageCommandExecute();

@@ -3,7 +3,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Interfaces;
 using ObneVik.Utils;
 using ObneVik.Utils.Droid2Go;

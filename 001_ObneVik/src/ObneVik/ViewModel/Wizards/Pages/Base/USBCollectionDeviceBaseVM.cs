@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Windows;
-using BaseApp;
+using static DotNetCommon.BaseApp;
 using ObneVik.Interfaces;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Base;

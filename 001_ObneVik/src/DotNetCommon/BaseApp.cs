@@ -1,0 +1,185 @@
+// Files name this class as a namespace "BaseApp" (using BaseApp;), as ObneVik.Daemon.BaseApp and bare from ObneVik.*.
+// A namespace BaseApp would hide this class in every file that imports DotNetCommon, so there is none: this one alias
+// makes the bare name reach the class everywhere.
+global using BaseApp = DotNetCommon.BaseApp;
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows;
+using System.Windows.Interop;
+using DotNetCommon.Interfaces;
+using DotNetCommon.Utils;
+using ElriNex;
+using EngineLib;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.Utils.PreferencesUtils;
+using JalraLia.NET.Common.Utils.Tracing.LogmanTracing;
+using ObneVik.AdminRightsFeatures;
+
+namespace DotNetCommon
+{
+	/// <summary>
+	/// The application base: the program's statics, and its start (BaseMain). The part of the start that needs no
+	/// screen and the state it makes live in BaseAppCore; the statics below read and write it.
+	/// </summary>
+	public partial class BaseApp : Application
+	{
+		#region Nested enums
+
+		public enum CommandLineParam { cpNone, cpBuy, cpEditImage, cpBurnImage, cpConvertImage, cpCreateImage, cpGrabDisc, cpRam }
+
+		// Values of the ole32 constants.
+		public enum RpcAuthnLevel { RPC_C_AUTHN_LEVEL_PKT = 4 }
+
+		public enum RpcImpLevel { RPC_C_IMP_LEVEL_IMPERSONATE = 3 }
+
+		public enum EoAuthnCap { EOAC_NONE = 0 }
+
+		public enum DiscInfoPanelStatus { NoDisc, EmptyDiscShow, UsedSpaceShow, PlannedShow, ExceededSpaceShow, FinalizedShow }
+
+		public enum DiscType { CD, DVD, DVD_DL, BD }
+
+		public enum WritableDiscType { CD, DVD }
+
+		// Cast to ElriNex.EHDDFSType, so the values are the engine's.
+		public enum HDDFS { FAT32 = 3, NTFS = 1, TYPE_RAW = 0 }
+
+		public enum HDDTD { None, MBR }
+
+		public enum HDDType { Fixed, Removable }
+
+		// A size in bytes is Size * 1024^(int)SizeMeasurement.
+		public enum SizeMeasurement { MB = 2, GB = 3 }
+
+		public enum ProjectContinuationMode { NotDefined, Continue, New }
+
+		public enum CustomFolder { Images, TC, VHD, VirtualBurner }
+
+		#endregion
+
+		private static ILogmanTracer _tracer;
+		private static Mutex _singleInstance;
+
+		public static BaseMainWindow m_MainWnd;
+		public static IAppFactory MainAppFactory;
+		public static IMainWindowFactory MainWindowFactory;
+		public static IWizardViewFactory WizardViewFactory;
+		public static AdminOperationsDecider AdminOperationsDecider;
+		public static bool NextPressed;
+		public static int CurrentDevice;
+		public static bool bFileDialogOpened;
+
+		public static IDaemonProEngine daemonEngine
+		{
+			get { return BaseAppCore.DaemonEngine; }
+			set { BaseAppCore.DaemonEngine = value; }
+		}
+
+		public static IDSBusService dsBusService => BaseAppCore.BusService;
+
+		public static IDSDeviceManager deviceManager => BaseAppCore.BusService?.DeviceManager;
+
+		public static SettingsStore settings => BaseAppCore.Settings;
+
+		public static UserPreferences UserPreferencesManager => BaseAppCore.UserPreferences;
+
+		/// <summary>cpNone when the command line names no action or an unknown one.</summary>
+		public static CommandLineParam commandLineParam
+		{
+			get
+			{
+				CommandLineParam param;
+				return Enum.TryParse(BaseAppCore.CommandLineAction, true, out param) ? param : CommandLineParam.cpNone;
+			}
+			set { BaseAppCore.CommandLineAction = value.ToString(); }
+		}
+
+		public static string commandLineAdditionalParam
+		{
+			get { return BaseAppCore.CommandLineAdditionalParam; }
+			set { BaseAppCore.CommandLineAdditionalParam = value; }
+		}
+
+		[DllImport("ole32.dll")]
+		public static extern int CoInitializeSecurity(IntPtr pVoid, int cAuthSvc, IntPtr asAuthSvc, IntPtr pReserved1, RpcAuthnLevel level, RpcImpLevel impers, IntPtr pAuthList, EoAuthnCap dwCapabilities, IntPtr pReserved3);
+
+		[DllImport("user32.dll", CharSet = CharSet.Unicode)]
+		public static extern uint RegisterWindowMessage(string lpString);
+
+		[DllImport("user32.dll")]
+		public static extern bool PostMessage(IntPtr hWnd, uint msg, int wParam, int lParam);
+
+		public static void TraceWrite(string message)
+		{
+			if (_tracer != null)
+			{
+				_tracer.Write(message);
+			}
+			else
+			{
+				Trace.WriteLine(message);
+			}
+		}
+
+		/// <summary>
+		/// Runs on the STA thread Main starts. A second instance hands its action to the first one (the registered
+		/// RestoreWindow message carries the action, the registry its argument) and ends.
+		/// </summary>
+		public static void BaseMain(string[] args)
+		{
+			BaseAppCore.Prepare(args);
+			bool firstInstance;
+			_singleInstance = new Mutex(true, "ObneVikMainProgram", out firstInstance);
+			if (!firstInstance)
+			{
+				RegistryHelper.SetString("CommandLine", "CommandLineAddArg", commandLineAdditionalParam);
+				PostMessage(new IntPtr(0xFFFF), (uint)BaseMainWindow.RestoreWindow, (int)commandLineParam, 0);
+				return;
+			}
+			AdminOperationsDecider = new AdminOperationsDecider();
+			BaseApp app = MainAppFactory.CreateApp();
+			app.Init();
+			_tracer = app.GetETWTracerForCurrentApplication();
+			m_MainWnd = MainWindowFactory.CreateMainWindow();
+			CreateLicense();
+			app.Run(m_MainWnd);
+		}
+
+		static partial void CreateLicense();
+
+		public static bool IsFeatureActivated(string featureId)
+		{
+			return BaseAppCore.IsFeatureActivated(featureId);
+		}
+
+		public static bool FeatureCanBeTrial(string featureId)
+		{
+			return BaseAppCore.FeatureCanBeTrial(featureId);
+		}
+
+		public virtual void Init()
+		{
+		}
+
+		public virtual ILogmanTracer GetETWTracerForCurrentApplication()
+		{
+			return null;
+		}
+
+		/// <summary>
+		/// Called once the main window shows: the engine is initialised for the window, through the helper when it
+		/// needs administrator rights.
+		/// </summary>
+		public void FinishInitialization()
+		{
+			IntPtr handle = new WindowInteropHelper(m_MainWnd).Handle;
+			int adminRequired, rebootRequired;
+			daemonEngine.Initialization(handle, out adminRequired, out rebootRequired);
+			if (adminRequired != 0)
+			{
+				AdminOperationsDecider.Initialization(handle, out adminRequired, out rebootRequired);
+			}
+		}
+	}
+}

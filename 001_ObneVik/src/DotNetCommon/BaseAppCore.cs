@@ -1,0 +1,112 @@
+using System;
+using System.Runtime.InteropServices;
+using DotNetCommon.Utils;
+using ElriNex;
+using EngineLib;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.Utils.PreferencesUtils;
+
+namespace DotNetCommon
+{
+	/// <summary>
+	/// BaseApp's start up to the point where WPF needs a screen: the command line, the engine, the settings and the
+	/// user preferences. BaseApp's statics of the same names read and write these fields, so there is one state; this
+	/// class holds no WPF type, so it also runs where there is no PresentationFramework.
+	/// </summary>
+	public static class BaseAppCore
+	{
+		/// <summary>The engine; the start gets the native one unless one was handed in before.</summary>
+		public static IDaemonProEngine DaemonEngine;
+
+		/// <summary>
+		/// The bus service and its network-device manager. Their activation on Windows is not in the repo, so the start
+		/// keeps what was handed in.
+		/// </summary>
+		public static IDSBusService BusService;
+
+		public static IDSNetworkDeviceManager NetworkDeviceManager;
+
+		/// <summary>The name of a BaseApp.CommandLineParam value ("cpBurnImage"), empty when there is no action.</summary>
+		public static string CommandLineAction = "";
+
+		public static string CommandLineAdditionalParam = "";
+
+		public static SettingsStore Settings;
+
+		public static UserPreferences UserPreferences;
+
+		[DllImport("engine.dll")]
+		private static extern IntPtr GetDTEngine(ref IDaemonProEngine pDaemonEngine);
+
+		public static void Prepare(string[] args)
+		{
+			ParseCommandLine(args);
+			if (DaemonEngine == null)
+			{
+				GetDTEngine(ref DaemonEngine);
+			}
+			Settings = new SettingsStore();
+			UserPreferences = new UserPreferences();
+		}
+
+		/// <summary>A feature reads activated when the engine reports it paid or in trial.</summary>
+		public static bool IsFeatureActivated(string featureId)
+		{
+			FeatureState? state = GetFeatureState(featureId);
+			return state.HasValue && (state.Value.licenseStatus == FeatureLicenseStatus.flsPaid || state.Value.licenseStatus == FeatureLicenseStatus.flsTrail);
+		}
+
+		public static bool FeatureCanBeTrial(string featureId)
+		{
+			FeatureState? state = GetFeatureState(featureId);
+			return state.HasValue && state.Value.licenseStatus == FeatureLicenseStatus.flsNotActivated && state.Value.TrialDaysLeft > 0;
+		}
+
+		/// <summary>The engine's state of the feature, null when the engine does not list it.</summary>
+		private static FeatureState? GetFeatureState(string featureId)
+		{
+			TCheckingResultInfo info;
+			DaemonEngine.CheckActivation(TCheckType.Regular, out info);
+			for (int i = 0; i < info.FeaturesCount; i++)
+			{
+				if (DSUtils.GetStringFromUshortArray(info.FeaturesStates[i].pszFeatureId) == featureId)
+				{
+					return info.FeaturesStates[i];
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// "-Action [argument ...]" (or "/Action"), the action being a BaseApp.CommandLineParam name without its "cp"
+		/// prefix, e.g. "-BurnImage C:\a.iso". The first argument is the additional parameter. CreateImage takes every
+		/// argument as a path and saves them under CommandLine\PathsForImage with the keys "0", "1", ..., where the main
+		/// window reads them.
+		/// </summary>
+		private static void ParseCommandLine(string[] args)
+		{
+			CommandLineAction = "";
+			CommandLineAdditionalParam = "";
+			if (args.Length == 0 || args[0].Length < 2 || (args[0][0] != '-' && args[0][0] != '/'))
+			{
+				return;
+			}
+			CommandLineAction = "cp" + args[0].Substring(1);
+			if (args.Length > 1)
+			{
+				CommandLineAdditionalParam = args[1];
+			}
+			if (string.Equals(CommandLineAction, "cpCreateImage", StringComparison.OrdinalIgnoreCase))
+			{
+				SerializableMap paths = new SerializableMap();
+				for (int i = 1; i < args.Length; i++)
+				{
+					paths.AddPair((i - 1).ToString(), args[i]);
+				}
+				string saved;
+				paths.SaveMap(out saved);
+				RegistryHelper.SetString("CommandLine", "PathsForImage", saved);
+			}
+		}
+	}
+}

@@ -1,0 +1,109 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Interop;
+using DotNetCommon.ViewModel.Wizards.Base;
+
+namespace DotNetCommon
+{
+	/// <summary>The main window base: its view model, the window procedure (with RestoreWindow) and the close protocol.</summary>
+	public class BaseMainWindow : Window
+	{
+		/// <summary>The registered message a second instance posts, with its command-line action in wParam.</summary>
+		public static readonly int RestoreWindow = (int)BaseApp.RegisterWindowMessage("ObneVik.RestoreWindow");
+
+		public BaseMainWindow(BaseMainWindowVM dataContext)
+		{
+			if (dataContext != null)
+			{
+				SetDataContext(dataContext);
+			}
+			Closing += (s, e) => WindowClosing(s, e);
+			SourceInitialized += (s, e) => HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
+			Loaded += (s, e) => FixMinHeightWidthAccordingToDPIAndResolution();
+		}
+
+		public BaseMainWindowVM MainWindowViewModel => DataContext as BaseMainWindowVM;
+
+		/// <summary>Set to close without asking the user.</summary>
+		public bool ForceClose { get; set; }
+
+		/// <summary>False until the window is ready; RestoreWindow is ignored before.</summary>
+		public bool CanRestoreWindow { get; set; }
+
+		protected virtual void SetDataContext(BaseMainWindowVM dataContext)
+		{
+			DataContext = dataContext;
+		}
+
+		/// <summary>False when a wizard that may not close now (checkWizards) or a dialog of this window (checkDialogs) is open.</summary>
+		public bool RequestClose(bool checkWizards, bool checkDialogs)
+		{
+			if (checkDialogs && OwnedWindows.Count > 0)
+			{
+				return false;
+			}
+			if (checkWizards && MainWindowViewModel?.WizardHost != null)
+			{
+				foreach (DTWizardBase wizard in MainWindowViewModel.WizardHost.Wizards.Values)
+				{
+					if (!wizard.CanClose())
+					{
+						return false;
+					}
+				}
+			}
+			return true;
+		}
+
+		protected virtual void WindowClosing(object sender, CancelEventArgs e)
+		{
+			if (!RequestClose(true, true))
+			{
+				e.Cancel = true;
+			}
+			else
+			{
+				OnClosingAllowed();
+			}
+		}
+
+		protected virtual void OnClosingAllowed()
+		{
+			ObneVik.Utils.EventAggregator.FireApplicationClosing();
+		}
+
+		/// <summary>Keeps the minimum size inside the screen's work area.</summary>
+		protected virtual void FixMinHeightWidthAccordingToDPIAndResolution()
+		{
+			MinWidth = Math.Min(MinWidth, SystemParameters.WorkArea.Width);
+			MinHeight = Math.Min(MinHeight, SystemParameters.WorkArea.Height);
+		}
+
+		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+		{
+			if (msg == RestoreWindow)
+			{
+				if (!CanRestoreWindow)
+				{
+					return IntPtr.Zero;
+				}
+				if (WindowState == WindowState.Minimized)
+				{
+					WindowState = WindowState.Normal;
+				}
+				Activate();
+			}
+			return WndProcVirtual(hwnd, msg, wParam, lParam, ref handled);
+		}
+
+		protected virtual IntPtr WndProcVirtual(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+		{
+			return IntPtr.Zero;
+		}
+
+		public virtual void UpdateLicense()
+		{
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace DotNetCommon.Interfaces
+{
+	public interface IMainWindowFactory
+	{
+		BaseMainWindow CreateMainWindow();
+	}
+}

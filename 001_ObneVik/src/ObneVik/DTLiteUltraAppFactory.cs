@@ -1,0 +1,13 @@
+using DotNetCommon;
+using DotNetCommon.Interfaces;
+
+namespace ObneVik
+{
+	public class DTLiteUltraAppFactory : IAppFactory
+	{
+		public BaseApp CreateApp()
+		{
+			return new App();
+		}
+	}
+}

@@ -1,0 +1,30 @@
+using JalraLia.NET.Common.Localization;
+
+namespace ObneVik.Utils
+{
+    /// <summary>
+    /// The older files' name for the program's strings; each id is looked up by DTLocalization.
+    /// </summary>
+    public static class Localization
+    {
+        public static string GetString(int id)
+        {
+            return DTLocalization.GetString(id);
+        }
+
+        public static string GetString(int id, bool flag)
+        {
+            return DTLocalization.GetString(id, flag);
+        }
+
+        public static string GetString(uint id)
+        {
+            return DTLocalization.GetString(id);
+        }
+
+        public static string GetString(string id)
+        {
+            return DTLocalization.GetString(id);
+        }
+    }
+}
