@@ -10,12 +10,18 @@ namespace EngineStandIn
 	{
 		private readonly MediaManagerStandIn _mediaManager;
 		private readonly FileAssociationManagerStandIn _fileAssociationManager = new FileAssociationManagerStandIn();
+		private readonly LanguageManagerStandIn _languageManager;
+		private readonly ImageCatalogStandIn _imageCatalog;
+		private readonly HashManagerStandIn _hashManager = new HashManagerStandIn();
 
-		public DaemonEngineStandIn(string stateFolder)
+		/// <summary>An engine keeping its files under stateFolder, offering the languages named (English names).</summary>
+		public DaemonEngineStandIn(string stateFolder, params string[] languages)
 		{
 			StateFolder = stateFolder;
 			Directory.CreateDirectory(stateFolder);
 			_mediaManager = new MediaManagerStandIn(stateFolder);
+			_languageManager = new LanguageManagerStandIn(languages);
+			_imageCatalog = new ImageCatalogStandIn(stateFolder);
 		}
 
 		public string StateFolder { get; private set; }
@@ -69,54 +75,20 @@ namespace EngineStandIn
 			return _fileAssociationManager;
 		}
 
-		public ILanguageManager GetLanguageManager()
-		{
-			throw new NotSupportedException("GetLanguageManager");
-		}
+		public ILanguageManager GetLanguageManager() { return _languageManager; }
+		public IDeviceManager GetDeviceManager() { return _mediaManager; }
+		public ISupportedImages GetSupportedImages() { return new SupportedImagesStandIn(false); }
+		public ISupportedAudioFiles GetSupportedAudio() { return new SupportedImagesStandIn(true); }
+		public ITree CreateFilesTree() { return new FilesTreeStandIn(); }
+		public void GetCryptInfo(out ICryptInfo ppCryptInfo) { ppCryptInfo = new CryptInfoStandIn(); }
+		public void GetImageInfo(string bsFileName, out IImageInfo ppImageInfo) { ppImageInfo = new ImageInfoStandIn(bsFileName); }
+		public IHashManager GetHashManager() { return _hashManager; }
+		public IImageCatalog GetImageCatalog() { return _imageCatalog; }
 
-		public IDeviceManager GetDeviceManager()
-		{
-			throw new NotSupportedException("GetDeviceManager");
-		}
-
+		/// <summary>No SPTD driver is installed here: every version and support flag reads 0.</summary>
 		public void CheckSPTD(out uint SPTDVersion, out uint RequiredSPTDVersion, out uint SCSISupport, out uint IDESupport)
 		{
-			throw new NotSupportedException("CheckSPTD");
-		}
-
-		public ISupportedImages GetSupportedImages()
-		{
-			throw new NotSupportedException("GetSupportedImages");
-		}
-
-		public ISupportedAudioFiles GetSupportedAudio()
-		{
-			throw new NotSupportedException("GetSupportedAudio");
-		}
-
-		public ITree CreateFilesTree()
-		{
-			throw new NotSupportedException("CreateFilesTree");
-		}
-
-		public void GetCryptInfo(out ICryptInfo ppCryptInfo)
-		{
-			throw new NotSupportedException("GetCryptInfo");
-		}
-
-		public void GetImageInfo(string bsFileName, out IImageInfo ppImageInfo)
-		{
-			throw new NotSupportedException("GetImageInfo");
-		}
-
-		public IHashManager GetHashManager()
-		{
-			throw new NotSupportedException("GetHashManager");
-		}
-
-		public IImageCatalog GetImageCatalog()
-		{
-			throw new NotSupportedException("GetImageCatalog");
+			SPTDVersion = RequiredSPTDVersion = SCSISupport = IDESupport = 0;
 		}
 	}
 }

@@ -8,14 +8,15 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using DotNetCommon.Interfaces;
 using DotNetCommon.Utils;
-using ElriNex;
 using EngineLib;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.PreferencesUtils;
 using JalraLia.NET.Common.Utils.Tracing.LogmanTracing;
 using ObneVik.AdminRightsFeatures;
+using ObneVik.ViewModel.Wizards.Base;
 
 namespace DotNetCommon
 {
@@ -76,10 +77,6 @@ namespace DotNetCommon
 			set { BaseAppCore.DaemonEngine = value; }
 		}
 
-		public static IDSBusService dsBusService => BaseAppCore.BusService;
-
-		public static IDSDeviceManager deviceManager => BaseAppCore.BusService?.DeviceManager;
-
 		public static SettingsStore settings => BaseAppCore.Settings;
 
 		public static UserPreferences UserPreferencesManager => BaseAppCore.UserPreferences;
@@ -137,6 +134,8 @@ namespace DotNetCommon
 				PostMessage(new IntPtr(0xFFFF), (uint)BaseMainWindow.RestoreWindow, (int)commandLineParam, 0);
 				return;
 			}
+			// The dispatcher's context, which WPF would install only in Run, so the helper's callbacks reach this thread.
+			SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
 			AdminOperationsDecider = new AdminOperationsDecider();
 			BaseApp app = MainAppFactory.CreateApp();
 			app.Init();
@@ -156,6 +155,60 @@ namespace DotNetCommon
 		public static bool FeatureCanBeTrial(string featureId)
 		{
 			return BaseAppCore.FeatureCanBeTrial(featureId);
+		}
+
+		public static bool IsUpdateAvailable()
+		{
+			return BaseAppCore.IsUpdateAvailable();
+		}
+
+		/// <summary>The catalog page that lists the wizard; the main page for the others.</summary>
+		public static WizardCatalogType GetWizardCatalogTypeFromProjectType(ProjectType type)
+		{
+			switch (type)
+			{
+				case ProjectType.AddDrive:
+				case ProjectType.DriveCreate:
+				case ProjectType.DT9_DSK:
+				case ProjectType.AdvancedMount:
+				case ProjectType.pjtAdvancedISOMountWizard:
+				case ProjectType.pjtAdvancedVHDMountWizard:
+				case ProjectType.CreateRAMDisc:
+				case ProjectType.WritableROM:
+				case ProjectType.iSCSICreate:
+				case ProjectType.iSCSIDelete:
+				case ProjectType.AddNetworkDevice:
+					return WizardCatalogType.Drives;
+				case ProjectType.NetDevices:
+				case ProjectType.PreferencesGeneral:
+				case ProjectType.PreferencesIntegration:
+				case ProjectType.PreferencesProxy:
+				case ProjectType.PreferencesConfirms:
+				case ProjectType.PreferencesCusFolders:
+					return WizardCatalogType.Settings;
+				case ProjectType.GrabImage:
+				case ProjectType.ConvertImage:
+				case ProjectType.CreateDataImage:
+				case ProjectType.CreateAudioImage:
+				case ProjectType.EditDataImage:
+				case ProjectType.EditAudioImage:
+				case ProjectType.pjtEditImageWizard:
+					return WizardCatalogType.ImageEditor;
+				case ProjectType.BurnImage:
+				case ProjectType.CopyDisc:
+				case ProjectType.EraseDisc:
+				case ProjectType.BurnData:
+				case ProjectType.BurnAudio:
+					return WizardCatalogType.Burn;
+				case ProjectType.CreateVHD:
+				case ProjectType.CreateTrueCryptImage:
+					return WizardCatalogType.VHD;
+				case ProjectType.WriteImageUSB:
+				case ProjectType.WriteProtectedData:
+					return WizardCatalogType.USB;
+				default:
+					return WizardCatalogType.MainPage;
+			}
 		}
 
 		public virtual void Init()

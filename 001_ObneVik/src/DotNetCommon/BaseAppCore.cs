@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using DotNetCommon.Utils;
-using ElriNex;
 using EngineLib;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.PreferencesUtils;
@@ -13,18 +12,10 @@ namespace DotNetCommon
 	/// user preferences. BaseApp's statics of the same names read and write these fields, so there is one state; this
 	/// class holds no WPF type, so it also runs where there is no PresentationFramework.
 	/// </summary>
-	public static class BaseAppCore
+	public static partial class BaseAppCore
 	{
 		/// <summary>The engine; the start gets the native one unless one was handed in before.</summary>
 		public static IDaemonProEngine DaemonEngine;
-
-		/// <summary>
-		/// The bus service and its network-device manager. Their activation on Windows is not in the repo, so the start
-		/// keeps what was handed in.
-		/// </summary>
-		public static IDSBusService BusService;
-
-		public static IDSNetworkDeviceManager NetworkDeviceManager;
 
 		/// <summary>The name of a BaseApp.CommandLineParam value ("cpBurnImage"), empty when there is no action.</summary>
 		public static string CommandLineAction = "";
@@ -60,6 +51,14 @@ namespace DotNetCommon
 		{
 			FeatureState? state = GetFeatureState(featureId);
 			return state.HasValue && state.Value.licenseStatus == FeatureLicenseStatus.flsNotActivated && state.Value.TrialDaysLeft > 0;
+		}
+
+		/// <summary>True when the engine's licence check reports a newer version of the program.</summary>
+		public static bool IsUpdateAvailable()
+		{
+			TCheckingResultInfo info;
+			DaemonEngine.CheckActivation(TCheckType.Regular, out info);
+			return info.NewVersionAvailable != 0;
 		}
 
 		/// <summary>The engine's state of the feature, null when the engine does not list it.</summary>

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Interop;
-using DotNetCommon.ViewModel.Wizards.Base;
 
 namespace DotNetCommon
 {
@@ -31,6 +30,13 @@ namespace DotNetCommon
 		/// <summary>False until the window is ready; RestoreWindow is ignored before.</summary>
 		public bool CanRestoreWindow { get; set; }
 
+		/// <summary>Closes the window; with force, without asking the user.</summary>
+		public void Close(bool force)
+		{
+			ForceClose = force;
+			Close();
+		}
+
 		protected virtual void SetDataContext(BaseMainWindowVM dataContext)
 		{
 			DataContext = dataContext;
@@ -45,7 +51,7 @@ namespace DotNetCommon
 			}
 			if (checkWizards && MainWindowViewModel?.WizardHost != null)
 			{
-				foreach (DTWizardBase wizard in MainWindowViewModel.WizardHost.Wizards.Values)
+				foreach (var wizard in MainWindowViewModel.WizardHost.Wizards.Values)
 				{
 					if (!wizard.CanClose())
 					{

@@ -37,7 +37,7 @@ namespace ObneVik
 			BaseApp.TraceWrite("CoInitializeSecurity result: " + result.ToString());
 			// WPF needs a single-threaded apartment, hence a dedicated STA thread; Main returns at
 			// once and the process lives on while this foreground thread runs.
-			Thread thread = new Thread(delegate
+			Thread thread = new Thread(delegate ()
 			{
 				BaseApp.BaseMain(args);
 			});

@@ -13,8 +13,7 @@ using UacHelper.SharedClasses;
 using System.Windows;
 using System.Security.Principal;
 using System.Threading;
-using FileExtensions;
-using ObneVik.View.SecondaryWindows;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using System.Security.AccessControl;
 
 namespace ObneVik.AdminRightsFeatures

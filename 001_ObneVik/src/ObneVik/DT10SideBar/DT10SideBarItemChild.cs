@@ -3,7 +3,7 @@
  * string equal to its own.
  */
 using System.Windows.Input;
-using DotNetCommon.Utils;
+using ObneVik.Utils;
 
 namespace ObneVik.DT10SideBar
 {

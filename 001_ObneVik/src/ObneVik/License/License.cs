@@ -20,13 +20,19 @@ using System.ComponentModel;
 using System.Windows.Interop;
 using System.Text;
 using EngineLib;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
+using ObneVik.MainWindow;
 
 namespace ObneVik.License
 {
     public class License
     {
         private DTLiteMainWindow _hostWindow;
+
+        /// <summary>Run on the window's dispatcher before a licence or update result is handled.</summary>
+        public Action PreCheckActivationResult;
+        public Action PreEndCheckUpdate;
 
         /// <summary>
         /// Cdecl delegate types whose instances are passed to native code as raw function pointers,
@@ -107,6 +113,7 @@ namespace ObneVik.License
         {
             _hostWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate 
             {
+                PreCheckActivationResult?.Invoke();
                 BaseApp.m_MainWnd.MainWindowViewModel.LicenseViewModel.RefreshLicenseInfo();
                 BaseApp.m_MainWnd.MainWindowViewModel.LicenseViewModel.RefreshFeatures();
             }));
@@ -139,6 +146,13 @@ namespace ObneVik.License
             CheckActivationResult(result);
         }
 
+        public void CheckLicense(TCheckType checkType)
+        {
+            TCheckingResultInfo result;
+            BaseApp.daemonEngine.CheckActivation(checkType, out result);
+            CheckActivationResult(result);
+        }
+
         /// <summary>
         /// Native callback for the update check. A trial warning that comes with a new version is
         /// handled like a success. Connection errors, unsuccessful results and an expired update
@@ -149,6 +163,7 @@ namespace ObneVik.License
         {
             _hostWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate
             {
+                PreEndCheckUpdate?.Invoke();
                 BaseApp.m_MainWnd.MainWindowViewModel.LicenseViewModel.RefreshLicenseInfo();
                 BaseApp.m_MainWnd.MainWindowViewModel.LicenseViewModel.RefreshFeatures();
             })); 

@@ -19,7 +19,9 @@ using EngineLib;
 using DotNetCommon.ViewModel.Wizards.Base;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using static DotNetCommon.Utils.EngineHelper;
+using static ObneVik.Utils.EngineHelper;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 using System.Management;
 
 namespace ObneVik.MainWindow
@@ -195,17 +197,17 @@ namespace ObneVik.MainWindow
             }
             else if (BaseApp.commandLineParam == BaseApp.CommandLineParam.cpEditImage)
             {
-                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).WizardHost.CreateEditImageWizard(BaseApp.commandLineAdditionalParam, DotNetCommon.ViewModel.Wizards.Base.ProjectType.pjtEditImageWizard);
+                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).HomeHost.Model.CreateEditImageWizard(BaseApp.commandLineAdditionalParam, ProjectType.pjtEditImageWizard);
             }
             else if (BaseApp.commandLineParam == BaseApp.CommandLineParam.cpBurnImage)
             {
-                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).WizardHost.CreateBurnWizard(BaseApp.commandLineAdditionalParam);
+                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).HomeHost.Model.CreateBurnWizard(BaseApp.commandLineAdditionalParam);
             }
             else if (BaseApp.commandLineParam == BaseApp.CommandLineParam.cpConvertImage)
             {
                 StringCollection stringCollection = new StringCollection();
                 stringCollection.Add(BaseApp.commandLineAdditionalParam);
-                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).WizardHost.CreateConvertWizard(stringCollection);
+                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).HomeHost.Model.CreateConvertWizard(stringCollection);
             }
             else if (BaseApp.commandLineParam == BaseApp.CommandLineParam.cpCreateImage)
             {
@@ -233,15 +235,15 @@ namespace ObneVik.MainWindow
                     }
                     while (isThere);
                 }
-                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).WizardHost.CreateCreateImageWizard(tmpCollection);
+                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).HomeHost.Model.CreateCreateImageWizard(tmpCollection);
             }
             else if (BaseApp.commandLineParam == BaseApp.CommandLineParam.cpGrabDisc)
             {
-                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).WizardHost.CreateGrabDiskWizard(BaseApp.commandLineAdditionalParam);
+                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).HomeHost.Model.CreateGrabDiskWizard(BaseApp.commandLineAdditionalParam);
             }
             else if (BaseApp.commandLineParam == BaseApp.CommandLineParam.cpRam)
             {
-                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).WizardHost.CreateRamWizard(BaseApp.commandLineAdditionalParam);
+                ((DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext).HomeHost.Model.CreateRamWizard(BaseApp.commandLineAdditionalParam);
             }
         }
 
@@ -264,7 +266,7 @@ namespace ObneVik.MainWindow
             ((BaseApp)Application.Current).FinishInitialization();
             
             SetDataContext(DTLiteUltraMainWindowVM.Instance);
-            ((DTLiteUltraMainWindowVM)DataContext).ActivateWizardCatalog(WizardCatalogType.wctMain);
+            ((DTLiteUltraMainWindowVM)DataContext).ActivateWizardCatalog(WizardCatalogType.MainPage);
             content.ContentTemplate = (DataTemplate)Resources["FullWindowTemplate"];
             
             this.CanRestoreWindow = true;

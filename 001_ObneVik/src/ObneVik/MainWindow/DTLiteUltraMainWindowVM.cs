@@ -20,16 +20,16 @@ using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.ImageCatalog;
 using ObneVik.ViewModel.ImageCatalog.Items;
 using DotNetCommon.ViewModel.Wizards;
-using DotNetCommon.ViewModel.Wizards.Pages;
-using DTLiteHelper;
+using ObneVik.ViewModel.Wizards.Pages;
 using JalraLia.NET.Common.Utils.Clases;
 using JalraLia.NET.Common.Localization;
 using ElriNex;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon.Utils;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 using EngineLib;
-using JalraLia.NET.Common.Utils.ExtensionMethods;
 using System.Text.RegularExpressions;
 using System.Windows.Controls;
 
@@ -130,10 +130,10 @@ namespace ObneVik.MainWindow
         public ICommand ShowHelpCommand => _showHelp ?? (_showHelp = new RelayCommand<string>(ShowHelp));
         private void ShowHelp(string param)
         {
-            // With a wizard open its own help command always handles the request. With no wizard,
-            // the "global" case would call into a null CurrentWizard, so this branch relies on
-            // IsWizardPanelShown being false when no wizard exists.
-            if ((IsWizardPanelShown && param != null && param == "global") || ((WizardHost.CurrentWizard != null)))
+            // With a wizard open its own help command always handles the request. The wizard panel
+            // can show with no wizard (a wizard type the host does not make), so "global" there goes
+            // to the help site like any other page.
+            if (WizardHost.CurrentWizard != null)
             {
                 WizardHost.CurrentWizard.WizardHelpCommand.Execute(null);
             }
@@ -240,11 +240,18 @@ namespace ObneVik.MainWindow
 
                                 }
                                 catch (Exception) { }
-                                
-                                BaseDSServiceApp.networkDeviceManager.DiscoverDevice(ip, port);
+
+                                try
+                                {
+                                    BaseDSServiceApp.networkDeviceManager.DiscoverDevice(ip, port);
+                                }
+                                catch (COMException)
+                                {
+                                    ThreadHelper.ExecuteInMainDispatcher(BaseDSServiceApp.OnServiceStopped);
+                                }
                             };
-                            // Exceptions from this thread are not caught by the COMException
-                            // handler below, because it only covers the calling thread.
+                            // The COMException handler below covers only the calling thread, so
+                            // the thread catches its own.
                             new Thread(starter).Start();
                         }
                         else

@@ -11,6 +11,9 @@ using DotNetCommon.Licensing;
 using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.ViewModel.Wizards;
 using DotNetCommon.Utils;
+using ObneVik.Utils;
+using ObneVik.ViewModel;
+using ObneVik.ViewModel.Wizards.Base;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using System.Windows;
 using JalraLia.NET.Common.Localization;
@@ -23,7 +26,7 @@ namespace ObneVik.MainWindow
         private List<WizardCatalogBase> _wizardCatalogs;
         private WizardCatalogBase _currentWizardCatalog;
 
-        public JalraLia.NET.Common.Utils.Clases.SortableObservableCollection<ItemModel> _backupTasks;
+        public SortableObservableCollection<ItemModel> _backupTasks;
 
         /// <summary>
         /// Catalogs are created on first read and the same list is returned after that.

@@ -11,6 +11,10 @@ using System.Diagnostics;
 using System.Reflection;
 using ObneVik.ViewModel.Wizards.Base;
 using System.Threading.Tasks;
+using DotNetCommon;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.Utils
 {

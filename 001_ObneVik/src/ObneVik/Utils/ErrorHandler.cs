@@ -4,9 +4,10 @@
  * then calls ShowErrorDialog, which reads that field inside a delegate handed to
  * ThreadHelper.ExecuteInMainDispatcher.
  */
-using ObneVik.Common;
+using JalraLia.NET.Common.Utils;
 using ObneVik.View.SecondaryWindows;
 using System.Windows;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 namespace ObneVik.Utils
 {
     public static class ErrorHandler

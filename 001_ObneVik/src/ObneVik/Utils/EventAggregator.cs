@@ -6,6 +6,8 @@
  * synchronously on the calling thread, in the order they were attached. Because the events are
  * static, a listener stays referenced here until it detaches with -=.
  */
+using DotNetCommon.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.Utils
@@ -47,12 +49,12 @@ namespace ObneVik.Utils
         public delegate void EditDataImageFinished(bool isCanceling, int result);
         public delegate void CreateAudioImageFinishedHandler(bool isCanceling, int result);
         public delegate void EditAudioImageFinishedHandler(bool isCanceling, int result);
-        public delegate void WritableRomCreationFinishedHandler(bool bCancelled, int result);
+        public delegate void WritableRomCreationFinishedHandler(DTWizardBase wizard, bool bCancelled, int result);
         public delegate void WindowStateChangedHanler();
         public delegate void ApplicationClosingHanler();
         public delegate void DiskAddedRemovedHanler();
         public delegate void WizardOperationStartedHandler();
-        public delegate void WizardOperationFinishedHandler();
+        public delegate void WizardOperationFinishedHandler(ProjectType projectType, bool isCanceling, int result);
 
         /// <summary>
         /// Both license delegates take no arguments, so these events only signal that something
@@ -199,10 +201,10 @@ namespace ObneVik.Utils
         }
 
         public static event WritableRomCreationFinishedHandler OnWritableRomCreationFinished;
-        public static void FireWritableRomCreationFinished(bool bCancelled, int result)
+        public static void FireWritableRomCreationFinished(DTWizardBase wizard, bool bCancelled, int result)
         {
             if (OnWritableRomCreationFinished != null)
-                OnWritableRomCreationFinished(bCancelled, result);
+                OnWritableRomCreationFinished(wizard, bCancelled, result);
         }
 
         public static event WindowStateChangedHanler OnWindowStateChanged;
@@ -243,10 +245,10 @@ namespace ObneVik.Utils
         }
 
         public static event WizardOperationFinishedHandler OnWizardOperationFinished;
-        public static void FireWizardOperationFinished()
+        public static void FireWizardOperationFinished(ProjectType projectType, bool isCanceling, int result)
         {
             if (OnWizardOperationFinished != null)
-                OnWizardOperationFinished();
+                OnWizardOperationFinished(projectType, isCanceling, result);
         }
 
         public static event LicenseUpdatedHandler OnLicenseUpdated;
@@ -303,6 +305,26 @@ namespace ObneVik.Utils
         {
             if (OnUpdateIsAvailable != null)
                 OnUpdateIsAvailable();
+        }
+
+        public delegate void WizardPanelHandler(DTWizardBase wizard);
+
+        /// <summary>
+        /// A wizard asks to leave its panel; the main window's model answers by firing
+        /// OnWizardTabMoveBack for it, whose handler picks the page to return to.
+        /// </summary>
+        public static event WizardPanelHandler OnHideWizardPanel;
+        public static void FireHideWizardPanel(DTWizardBase wizard)
+        {
+            if (OnHideWizardPanel != null)
+                OnHideWizardPanel(wizard);
+        }
+
+        public static event WizardPanelHandler OnWizardTabMoveBack;
+        public static void FireWizardTabMoveBack(DTWizardBase wizard)
+        {
+            if (OnWizardTabMoveBack != null)
+                OnWizardTabMoveBack(wizard);
         }
 
         public static event SignalHandler OnBackupSourceCategoryChanged;

@@ -6,12 +6,14 @@ using System.Windows;
 using System.IO;
 using EngineLib;
 using ObneVik.View;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.Utils;
 using System.Collections.ObjectModel;
 using System.Windows.Forms;
 using System.Linq;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.ViewModel
 {
@@ -42,7 +44,7 @@ namespace ObneVik.ViewModel
             m_CurrentFS = FSType;
         }
 
-        public long GetMaxFileSize(INodeList pNodeList)
+        public long GetMaxFileSize(INodeList pNodeList = null)
         {
             long MaxFileSize = 0;
 
@@ -98,7 +100,7 @@ namespace ObneVik.ViewModel
             return "New " + DateTime.Now.ToShortDateString();
         }
 
-        public void SortBySize(bool isDescending, FSItem parentItem)
+        public void SortBySize(bool isDescending, FSItem parentItem = null)
         {
             if (parentItem == null)
             {
@@ -106,7 +108,7 @@ namespace ObneVik.ViewModel
             }
             parentItem.SortBySize(isDescending);
         }
-        public void SortByName(bool isDescending, FSItem parentItem)
+        public void SortByName(bool isDescending, FSItem parentItem = null)
         {
             if (parentItem == null)
             {
@@ -236,7 +238,8 @@ namespace ObneVik.ViewModel
 
         public void MarkItemAsBoot(FSItem item)
         {
-            _projectTree.SetBootImage(item.fsItem);
+            // Clicking the boot item again clears the boot image in the engine too, as the UI shows it.
+            _projectTree.SetBootImage(prevMarkedBootItem == item && item.IsMarkedAsBoot ? null : item.fsItem);
 
             if (prevMarkedBootItem != null)
             {
@@ -523,7 +526,7 @@ namespace ObneVik.ViewModel
                             {
                             if ((fileSize > SIZE_4GB) && (m_CurrentFS != DiskFileSystemType.fsUDF))
                             {
-                                ObneVik.View.SecondaryWindows.DTMessageBox.Show(_ownerWindow, Localization.GetString("components[@id='file.is.too.big'].[_]"),
+                                DTMessageBox.Show(_ownerWindow, Localization.GetString("components[@id='file.is.too.big'].[_]"),
                                     MessageBoxButton.OK, MessageBoxImage.Error);
                                 return;
                             }
@@ -600,7 +603,7 @@ namespace ObneVik.ViewModel
             }
         }
 
-        public IEnumerable<FSItem> GetAllItems(bool bOnlyVisible)
+        public IEnumerable<FSItem> GetAllItems(bool bOnlyVisible = true)
         {
             List<FSItem> allItems = new List<FSItem>();
 

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
+using ObneVik.Utils;
 
 namespace ObneVik.ViewModel
 {
@@ -153,6 +154,7 @@ namespace ObneVik.ViewModel
                     return;
 
                 _isCalculating = value;
+                OnPropertyChanged("IsCalculating");
                 AlgTypeIsEnabled = !_isCalculating;
                 // Shows the stop caption while running and the calculate caption otherwise;
                 // CalculateIsEnabled is left to the FileHash setter.
@@ -282,7 +284,7 @@ namespace ObneVik.ViewModel
         {            
             // The engine calls back off the UI thread, so all property changes go through the
             // dispatcher; Invoke blocks the caller until the UI has applied them.
-            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate 
+            JalraLia.NET.Common.Utils.ThreadHelper.ExecuteInMainDispatcher(delegate
             {
                 string hashString = null;
 
@@ -300,7 +302,7 @@ namespace ObneVik.ViewModel
                 // and re-enables the Calculate button.
                 FileHash = hashString;
                 IsCalculating = false;
-            }));            
+            }, true);
         }
         public void OnMessageBox(string Message, int MessageType)
         {
@@ -317,10 +319,10 @@ namespace ObneVik.ViewModel
         public void OnSetProgress(double nPercent)
         {
             // Progress arrives as a double and is truncated, so 99.7 shows as 99.
-            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new ThreadStart(delegate 
+            JalraLia.NET.Common.Utils.ThreadHelper.ExecuteInMainDispatcher(delegate
             {
-                CurrentProgressPos = (int)nPercent;                
-            }));            
+                CurrentProgressPos = (int)nPercent;
+            }, true);
         }
         public void SetCurrentStage(int nStage)
         {

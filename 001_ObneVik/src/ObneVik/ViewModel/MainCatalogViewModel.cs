@@ -8,6 +8,7 @@
 using JalraLia.NET.Common.Utils.Clases;
 using DotNetCommon;
 using DotNetCommon.Utils;
+using ObneVik.Utils;
 using ObneVik.MainWindow;
 using ObneVik.ViewModel.Wizards;
 using System.Collections.ObjectModel;

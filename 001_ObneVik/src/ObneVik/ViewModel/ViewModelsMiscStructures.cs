@@ -1,4 +1,3 @@
-using DTLiteUltraBaseApp;
 
 namespace ObneVik.ViewModel
 {

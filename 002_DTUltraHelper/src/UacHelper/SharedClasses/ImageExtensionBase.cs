@@ -9,6 +9,10 @@ namespace UacHelper.SharedClasses
         private EngineLib.SupportedFileType _fileType;
         private bool _checked;
 
+        // Set by the program's ImageExtension: the extension text the engine gives and an optional description.
+        protected string _description;
+        protected string _extName;
+
         public ImageExtensionBase()
         {
         }

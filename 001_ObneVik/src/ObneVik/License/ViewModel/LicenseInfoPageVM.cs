@@ -36,7 +36,7 @@ namespace ObneVik.License.ViewModel
                 if (_licenseInfo.TrialDaysLeft == 0)
                 {
                     this.ExpiresCaption = Localization.GetString((int)LocalizationStrings.FIELD_TRIAL_EXPIRED);
-                    this.ExpiresCaption = "";
+                    this.ExpiresDate = "";
                 }
                 else
                 {

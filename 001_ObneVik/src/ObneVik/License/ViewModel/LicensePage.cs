@@ -13,7 +13,8 @@ using ObneVik.Utils;
 using System.Windows.Input;
 using ObneVik.View.SecondaryWindows;
 using System.Windows;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.License.ViewModel
 {

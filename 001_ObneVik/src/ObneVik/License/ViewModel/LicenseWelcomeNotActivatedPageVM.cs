@@ -7,6 +7,7 @@ using ObneVik.ViewModel;
 using EngineLib;
 using System;
 using System.Windows.Input;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.License.ViewModel
 {

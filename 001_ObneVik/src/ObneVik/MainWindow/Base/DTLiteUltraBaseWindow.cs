@@ -1,14 +1,11 @@
 using JalraLia.NET.Common;
-using JalraLia.NET.Common.AdminRightsFeatures;
+using ObneVik.AdminRightsFeatures;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using DotNetCommon;
-using DotNetCommon.MainWindow;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel;
-using ObneVik.ViewModel.MainWindow;
-using ObneVik.ViewModel.MainWindow.Base;
 using System;
 using System.ComponentModel;
 using System.Windows.Media;
@@ -18,10 +15,7 @@ using System.Windows.Interop;
 using DotNetCommon.Utils.FileTransfer;
 using System.Windows.Controls;
 using DotNetCommon.Technologies;
-using ObneVik.Tooltip;
 using System.Windows.Threading;
-using ObneVik.Core.MacroRecording;
-using ObneVik.View.CustomControls.MacroRecording;
 
 namespace ObneVik.MainWindow.Base
 {
@@ -58,7 +52,7 @@ namespace ObneVik.MainWindow.Base
             // Transfers and devices are released only after the base close handling has run, and
             // only on an allowed close.
             FileTransferHelper.Instance.Dispose();
-            MainWindowVM.DevicesHost.Clean();
+            MainWindowVM?.DevicesHost.Clean();
         }
         #region Transparency
 

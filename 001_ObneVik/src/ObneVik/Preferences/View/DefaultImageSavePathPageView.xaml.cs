@@ -5,13 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using JalraLia.NET.Common.Localization;
-using JalraLia.NET.Common.Localization.Sources;
-using JalraLia.NET.Common.View.SecondaryWindows.CustomFolderBrowserDialog;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon;
 using DotNetCommon.Utils;
-using ObneVik.DataBase;
-using ObneVik.DataBase.Sources;
 using ObneVik.Preferences.ViewModel;
 
 #endregion

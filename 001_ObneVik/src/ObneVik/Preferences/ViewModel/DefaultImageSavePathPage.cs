@@ -35,6 +35,7 @@ namespace ObneVik.Preferences.ViewModel
         private string _vhdPath;
         private string _tcPath;
         private string _virtualBurnerPath;
+        private RelayCommand<CustomFolder> _browseFolder;
 
         #endregion
 

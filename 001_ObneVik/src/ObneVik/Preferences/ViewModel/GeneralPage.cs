@@ -1,18 +1,14 @@
 using System.Collections.ObjectModel;
-using JalraLia.NET.Common.Compatibility.WPF;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils.Clases;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
-using JalraLia.NET.Common.View.Settings;
 using DotNetCommon;
 using DotNetCommon.Utils;
-using DotNetCommon.View.SettingsGui.Controls;
 using DotNetCommon.ViewModel.Base;
 using ObneVik.Preferences.View;
 using ObneVik.Preferences.ViewModel.Base;
-using JalraLia.NET.Common.WinAPIWrapper;
 using EngineLib;
-using TranslationExtension = JalraLia.NET.Common.Localization.TranslationExtension;
+using ObneVik.Utils;
 
 namespace ObneVik.Preferences.ViewModel
 {

@@ -1,5 +1,5 @@
 using System;
-using DTUltraHelper.SharedClasses;
+using UacHelper.SharedClasses;
 using EngineLib;
 
 namespace ObneVik.Preferences.ViewModel

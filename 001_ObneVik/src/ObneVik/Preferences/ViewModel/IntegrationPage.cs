@@ -9,7 +9,6 @@ using JalraLia.NET.Common.Localization;
 using System.Windows;
 using DotNetCommon.Utils;
 using JalraLia.NET.Common.Utils.Clases;
-using JalraLia.NET.Common.View.Settings;
 using ObneVik.Preferences.ViewModel.Base;
 using ObneVik.Preferences.View;
 using DotNetCommon;
@@ -17,7 +16,7 @@ using System.Windows.Controls;
 using DotNetCommon.ViewModel;
 using UacHelper.SharedClasses;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
-using DotNetCommon.View.SettingsGui.Controls;
+using ObneVik.Utils;
 
 namespace ObneVik.Preferences.ViewModel
 {

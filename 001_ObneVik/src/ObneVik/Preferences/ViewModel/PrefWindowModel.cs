@@ -3,13 +3,9 @@
 using System.Collections.Generic;
 using System.Windows;
 using JalraLia.NET.Common.Localization;
-using JalraLia.NET.Common.Localization.Sources;
 using JalraLia.NET.Common.Utils.Clases;
 using DotNetCommon;
 using DotNetCommon.Utils;
-using DotNetCommon.Utils.Sys;
-using ObneVik.DataBase;
-using ObneVik.DataBase.Sources;
 using ObneVik.Preferences.View;
 using ObneVik.Preferences.ViewModel.Base;
 

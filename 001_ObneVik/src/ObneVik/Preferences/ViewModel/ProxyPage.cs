@@ -399,12 +399,12 @@ namespace ObneVik.Preferences.ViewModel
             try
             {
                 dtnetPort = Convert.ToInt32(DTNetServerPortString);
-                // && binds tighter than ||. So a port of 0 or below is rejected only when messages
-                // are enabled, while a port above 65535 is always rejected, and in that case a
-                // message box is shown regardless of the flag.
-                if (throwErrorMessages && dtnetPort <= 0 || dtnetPort > 65535)
+                // A port outside 1..65535 is rejected; the message box shows only when messages
+                // are enabled.
+                if (dtnetPort <= 0 || dtnetPort > 65535)
                 {
-                    DTMessageBox.Show(DTLocalization.GetString(4590),
+                    if (throwErrorMessages)
+                        DTMessageBox.Show(DTLocalization.GetString(4590),
                                           MessageBoxButton.OK, MessageBoxImage.Hand);
                     return;
                 }

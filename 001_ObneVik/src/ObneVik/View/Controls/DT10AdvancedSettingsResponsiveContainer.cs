@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ObneVik.Analytics;
 using ObneVik.ViewModel.Wizards.Base;
+using DotNetCommon.Utils;
 
 namespace ObneVik.View.Controls
 {

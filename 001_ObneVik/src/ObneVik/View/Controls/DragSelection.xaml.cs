@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Interfaces;
+using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.Controls
 {

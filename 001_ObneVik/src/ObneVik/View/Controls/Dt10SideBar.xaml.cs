@@ -18,6 +18,9 @@ using DotNetCommon.Structs;
 using System.ComponentModel;
 using DotNetCommon;
 using DotNetCommon.Utils;
+using ObneVik.DT10SideBar;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 
 
 namespace ObneVik.View.Controls
@@ -158,13 +161,13 @@ namespace ObneVik.View.Controls
                 9184,
                  _dataContext.VHDCatalogCommand,
                 "IcoSideBarVhd",
-                WizardCatalogType.Vhd.ToString(),
+                WizardCatalogType.VHD.ToString(),
                       null, 5));
             _dt10SideBarItems.Add(new DT10SideBarItem(
                 8903,
                  _dataContext.USBCatalogCommand,
                 "IcoSideBarUsb",
-                WizardCatalogType.Usb.ToString(),
+                WizardCatalogType.USB.ToString(),
                       null, 6));
 
             // This entry matches only the exact string "License", or a project type whose mapped
@@ -276,8 +279,9 @@ namespace ObneVik.View.Controls
                 BlockerBorder.Visibility = Visibility.Visible;
                 for (int i = 0; i < SideListBox.ItemContainerGenerator.Items.Count; i++)
                 {
-                    var listItem = SideListBox.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
-                    listItem.Focusable = false;
+                    // Containers of items not realised yet are null.
+                    if (SideListBox.ItemContainerGenerator.ContainerFromIndex(i) is ListBoxItem listItem)
+                        listItem.Focusable = false;
                 }
             }
 
@@ -292,8 +296,8 @@ namespace ObneVik.View.Controls
                 BlockerBorder.Visibility = Visibility.Collapsed;
                 for (int i = 0; i < SideListBox.ItemContainerGenerator.Items.Count; i++)
                 {
-                    var listItem = SideListBox.ItemContainerGenerator.ContainerFromIndex(i) as ListBoxItem;
-                    listItem.Focusable = true;
+                    if (SideListBox.ItemContainerGenerator.ContainerFromIndex(i) is ListBoxItem listItem)
+                        listItem.Focusable = true;
                 }
             }
 

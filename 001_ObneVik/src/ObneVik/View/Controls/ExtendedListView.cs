@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using ObneVik.Utils;
 using ObneVik.Utils.AttachedBehaviours;
+using DotNetCommon.Utils;
 
 namespace ObneVik.View.Controls
 {

@@ -20,8 +20,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using ObneVik.Utils;
-using VisualTreeHelperExt = ObneVik.Utils.VisualTreeHelperExt;
+using VisualTreeHelperExt = JalraLia.NET.Common.Utils.VisualTreeHelperExt;
 using System.Linq;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.View.Controls
 {
@@ -76,7 +78,7 @@ namespace ObneVik.View.Controls
                     // A path that passes the validator is added unchanged; any other path is
                     // treated as a folder, and every file found inside it is validated one by one.
                     // A path that is neither a valid file nor an existing folder adds nothing.
-                    if (ObneVik.Utils.Validators.ValidateDragNDropImage(strData))
+                    if (DotNetCommon.Utils.Validators.ValidateDragNDropImage(strData))
                     {
                         ThreadHelper.ExecuteInMainDispatcher(delegate ()
                         {
@@ -87,7 +89,7 @@ namespace ObneVik.View.Controls
                     {
                         foreach (string strVal in AddImagesFromFolder(strData))
                         {
-                            if (ObneVik.Utils.Validators.ValidateDragNDropImage(strVal))
+                            if (DotNetCommon.Utils.Validators.ValidateDragNDropImage(strVal))
                             {
                                 ThreadHelper.ExecuteInMainDispatcher(delegate ()
                                 {

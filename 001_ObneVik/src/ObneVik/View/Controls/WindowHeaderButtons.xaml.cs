@@ -10,6 +10,7 @@
 using System.Windows;
 using System.Windows.Media;
 using ObneVik.Utils;
+using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.Controls
 {

@@ -18,6 +18,9 @@ using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.Wizards.Pages;
 using DataGrid = System.Windows.Controls.DataGrid;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.View.DT10WizardPages
 {

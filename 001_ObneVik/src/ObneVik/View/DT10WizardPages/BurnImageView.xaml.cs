@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using ObneVik.Utils;
+using DotNetCommon.Utils;
 
 namespace ObneVik.View.DT10WizardPages
 {

@@ -23,6 +23,9 @@ using ObneVik.Utils;
 using ObneVik.View.Controls;
 using ObneVik.View.SecondaryWindows;
 using Microsoft.Win32;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.View.DT10WizardPages
 {

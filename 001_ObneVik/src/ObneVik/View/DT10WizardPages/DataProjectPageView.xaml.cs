@@ -22,6 +22,7 @@ using System.Windows.Threading;
 using ObneVik.ViewModel;
 using ObneVik.ViewModel.Wizards.Pages;
 using ObneVik.Utils;
+using JalraLia.NET.Common.Utils;
 
 
 namespace ObneVik.View.DT10WizardPages
@@ -1393,7 +1394,7 @@ namespace ObneVik.View.DT10WizardPages
 
             if (_bEditModePending)
             {
-				ObneVik.Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+				JalraLia.NET.Common.Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
 				{
 					SetItemInEditMode(PreviousSelectedItem);
 					_bEditModePending = false;

@@ -23,6 +23,7 @@ using System.Linq;
 using ObneVik.View.Controls;
 using System.Timers;
 using DTLiteHelper;
+using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.DT10WizardPages
 {
@@ -759,7 +760,7 @@ namespace ObneVik.View.DT10WizardPages
             _clickCounter = 0;
             if (_bEditModePending)
             {
-                Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+                ThreadHelper.ExecuteInMainDispatcher(() =>
                 {
                     SetItemInEditMode(PreviousSelectedItem); _bEditModePending = false;
                 }, true);

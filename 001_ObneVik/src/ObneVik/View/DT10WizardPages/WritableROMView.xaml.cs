@@ -34,7 +34,7 @@ namespace ObneVik.View.DT10WizardPages
       // Runs on every Loaded event, so reloading the control reassigns the same values.
       this.Loaded += (sender, args) =>
       {
-        cmbTargetDiscType.ItemsSource = Enum.GetValues(typeof(WritableDiscType)).Cast<DiscType>();
+        cmbTargetDiscType.ItemsSource = Enum.GetValues(typeof(WritableDiscType)).Cast<WritableDiscType>();
       };
     }
 

@@ -13,6 +13,7 @@ using static DotNetCommon.BaseApp;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Wizards.Pages;
 using Microsoft.Win32;
+using DotNetCommon.Utils;
 
 namespace ObneVik.View.DT10WizardPages
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ObneVik.Properties;
 using JalraLia.NET.Common.Utils;
 using ObneVik.ViewModel.ImageCatalog.Items;
 using ObneVik.ViewModel.ImageCatalog.Items.Base;

@@ -15,20 +15,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using DT10.Common.IconConv;
 using ObneVik.Utils;
-using ObneVik.View.Base;
 using ObneVik.View.Controls;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using ObneVik.ViewModel.ImageCatalog.Items;
-using ObneVik.ViewModel.ImageCatalog.Utils;
 using System.Linq;
-using DT10.Common.Commands;
-using ObneVik.Commands.ImageCatalog;
 using System.Collections.Specialized;
-using ObneVik.Utils.Text;
-using DT10.Common;
-using ObneVik.Static.RawInput;
+using JalraLia.NET.Common.Utils;
+using DotNetCommon;
+using ICRUIBaseItemModel = ObneVik.ViewModel.ImageCatalog.Items.ICItem;
 
 namespace ObneVik.View.ImageCatalog
 {

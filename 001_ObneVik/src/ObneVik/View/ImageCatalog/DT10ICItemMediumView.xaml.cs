@@ -11,6 +11,7 @@ using ObneVik;
 using ObneVik.Utils;
 using ObneVik.ViewModel.ImageCatalog.Items;
 using ObneVik.ViewModel.ImageCatalog.Base;
+using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.ImageCatalog
 {

@@ -14,6 +14,7 @@ using ObneVik.Dispatcher;
 using ObneVik.Utils;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using ObneVik.ViewModel.ImageCatalog.Items;
+using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.ImageCatalog
 {

@@ -69,7 +69,7 @@ namespace ObneVik.View.SecondaryWindows
                 EngineLib.IImageInfo imageInfo = null;
                 // If the engine returns no image info or no upload info, nothing is saved and the
                 // dialog still closes.
-                DotNetCommon.Utils.EngineHelper.DaemonEngine.GetImageInfo(_icItem.ImagePath, out imageInfo);
+                ObneVik.Utils.EngineHelper.DaemonEngine.GetImageInfo(_icItem.ImagePath, out imageInfo);
                 if (imageInfo != null)
                 {
                     var uploadInfo = imageInfo.GetNetImageInfo();
@@ -101,7 +101,7 @@ namespace ObneVik.View.SecondaryWindows
                         
                         // The catalog must be committed before RefreshNetInfo, or the item would
                         // reread the old values.
-                        DotNetCommon.Utils.EngineHelper.DaemonEngine.GetImageCatalog().CommitChanges();
+                        ObneVik.Utils.EngineHelper.DaemonEngine.GetImageCatalog().CommitChanges();
                         _icItem.RefreshNetInfo();
                     }
                 }

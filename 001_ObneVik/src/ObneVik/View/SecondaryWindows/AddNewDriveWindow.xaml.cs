@@ -5,7 +5,6 @@ using System.Media;
 using System.Windows.Shell;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using PhotoFilters;
 using System.Windows.Media.Animation;
 using ObneVik.View.SecondaryWindows;
 

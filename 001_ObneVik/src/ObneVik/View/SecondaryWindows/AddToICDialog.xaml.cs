@@ -16,7 +16,7 @@ namespace ObneVik.View.SecondaryWindows
         /// </summary>
         private string _pathInIC;
         private string _nameInIC;
-        public ICFolderItem selectedICFolder = null;
+        public ICFolderItem selectedICFolder;
         public bool bNameEnabled = true;
 
         public AddToICDialog(Window owner)
@@ -82,7 +82,6 @@ namespace ObneVik.View.SecondaryWindows
                 // Return is marked handled so it reaches no other control, then goes through the
                 // same checks as the OK button.
                 e.Handled = true;
-                WindowResult = MessageBoxResult.OK;
                 OkButton_Click(this, null);
             }
         }

@@ -10,6 +10,7 @@ using JalraLia.NET.Common.View.SecondaryWindows.Base;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Base;
 using System.Windows.Input;
+using ObneVik.ViewModel;
 
 namespace ObneVik.View.SecondaryWindows
 {

@@ -17,18 +17,11 @@ using ObneVik.View.Controls;
 
 namespace ObneVik.View.SecondaryWindows
 {
-    public class DeleteImageDialog : BaseSecondaryWindow, IComponentConnector
+    public partial class DeleteImageDialog : BaseSecondaryWindow
     {
         private RemoveResult Result = RemoveResult.None;
         private bool _deleteFromPC;
         private bool _isImageItem;
-        internal Image ErrorIcon;
-        internal TextBlock MessageBoxTitle;
-        internal AutomatableTextBlock MessageBoxText;
-        internal CheckBox cbDeleteFromPC;
-        internal Button ReplaceButton;
-        internal Button CancelButton;
-        private bool _contentLoaded;
 
         public bool DeleteFromPC
         {
@@ -39,7 +32,7 @@ namespace ObneVik.View.SecondaryWindows
                     return;
 
                 _deleteFromPC = value;
-                OnPropertyChanged("ApplyToAllActions");
+                OnPropertyChanged("DeleteFromPC");
             }
         }
 
@@ -106,49 +99,6 @@ namespace ObneVik.View.SecondaryWindows
                 return;
 
             Close();
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0"), DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-
-            _contentLoaded = true;
-            var resourceLocator = new Uri("/DTLite;component/view/secondarywindows/dt10deleteimagedialog.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocator);
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ErrorIcon = (Image)target;
-                    break;
-                case 2:
-                    MessageBoxTitle = (TextBlock)target;
-                    break;
-                case 3:
-                    MessageBoxText = (AutomatableTextBlock)target;
-                    break;
-                case 4:
-                    cbDeleteFromPC = (CheckBox)target;
-                    break;
-                case 5:
-                    ReplaceButton = (Button)target;
-                    ReplaceButton.Click += new RoutedEventHandler(ReplaceButton_Click);
-                    break;
-                case 6:
-                    CancelButton = (Button)target;
-                    CancelButton.Click += new RoutedEventHandler(CancelButton_Click);
-                    break;
-                default:
-                    _contentLoaded = true;
-                    break;
-            }
         }
     }
 }

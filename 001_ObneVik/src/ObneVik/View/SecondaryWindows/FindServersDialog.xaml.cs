@@ -264,6 +264,7 @@ namespace ObneVik.View.SecondaryWindows
                                                                       catch (COMException)
                                                                       {
                                                                             itemTemp.ISCSITargets = null;
+                                                                            itemTemp.eDiscoverFinished.Set();
                                                                       }                                                              
                                                                   }
                                                               }, true);
@@ -271,7 +272,7 @@ namespace ObneVik.View.SecondaryWindows
                 catch (Exception)
                 {
                     itemTemp.ISCSITargets = null;
-                    itemTemp.eDiscoverFinished.WaitOne();
+                    itemTemp.eDiscoverFinished.Set();
                 }
 
                 // Threads that finish after the window closed add nothing to the list.

@@ -1,8 +1,6 @@
-using JalraLia.NET.Common.Classes;
-using JalraLia.NET.Common.Hotkeys;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
-using JalraLia.NET.Common.View.Controls;
+using ObneVik.View.Controls;
 using JalraLia.NET.Common.View.SecondaryWindows.Base;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon.Utils;
@@ -11,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using KeyEventArgs = System.Windows.Input.KeyEventArgs;
+using ObneVik.Utils;
 
 namespace ObneVik.View.SecondaryWindows
 {
@@ -52,8 +51,7 @@ namespace ObneVik.View.SecondaryWindows
 
             //добавление корневой папки ИК
             EngineLib.ITreeItems root;
-            // The catalog root is fetched into root but never attached to the tree; only the
-            // placeholder node below is shown.
+            // The catalog root's folders are listed under the root node below.
             EngineHelper.DaemonEngine.GetImageCatalog().GetRootFolder(out root);
 
             // treeItem stays null for the root node, and that null is what stops the root from
@@ -81,8 +79,31 @@ namespace ObneVik.View.SecondaryWindows
             rootFolder.Header = holder;
 
             ICTree.Items.Add(rootFolder);
+            AddFolders(rootFolder, root);
             // Focus goes to the root so Return and F2 work at once without a click.
             rootFolder.Focus();
+        }
+
+        /// <summary>Lists the catalog's folders (items without an image file) under the node, with the root's header layout.</summary>
+        private void AddFolders(TreeViewItem node, EngineLib.ITreeItems folder)
+        {
+            int count;
+            folder.Count(out count);
+            for (int i = 0; i < count; i++)
+            {
+                EngineLib.ITreeItem item;
+                folder.GetItem(i, out item);
+                EngineLib.IImageInfo info;
+                item.GetImageInfo(out info);
+                if (!string.IsNullOrEmpty(info?.Path) || !(item is EngineLib.ITreeItems))
+                    continue;
+                StackPanel holder = new StackPanel { Orientation = Orientation.Horizontal };
+                holder.Children.Add(new System.Windows.Controls.Image());
+                holder.Children.Add(new EditableTextBlock { Text = item.Name });
+                TreeViewItem child = new TreeViewItem { Header = holder, Tag = new ICFolderItem { Name = item.Name, treeItem = item } };
+                node.Items.Add(child);
+                AddFolders(child, (EngineLib.ITreeItems)item);
+            }
         }
         #endregion
 
@@ -224,6 +245,7 @@ namespace ObneVik.View.SecondaryWindows
             if (_item != null)
             {
                 _item.Name = itemName;
+                EngineHelper.DaemonEngine.GetImageCatalog().CommitChanges();
             }
             bIsEditing = false;
             editingItem.Focus();

@@ -14,6 +14,7 @@ using ObneVik.ViewModel.SecondaryWindows;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Base;
 using MessageBox = System.Windows.MessageBox;
+using ObneVik.Utils;
 
 namespace ObneVik.View.SecondaryWindows
 {

@@ -30,6 +30,7 @@ using ObneVik.ViewModel.Interfaces;
 using ObneVik.View.Controls;
 
 using Point = System.Windows.Point;
+using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.WizardControls
 {

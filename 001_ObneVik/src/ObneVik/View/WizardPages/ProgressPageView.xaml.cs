@@ -6,9 +6,10 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using JalraLia.NET.Common.AdminRightsFeatures;
+using ObneVik.AdminRightsFeatures;
 using DotNetCommon.ViewModel.Wizards.Base;
 using DotNetCommon.ViewModel.Wizards.Pages;
+using ObneVik.ViewModel.Wizards.Base;
 
 namespace ObneVik.View.WizardPages
 {

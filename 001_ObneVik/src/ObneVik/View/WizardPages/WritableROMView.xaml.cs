@@ -18,9 +18,8 @@ namespace ObneVik.View.WizardPages
             // visual tree, not just once.
             this.Loaded += (sender, args) =>
             {
-                // The values come from WritableDiscType but are exposed to the combo box as
-                // DiscType.
-                cmbTargetDiscType.ItemsSource = Enum.GetValues(typeof(DotNetCommon.Enums.WritableDiscType)).Cast<DotNetCommon.Enums.DiscType>();
+                // The combo box lists the WritableDiscType values.
+                cmbTargetDiscType.ItemsSource = Enum.GetValues(typeof(DotNetCommon.Enums.WritableDiscType)).Cast<DotNetCommon.Enums.WritableDiscType>();
             };
         }
     }

@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.ViewModel.Base;
 using EngineLib;
 
 namespace ObneVik.ViewModel.Interfaces {

@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Windows.Input;
-using ObneVik.ViewModel.Base;
+using ObneVik.ViewModel.Wizards.Pages.Base;
 
 namespace ObneVik.ViewModel.Interfaces {
     interface IPhysicalDeviceSelectionModel {

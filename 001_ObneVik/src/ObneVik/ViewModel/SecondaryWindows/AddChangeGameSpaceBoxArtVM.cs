@@ -99,7 +99,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
 					Bitmap newImage = new Bitmap(ImagePath);
 
 					ImageFormat format = System.Drawing.Imaging.ImageFormat.Png;
-					if (fi.Extension == "*.jpg")
+					if (string.Equals(fi.Extension, ".jpg", StringComparison.OrdinalIgnoreCase))
 					{
 						format = System.Drawing.Imaging.ImageFormat.Jpeg;
 					}
@@ -336,7 +336,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
 				item.PropertyChanged += OnImagePositionOptionPropertyChanged;
 			}
 
-			OnPropertyChanged("AvailableImagePositions");
+			OnPropertyChanged("AvailableImagePositons");
 
 			//set default image
 			(_availableImagePositons.FirstOrDefault(baType => baType.Value == pos) ?? _availableImagePositons.ElementAt(0)).IsSelected = true;

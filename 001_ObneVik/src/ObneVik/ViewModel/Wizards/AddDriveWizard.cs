@@ -3,22 +3,17 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using DotNetCommon.Utils;
-using DotNetCommon.UI;
-using DotNetCommon.UIPopups_JalraLia;
 using ElriNex;
 using JalraLia.NET.Common;
 using JalraLia.NET.Common.Localization;
 using System.Xml.Serialization;
 using DotNetCommon.ViewModel.Wizards;
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.ViewModel.Device;
-using DotNetCommon.ViewModel.Wizards.Pages.Base;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.View.WizardPages;
-using ObneVik.ViewModel.Pages;
-using ObneVik.View.Pages.ControlsLib;
 using EngineLib;
 using ObneVik.MainWindow;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 
 namespace ObneVik.ViewModel.Wizards {
 	/// <summary>
@@ -55,7 +50,7 @@ namespace ObneVik.ViewModel.Wizards {
         #region constructor, dispose
 
         public AddDriveWizard(MainWindow.DTLiteUltraWizardHost wizardModel)
-            : base(wizardModel, ProjectType.DT9_DSK) {
+            : base(wizardModel, ProjectType.DriveCreate) {
         }
 
         #endregion constructor, dispose
@@ -65,8 +60,10 @@ namespace ObneVik.ViewModel.Wizards {
         protected override void CreatePages() {
             base.CreatePages();
             _sourcePage = new AdvancedMountVM(this);
+            // The drive letter is chosen on this page (CurrentDrive), so it comes first.
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateAdvancedMountVhdPage(), _sourcePage));
             _emulationTypePage = new AdvancedMountEmuTypeVM(this, new Localizable(9288));
-            pages.Add(new WizardPageViewAndModel(new AdvancedMountEmuTypeView(), _emulationTypePage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateAdvancedMountEmuTypePage(), _emulationTypePage));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using DotNetCommon.ViewModel.Wizards;
 using DotNetCommon.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
+using ObneVik.ViewModel.Wizards.Base;
 
 namespace ObneVik.ViewModel.Wizards
 {

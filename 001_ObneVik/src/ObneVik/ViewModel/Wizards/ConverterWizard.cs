@@ -2,18 +2,15 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ObneVik.Daemon;
 using ObneVik.Utils;
-using ObneVik.View.WizardPages;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
 using System.IO;
 using ElriNex;
-using YourOtherToolsUltraHelper.Localization;
+using DotNetCommon.Utils;
 using EngineLib;
-using D = ObneVik.Daemon.Diagnostics;
-using Localization = YourOtherToolsUltraHelper.Localization.Localization;
+using Localization = ObneVik.Localization;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -28,7 +25,7 @@ namespace ObneVik.ViewModel.Wizards
             get { return "new-image"; }
         }
 
-        public ConverterWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.ConvertImage)
+        public ConverterWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.ConvertImage)
         {
             EventAggregator.OnConvertFinished += EventAggregatorOnConvertFinished;
         }
@@ -37,9 +34,9 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             converterParamsPage = new ConverterParamsVM(this);
-            pages.Add(new WizardPageViewAndModel(new ConverterParamsView(), converterParamsPage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateConverterPage(), converterParamsPage));
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
@@ -52,8 +49,6 @@ namespace ObneVik.ViewModel.Wizards
                 convertCollection.SetLogHandler(_progressPageVM);
                 convertCollection.SetAsynchronous(1);
                 IConvertParameters convertParams;
-                media.CreateConvertParameters(out convertParams);
-                convertParams.SetCompress(converterParamsPage.IsCompressDataEnabled);
                 
                 uint splitSize = 0;
                 uint startPos = 0;
@@ -78,18 +73,19 @@ namespace ObneVik.ViewModel.Wizards
                     endPos = converterParamsPage.EndSector;
                 }
 
-                convertParams.SetClearRange(startPos, endPos);
-                convertParams.SetSplitSize(splitSize);
-                convertParams.SetDestPassword(password);
-
-
                 for (int nItem = 0; nItem < converterParamsPage.SourceItemsCollection.Count; nItem++)
                 {
+                    // One parameter object per source: the collection keeps each item it is given.
+                    media.CreateConvertParameters(out convertParams);
+                    convertParams.SetCompress(converterParamsPage.IsCompressDataEnabled);
+                    convertParams.SetClearRange(startPos, endPos);
+                    convertParams.SetSplitSize(splitSize);
+                    convertParams.SetDestPassword(password);
                     string sourceFile = converterParamsPage.SourceItemsCollection.ElementAt(nItem).Path;
 					
                     //Validate destination path(because of previous conversion)
                     string path="";
-                    Utils.Validators.ValidateImagePath(converterParamsPage.DestinationImagePath, out path);
+                    Validators.ValidateImagePath(converterParamsPage.DestinationImagePath, out path);
                     converterParamsPage.DestinationImagePath = path;
 
                     if (converterParamsPage.DestinationImagePath.ElementAt(converterParamsPage.DestinationImagePath.Length - 1) != '\\')

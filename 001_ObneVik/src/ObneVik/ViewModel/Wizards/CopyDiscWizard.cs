@@ -1,13 +1,10 @@
-using ObneVik.Daemon;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.View.WizardPages;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
 using ElriNex;
 using EngineLib;
-using D = ObneVik.Daemon.Diagnostics;
-using Localization = YourOtherToolsUltraHelper.Localization.Localization;
+using Localization = ObneVik.Localization;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -22,7 +19,7 @@ namespace ObneVik.ViewModel.Wizards
         }
 
 
-        public CopyDiscWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.CopyDisc)
+        public CopyDiscWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.CopyDisc)
         {
         }
 
@@ -30,9 +27,9 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             _copyDiscVM = new CopyDiscVM(this);
-            pages.Add(new WizardPageViewAndModel(new CopyDiscView(), _copyDiscVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateCopyDiscPage(), _copyDiscVM));
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)

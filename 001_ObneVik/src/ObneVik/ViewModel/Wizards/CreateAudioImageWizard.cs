@@ -3,16 +3,13 @@ using System.Collections.Generic;
 using System.Text;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.View.WizardPages;
 using EngineLib;
-using DTRocket;
-using DTLite.Core;
 using ObneVik.Utils;
-using DTLiteAVLib;
 using System.Windows;
 using ObneVik.View.SecondaryWindows;
 using System.IO;
 using ObneVik.Analytics;
+using DotNetCommon.Utils;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -22,7 +19,7 @@ namespace ObneVik.ViewModel.Wizards
         EditImageAdvancedOptionsVM _editImageAdvancedOptionsVM;
         ProgressPageVM _progressPageVM;
         ISaveImageParameters saveImageParameters;
-        public CreateAudioImageWizard(DTWizardViewModel wizardModel, bool isEditMode = false) : base(wizardModel, isEditMode == false ? ProjectType.CreateAudioImage : ProjectType.EditAudioImage)
+        public CreateAudioImageWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel, bool isEditMode = false) : base(wizardModel, isEditMode == false ? ProjectType.CreateAudioImage : ProjectType.EditAudioImage)
         {
             if (isEditMode)
             {
@@ -58,13 +55,13 @@ namespace ObneVik.ViewModel.Wizards
             base.CreatePages();
 
             _audioProjectVM = new AudioProjectVM(this, false, true);
-            pages.Add(new WizardPageViewAndModel(new AudioProjectPageView(), _audioProjectVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateAudioProjectPage(), _audioProjectVM));
 
             _editImageAdvancedOptionsVM = new EditImageAdvancedOptionsVM(this);
             _audioProjectVM.LinkedViewModelVM = _editImageAdvancedOptionsVM;
 
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)

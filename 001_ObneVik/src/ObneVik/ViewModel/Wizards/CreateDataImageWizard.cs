@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.View.WizardPages;
-using DTRocket;
-using DTLite.Core;
 using EngineLib;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
@@ -13,6 +10,7 @@ using System.Windows;
 using System.IO;
 using System.Globalization;
 using ObneVik.Analytics;
+using DotNetCommon.Utils;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -23,7 +21,7 @@ namespace ObneVik.ViewModel.Wizards
         EditImageAdvancedOptionsVM _editImageAdvancedOptionsVM;
         ISaveImageParameters saveImageParameters;
 
-        public CreateDataImageWizard(DTWizardViewModel wizardModel, bool isEditMode = false) : base(wizardModel, (isEditMode == false ? ProjectType.CreateDataImage : ProjectType.EditDataImage))
+        public CreateDataImageWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel, bool isEditMode = false) : base(wizardModel, (isEditMode == false ? ProjectType.CreateDataImage : ProjectType.EditDataImage))
         {
             if (isEditMode)
             {
@@ -59,13 +57,13 @@ namespace ObneVik.ViewModel.Wizards
             base.CreatePages();
 
             WriteDataProjectVM = new WriteDataProjectVM(this, false, true);
-            pages.Add(new WizardPageViewAndModel(new DataProjectPageView(), WriteDataProjectVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateDataProjectPage(), WriteDataProjectVM));
 
             _editImageAdvancedOptionsVM = new EditImageAdvancedOptionsVM(this);
             WriteDataProjectVM.LinkedViewModelVM = _editImageAdvancedOptionsVM;
 
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)

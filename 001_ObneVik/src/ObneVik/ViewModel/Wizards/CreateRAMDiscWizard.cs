@@ -9,8 +9,6 @@
 using System;
 using System.Text;
 using ObneVik.ViewModel.Wizards.Base;
-using ObneVik.Models;
-using ObneVik.Models.VirtualDiscs;
 using ElriNex;
 using ObneVik.Utils;
 using System.Threading;
@@ -20,6 +18,10 @@ using System.Windows;
 using ObneVik.View;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.Utils.FakeInterfaceRealizations;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -28,15 +30,15 @@ namespace ObneVik.ViewModel.Wizards
         CreateRAMDiscVM ramPage;
         Pages.ProgressPageVM _progressPageVM;
 
-        public CreateRAMDiscWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.CreateRAMDisc) { }
+        public CreateRAMDiscWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.CreateRAMDisc) { }
 
         protected override void CreatePages()
         {
             base.CreatePages();
             ramPage = new CreateRAMDiscVM(this);
-            pages.Add(new WizardPageViewAndModel(new ObneVik.View.WizardPages.CreateRAMDiscView(), ramPage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateRAMDiscPage(), ramPage));
             _progressPageVM = new Pages.ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ObneVik.View.WizardPages.ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(ObneVik.ViewModel.Wizards.Base.WizardPageViewAndModel pageViewAndModelPair)
@@ -57,19 +59,19 @@ namespace ObneVik.ViewModel.Wizards
 
                 // The map is cleared first so that pairs left from an earlier run do not end up in
                 // the new parameters.
-                SerializableMap.Clear();
+                var map = new SerializableMap();
                 if (FSType != BaseApp.HDDFS.TYPE_RAW)
-                    SerializableMap.AddPair("Label", ramPage.DriveLabel);
+                    map.AddPair("Label", ramPage.DriveLabel);
 
                 if (ramPage.IsSyncVHD)
                 {
-                    SerializableMap.AddPair("SyncVHD", ramPage.ImagePath);
+                    map.AddPair("SyncVHD", ramPage.ImagePath);
                     // Sends 1 when the image exists, so its content is loaded, and 0 when a new
                     // image is being created.
-                    SerializableMap.AddPair("LoadVHD", Convert.ToInt32(ramPage.SyncVHDExists).ToString());
-                    SerializableMap.AddPair("SyncRealTime", "1");
+                    map.AddPair("LoadVHD", Convert.ToInt32(ramPage.SyncVHDExists).ToString());
+                    map.AddPair("SyncRealTime", "1");
                 }
-                SerializableMap.SaveMap(out sAdvancedParams);
+                map.SaveMap(out sAdvancedParams);
 
                 Task createVHDTask = null;
 
@@ -94,7 +96,7 @@ namespace ObneVik.ViewModel.Wizards
                         nonGuiIMediaProcessLogHandler.OnActionFinished += (result) => manualResetTimer.Set();
 
                         // Converts the size from megabytes to bytes; 512 MB gives 536870912.
-                        ThreadHelper.ExecuteInMainDispatcher(() => BaseApp.daemonEngine.GetMediaManager().CreateVHD(ramPage.ImagePath, iSize * 1048576, 0, 0, 0, nonGuiIMediaProcessLogHandler, 1));
+                        ThreadHelper.ExecuteInMainDispatcher(() => BaseApp.daemonEngine.GetMediaManager().CreateVHD(ramPage.ImagePath, iSize * 1048576L, 0, 0, 0, nonGuiIMediaProcessLogHandler, 1));
                         manualResetTimer.WaitOne();
                         ThreadHelper.ExecuteInMainDispatcher(() => WaitDialog.TryCloseWaitDialog());
                     });

@@ -10,9 +10,10 @@ using ElriNex;
 using System.Windows;
 using ObneVik.View.SecondaryWindows;
 using System.IO;
-using DTLite.Core;
 using EngineLib;
-using ObneVik.View.WizardPages;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -24,7 +25,7 @@ namespace ObneVik.ViewModel.Wizards
 
         TCreateHDDImage imageParams;
 
-        public CreateTrueCryptImageWizard(DTWizardViewModel wizardModel)
+        public CreateTrueCryptImageWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel)
             : base(wizardModel, ProjectType.CreateTrueCryptImage)
         {
             EventAggregator.OnCreateTrueCryptFinished += EventAggregator_OnCreateTrueCryptSucceded;
@@ -35,10 +36,10 @@ namespace ObneVik.ViewModel.Wizards
             base.CreatePages();
             
             trueCryptPage = new CreateTrueCryptVM(this);
-            pages.Add(CreateTrueCryptViewModelPair = new WizardPageViewAndModel(new CreateTrueCryptImageView(), trueCryptPage));
+            pages.Add(CreateTrueCryptViewModelPair = new WizardPageViewAndModel(() => WizardViewFactory.CreateTCPage(), trueCryptPage));
 
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
@@ -150,14 +151,14 @@ namespace ObneVik.ViewModel.Wizards
                     sKeyPath += s;
                     sKeyPath += ";";
                 }
-                SerializableMap.Clear();
-                SerializableMap.AddPair("HDDType", BaseApp.HDDType.Removable.ToString());
-                SerializableMap.AddPair("KeyPath", sKeyPath);
-                SerializableMap.SaveMap(out sEmbededHash);
+                var map = new SerializableMap();
+                map.AddPair("HDDType", BaseApp.HDDType.Removable.ToString());
+                map.AddPair("KeyPath", sKeyPath);
+                map.SaveMap(out sEmbededHash);
                 WaitDialog.ShowDialogStatic(Localization.GetString("DLG_MOUNT_TRUE_CRYPT_PART"), null, null, false, false, null);
 				
 				BaseApp.deviceManager.Mount(trueCryptPage.ImagePath, trueCryptPage.Password,
-                    0, TDeviceEmulationType.etStandard, ((MainWindowViewModel)BaseApp.m_MainWnd.DataContext).DevicesHost, sEmbededHash);
+                    0, TDeviceEmulationType.etStandard, ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)BaseApp.m_MainWnd.DataContext).DevicesHost, sEmbededHash);
 		    }
         }
 		

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using ObneVik.Daemon;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.View.WizardPages;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
@@ -13,10 +11,10 @@ using ObneVik.View.SecondaryWindows;
 using ElriNex;
 using System.Globalization;
 using EngineLib;
-using YourOtherToolsUltraHelper.Localization;
+using DotNetCommon.Utils;
 using System.IO;
-using D = ObneVik.Daemon.Diagnostics;
-using Localization = YourOtherToolsUltraHelper.Localization.Localization;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -32,7 +30,7 @@ namespace ObneVik.ViewModel.Wizards
         }
 
 
-        public CreateVHDWizard(DTWizardViewModel wizardModel)
+        public CreateVHDWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel)
             : base(wizardModel, ProjectType.CreateVHD)
         {
             EventAggregator.OnCreateVHDFinished += EventAggregator_OnCreateVHDSucceded;
@@ -44,9 +42,9 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             vhdPage = new CreateVHDVM(this);
-            pages.Add(new WizardPageViewAndModel(new CreateVHDView(), vhdPage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateVHDPage(), vhdPage));
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
@@ -156,12 +154,12 @@ namespace ObneVik.ViewModel.Wizards
             if (!bCancelled && vhdPage.IsMountAfterCreation && result ==0)
             {
                 var param = "";
-                SerializableMap.Clear();
-                SerializableMap.AddPair("HDDType", vhdPage.MountAsFixedHDD ? BaseApp.HDDType.Fixed.ToString() : BaseApp.HDDType.Removable.ToString());
-                SerializableMap.SaveMap(out param);
+                var map = new SerializableMap();
+                map.AddPair("HDDType", vhdPage.MountAsFixedHDD ? BaseApp.HDDType.Fixed.ToString() : BaseApp.HDDType.Removable.ToString());
+                map.SaveMap(out param);
 
                 WaitDialog.ShowDialogStatic(Localization.GetString(4225), null, null, false, false, null);
-                BaseApp.deviceManager.Mount(vhdPage.ImagePath, null, 0, TDeviceEmulationType.etStandard, ((MainWindowViewModel)BaseApp.m_MainWnd.DataContext).DevicesHost, param);
+                BaseApp.deviceManager.Mount(vhdPage.ImagePath, null, 0, TDeviceEmulationType.etStandard, ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)BaseApp.m_MainWnd.DataContext).DevicesHost, param);
             }
         }
     }

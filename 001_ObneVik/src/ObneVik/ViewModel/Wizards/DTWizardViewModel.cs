@@ -17,7 +17,7 @@ using ObneVik.View.WizardPages;
 using ObneVik.ViewModel.Wizards.Pages;
 using System.Collections.Specialized;
 using ObneVik.View.WizardCatalogs;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.Utils;
 
 namespace ObneVik.ViewModel.Wizards
@@ -225,7 +225,7 @@ namespace ObneVik.ViewModel.Wizards
             {
                 // Message 8825 has its {0} placeholder replaced with another localized string for
                 // this wizard.
-                View.SecondaryWindows.DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(8054)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(8054)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
 
@@ -241,7 +241,7 @@ namespace ObneVik.ViewModel.Wizards
             }
             else
             {
-                View.SecondaryWindows.DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(9040)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(9040)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
         }
@@ -266,7 +266,7 @@ namespace ObneVik.ViewModel.Wizards
             }
             else
             {
-                View.SecondaryWindows.DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(8602)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(8602)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
 
@@ -318,7 +318,7 @@ namespace ObneVik.ViewModel.Wizards
             }
             else
             {
-                View.SecondaryWindows.DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(8826)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                DTMessageBox.Show(Localization.GetString(8825).Replace("{0}", Localization.GetString(8826)), MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
          //Sets the advanced mount from path wizard page

@@ -11,8 +11,8 @@ using System.Collections.Generic;
 using EngineLib;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.View.WizardPages;
 using ObneVik.Utils;
+using DotNetCommon.Utils;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -27,7 +27,7 @@ namespace ObneVik.ViewModel.Wizards
         /// Passes ProjectType.EraseDisc to the base so this wizard identifies itself as the
         /// erase-disc project.
         /// </summary>
-        public EraseDiscWizard(DTWizardViewModel wizardModel)
+        public EraseDiscWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel)
             : base(wizardModel, ProjectType.EraseDisc)
         {
         }
@@ -44,12 +44,12 @@ namespace ObneVik.ViewModel.Wizards
             // Kept in a field because OnShowPage reads the user's device, erase type and speed
             // from it.
             _eraseDiscVM = new EraseDiscVM(this);
-            pages.Add(new WizardPageViewAndModel(new EraseDiscView(), _eraseDiscVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateEraseDiscPage(), _eraseDiscVM));
 
             // Kept in a field both to detect when the progress page is being shown and to act as
             // the erase log handler.
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
         
         /// <summary>

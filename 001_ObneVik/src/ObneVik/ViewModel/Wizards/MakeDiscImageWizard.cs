@@ -1,14 +1,12 @@
 using System;
 using System.IO;
-using D = ObneVik.Daemon.Diagnostics;
-using ObneVik.Daemon;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.View.WizardPages;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
 using EngineLib;
-using Localization = YourOtherToolsUltraHelper.Localization.Localization;
+using Localization = ObneVik.Localization;
+using DotNetCommon.Utils;
 
 namespace ObneVik.ViewModel.Wizards
 {
@@ -25,7 +23,7 @@ namespace ObneVik.ViewModel.Wizards
             set { MakeDiscImageVm.AdvancedOptionsEnabled = value; }
         }
 
-        public MakeDiscImageWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.GrabImage)
+        public MakeDiscImageWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.GrabImage)
         {
             EventAggregator.OnMakeDiscImageFinished += EventAggregator_OnMakeDiscImageSucceded;
         }
@@ -34,9 +32,9 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             MakeDiscImageVm = new MakeDiscImageVM(this);
-            pages.Add(GrabDiscPropertiesViewModelPair = new WizardPageViewAndModel(new MakeDiscImageView(), MakeDiscImageVm));
+            pages.Add(GrabDiscPropertiesViewModelPair = new WizardPageViewAndModel(() => WizardViewFactory.CreateGrabDiscPage(), MakeDiscImageVm));
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
@@ -98,7 +96,7 @@ namespace ObneVik.ViewModel.Wizards
                     Settings.SetValue("GuiNamespace", "MakeLockMedia", MakeDiscImageVm.LockMedia);
                     Settings.SetValue("GuiNamespace", "MakeOpenExclusive", MakeDiscImageVm.OpenDeviceExclusive);
                     Settings.SetValue("GuiNamespace", "MakeNumberOfRetries", MakeDiscImageVm.NumberOfRetries);
-                    Settings.SetValue("GuiNamespace", "MakeIgnoreBad", MakeDiscImageVm.CurrentIgnoreErrorsMode);
+                    Settings.SetValue("GuiNamespace", "MakeIgnoreBad", Convert.ToInt32(MakeDiscImageVm.SkipBadBlocks)); // read back into SkipBadBlocks
                 }
 
                 media.GrabImage(grabParameters);

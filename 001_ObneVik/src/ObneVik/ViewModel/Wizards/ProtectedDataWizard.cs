@@ -5,13 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using ElriNex;
 using ObneVik.Utils;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.ViewModel.Base;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
-using DTLiteHelper;
-using DTUltraHelper.SharedClasses;
+using UacHelper.SharedClasses;
 using EngineLib;
-using DriveInfo = ObneVik.Models.DTDeviceInfo;
+using JalraLia.NET.Common.Utils;
 
 #endregion
 
@@ -30,7 +29,7 @@ namespace ObneVik.ViewModel.Wizards
         public override int PreProgressPageNextBtnTextTranslationId => 8479;
 
 
-        public ProtectedDataWizard(DTWizardViewModel wizardModel)
+        public ProtectedDataWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel)
             : base(wizardModel, ProjectType.WriteProtectedData)
         {
             EventAggregator.OnWriteProtectedDataFinished += OnWriteProtectedDataFinishedParams;
@@ -62,7 +61,7 @@ namespace ObneVik.ViewModel.Wizards
             base.CreatePages();
 
             _protectedDataDeviceSelectionVM = new ProtectUSBVM(this);
-            pages.Add(new WizardPageViewAndModel(new View.WizardPages.ProtectUSBView(), _protectedDataDeviceSelectionVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProtectUSBPage(), _protectedDataDeviceSelectionVM));
             WriteDataProjectVM = new WriteDataProjectVM(this, false, false);
             WriteDataProjectVM.CurrentFileSystem = new ViewModelItem<DiskFileSystemType>("UDF", DiskFileSystemType.fsUDF);
             WriteDataProjectVM.OnProgressChanged = _protectedDataDeviceSelectionVM.ChangeProgress;
@@ -71,7 +70,7 @@ namespace ObneVik.ViewModel.Wizards
 
             _progressPageVM = new ProgressPageVM(this);
             _progressPageVM.ClearLogOnRefresh = false;
-            pages.Add(new WizardPageViewAndModel(new View.WizardPages.ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)

@@ -6,18 +6,15 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using ObneVik.Models;
-using ObneVik.Properties;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.View.WizardPages;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
-using DTLiteHelper;
-using DTUltraHelper.SharedClasses;
+using UacHelper.SharedClasses;
 using EngineLib;
-using DriveInfo = ObneVik.Models.DTDeviceInfo;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 #endregion
 
@@ -34,7 +31,7 @@ namespace ObneVik.ViewModel.Wizards
 
         #region Ctor
 
-        public WriteBootImageToUSBWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.WriteImageUSB)
+        public WriteBootImageToUSBWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.WriteImageUSB)
         {
         }
 
@@ -44,10 +41,10 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             _writeBootUsbPage = new WriteBootImageToUSBVM(this);
-            pages.Add(new WizardPageViewAndModel(new WriteBootImageToUSBView(), _writeBootUsbPage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateBootableUSBPage(), _writeBootUsbPage));
             _progressPageVM = new ProgressPageVM(this);
             _progressPageVM.ClearLogOnRefresh = false;
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)

@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using ElriNex;
-using ObneVik.Models;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.View.WizardPages;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
 using EngineLib;
@@ -29,7 +27,7 @@ namespace ObneVik.ViewModel.Wizards
 
         #region Ctor
 
-        public WritebleROMWizard(DTWizardViewModel wizardModel) : base(wizardModel, ProjectType.WritableROM)
+        public WritebleROMWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.WritableROM)
         {
             EventAggregator.OnWritableRomCreationFinished += EventAggregator_WritableRomSucceded;
         }
@@ -39,9 +37,9 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             _writableRomVM = new WritableROMVM(this);
-            pages.Add(new WizardPageViewAndModel(new WritableROMView(), _writableRomVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateWritableROMPage(), _writableRomVM));
             _progressPageVM = new ProgressPageVM(this);
-            pages.Add(new WizardPageViewAndModel(new ProgressPageView(), _progressPageVM));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)

@@ -74,5 +74,26 @@ namespace JalraLia.NET.Common.Localization
         {
             return id;
         }
+
+        /// <summary>
+        /// A named id (msgID, StringID) has no number in the resource; it goes the way GetString(string) goes.
+        /// </summary>
+        public static string GetString(Enum id)
+        {
+            return GetString(id.ToString());
+        }
+
+        public enum msgID
+        {
+            Backup, ContinueFilesTransferInBackground, ErrorBackupNameExists_description, ErrorBackupNameExists_title,
+            FilesHaveBeenTransferedAlready, Finish, NameCantBeEmpty, ObtainingFoldersFromNetworkDevice, PleaseNameThisTask,
+            SelectAll, SelectingAll, Source, Sources, ViewFreeSpace, Warning, WarningWaitForAuthorization,
+            WarningWaitForFoldersToBeLoaded, YouMayResumeFilesTransferProcessInSpy
+        }
+
+        public enum StringID
+        {
+            IDS_FIND_SERVERS_FINISHED, IDS_FIND_SERVERS_IN_PROGRESS
+        }
     }
 }

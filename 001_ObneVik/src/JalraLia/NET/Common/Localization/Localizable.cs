@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Windows;
 
 namespace JalraLia.NET.Common.Localization
 {
@@ -17,8 +16,7 @@ namespace JalraLia.NET.Common.Localization
 
         public Localizable()
         {
-            // Weakly, so a text that is no longer shown is not kept alive by the manager.
-            WeakEventManager<TranslationManager, EventArgs>.AddHandler(TranslationManager.Instance, "LanguageChanged", (s, e) => OnPropertyChanged("Value"));
+            TranslationManager.Instance.Register(this);
         }
 
         public Localizable(int id) : this()
@@ -29,6 +27,10 @@ namespace JalraLia.NET.Common.Localization
         public Localizable(string text) : this()
         {
             _text = text;
+        }
+
+        public Localizable(Enum id) : this(DTLocalization.GetString(id))
+        {
         }
 
         public int TranslationId
@@ -51,6 +53,11 @@ namespace JalraLia.NET.Common.Localization
         public override string ToString()
         {
             return Value;
+        }
+
+        internal void OnLanguageChanged()
+        {
+            OnPropertyChanged("Value");
         }
 
         protected void OnPropertyChanged(string propertyName)

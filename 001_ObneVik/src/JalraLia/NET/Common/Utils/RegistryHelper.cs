@@ -11,9 +11,9 @@ namespace JalraLia.NET.Common.Utils
     public static class RegistryHelper
     {
         /// <summary>
-        /// The program's key, as ISCSIItem names it for the iSCSI credentials it removes itself.
+        /// The program's key; ISCSIItem removes the iSCSI credentials under it itself.
         /// </summary>
-        public const string ProgramKey = @"Software\JalraLia\Daemon Tools Ultra";
+        public const string ProgramKey = @"Software\JalraLia\ObneVik";
 
         private static RegistryKey Open(string key, bool writable)
         {

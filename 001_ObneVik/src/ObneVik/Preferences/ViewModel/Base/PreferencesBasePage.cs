@@ -5,9 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using JalraLia.NET.Common.Localization;
-using JalraLia.NET.Common.Localization.Sources;
 using JalraLia.NET.Common.Utils.Clases;
-using ObneVik.Preferences.View.Helpers.Templates.ViewModel;
 
 #endregion
 

@@ -37,6 +37,7 @@ using ObneVik.View.SecondaryWindows;
 using Microsoft.Win32;
 using System.IO;
 using ObneVik.View;
+using ObneVik.Utils;
 
 namespace ObneVik.ViewModel.ImageCatalog.Items
 {
@@ -578,7 +579,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                             lock (_LUNsCollection)
                             {
                                 LUNItem lunItem = new LUNItem();
-                                lunItem.Name = sLunName;
+                                lunItem.IQNName = sLunName;
                                 // Drops the first two characters of the enum member name for the
                                 // short type column. The State text keeps the full name.
                                 lunItem.Type = eDevType.ToString().Substring(2);
@@ -627,7 +628,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 var server = ch as ISCSIItem;
                 if (server != null)
                 {
-                    string serverName = string.IsNullOrEmpty(server.ComputerName) || server.ComputerName.Contains(".") ? server.IP : server.ComputerName;
+                    string serverName = string.IsNullOrEmpty(server.ComputerName) || (server.ComputerName.Contains(".") && !string.IsNullOrEmpty(server.IP)) ? server.IP : server.ComputerName;
                     servers = servers + "[" + serverName + "@" + server.Port.ToString() + "]";
                 }
             }
@@ -714,6 +715,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             bCancelled = false;
             addServerThread = new Thread(() =>
             {
+              // Every early return below ends the add too: the monitor thread waits on this event.
+              try
+              {
                 string serverComputerName = "";
                 string serverIP = "";
                 IPAddress serverHost;
@@ -922,6 +926,15 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                     bServerIsAdding = false;
                 });
                 SenderGoogleAnalytics.SendMessageEvent("iSCSI", "AddServer");
+              }
+              finally
+              {
+                if (!eServerAddingFinished.WaitOne(0))
+                {
+                    bServerIsAdding = false;
+                    eServerAddingFinished.Set();
+                }
+              }
             });
             addServerThread.Start();
         }
@@ -944,13 +957,15 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                     }
                     catch (COMException)
                     {
+                        // No callback comes after a failed call: the wait below ends with no targets.
+                        ISCSITargets = null;
+                        eDiscoverFinished.Set();
                         BaseDSServiceApp.OnServiceStopped();
                     }
                 });
             }
             catch (Exception)
             {
-                eDiscoverFinished.WaitOne();
                 return false;
             }
             eDiscoverFinished.WaitOne();
@@ -1171,7 +1186,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         {
             if (login == "" && password == "")
             { 
-                string keyName = @"Software\JalraLia\Daemon Tools Ultra\";
+                string keyName = RegistryHelper.ProgramKey + @"\";
                 RegistryKey iSCSIConfig = Registry.CurrentUser.OpenSubKey(keyName + "ISCSIConfig", true);
                 try
                 {
@@ -1401,6 +1416,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             if (serverDialog.WindowResult == MessageBoxResult.OK)
             {
                 Port = serverDialog.Port;
+                // The new port is saved at once, not only at the next add, remove or exit.
+                SaveServersToReg(Parent as ISCSIItem);
             }
         }
 
@@ -1552,6 +1569,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             }
             catch (COMException)
             {
+                // No callback comes after a failed call: the server reads as offline.
+                ISCSITargets = null;
+                eDiscoverFinished.Set();
                 BaseDSServiceApp.OnServiceStopped();
             }
             eDiscoverFinished.WaitOne();

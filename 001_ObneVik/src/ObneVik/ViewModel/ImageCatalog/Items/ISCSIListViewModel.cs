@@ -13,14 +13,9 @@ using JalraLia.NET.Common.Utils.Clases;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon;
 using DotNetCommon.App;
-using DotNetCommon.DTLiteApp;
-using DotNetCommon.DTLiteApp.DTLiteImage;
-using DotNetCommon.DTLiteApp.InteractionLogic;
 using DotNetCommon.Utils;
-using DSCommand;
 using ObneVik.View;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.ViewModel.Common.Proxy;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using System;
 using System.Collections.Generic;
@@ -81,7 +76,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             rootItem.ListChildren.CollectionChanged += (s, e) => OnPropertyChanged("IsEmptyDataShown");
 			// OnClosing stops the background threads and saves the servers before the application
 			// exits.
-			DotNetCommon.Utils.EventAggregator.OnApplicationClosing += OnClosing;
+			ObneVik.Utils.EventAggregator.OnApplicationClosing += OnClosing;
         }
 
         /// <summary>
@@ -226,7 +221,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             // the captured local before this thread goes on.
             ThreadHelper.ExecuteInMainDispatcher(() => {
                 sServerPort = BaseApp.settings.GetString("ISCSIServer", "ISCSIConfig", "");
-            });        
+            }, true);
             // A null setting means there is nothing to load, so the monitor thread is released at
             // once. Servers are then neither sorted nor refreshed.
             if(sServerPort == null)
@@ -265,8 +260,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                     string sPort = substr.Substring(indexDelim + 1, substr.Length - indexDelim - 1);
                     ISCSIItem serverItem = new ISCSIItem();
                     // The text is tried first as a computer name and then as an IP address; the
-                    // validators return null when the text passes. An entry that passes neither
-                    // stops the loop, so no later entries are loaded.
+                    // validators return null when the text passes.
                     if (Validators.ValidateComputerName(sIpOrName) == null)
                     {
                         serverItem.ComputerName = sIpOrName;
@@ -279,7 +273,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                         }
                         else
                         {
-                            break;
+                            // An entry that is no name and no address is skipped; the later ones still load.
+                            continue;
                         }
                     }
                     // A port that does not parse becomes 0, because TryParse leaves the out value
@@ -301,7 +296,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                             rootItem.Children.Add(serverItem);
                             rootItem.ListChildren.Add(serverItem);
                         }
-                    });
+                    }, true);
                 }
                 // Sorts the tree and rebuilds the filtered collection once, after all entries have
                 // been added.
@@ -309,7 +304,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 {
                     rootItem.Sort(true, null, true);
                     InitFilteredImageCollection();
-                });
+                }, true);
             }
             InitISCSIServers();
         }

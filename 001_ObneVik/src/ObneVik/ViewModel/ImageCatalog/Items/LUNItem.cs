@@ -1,8 +1,6 @@
 using System;
-using ObneVik.Engine;
 using ObneVik.ViewModel.ImageCatalog.Items.Base;
 using JalraLia.NET.Common.Localization;
-using FileTransfer;
 using ElriNex;
 
 namespace ObneVik.ViewModel.ImageCatalog.Items

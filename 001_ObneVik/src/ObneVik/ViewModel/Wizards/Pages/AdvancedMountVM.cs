@@ -7,15 +7,16 @@ namespace ObneVik.ViewModel.Wizards.Pages
     using System.Windows;
     using System.Windows.Input;
     using Microsoft.Win32;
-    using JalraLia.NET.Common.Interfaces;
     using JalraLia.NET.Common.Utils;
     using JalraLia.NET.Common.Utils.Clases;
 
     using DotNetCommon.Utils;
     using DotNetCommon.ViewModel.Base;
     using DotNetCommon.ViewModel.Wizards.Base;
-    using DotNetCommon.ViewModel.Wizards.Pages.Base;
-    using EngineHelper = DotNetCommon.Utils.EngineHelper;
+    using EngineHelper = ObneVik.Utils.EngineHelper;
+    using ObneVik.ViewModel.Interfaces;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 
     public class AdvancedMountVM : DTWizardPageBaseVM, IBrowseImageFileModel
     {

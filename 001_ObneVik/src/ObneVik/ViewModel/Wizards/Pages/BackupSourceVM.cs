@@ -26,7 +26,6 @@ using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;
 using DotNetCommon.ViewModel.Base;
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.ViewModel.Wizards.Pages.Base;
 using ObneVik.Utils;
 using ObneVik.ViewModel.ImageCatalog;
 using ObneVik.ViewModel.ImageCatalog.Items;

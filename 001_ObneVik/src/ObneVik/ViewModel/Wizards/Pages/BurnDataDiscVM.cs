@@ -5,12 +5,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
-using ObneVik.ViewModel.Wizards.Pages.Buttons;
-using DTLiteHelper;
 using Microsoft.Win32;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
+using ObneVik.Utils;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -784,7 +785,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             int bAdditionalInfoPresent;
             EngineLib.IMediaManager spMediaManager = null;
             String mainText = null;
-            Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+            ThreadHelper.ExecuteInMainDispatcher(() =>
             {
                 mainText = Localization.GetString(8081) + "...";
                 WaitDialog.ShowDialogStatic(mainText, null, null, false, true, null);
@@ -795,7 +796,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             EngineLib.MediaType mediaType = EngineLib.MediaType.dtMediaTypeUnknown;
             CReplaceOptions replaceOptions = new CReplaceOptions(BaseApp.m_MainWnd);
 
-            Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+            ThreadHelper.ExecuteInMainDispatcher(() =>
             {
                 if (spMediaManager != null)
                 {
@@ -810,7 +811,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         bsPassword = DevicePasswordRequest.RequestPassword();
                         while (bsPassword != null)
                         {
-                            Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+                            ThreadHelper.ExecuteInMainDispatcher(() =>
                             {
                                 if (spMediaManager != null)
                                 {
@@ -834,7 +835,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     { }
                 }
             });
-            Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+            ThreadHelper.ExecuteInMainDispatcher(() =>
             {
                 if (Wizard is CreateDataImageWizard)
                 {
@@ -857,7 +858,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         case EngineLib.MediaType.dtMediaTypeDDCD_R:
                         case EngineLib.MediaType.dtMediaTypeDDCD_RW:
                             Int64 projectSize = 0;
-                            Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+                            ThreadHelper.ExecuteInMainDispatcher(() =>
                             {
                                 projectSize = fsTree.ProjectSize;
                             });
@@ -892,7 +893,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     IsBootable = true;
                 }
             });
-            Utils.ThreadHelper.ExecuteInMainDispatcher(WaitDialog.TryCloseWaitDialog);
+            ThreadHelper.ExecuteInMainDispatcher(WaitDialog.TryCloseWaitDialog);
         }
 
         public ImageSource SortNameDirectionImageSource
@@ -961,12 +962,12 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 if (root.isFolder)
                 {
                     root.IsExpanded = true;
-                    Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+                    ThreadHelper.ExecuteInMainDispatcher(() =>
                     {
                         root.SortByName(false);
                     });
                 }
-                Utils.ThreadHelper.ExecuteInMainDispatcher(() =>
+                ThreadHelper.ExecuteInMainDispatcher(() =>
                 {
                     ChangeProgress(true, fsTree.ProjectSize - m_PrevProjectSize);
                 });
@@ -1082,15 +1083,15 @@ namespace ObneVik.ViewModel.Wizards.Pages
             base.SetNextButtonText();
         }
 
-        public override Style NextButtonStyle
+        protected override string NextButtonStyleKey
         {
             get
             {
                 if (Wizard.WizardType == ProjectType.BurnData && !IsBootable)
                 {
-                    return Application.Current.TryFindResource("ButtonOrange") as Style;
+                    return "ButtonOrange";
                 }
-                return Application.Current.TryFindResource("ButtonGreen") as Style;
+                return "ButtonGreen";
             }
         }
 

@@ -3,15 +3,16 @@ using System.IO;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
-using ObneVik.Model;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using Microsoft.Win32;
 using EngineLib;
+using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -195,7 +196,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     do
                     {
                         BaseApp.daemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, dummy, out result);
-                        if (result == MountResult.mrFailed)
+                        if (result != MountResult.mrSuccess && result != MountResult.mrInvalidPassword) // mrFailed, mrAccessDenied, ...
                         {
                             ErrorText.TranslationId = 8147;
                             return false;
@@ -280,7 +281,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             do
             {
                 BaseApp.daemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, dummy, out result);
-                if (result == MountResult.mrFailed)
+                if (result != MountResult.mrSuccess && result != MountResult.mrInvalidPassword) // mrFailed, mrAccessDenied, ...
                 {
                     DTMessageBox.Show(Wizard.WizardWindow,
                                   Localization.GetString(8147),
@@ -323,11 +324,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
             return base.MoveNextPageCommandExecute();
         }
 
-        public override System.Windows.Style NextButtonStyle
+        protected override string NextButtonStyleKey
         {
             get
             {
-                return Application.Current.TryFindResource("ButtonOrange") as Style;
+                return "ButtonOrange";
             }
         }
 

@@ -9,7 +9,6 @@ using System;
 using System.Text;
 using DotNetCommon.ModelCore;
 using DotNetCommon.ModelCore.Linked;
-using DotNetCommon.ViewModel.Wizards.Pages.Base;
 using System.Windows;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils.PreferencesUtils;

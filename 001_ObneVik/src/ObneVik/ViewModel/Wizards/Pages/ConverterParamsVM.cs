@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Windows.Input;
 using static DotNetCommon.BaseApp;
-using ObneVik.Localization;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
@@ -16,6 +15,9 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -558,7 +560,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (!CanRemoveItem)
                 return;
 
-            if (DTMessageBox.Show(Wizard.WizardWindow, Localization.Localization.GetString(526),
+            if (DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString(526),
                             //Are you sure you want to remove the image?
                             MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
             {
@@ -593,7 +595,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
         public void RemoveAllItems()
         {
-            if (SourceItemsCollection.Count > 0 && DTMessageBox.Show(Wizard.WizardWindow, Localization.Localization.GetString(526),
+            if (SourceItemsCollection.Count > 0 && DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString(526),
                             //Are you sure you want to remove the image?
                             MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {

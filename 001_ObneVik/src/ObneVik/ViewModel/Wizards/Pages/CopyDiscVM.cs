@@ -8,10 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ObneVik.Model;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.ViewModel.Base;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using System.Threading;
@@ -20,6 +18,9 @@ using EngineLib;
 using ObneVik.ViewModel.Interfaces;
 
 using System.Windows.Forms;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 
 namespace ObneVik.ViewModel.Wizards.Pages

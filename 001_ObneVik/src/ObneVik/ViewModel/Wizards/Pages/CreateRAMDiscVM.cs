@@ -19,13 +19,13 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using System.Management;
-using DTLiteHelper;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Wizards.Base;
-using ObneVik.Models.Shared;
 using ObneVik.Interfaces;
 using ObneVik.ViewModel.Interfaces;
 using System.Linq;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

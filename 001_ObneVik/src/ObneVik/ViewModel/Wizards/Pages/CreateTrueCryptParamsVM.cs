@@ -8,8 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using static DotNetCommon.BaseApp;
 using ObneVik.Utils;
-using ObneVik.View.Wizards.PageTemplates;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
@@ -18,6 +17,8 @@ using Microsoft.Win32;
 using ObneVik.View.Controls;
 using System.Windows.Threading;
 using System.IO;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -384,8 +385,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
             };
             _refreshTimer.Interval = new TimeSpan(0, 0, 1);
 
-            FileSystem = (HDDFS)ObneVik.Utils.Settings.GetValue("GuiNamespace", "TCHDDFS", 2);
-            DriveLabel = ObneVik.Utils.Settings.GetString("GuiNamespace", "TCLabel", "NewImage");
+            FileSystem = (HDDFS)DotNetCommon.Utils.Settings.GetValue("GuiNamespace", "TCHDDFS", 2);
+            DriveLabel = DotNetCommon.Utils.Settings.GetString("GuiNamespace", "TCLabel", "NewImage");
             IsFormatting = true;
             IsMountAfterCreation = true;
             KeyFilesEnable = false;

@@ -4,8 +4,7 @@ using System.Windows;
 using System.Windows.Input;
 using static DotNetCommon.BaseApp;
 using ObneVik.Utils;
-using ObneVik.View.Wizards.PageTemplates;
-using ObneVik.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
@@ -31,16 +30,16 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
             try
             {
-                Size = Convert.ToUInt32(ObneVik.Utils.Settings.GetString("GuiNamespace", "TCSize", "1000"));
+                Size = Convert.ToUInt32(DotNetCommon.Utils.Settings.GetString("GuiNamespace", "TCSize", "1000"));
             }
             catch (Exception)
             {
                 Size = 1000;
             }
 
-            SizeMeasurement = (SizeMeasurement)ObneVik.Utils.Settings.GetValue("GuiNamespace", "TCSizeMeasure", 2);
+            SizeMeasurement = (SizeMeasurement)DotNetCommon.Utils.Settings.GetValue("GuiNamespace", "TCSizeMeasure", 2);
 
-            ImagePath = ObneVik.Utils.Settings.TCCustomFolder;
+            ImagePath = DotNetCommon.Utils.Settings.TCCustomFolder;
             ImagePath = EngineHelper.GetUniqueFileName(ImagePath + "NewTrueCrypt.tc", false);
         }
 
@@ -50,7 +49,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
             if (CurrentPlannedOperationFinished)
             {
-                ImagePath = ObneVik.Utils.Settings.TCCustomFolder;
+                ImagePath = DotNetCommon.Utils.Settings.TCCustomFolder;
                 ImagePath = EngineHelper.GetUniqueFileName(ImagePath + "NewTrueCrypt.tc", false);
                 CurrentPlannedOperationFinished = false;
             }

@@ -10,6 +10,8 @@ using ObneVik.ViewModel.Wizards.Pages.Base;
 using Microsoft.Win32;
 using ObneVik.Utils;
 using System.Windows.Threading;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

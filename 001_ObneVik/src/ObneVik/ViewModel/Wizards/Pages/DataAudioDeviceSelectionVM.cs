@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using ObneVik.ViewModel.Base;
 using static DotNetCommon.BaseApp;
-using ObneVik.Localization;
 using ObneVik.ViewModel.Interfaces;
 using System.Windows;
 using EngineLib;
@@ -12,6 +10,8 @@ using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using ObneVik.Utils;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 
 
@@ -75,7 +75,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 if (usedSpace != 0 && freeSpace == 0)
                 {
                     DTMessageBox.Show(Wizard.WizardWindow,
-                                      Localization.Localization.GetString(8238), //DTLite won’t be able to burn the current data configuration since the target disc has no free space.
+                                      Localization.GetString(8238), //DTLite won’t be able to burn the current data configuration since the target disc has no free space.
                                       MessageBoxButton.OK, MessageBoxImage.Error);
                     return false;
                 }
@@ -85,7 +85,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         if (!EngineHelper.IsCDDisc(CurrentDiskType))
                         {
                             DTMessageBox.Show(Wizard.WizardWindow,
-                                              Localization.Localization.GetString(8257), //The image does not contain audio tracks. Please select a CD-Disc device instead and try again.
+                                              Localization.GetString(8257), //The image does not contain audio tracks. Please select a CD-Disc device instead and try again.
                                               MessageBoxButton.OK, MessageBoxImage.Information);
                             return false;
                         }
@@ -95,7 +95,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         if (usedSpace != 0 && !EngineHelper.IsRWDisc(CurrentDiskType))
                         {
                             DTMessageBox.Show(Wizard.WizardWindow,
-                                              Localization.Localization.GetString(4369),
+                                              Localization.GetString(4369),
                                               MessageBoxButton.OK, MessageBoxImage.Error);  //"The target disc is non erasable", which makes it unusable for this purpose.
                             return false;
                         }

@@ -16,12 +16,14 @@ using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
 using ObneVik.Utils;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using EngineLib;
 using Microsoft.Win32;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

@@ -1,12 +1,10 @@
 using System.Windows;
 
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
-using ObneVik.ViewModel.Wizards.Specializations;
 
 using ObneVik.Utils;
-using ObneVik.Utils.Timers;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

@@ -43,7 +43,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
           return;
 
         _isFullErase = value;
-        OnPropertyChanged("CurrentDiscType");
+        OnPropertyChanged("IsFullErase");
       }
     }
 
@@ -98,11 +98,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
       return base.CanMoveToNextPage(resetErrorState, notifyLinkedModel);
     }
 
-    public override Style NextButtonStyle
+    protected override string NextButtonStyleKey
     {
       get
       {
-        return Application.Current.TryFindResource("ButtonOrange") as Style;
+        return "ButtonOrange";
       }
     }
 

@@ -14,13 +14,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using ObneVik.Utils;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using EngineLib;
 using Microsoft.Win32;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using ObneVik.ViewModel.Interfaces;
 using System.IO;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

@@ -1,13 +1,15 @@
-using ObneVik.EngineLib.Wizards;
 using ObneVik.Utils;
 using ObneVik.View;
 using ObneVik.View.SecondaryWindows;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Wizards.Base;
 using Microsoft.Win32;
 using System;
 using System.Linq;
 using System.Windows;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.Localization;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -23,7 +25,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
       try
       {
-        CurrentImageType = AvailableImageTypes[Settings.GetValue("GuiNamespace", "MakeImageType", 0)];
+        int savedImageType = Settings.GetValue("GuiNamespace", "MakeImageType", 0); // saved as the ImageType value, not a list index
+        CurrentImageType = AvailableImageTypes.First(type => (int)type.Value == savedImageType);
       }
       catch (Exception)
       {

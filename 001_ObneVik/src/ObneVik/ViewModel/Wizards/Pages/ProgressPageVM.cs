@@ -19,6 +19,9 @@ using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
 using ElriNex;
 using EngineLib;
+using DotNetCommon.Utils;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -156,7 +159,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 if (_discTypeStr == value) return;
                 _discTypeStr = value;
-                OnPropertyChanged("MediaTypeStr");
+                OnPropertyChanged("DiscTypeStr");
             }
         }
 
@@ -167,7 +170,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 if (_discSizeStr == value) return;
                 _discSizeStr = value;
-                OnPropertyChanged("MediaSizeStr");
+                OnPropertyChanged("DiscSizeStr");
             }
         }
 
@@ -717,29 +720,21 @@ namespace ObneVik.ViewModel.Wizards.Pages
             return CanClose(false);
         }
 
-        public override Visibility NextButtonVisibility
+        protected override bool IsNextButtonVisible
         {
-            get
-            {
-                if (IsOperationFinished)
-                    return Visibility.Visible;
-                else
-                    return Visibility.Collapsed;
-            }
+            get { return IsOperationFinished; }
         }
 
-        public override Visibility PreviousButtonVisibility
+        protected override bool IsPreviousButtonVisible
         {
             get
             {
                 if (Wizard.WizardType == ProjectType.EraseDisc || Wizard.WizardType == ProjectType.CreateVHD || 
                     Wizard.WizardType == ProjectType.CreateTrueCryptImage || Wizard.WizardType == ProjectType.CreateRAMDisc ||
                     Wizard.WizardType == ProjectType.WritableROM || (IsIndeterminate && Wizard.WizardType == ProjectType.WriteImageUSB))
-                    return Visibility.Collapsed;
-                else if (!IsOperationFinished)
-                    return Visibility.Visible;
+                    return false;
                 else
-                    return Visibility.Collapsed;
+                    return !IsOperationFinished;
             }
         }
 
@@ -748,9 +743,9 @@ namespace ObneVik.ViewModel.Wizards.Pages
             _previousButtonText.TranslationId = 5005; //"Cancel"
         }
 
-        public override Visibility MainWindowButtonVisibility
+        protected override bool IsMainWindowButtonVisible
         {
-            get { return Visibility.Collapsed; }
+            get { return false; }
         }
 
         protected override void SetMainWindowButtonText()
@@ -758,15 +753,9 @@ namespace ObneVik.ViewModel.Wizards.Pages
             _mainWindowButtonText.TranslationId = 8460; //"Operation list"
         }
 
-        public override Visibility ReopenWizardButtonVisibility
+        protected override bool IsReopenWizardButtonVisible
         {
-            get
-            {
-                if (IsOperationFinished)
-                    return Visibility.Visible;
-                else
-                    return Visibility.Collapsed;
-            }
+            get { return IsOperationFinished; }
         }
 
         public ObservableCollection<LogTextItem> LogCollection
@@ -1198,7 +1187,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 if (_operationDescriptionDictionary == value)
                     return;
                 _operationDescriptionDictionary = value;
-                OnPropertyChanged("WizardOperationDesc");
+                OnPropertyChanged("OperationDescriptionDictionary");
             } 
         }
 

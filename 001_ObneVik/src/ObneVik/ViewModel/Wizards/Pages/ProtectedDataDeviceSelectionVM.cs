@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using DTLiteWpf.Controls;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 
@@ -44,7 +43,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         public ProtectedDataDeviceSelectionVM(DTWizardBase wizard)
             : base(wizard)
         {
-            FormatLabel = "Protected Data";
+            DriveLabel = "Protected Data";
         }
 
         public override bool MovePrevPageCommandExecute()

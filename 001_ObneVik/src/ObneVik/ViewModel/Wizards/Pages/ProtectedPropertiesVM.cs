@@ -1,5 +1,4 @@
 using System.Windows;
-using ObneVik.Model.Projects;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 

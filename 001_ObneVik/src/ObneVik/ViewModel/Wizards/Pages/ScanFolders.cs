@@ -6,7 +6,6 @@ namespace ObneVik.ViewModel.Wizards.Pages
     using System.IO;
     using System.Linq;
     using JalraLia.NET.Common.Localization;
-    using JalraLia.NET.Common.Utils.UserSecurity;
 
     public class ScanFolderList : ObservableCollection<ScanFolder>
     {

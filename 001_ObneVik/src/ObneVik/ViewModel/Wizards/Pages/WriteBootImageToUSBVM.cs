@@ -16,13 +16,13 @@ using EngineLib;
 using System.IO;
 using System.Windows;
 using ObneVik.View.SecondaryWindows;
-using DTLiteHelper.Types;
 using ObneVik.AdminRightsFeatures;
 using ObneVik.Utils;
-using ImageInfo = ObneVik.DAL.ImageInfo;
 using Microsoft.Win32;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
+using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -281,7 +281,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 // The probe repeats until it reports Ok or InvalidPassword. A wrong password is
                 // accepted here and is dealt with only when moving to the next page.
                 BaseApp.daemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, destinationSize, out result);
-                if (result == MountResult.mrFailed)
+                if (result != MountResult.mrOk && result != MountResult.mrInvalidPassword) // mrFailed, mrAccessDenied, ...
                 {
                     ErrorText.TranslationId = 8147;
                     return false;
@@ -334,7 +334,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     destinationSize = CurrentPhysicalDevice.Value.AvailableFreeSpace;
                 }
                 BaseApp.daemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, destinationSize, out result);
-                if (result == MountResult.mrFailed)
+                if (result != MountResult.mrOk && result != MountResult.mrInvalidPassword) // mrFailed, mrAccessDenied, ...
                 {
                     DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString(8147), MessageBoxButton.OK, MessageBoxImage.Stop);
                     return false;

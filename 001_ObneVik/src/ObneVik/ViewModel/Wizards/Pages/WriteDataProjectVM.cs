@@ -6,15 +6,19 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using ObneVik.Model;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.Utils;
 using ObneVik.View;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using Microsoft.Win32;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.Utils;
+using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

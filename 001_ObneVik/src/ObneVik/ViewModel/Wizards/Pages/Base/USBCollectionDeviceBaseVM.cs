@@ -8,9 +8,11 @@ using System.Windows;
 using static DotNetCommon.BaseApp;
 using ObneVik.Interfaces;
 using ObneVik.Utils;
-using ObneVik.ViewModel.Base;
+using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
+using DotNetCommon.ViewModel.Base;
+using JalraLia.NET.Common.Utils.Clases;
 
 namespace ObneVik.ViewModel.Wizards.Pages.Base
 {

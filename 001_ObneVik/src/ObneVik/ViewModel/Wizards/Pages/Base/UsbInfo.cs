@@ -1,3 +1,4 @@
+using ObneVik.Utils.Droid2Go;
 using System.IO;
 using EngineLib;
 
@@ -22,7 +23,7 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
         }
 
 
-        public IDeviceInfo GetDeviceInfo(int pSkipMediaInfo)
+        public IDeviceInfo GetDeviceInfo(TypeVolumeProperties pSkipMediaInfo)
         {
             return new UsbDeviceInfo(this);
         }
@@ -30,6 +31,16 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
         public string GetDeviceId()
         {
             return Id;
+        }
+
+        public sbyte GetLetter()
+        {
+            return (sbyte)(byte)Letter;
+        }
+
+        public string GetMediaLabel()
+        {
+            return VolumeLabel;
         }
 
         public void RefreshDeviceInfo(int pForce)
@@ -69,9 +80,9 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             {
                 if (_usbInfo.TotalSize == _usbInfo.TotalFreeSpace)
                 {
-                    return 0;
+                    return 1;
                 }
-              return 1;
+              return 0;
             }
 
             public int GetDiskIsWritable()
@@ -115,6 +126,22 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             {
                 return new TSpeed();
             }
+
+            // A stick has no drive data of a disc writer: the engine's "none" answers.
+            public string GetVendor() { return ""; }
+            public string GetModel() { return _usbInfo.FriendlyName ?? ""; }
+            public string GetRevision() { return ""; }
+            public uint GetBufferSizeInBytes() { return 0; }
+            public uint GetDeviceWriteFormats() { return 0; }
+            public uint GetDeviceReadFormats() { return 0; }
+            public uint GetDeviceWriteModes() { return 0; }
+            public uint GetDeviceReadModes() { return 0; }
+            public TSpeed GetMaxSpeed(int IsReadSpeed) { return new TSpeed(); }
+            public int GetBufUnderrunProtectionSupporting() { return 0; }
+            public TMediaDiskStatus GetDiskStatus() { return default(TMediaDiskStatus); }
+            public string GetSimpleDiskTypeStr() { return GetDiskTypeStr(); }
+            public int GetDiskIsCD() { return 0; }
+            public string GetMediaCode() { return ""; }
         }
 
         private class UsbMediaInfo : IMediaInfo
@@ -142,6 +169,16 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             }
 
             public int GetIsCD()
+            {
+                return 0;
+            }
+
+            public TTrackInfo GetTrack(int nTrackIdx, int bFull)
+            {
+                return new TTrackInfo();
+            }
+
+            public int GetSessionsNum()
             {
                 return 0;
             }

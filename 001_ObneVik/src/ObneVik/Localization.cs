@@ -1,9 +1,11 @@
 using JalraLia.NET.Common.Localization;
 
-namespace ObneVik.Utils
+namespace ObneVik
 {
     /// <summary>
     /// The older files' name for the program's strings; each id is looked up by DTLocalization.
+    /// In namespace ObneVik every ObneVik.* file finds it before its using lines, so it does not
+    /// clash with System.Windows.Localization in files that import System.Windows.
     /// </summary>
     public static class Localization
     {

@@ -1,0 +1,22 @@
+using ElriNex;
+
+namespace DotNetCommon
+{
+	public static partial class BaseAppCore
+	{
+		/// <summary>
+		/// The bus service and its network-device manager. How the program activates them on Windows is not in the repo,
+		/// so the start keeps what was handed in.
+		/// </summary>
+		public static IDSBusService BusService;
+
+		public static IDSNetworkDeviceManager NetworkDeviceManager;
+	}
+
+	public partial class BaseApp
+	{
+		public static IDSBusService dsBusService => BaseAppCore.BusService;
+
+		public static IDSDeviceManager deviceManager => BaseAppCore.BusService?.DeviceManager;
+	}
+}

@@ -1,0 +1,9 @@
+using System.Windows;
+
+namespace DotNetCommon.Interfaces
+{
+	public interface IPreferencesWindowFactory
+	{
+		Window CreatePreferencesWindow();
+	}
+}

@@ -1,0 +1,10 @@
+namespace DotNetCommon.Licensing
+{
+	public partial class LicenseView
+	{
+		public LicenseView()
+		{
+			InitializeComponent();
+		}
+	}
+}

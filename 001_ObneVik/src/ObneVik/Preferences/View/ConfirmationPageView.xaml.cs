@@ -1,0 +1,10 @@
+namespace ObneVik.Preferences.View
+{
+    public partial class ConfirmationPageView
+    {
+        public ConfirmationPageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

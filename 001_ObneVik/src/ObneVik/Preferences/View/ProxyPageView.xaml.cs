@@ -1,0 +1,10 @@
+namespace ObneVik.Preferences.View
+{
+    public partial class ProxyPageView
+    {
+        public ProxyPageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+/*
+ * Asks the password of an image (the engine or a wizard page found it protected). OK leaves WindowResult OK and the
+ * typed password in Password.
+ */
+using System.Windows;
+using JalraLia.NET.Common.View.SecondaryWindows.Base;
+
+namespace ObneVik.View.SecondaryWindows
+{
+    public partial class DevicePasswordRequest : BaseSecondaryWindow
+    {
+        public DevicePasswordRequest()
+        {
+            InitializeComponent();
+            passwordBox.Focus();
+        }
+
+        public string Password
+        {
+            get { return passwordBox.Password; }
+        }
+
+        public string ImagePath
+        {
+            set { ImagePathText.Text = value; }
+        }
+    }
+}

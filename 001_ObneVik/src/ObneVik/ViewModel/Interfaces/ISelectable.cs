@@ -1,0 +1,5 @@
+namespace ObneVik.ViewModel.Interfaces {
+    /// <summary>An item a rubber-band selection can mark (ISelectableContainer holds them).</summary>
+    public interface ISelectable {
+    }
+}

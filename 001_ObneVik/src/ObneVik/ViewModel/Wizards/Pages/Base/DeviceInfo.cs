@@ -1,0 +1,190 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using DotNetCommon.Utils;
+using DotNetCommon.ViewModel.Base;
+using EngineLib;
+using JalraLia.NET.Common.Utils.Clases;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Interfaces;
+using ObneVik.ViewModel.Wizards.Base;
+using static DotNetCommon.BaseApp;
+
+namespace ObneVik.ViewModel.Wizards.Pages.Base
+{
+	/// <summary>
+	/// A page that works on a disc device: the device list (writers only in burn mode), the chosen device with its disc
+	/// (type, size, used and free space), the speeds it offers, and the finalize / verify choices. The device chosen
+	/// last (GuiNamespace/CurrentDevice, saved by the wizards) is chosen again.
+	/// </summary>
+	public abstract class DeviceInfo : DeviceGraphicalInfo, IBurnSpeedSelectionModel, IPhysicalDeviceSelectionModel
+	{
+		public const long DVD_4448_MB_IN_BYTES = 4448L * 1024 * 1024;
+
+		protected ObservableCollection<ViewModelItemIPhysicalDevice> physicalDevicesCollection;
+		protected IPhysicalDevice prevDevice;
+		protected bool bForceRefresh;
+		private ViewModelItemIPhysicalDevice _currentPhysicalDevice;
+		private readonly ObservableCollection<ViewModelItem<TSpeed>> _speedsCollection = new ObservableCollection<ViewModelItem<TSpeed>>();
+		private ViewModelItem<TSpeed> _currentSpeed;
+		private bool _finalize;
+		private bool _verify;
+		private string _currentDiscType = "";
+		private ProjectContinuationMode _currentProjectContinuationMode;
+
+		protected DeviceInfo(DTWizardBase wizard, bool isBurnMode) : base(wizard, isBurnMode)
+		{
+			RefreshDevicesCommand = new RelayCommand(RefreshDevices);
+		}
+
+		public ICommand RefreshDevicesCommand { get; private set; }
+
+		public ObservableCollection<ViewModelItemIPhysicalDevice> PhysicalDevices
+		{
+			get
+			{
+				if (physicalDevicesCollection == null)
+				{
+					RefreshDevices();
+				}
+				return physicalDevicesCollection;
+			}
+		}
+
+		public virtual ViewModelItemIPhysicalDevice CurrentPhysicalDevice
+		{
+			get { return _currentPhysicalDevice; }
+			set
+			{
+				_currentPhysicalDevice = value;
+				OnPropertyChanged("CurrentPhysicalDevice");
+				ReadDisc();
+			}
+		}
+
+		public ObservableCollection<ViewModelItem<TSpeed>> SpeedsCollection => _speedsCollection;
+
+		public ViewModelItem<TSpeed> CurrentSpeed
+		{
+			get { return _currentSpeed; }
+			set
+			{
+				_currentSpeed = value;
+				OnPropertyChanged("CurrentSpeed");
+			}
+		}
+
+		public virtual bool IsSpeedEnabled => _speedsCollection.Count > 0;
+
+		public new bool Finalize
+		{
+			get { return _finalize; }
+			set
+			{
+				_finalize = value;
+				OnPropertyChanged("Finalize");
+			}
+		}
+
+		public virtual bool FinalizeEnabled => IsBurnMode;
+
+		public bool Verify
+		{
+			get { return _verify; }
+			set
+			{
+				_verify = value;
+				OnPropertyChanged("Verify");
+			}
+		}
+
+		/// <summary>The disc's type as the engine names it, or the page's note when there is no usable disc.</summary>
+		public string CurrentDiscType
+		{
+			get { return _currentDiscType; }
+			set
+			{
+				_currentDiscType = value;
+				OnPropertyChanged("CurrentDiscType");
+				OnPropertyChanged("MediaTypeStr");
+			}
+		}
+
+		public override string MediaTypeStr => _currentDiscType;
+
+		public ProjectContinuationMode CurrentProjectContinuationMode
+		{
+			get { return _currentProjectContinuationMode; }
+			set
+			{
+				_currentProjectContinuationMode = value;
+				OnPropertyChanged("CurrentProjectContinuationMode");
+			}
+		}
+
+		/// <summary>Fills the device list from the engine and chooses the device chosen last (or the first).</summary>
+		public void RefreshDevices()
+		{
+			if (physicalDevicesCollection == null)
+			{
+				physicalDevicesCollection = new ObservableCollection<ViewModelItemIPhysicalDevice>();
+			}
+			IDeviceManager deviceManager = daemonEngine.GetDeviceManager();
+			deviceManager.RefreshDevices(bForceRefresh ? 1 : 0);
+			bForceRefresh = false;
+			physicalDevicesCollection.Clear();
+			IPhysicalDeviceCollection devices = deviceManager.GetPhysicalDevices();
+			for (int i = 0; i < devices.GetCount(); i++)
+			{
+				IPhysicalDevice device = devices.GetItem(i);
+				if (!IsBurnMode || device.GetDeviceInfo(TypeVolumeProperties.vdpBasic).GetDeviceWriteFormats() != 0)
+				{
+					physicalDevicesCollection.Add(new ViewModelItemIPhysicalDevice(EngineHelper.GetPhysicalDeviceName(device), device));
+				}
+			}
+			OnPropertyChanged("PhysicalDevices");
+			int last = Settings.GetValue("GuiNamespace", "CurrentDevice", 0);
+			CurrentPhysicalDevice = physicalDevicesCollection.Count == 0 ? null
+				: physicalDevicesCollection[last >= 0 && last < physicalDevicesCollection.Count ? last : 0];
+		}
+
+		/// <summary>Reads the chosen device's disc: type, sizes and the speeds it can be written (or read) at.</summary>
+		private void ReadDisc()
+		{
+			_speedsCollection.Clear();
+			IPhysicalDevice device = _currentPhysicalDevice == null ? null : _currentPhysicalDevice.Value;
+			if (device == null)
+			{
+				CurrentDiskType = DiskType.dtUNKNOWN;
+				_freeSpace = _usedSpace = 0;
+				_maxSpace = -1;
+				CurrentDiscType = "";
+			}
+			else
+			{
+				IDeviceInfo info = device.GetDeviceInfo(TypeVolumeProperties.vdpFull);
+				CurrentDiskType = info.GetDiskType();
+				_freeSpace = info.GetDiskFreespace();
+				_maxSpace = info.GetMediaInfo().GetSize();
+				_usedSpace = Math.Max(0, _maxSpace - _freeSpace);
+				int readSpeeds = IsBurnMode ? 0 : 1;
+				for (int i = 0; i < info.GetSupportedSpeedsCount(readSpeeds); i++)
+				{
+					TSpeed speed = info.GetSupportedSpeed(readSpeeds, i);
+					_speedsCollection.Add(new ViewModelItem<TSpeed>(EngineHelper.GetSpeed(speed), speed));
+				}
+				CurrentDiscType = info.GetDiskTypeStr();
+			}
+			CurrentSpeed = _speedsCollection.Count > 0 ? _speedsCollection[0] : null;
+			OnPropertyChanged("IsSpeedEnabled");
+			OnPropertyChanged("FinalizeEnabled");
+			OnCurrentDiscTypeChanged();
+			SetDiscInfoPanelStatus();
+			RefreshDeviceGraphicalInfo();
+		}
+
+		public virtual void OnCurrentDiscTypeChanged()
+		{
+		}
+	}
+}

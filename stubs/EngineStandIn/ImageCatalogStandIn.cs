@@ -1,0 +1,244 @@
+// Stand-in for the native engine's image catalog and image information: a tree of folders and items kept in memory
+// and written to catalog.xml under the state folder on CommitChanges; image information is read from the real file.
+// Not the real engine.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using EngineLib;
+
+namespace EngineStandIn
+{
+	public class ImageCatalogStandIn : IImageCatalog
+	{
+		private readonly string _file;
+		private readonly List<IImageCatalogEvents> _handlers = new List<IImageCatalogEvents>();
+
+		public ImageCatalogStandIn(string stateFolder)
+		{
+			_file = Path.Combine(stateFolder, "catalog.xml");
+			Root = File.Exists(_file) ? CatalogItemStandIn.FromXml(XElement.Load(_file), null) : new CatalogItemStandIn(null);
+		}
+
+		public CatalogItemStandIn Root { get; private set; }
+
+		public void GetRootFolder(out ITreeItems ppTreeItems) { ppTreeItems = Root; }
+
+		public void DeleteTreeItem(ITreeItem pTreeItem, int bDeleteFiles)
+		{
+			var item = (CatalogItemStandIn)pTreeItem;
+			if (item.Parent == null || !item.Parent.Children.Remove(item))
+				throw Operation.Error(Operation.ErrorNotFound);
+			if (bDeleteFiles != 0)
+				foreach (var path in item.Descendants().Select(i => i.Info.Path).Where(File.Exists))
+					File.Delete(path);
+			_handlers.ForEach(h => h.OnItemDelete(item));
+		}
+
+		public void CommitChanges() { Root.ToXml().Save(_file); }
+
+		public void LoadImageCatalogFile(string bsFileName, int bForceReload) { Root = CatalogItemStandIn.FromXml(XElement.Load(bsFileName), null); }
+
+		public void SaveImageCatalogFile(string bsFileName) { Root.ToXml().Save(bsFileName); }
+
+		public void OnMountFile(string bsDeviceId, string bsFileName, int bAddToMountspace)
+		{
+			if (bAddToMountspace != 0 && Root.Find(bsFileName, FieldType.ftFileName) == null)
+			{
+				ITreeItem item = null;
+				AddItem(Root, ref item);
+				((CatalogItemStandIn)item).Info.Path = bsFileName;
+				item.Name = Path.GetFileNameWithoutExtension(bsFileName);
+			}
+		}
+
+		public void AddEventHandler(IImageCatalogEvents pEventHandler) { _handlers.Add(pEventHandler); }
+		public void RemoveEventHandler(IImageCatalogEvents pEventHandler) { _handlers.Remove(pEventHandler); }
+
+		public void AddItem(ref ITreeItem ppTreeItem) { AddItem(Root, ref ppTreeItem); }
+
+		/// <summary>Adds a new item under pParent, or moves the item given there.</summary>
+		public void AddItem(ITreeItems pParent, ref ITreeItem ppTreeItem)
+		{
+			var parent = (CatalogItemStandIn)pParent;
+			var item = ppTreeItem as CatalogItemStandIn ?? new CatalogItemStandIn(parent);
+			item.Parent?.Children.Remove(item);
+			item.Parent = parent;
+			parent.Children.Add(item);
+			ppTreeItem = item;
+			_handlers.ForEach(h => h.OnItemAdd(item));
+		}
+
+		public void RefreshValidation()
+		{
+			foreach (var item in Root.Descendants())
+				item.Info.RefreshValidation(1);
+		}
+
+		public void SendInterprocessEvents(int bEnabled) { }
+		public void EnableImageInfoFromNet(ref int pVal) { }
+		public ISearchImagesParameters CreateSearchImagesParameters() { throw new NotSupportedException("CreateSearchImagesParameters"); }
+		public void FindImages(ISearchImagesParameters pSearchParams, int bAsynch) { throw new NotSupportedException("FindImages"); }
+	}
+
+	/// <summary>A catalog folder or image item: its children make it a folder.</summary>
+	public class CatalogItemStandIn : ITreeItem, ITreeItems
+	{
+		public CatalogItemStandIn(CatalogItemStandIn parent)
+		{
+			Parent = parent;
+		}
+
+		public CatalogItemStandIn Parent { get; set; }
+		public List<CatalogItemStandIn> Children { get; } = new List<CatalogItemStandIn>();
+		public ImageInfoStandIn Info { get; } = new ImageInfoStandIn(null);
+		public string Name { get; set; } = "";
+		public int IsFavorite { get; set; }
+		public string Guid { get; private set; } = System.Guid.NewGuid().ToString("B");
+
+		public void GetImageInfo(out IImageInfo ppImageInfo) { ppImageInfo = Info; }
+		public void Count(out int pnCount) { pnCount = Children.Count; }
+		public void GetItem(int nIndex, out ITreeItem ppTreeItem) { ppTreeItem = Children[nIndex]; }
+
+		/// <summary>The name itself when no child of this folder has it, otherwise the name with the first free " (n)".</summary>
+		public void GetUniqueName(string bsName, out string pbsOutputName)
+		{
+			string name = bsName;
+			for (int n = 2; Children.Any(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase)); n++)
+				name = bsName + " (" + n + ")";
+			pbsOutputName = name;
+		}
+
+		public void FindItem(string bsField, FieldType ftType, out ITreeItem ppTreeItem) { ppTreeItem = Find(bsField, ftType); }
+
+		public void FindItem(string bsField, FieldType ftType, bool bIgnoreCase, out ITreeItem ppTreeItem) { ppTreeItem = Find(bsField, ftType, bIgnoreCase); }
+
+		public void CountItems(string bsPath, out int pnCount)
+		{
+			pnCount = Descendants().Count(i => string.Equals(i.Info.Path, bsPath, StringComparison.OrdinalIgnoreCase));
+		}
+
+		public CatalogItemStandIn Find(string field, FieldType type, bool ignoreCase = true)
+		{
+			var comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+			return Descendants().FirstOrDefault(i => string.Equals(
+				type == FieldType.ftFileName ? i.Info.Path : type == FieldType.ftLinkName ? i.Name : i.Guid, field, comparison));
+		}
+
+		public IEnumerable<CatalogItemStandIn> Descendants()
+		{
+			return Children.SelectMany(c => new[] { c }.Concat(c.Descendants()));
+		}
+
+		public XElement ToXml()
+		{
+			return new XElement("item", new XAttribute("name", Name), new XAttribute("guid", Guid), new XAttribute("favorite", IsFavorite),
+				new XAttribute("path", Info.Path ?? ""), new XAttribute("device", Info.DefaultDevice ?? ""),
+				new XAttribute("letter", Info.DefaultLetter ?? ""), new XAttribute("folder", Info.DefaultMountFolder ?? ""),
+				new XAttribute("region", Info.DefaultDVDRegion), new XAttribute("burner", Info.IsVirtualBurner),
+				Children.Select(c => c.ToXml()));
+		}
+
+		public static CatalogItemStandIn FromXml(XElement element, CatalogItemStandIn parent)
+		{
+			var item = new CatalogItemStandIn(parent)
+			{
+				Name = (string)element.Attribute("name"),
+				Guid = (string)element.Attribute("guid"),
+				IsFavorite = (int)element.Attribute("favorite"),
+			};
+			item.Info.Path = NullIfEmpty((string)element.Attribute("path"));
+			item.Info.DefaultDevice = (string)element.Attribute("device");
+			item.Info.DefaultLetter = (string)element.Attribute("letter");
+			item.Info.DefaultMountFolder = NullIfEmpty((string)element.Attribute("folder"));
+			item.Info.DefaultDVDRegion = (int)element.Attribute("region");
+			item.Info.IsVirtualBurner = (bool)element.Attribute("burner");
+			item.Children.AddRange(element.Elements("item").Select(e => FromXml(e, item)));
+			return item;
+		}
+
+		private static string NullIfEmpty(string value)
+		{
+			return string.IsNullOrEmpty(value) ? null : value;
+		}
+	}
+
+	/// <summary>Information about one image file, read from the file itself.</summary>
+	public class ImageInfoStandIn : IImageInfo, IMediaInfo, INetImageInfo
+	{
+		private static readonly string[] AudioExtensions = { ".ape", ".flac", ".wav", ".cue" };
+		private ImageValidation _validation;
+
+		public ImageInfoStandIn(string path)
+		{
+			Path = path;
+			Validate();
+		}
+
+		public string Path { get; set; }
+		public long FileSize { get { return File.Exists(Path) ? new FileInfo(Path).Length : 0; } }
+		public ImageValidation ImageValidation { get { return _validation; } }
+		public bool IsVirtualBurner { get; set; }
+		public string DefaultDevice { get; set; } = "";
+		public string DefaultLetter { get; set; } = "";
+		public string DefaultMountFolder { get; set; }
+		public int DefaultDVDRegion { get; set; }
+
+		/// <summary>Not existing, not an image format the engine reads, or valid.</summary>
+		public void Validate()
+		{
+			if (string.IsNullOrEmpty(Path))
+				_validation = ImageValidation.ivNotValidated;
+			else if (Path.StartsWith(@"\\"))
+				_validation = ImageValidation.ivNetImage;
+			else if (!File.Exists(Path))
+				_validation = ImageValidation.ivNotExist;
+			else
+				_validation = SupportedImagesStandIn.IsImageFile(Path) ? ImageValidation.ivValid : ImageValidation.ivNotValid;
+		}
+
+		public void RefreshValidation(int bForce) { Validate(); }
+		public IMediaInfo GetMediaInfo() { return this; }
+		public INetImageInfo GetNetImageInfo() { return this; }
+
+		private bool IsAudio { get { return Path != null && AudioExtensions.Contains(System.IO.Path.GetExtension(Path).ToLowerInvariant()); } }
+		public int GetTracksNum() { return FileSize > 0 ? 1 : 0; }
+		public int GetSessionsNum() { return GetTracksNum(); }
+		public long GetSize() { return FileSize; }
+		public int GetAudioLen() { return IsAudio ? (int)Math.Min(int.MaxValue, FileSize / 2352) : 0; }
+
+		public TTrackInfo GetTrack(int nTrackIdx, int bFull)
+		{
+			if (nTrackIdx < 0 || nTrackIdx >= GetTracksNum())
+				throw Operation.Error(Operation.ErrorInvalidParameter);
+			return new TTrackInfo { TrackIdx = nTrackIdx + 1, TrackType = IsAudio ? TTrackType.ttAudio : TTrackType.ttMode1, Size = FileSize, SectorsNum = (int)(FileSize / 2048) };
+		}
+
+		public string Name { get; private set; }
+		public string Description { get; private set; }
+		public string URL { get; private set; }
+		public string Genre { get; private set; }
+		public string PictureSmall { get; private set; }
+		public string PictureMedium { get; private set; }
+		public string PictureBig { get; private set; }
+		public BoxArtImageSource ImageSourceType { get; private set; }
+		public BoxArtImagePosition ImagePositionType { get; private set; }
+		public int FromNet { get; private set; }
+
+		public void SetImageInfo(int bFromNet, string bsName, string bsDescription, string bsGenre, string bsUrl, string bsPictureSmall,
+			string bsPictureBig, string bsPictureMedium, BoxArtImagePosition position, BoxArtImageSource source)
+		{
+			FromNet = bFromNet;
+			Name = bsName;
+			Description = bsDescription;
+			Genre = bsGenre;
+			URL = bsUrl;
+			PictureSmall = bsPictureSmall;
+			PictureBig = bsPictureBig;
+			PictureMedium = bsPictureMedium;
+			ImagePositionType = position;
+			ImageSourceType = source;
+		}
+	}
+}
