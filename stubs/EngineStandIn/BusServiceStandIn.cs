@@ -249,6 +249,20 @@ namespace EngineStandIn
 		}
 
 		public void RefreshDevicesInfo() { DevicesChanged(null); }
+
+		public void Unmount(string bsDeviceId, IDSAsyncResultHandler pResultHandler)
+		{
+			Operation.Run(pResultHandler, report =>
+			{
+				int index = _devices.FindIndex(d => d.bsId == bsDeviceId);
+				if (index < 0)
+					return Operation.ErrorNotFound;
+				var source = _devices[index].bsSource;
+				_devices.RemoveAt(index);
+				DevicesChanged(File.Exists(source) ? source : null);
+				return 0;
+			});
+		}
 		public int DevicesCount { get { return _devices.Count; } }
 		public void GetDevice(int nIndex, out TDevice device) { device = _devices[nIndex]; }
 

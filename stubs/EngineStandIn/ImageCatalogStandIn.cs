@@ -202,17 +202,18 @@ namespace EngineStandIn
 		public IMediaInfo GetMediaInfo() { return this; }
 		public INetImageInfo GetNetImageInfo() { return this; }
 
-		private bool IsAudio { get { return Path != null && AudioExtensions.Contains(System.IO.Path.GetExtension(Path).ToLowerInvariant()); } }
+		public bool IsAudio { get { return Path != null && AudioExtensions.Contains(System.IO.Path.GetExtension(Path).ToLowerInvariant()); } }
+		public long SectorsCount { get { return FileSize / (IsAudio ? 2352 : 2048); } }
 		public int GetTracksNum() { return FileSize > 0 ? 1 : 0; }
 		public int GetSessionsNum() { return GetTracksNum(); }
 		public long GetSize() { return FileSize; }
-		public int GetAudioLen() { return IsAudio ? (int)Math.Min(int.MaxValue, FileSize / 2352) : 0; }
+		public int GetAudioLen() { return IsAudio ? (int)Math.Min(int.MaxValue, SectorsCount) : 0; }
 
 		public TTrackInfo GetTrack(int nTrackIdx, int bFull)
 		{
 			if (nTrackIdx < 0 || nTrackIdx >= GetTracksNum())
 				throw Operation.Error(Operation.ErrorInvalidParameter);
-			return new TTrackInfo { TrackIdx = nTrackIdx + 1, TrackType = IsAudio ? TTrackType.ttAudio : TTrackType.ttMode1, Size = FileSize, SectorsNum = (int)(FileSize / 2048) };
+			return new TTrackInfo { TrackIdx = nTrackIdx + 1, TrackType = IsAudio ? TTrackType.ttAudio : TTrackType.ttMode1, Size = FileSize, SectorsNum = (int)SectorsCount };
 		}
 
 		public string Name { get; private set; }

@@ -3,9 +3,8 @@
 // categories are the folders in it); answers go to the IDSNetworkDeviceManagerEvents handlers on the calling thread.
 // Not the real service.
 //
-// Lists given as text: a category list, a folder list (TFSList.bsStructure) and the devices' backup tasks
-// (GetBackupTasks) hold one entry a line; a backup task line is id, name, destination device id, source device id,
-// source, destination and status, separated by tabs. Paths inside a device are relative, parts joined with '/'.
+// Text the service exchanges is a map "key=value;" ('\', '=' and ';' escaped by '\'); a list is a map of "count" and
+// "0".."n-1", each value an entry's map. Paths inside a device are relative to its folder, parts joined with '/'.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -50,6 +49,88 @@ namespace EngineStandIn
 		public void MakeUnreachable(string devId) { _reachable.RemoveAll(d => d.bsId == devId); }
 
 		public string DeviceFolder(string devId) { return Path.Combine(_folder, devId.Replace(':', '_')); }
+
+		private string LocalPath(string devId, string path) { return Path.Combine(DeviceFolder(devId), (path ?? "").Replace('/', Path.DirectorySeparatorChar)); }
+
+		public static string Map(params string[] keysAndValues)
+		{
+			var text = new System.Text.StringBuilder();
+			for (int i = 0; i + 1 < keysAndValues.Length; i += 2)
+				text.Append(Escape(keysAndValues[i])).Append('=').Append(Escape(keysAndValues[i + 1] ?? "")).Append(';');
+			return text.ToString();
+		}
+
+		private static string Escape(string text) { return text.Replace("\\", "\\\\").Replace("=", "\\=").Replace(";", "\\;"); }
+
+		public static string List(IEnumerable<string> entries)
+		{
+			var list = entries.ToList();
+			return Map(new[] { "count", list.Count.ToString() }.Concat(list.SelectMany((e, i) => new[] { i.ToString(), e })).ToArray());
+		}
+
+		public static Dictionary<string, string> ReadMap(string text)
+		{
+			var map = new Dictionary<string, string>();
+			var part = new System.Text.StringBuilder();
+			string key = null;
+			for (int i = 0; i < (text ?? "").Length; i++)
+			{
+				if (text[i] == '\\' && i + 1 < text.Length)
+					part.Append(text[++i]);
+				else if (text[i] == '=' && key == null)
+				{
+					key = part.ToString();
+					part.Clear();
+				}
+				else if (text[i] == ';')
+				{
+					if (key != null)
+						map[key] = part.ToString();
+					key = null;
+					part.Clear();
+				}
+				else
+					part.Append(text[i]);
+			}
+			return map;
+		}
+
+		public static List<string> ReadList(string text)
+		{
+			var map = ReadMap(text);
+			string count;
+			int n;
+			int.TryParse(map.TryGetValue("count", out count) ? count : "0", out n);
+			return Enumerable.Range(0, n).Where(i => map.ContainsKey(i.ToString())).Select(i => map[i.ToString()]).ToList();
+		}
+
+		/// <summary>A file or folder of the device as a map: Name, Path, RelPath, FormattedPath, Lmd (ms after 1970), Size, IsFolder.</summary>
+		private string FileMap(string devId, string path)
+		{
+			var item = Item(devId, path);
+			return Map("Name", item.Name, "Path", item.Path, "RelPath", item.RelPathWithFileName, "FormattedPath", item.FormattedPath,
+				"Lmd", item.Lmd.ToString(), "Size", item.Size.ToString(), "IsFolder", item.IsFolder.ToString());
+		}
+
+		private TFSItem Item(string devId, string path)
+		{
+			var local = LocalPath(devId, path);
+			var folder = Directory.Exists(local);
+			var info = folder ? (FileSystemInfo)new DirectoryInfo(local) : new FileInfo(local);
+			return new TFSItem
+			{
+				Name = info.Name, Path = path, RelPathWithFileName = path, FormattedPath = path, IsFolder = folder ? 1 : 0,
+				Size = folder || !info.Exists ? 0 : (ulong)((FileInfo)info).Length,
+				Lmd = info.Exists ? (ulong)(info.LastWriteTimeUtc - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds : 0,
+			};
+		}
+
+		private IEnumerable<string> Entries(string devId, string path, bool foldersOnly)
+		{
+			var local = LocalPath(devId, path);
+			var entries = Directory.GetDirectories(local).Concat(foldersOnly ? new string[0] : Directory.GetFiles(local));
+			return entries.Select(e => (path + "/" + Path.GetFileName(e)).TrimStart('/')).OrderBy(e => e);
+		}
 
 		/// <summary>A transfer task with the device, as one that failed and waits to be sent again.</summary>
 		public int AddTask(string devId)
@@ -169,19 +250,21 @@ namespace EngineStandIn
 		public void SubscribeToProgress(string bsDevId, string bsMap) { GetDeviceById(bsDevId); }
 		public void UnSubscribeFromProgress(string bsDevId, string bsMap) { GetDeviceById(bsDevId); }
 
-		/// <summary>bsMap names a file of the device; its thumbnail is a copy under network/thumbnails.</summary>
+		/// <summary>bsMap is a file's map; the thumbnail of the file at its Path is a copy under network/thumbnails.</summary>
 		public void AddToThumbnailQueue(string bsDevId, string bsMap)
 		{
 			Online(bsDevId);
 			Queued.Add(bsDevId + "/" + bsMap);
-			var file = Path.Combine(DeviceFolder(bsDevId), bsMap);
-			var thumbnail = Path.Combine(_folder, "thumbnails", bsDevId.Replace(':', '_') + "_" + bsMap.Replace('/', '_'));
+			string path;
+			ReadMap(bsMap).TryGetValue("Path", out path);
+			var file = LocalPath(bsDevId, path);
+			var thumbnail = Path.Combine(_folder, "thumbnails", bsDevId.Replace(':', '_') + "_" + (path ?? "").Replace('/', '_'));
 			if (File.Exists(file))
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(thumbnail));
 				File.Copy(file, thumbnail, true);
 			}
-			Raise(h => h.OnThumbnailGot(bsDevId, bsMap, File.Exists(file) ? thumbnail : "", File.Exists(file) ? 0 : Operation.ErrorFileNotFound));
+			Raise(h => h.OnThumbnailGot(bsDevId, path, File.Exists(file) ? thumbnail : "", File.Exists(file) ? 0 : Operation.ErrorFileNotFound));
 		}
 
 		public void RemoveFromThumbnailQueue(string bsDevId, string bsMap) { Queued.Remove(bsDevId + "/" + bsMap); }
@@ -218,15 +301,18 @@ namespace EngineStandIn
 
 		public string GetBackupTasks()
 		{
-			return string.Join("\n", BackupTasks.Select(t => string.Join("\t", t.baseInfo.bsId, t.bsName, t.baseInfo.bsDestDevId,
-				t.baseInfo.bsSourceDevId, t.bsSource, t.bsDestination, t.currStatus)));
+			return List(BackupTasks.Select(t => Map("id", t.baseInfo.bsId, "sourceDevId", t.baseInfo.bsSourceDevId, "destDevId", t.baseInfo.bsDestDevId,
+				"name", t.bsName, "source", t.bsSource, "destination", t.bsDestination, "connDeviceInfo", t.bsConnDeviceInfo, "creationTime", t.creationTime.ToString(),
+				"every", t.every.ToString(), "lastSuccTime", t.lastSuccTimeBackup.ToString(), "lastTryTime", t.lastTryTimeBackup.ToString(),
+				"lastStatusErr", t.lastStatusErr.ToString(), "isStartAfterSave", t.isStartAfterSave.ToString(), "devType", t.devType.ToString())));
 		}
 
 		public void RequestBackupCategories(string bsDevId)
 		{
 			Online(bsDevId);
 			_creatingBackup.Add(bsDevId);
-			Raise(h => h.OnBackupCategoriesGot(bsDevId, new TFTCategoriesList { bsCatList = string.Join("\n", Categories(bsDevId)) }, 0));
+			var categories = Categories(bsDevId).Select((c, i) => Map("name", c, "path", c, "formattedPath", c, "readablePath", c, "type", i.ToString()));
+			Raise(h => h.OnBackupCategoriesGot(bsDevId, new TFTCategoriesList { bsCatList = List(categories) }, 0));
 		}
 
 		/// <summary>Lists the folders inside bsPath (relative to the device) as relative paths.</summary>
@@ -234,16 +320,134 @@ namespace EngineStandIn
 		{
 			Online(bsDevId);
 			Raise(h => h.OnRequestFoldersStarted(bsDevId));
-			var folder = Path.Combine(DeviceFolder(bsDevId), bsPath ?? "");
-			var folders = Directory.Exists(folder) ? Directory.GetDirectories(folder).Select(f => (bsPath + "/" + Path.GetFileName(f)).TrimStart('/')) : null;
-			Raise(h => h.OnRequestFoldersFinished(bsDevId, new TFSList { bsParent = bsPath, bsStructure = folders == null ? "" : string.Join("\n", folders) },
-				folders == null ? Operation.ErrorPathNotFound : 0));
+			var exists = Directory.Exists(LocalPath(bsDevId, bsPath));
+			var folders = exists ? List(Entries(bsDevId, bsPath, true).Select(f => FileMap(bsDevId, f))) : "";
+			Raise(h => h.OnRequestFoldersFinished(bsDevId, new TFSList { bsParent = bsPath, bsStructure = folders }, exists ? 0 : Operation.ErrorPathNotFound));
 		}
 
 		public void FinishBackupTaskCreation(string bsDevId)
 		{
 			bool started = _creatingBackup.Remove(bsDevId);
 			Raise(h => h.OnBackupTaskCreationFinished(bsDevId, started ? 0 : Operation.ErrorNotFound));
+		}
+
+		public void UpdateDevice(string bsDevId, string bsName, int bIsFavorite)
+		{
+			var device = GetDeviceById(bsDevId);
+			device.bsName = bsName;
+			device.bIsFavorite = bIsFavorite;
+			_devices[_devices.FindIndex(d => d.bsId == bsDevId)] = device;
+			Raise(h => h.OnDeviceUpdated(bsDevId, bsName, bIsFavorite, device.bIsOnline));
+		}
+
+		public void RemoveDevice(string bsDevId)
+		{
+			if (_devices.RemoveAll(d => d.bsId == bsDevId) == 0)
+				throw Operation.Error(Operation.ErrorNotFound);
+			Raise(h => h.OnDeviceRemoved(bsDevId));
+		}
+
+		/// <summary>Lists the folder bsPath of the device: its folders and files as a list of file maps.</summary>
+		public void RequestContent(string bsDevId, string bsPath)
+		{
+			Online(bsDevId);
+			Browsing.Add(bsDevId);
+			Raise(h => h.OnRequestContentStarted(bsDevId));
+			var exists = Directory.Exists(LocalPath(bsDevId, bsPath));
+			var list = new TFSList { bsParent = bsPath, bsStructure = exists ? List(Entries(bsDevId, bsPath, false).Select(e => FileMap(bsDevId, e))) : "" };
+			Raise(h => h.OnRequestContentFinished(bsDevId, list, exists ? 0 : Operation.ErrorPathNotFound));
+		}
+
+		/// <summary>Copies local files into the device folder bsTargetPath; the task is finished when this returns.</summary>
+		public int SendFiles(string bsDevId, string bsPathsMap, string bsTargetPath)
+		{
+			var device = Online(bsDevId);
+			var files = ReadList(bsPathsMap);
+			var ident = new TTaskIdent { taskId = AddTask(bsDevId), bsDevId = bsDevId };
+			Raise(h => h.OnSendingTaskStarted(ident, device.bsName, files.Count));
+			int result = 0;
+			foreach (var file in files)
+			{
+				var target = (bsTargetPath + "/" + Path.GetFileName(file)).TrimStart('/');
+				int error = Copy(file, LocalPath(bsDevId, target));
+				result = result == 0 ? error : result;
+				Raise(h => h.OnFileSendingFinished(ident, error, 0, default(TFSItem), Item(bsDevId, target)));
+			}
+			_tasks.Remove(ident.taskId);
+			Raise(h => h.OnSendingTaskFinished(ident, result, 0, 1));
+			return ident.taskId;
+		}
+
+		/// <summary>Copies device files into the local folder bsToFolder; the task is finished when this returns.</summary>
+		public int DownloadFiles(string bsDevId, string bsPathsMap, string bsToFolder)
+		{
+			var device = Online(bsDevId);
+			var ident = new TTaskIdent { taskId = AddTask(bsDevId), bsDevId = bsDevId };
+			Raise(h => h.OnDownloadTaskStarted(ident, device.bsName));
+			int result = 0;
+			foreach (var path in ReadList(bsPathsMap))
+			{
+				var saved = Path.Combine(bsToFolder, Path.GetFileName(path));
+				int error = Copy(LocalPath(bsDevId, path), saved);
+				result = result == 0 ? error : result;
+				Raise(h => h.OnFileReceivingFinished(ident, error, 0, saved, path));
+			}
+			_tasks.Remove(ident.taskId);
+			Raise(h => h.OnDownloadTaskFinished(ident, result));
+			return ident.taskId;
+		}
+
+		private static int Copy(string from, string to)
+		{
+			if (!File.Exists(from))
+				return Operation.ErrorFileNotFound;
+			if (!Directory.Exists(Path.GetDirectoryName(to)))
+				return Operation.ErrorPathNotFound;
+			File.Copy(from, to, true);
+			return 0;
+		}
+
+		public void RemoveFiles(string bsDevId, string bsPathsMap)
+		{
+			Online(bsDevId);
+			Raise(h => h.OnRemoveFilesStarted(bsDevId));
+			foreach (var path in ReadList(bsPathsMap))
+			{
+				var local = LocalPath(bsDevId, path);
+				int error = File.Exists(local) ? 0 : Directory.Exists(local) ? 0 : Operation.ErrorFileNotFound;
+				if (File.Exists(local))
+					File.Delete(local);
+				else if (Directory.Exists(local))
+					Directory.Delete(local, true);
+				Raise(h => h.OnFileRemoved(bsDevId, error, path));
+			}
+			Raise(h => h.OnRemoveFilesFinished(bsDevId, 0));
+		}
+
+		public void RenameFile(string bsDevId, string bsPath, string bsNewName)
+		{
+			Online(bsDevId);
+			Raise(h => h.OnRenameFileStarted(bsDevId));
+			var local = LocalPath(bsDevId, bsPath);
+			var renamed = (bsPath.Contains('/') ? bsPath.Substring(0, bsPath.LastIndexOf('/') + 1) : "") + bsNewName;
+			int error = !File.Exists(local) && !Directory.Exists(local) ? Operation.ErrorFileNotFound
+				: File.Exists(LocalPath(bsDevId, renamed)) || Directory.Exists(LocalPath(bsDevId, renamed)) ? 183 : 0;
+			if (error == 0 && File.Exists(local))
+				File.Move(local, LocalPath(bsDevId, renamed));
+			else if (error == 0)
+				Directory.Move(local, LocalPath(bsDevId, renamed));
+			Raise(h => h.OnRenameFileFinished(bsDevId, bsPath, Item(bsDevId, error == 0 ? renamed : bsPath), error));
+		}
+
+		public void MakeDir(string bsDevId, string bsParentPath, string bsName)
+		{
+			Online(bsDevId);
+			Raise(h => h.OnMkDirStarted(bsDevId));
+			var path = (bsParentPath + "/" + bsName).TrimStart('/');
+			int error = !Directory.Exists(LocalPath(bsDevId, bsParentPath)) ? Operation.ErrorPathNotFound : Directory.Exists(LocalPath(bsDevId, path)) ? 183 : 0;
+			if (error == 0)
+				Directory.CreateDirectory(LocalPath(bsDevId, path));
+			Raise(h => h.OnMkDirFinished(bsDevId, bsParentPath, Item(bsDevId, path), error));
 		}
 
 		public void AddEventHandler(IDSNetworkDeviceManagerEvents pEventHandler) { _handlers.Add(pEventHandler); }

@@ -100,7 +100,7 @@ namespace ObneVik.Tests
 
 			object info = wizard.CurrentPage;
 			Assert.Equal("LicenseInfoPageVM", info.GetType().Name);
-			Assert.Equal(DTLocalization.GetString((int)LocalizationStrings.FIELD_TRIAL_EXPIRED), Get(info, "ExpiresCaption"));
+			Assert.Equal(DTLocalization.GetString(LocalizationStrings.FIELD_TRIAL_EXPIRED), Get(info, "ExpiresCaption"));
 			Assert.Equal("", Get(info, "ExpiresDate"));
 		}
 	}

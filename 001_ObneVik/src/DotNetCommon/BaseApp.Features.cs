@@ -43,6 +43,11 @@ namespace DotNetCommon
 			}
 		}
 
+		public static bool IsFeatureActivated(WizardCatalogType type)
+		{
+			return IsFeatureActivated(GetFeatureGUID(type));
+		}
+
 		public static void TryFeature(string featureId)
 		{
 			StartTryFeature(featureId);

@@ -59,7 +59,6 @@ namespace DotNetCommon
 
 		#endregion
 
-		private static ILogmanTracer _tracer;
 		private static Mutex _singleInstance;
 
 		public static BaseMainWindow m_MainWnd;
@@ -70,6 +69,16 @@ namespace DotNetCommon
 		public static bool NextPressed;
 		public static int CurrentDevice;
 		public static bool bFileDialogOpened;
+
+		public delegate void DeviceChangedHandler(string deviceId, bool isVirtual, IntPtr context);
+
+		/// <summary>A drive (e.g. "E:") or its medium came or went; raised by the main window on WM_DEVICECHANGE.</summary>
+		public static event DeviceChangedHandler deviceChangedEvent;
+
+		public static void FireDeviceChanged(string deviceId, bool isVirtual)
+		{
+			deviceChangedEvent?.Invoke(deviceId, isVirtual, IntPtr.Zero);
+		}
 
 		public static IDaemonProEngine daemonEngine
 		{
@@ -107,11 +116,20 @@ namespace DotNetCommon
 		[DllImport("user32.dll")]
 		public static extern bool PostMessage(IntPtr hWnd, uint msg, int wParam, int lParam);
 
+		/// <summary>The App's tracer (GetETWTracerForCurrentApplication).</summary>
+		public ILogmanTracer logger;
+
+		public static BaseApp GetInstance()
+		{
+			return Current as BaseApp;
+		}
+
 		public static void TraceWrite(string message)
 		{
-			if (_tracer != null)
+			ILogmanTracer tracer = GetInstance()?.logger;
+			if (tracer != null)
 			{
-				_tracer.Write(message);
+				tracer.Info(message);
 			}
 			else
 			{
@@ -139,7 +157,7 @@ namespace DotNetCommon
 			AdminOperationsDecider = new AdminOperationsDecider();
 			BaseApp app = MainAppFactory.CreateApp();
 			app.Init();
-			_tracer = app.GetETWTracerForCurrentApplication();
+			app.logger = app.GetETWTracerForCurrentApplication();
 			m_MainWnd = MainWindowFactory.CreateMainWindow();
 			CreateLicense();
 			app.Run(m_MainWnd);

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
 
@@ -86,8 +87,26 @@ namespace DotNetCommon
 			MinHeight = Math.Min(MinHeight, SystemParameters.WorkArea.Height);
 		}
 
+		private const int WM_DEVICECHANGE = 0x0219;
+		private const int DBT_DEVICEARRIVAL = 0x8000;
+		private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
+		private const int DBT_DEVTYP_VOLUME = 2;
+
 		private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
 		{
+			// A volume (or a disc in a drive) arrived or went: DEV_BROADCAST_VOLUME holds the type at 4 and the drive mask at 12.
+			if (msg == WM_DEVICECHANGE && ((int)wParam == DBT_DEVICEARRIVAL || (int)wParam == DBT_DEVICEREMOVECOMPLETE)
+				&& lParam != IntPtr.Zero && Marshal.ReadInt32(lParam, 4) == DBT_DEVTYP_VOLUME)
+			{
+				int drives = Marshal.ReadInt32(lParam, 12);
+				for (int i = 0; i < 26; i++)
+				{
+					if ((drives & (1 << i)) != 0)
+					{
+						BaseApp.FireDeviceChanged((char)('A' + i) + ":", false);
+					}
+				}
+			}
 			if (msg == RestoreWindow)
 			{
 				if (!CanRestoreWindow)

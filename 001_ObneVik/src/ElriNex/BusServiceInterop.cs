@@ -74,6 +74,9 @@ namespace ElriNex
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void RefreshDevicesInfo();
 
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void Unmount([In, MarshalAs(UnmanagedType.BStr)] string bsDeviceId, [In, MarshalAs(UnmanagedType.Interface)] IDSAsyncResultHandler pResultHandler);
+
         int DevicesCount
         {
             [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
@@ -209,6 +212,30 @@ namespace ElriNex
         void FinishBackupTaskCreation([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void UpdateDevice([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsName, [In] int bIsFavorite);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void RemoveDevice([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void RequestContent([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsPath);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        int SendFiles([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsPathsMap, [In, MarshalAs(UnmanagedType.BStr)] string bsTargetPath);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        int DownloadFiles([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsPathsMap, [In, MarshalAs(UnmanagedType.BStr)] string bsToFolder);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void RemoveFiles([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsPathsMap);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void RenameFile([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsPath, [In, MarshalAs(UnmanagedType.BStr)] string bsNewName);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void MakeDir([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsParentPath, [In, MarshalAs(UnmanagedType.BStr)] string bsName);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void AddEventHandler([In, MarshalAs(UnmanagedType.Interface)] IDSNetworkDeviceManagerEvents pEventHandler);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
@@ -230,6 +257,9 @@ namespace ElriNex
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void OnDeviceNotFound([In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnDeviceRemoved([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void OnDeviceUpdated([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsName,
@@ -270,5 +300,47 @@ namespace ElriNex
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void OnBackupTaskCreationFinished([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnRequestContentStarted([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnRequestContentFinished([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In] TFSList list, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnRemoveFilesStarted([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnFileRemoved([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In] int nError, [In, MarshalAs(UnmanagedType.BStr)] string bsPath);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnRemoveFilesFinished([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnMkDirStarted([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnMkDirFinished([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsParentPath, [In] TFSItem newItem, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnRenameFileStarted([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnRenameFileFinished([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsOldPath, [In] TFSItem newItem, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnSendingTaskStarted([In] TTaskIdent taskIdent, [In, MarshalAs(UnmanagedType.BStr)] string bsDevName, [In] int nFilesCount);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnFileSendingFinished([In] TTaskIdent taskIdent, [In] int nError, [In] int nWarning, [In] TFSItem oldItem, [In] TFSItem newItem);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnDownloadTaskStarted([In] TTaskIdent taskIdent, [In, MarshalAs(UnmanagedType.BStr)] string bsDevName);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnFileReceivingFinished([In] TTaskIdent taskIdent, [In] int nError, [In] int nWarning, [In, MarshalAs(UnmanagedType.BStr)] string bsSavedToPath, [In, MarshalAs(UnmanagedType.BStr)] string bsFormattedPath);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnDownloadTaskFinished([In] TTaskIdent taskIdent, [In] int nError);
     }
 }

@@ -6,7 +6,7 @@ namespace ObneVik
 	/// <summary>The App's tracer: the system's event tracing is an outside host, so the lines go to the trace listeners.</summary>
 	public class LiteETWTracerWrapper : ILogmanTracer
 	{
-		public void Write(string message)
+		public void Info(string message)
 		{
 			Trace.WriteLine(message, "ObneVik");
 		}

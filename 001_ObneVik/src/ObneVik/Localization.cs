@@ -1,3 +1,4 @@
+using System;
 using JalraLia.NET.Common.Localization;
 
 namespace ObneVik
@@ -25,6 +26,11 @@ namespace ObneVik
         }
 
         public static string GetString(string id)
+        {
+            return DTLocalization.GetString(id);
+        }
+
+        public static string GetString(Enum id)
         {
             return DTLocalization.GetString(id);
         }

@@ -100,7 +100,7 @@ namespace ObneVik.License
 
             // The wait dialog is shown before the native call; both OnEndCommandEvent and the
             // result callback try to close it.
-            WaitDialog.ShowDialogStatic(Localization.GetString((int)LocalizationStrings.MSG_CHECKING_LICENSE), null, null, false, false);
+            WaitDialog.ShowDialogStatic(Localization.GetString(LocalizationStrings.MSG_CHECKING_LICENSE), null, null, false, false);
             CheckLicenseOwnWaitCommand(wih.Handle, BaseApp.daemonEngine, endCommandDelegateFuncAddress, checkLicenseAddress);
         }
 
@@ -179,7 +179,7 @@ namespace ObneVik.License
                 {
                     // With no new version, a box shows the fixed product name and version followed
                     // by the localized latest-version text.
-                    DTMessageBox.Show(string.Format("{0} {1}.{2}. ", "DAEMON Tools Lite", 10, 3) + Localization.GetString((int)LocalizationStrings.APP_LATEST_VERSION), MessageBoxButton.OK, MessageBoxImage.Information);
+                    DTMessageBox.Show(string.Format("{0} {1}.{2}. ", "DAEMON Tools Lite", 10, 3) + Localization.GetString(LocalizationStrings.APP_LATEST_VERSION), MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             }
             else if ((result.Result == TLicenseCheckingResult.lcrConnectionError)
@@ -213,7 +213,7 @@ namespace ObneVik.License
             // automatic check on startup.
             BaseApp.settings.SetString("SkipVersion", "Config", string.Empty);
 
-            WaitDialog.ShowDialogStatic(Localization.GetString((int)LocalizationStrings.MSG_CHECK_UPDATES), null, null, false, false);
+            WaitDialog.ShowDialogStatic(Localization.GetString(LocalizationStrings.MSG_CHECK_UPDATES), null, null, false, false);
             CheckForUpdateCommandAsync(wih.Handle, BaseApp.daemonEngine, endCommandDelegateFuncAddress, resultCommandFuncAddress);
         }
 

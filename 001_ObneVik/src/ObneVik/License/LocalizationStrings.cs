@@ -1,8 +1,8 @@
 namespace ObneVik.License
 {
     /// <summary>
-    /// Names of the licence texts. Their ids in the language resource are not in the repo, so the
-    /// values are only the names' order.
+    /// Names of the licence texts. Their numeric ids are in no file of the repo, so they are looked up
+    /// by name (Localization.GetString(Enum)).
     /// </summary>
     public enum LocalizationStrings
     {

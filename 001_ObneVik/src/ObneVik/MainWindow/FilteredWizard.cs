@@ -8,12 +8,10 @@ using System.Windows.Media;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils.Clases;
 using JalraLia.NET.Common.ViewModel.BindableBase;
-using JalraLia.NET.Common.ViewModel.MessageHelper;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.ViewModel.Wizards.EditInportParamsWizard;
-using DotNetCommon.ViewModel.Wizards.EditOutportParamsWizard;
-using DotNetCommon.ViewModel.Wizards.EditTaskWizard;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 
 namespace ObneVik.MainWindow
 {
@@ -30,8 +28,8 @@ namespace ObneVik.MainWindow
             _wizardHost = wizardHost;
             // Name and description are looked up from the project type, so this constructor only
             // suits types that have their own wizard pages in the host.
-            WizardName = new Localizable(EngineHelper.GetWizardPageSmallNameStrigConstByWizardType(projectType));
-            WizardDescription = new Localizable(EngineHelper.GetWizardPageDescriptionStrigConstByWizardType(projectType));
+            WizardName = new Localizable(EngineHelper.GetWizardTabNameStrigConstByWizardType(projectType));
+            WizardDescription = new Localizable(EngineHelper.GetWizardPageNameStrigConstByWizardType(projectType));
         }
 
         /// <summary>

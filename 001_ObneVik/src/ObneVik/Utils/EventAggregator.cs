@@ -6,7 +6,7 @@
  * synchronously on the calling thread, in the order they were attached. Because the events are
  * static, a listener stays referenced here until it detaches with -=.
  */
-using DotNetCommon.ViewModel.Wizards.Base;
+using DotNetCommon.Structs;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
 
@@ -342,6 +342,32 @@ namespace ObneVik.Utils
         {
             if (OnBackupSourceDeviceChanged != null)
                 OnBackupSourceDeviceChanged();
+        }
+
+        public delegate void NetworkDeviceHandler(NetworkDevice device);
+
+        /// <summary>
+        /// The main window shows this device's files; the sidebar drops its current item.
+        /// </summary>
+        public static event NetworkDeviceHandler OnNetworkDevicePageChanged;
+        public static void FireNetworkDevicePageChanged(NetworkDevice device)
+        {
+            if (OnNetworkDevicePageChanged != null)
+                OnNetworkDevicePageChanged(device);
+        }
+
+        public static event NetworkDeviceHandler OnNetworkDevicePageClosed;
+        public static void FireNetworkDevicePageClosed(NetworkDevice device)
+        {
+            if (OnNetworkDevicePageClosed != null)
+                OnNetworkDevicePageClosed(device);
+        }
+
+        public static event NetworkDeviceHandler OnNetworkDeviceStoppedBrowsing;
+        public static void FireOnNetworkDeviceStoppedBrowsing(NetworkDevice device)
+        {
+            if (OnNetworkDeviceStoppedBrowsing != null)
+                OnNetworkDeviceStoppedBrowsing(device);
         }
 
     }

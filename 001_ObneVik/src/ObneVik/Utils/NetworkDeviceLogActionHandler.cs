@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using DotNetCommon.App;
 using DotNetCommon.Utils;
-using DTLiteUltraBaseApp;
 using ObneVik.ViewModel.Wizards.Pages;
 using ToastNotificationControl;
 

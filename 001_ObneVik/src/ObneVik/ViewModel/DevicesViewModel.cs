@@ -17,7 +17,7 @@ namespace ObneVik.ViewModel
     /// them, and their parameters dialog. The service reports each mount's result here (the wizards hand this object
     /// to Mount as well).
     /// </summary>
-    public class DevicesViewModel : NotifyPropertyChangedObject, IDSAsyncResultHandler, IDSDeviceManagerEvents
+    public partial class DevicesViewModel : NotifyPropertyChangedObject, IDSAsyncResultHandler, IDSDeviceManagerEvents
     {
         private RelayCommand<VirtualDevice> _unmountCommand;
         private IDSDeviceManager _subscribed;
@@ -47,14 +47,27 @@ namespace ObneVik.ViewModel
 
         public ICommand UnmountCommand => _unmountCommand ?? (_unmountCommand = new RelayCommand<VirtualDevice>(Unmount));
 
-        /// <summary>Reads the devices again from the device manager.</summary>
+        /// <summary>Asks the device manager to refresh its devices and reads them again.</summary>
         public void Refresh()
+        {
+            try
+            {
+                BaseAppCore.BusService?.DeviceManager.RefreshDevicesInfo();
+            }
+            catch (COMException)
+            {
+                ServiceStopped();
+            }
+            ReadDevices();
+        }
+
+        /// <summary>Reads the device manager's devices into the panel.</summary>
+        private void ReadDevices()
         {
             IDSDeviceManager manager = BaseAppCore.BusService?.DeviceManager;
             if (manager == null) return;
             try
             {
-                manager.RefreshDevicesInfo();
                 Devices.Clear();
                 for (int i = 0; i < manager.DevicesCount; i++)
                 {
@@ -140,15 +153,17 @@ namespace ObneVik.ViewModel
         {
             ThreadHelper.ExecuteInMainDispatcher(() =>
             {
-                Refresh();
+                ReadDevices();
                 EventAggregator.FireVirtualDeviceRemovedOrAdded();
             });
         }
 
-        /// <summary>The catalog shows the new state on the image's items.</summary>
+        /// <summary>The catalog shows the new state on the image's items (through the application, DevicesViewModel.MainWindow.cs).</summary>
         public void OnImageMountStateChanged(string bsImagePath)
         {
-            ThreadHelper.ExecuteInMainDispatcher(() => DTLiteUltraBaseApp.OnImageMountStateChanged(bsImagePath));
+            ThreadHelper.ExecuteInMainDispatcher(() => ShowMountState(bsImagePath));
         }
+
+        partial void ShowMountState(string imagePath);
     }
 }

@@ -19,7 +19,7 @@ namespace ObneVik.License.ViewModel
         {
             get 
             { 
-                return string.Format(Localization.GetString((int)LocalizationStrings.FIELD_THANK_YOU), "DAEMON Tools Lite"); 
+                return string.Format(Localization.GetString(LocalizationStrings.FIELD_THANK_YOU), "DAEMON Tools Lite"); 
             }
         }
 

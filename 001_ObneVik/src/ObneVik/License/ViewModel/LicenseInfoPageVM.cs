@@ -35,7 +35,7 @@ namespace ObneVik.License.ViewModel
             {
                 if (_licenseInfo.TrialDaysLeft == 0)
                 {
-                    this.ExpiresCaption = Localization.GetString((int)LocalizationStrings.FIELD_TRIAL_EXPIRED);
+                    this.ExpiresCaption = Localization.GetString(LocalizationStrings.FIELD_TRIAL_EXPIRED);
                     this.ExpiresDate = "";
                 }
                 else
@@ -46,7 +46,7 @@ namespace ObneVik.License.ViewModel
                     DateTime currentDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day);
                     DateTime expiredDate = currentDate.AddDays(_licenseInfo.TrialDaysLeft);
                     this.ExpiresDate = expiredDate.ToString("d");
-                    this.ExpiresCaption = Localization.GetString((int)LocalizationStrings.FIELD_TRIAL_EXPIRES_ON);
+                    this.ExpiresCaption = Localization.GetString(LocalizationStrings.FIELD_TRIAL_EXPIRES_ON);
                 }
             }
         }

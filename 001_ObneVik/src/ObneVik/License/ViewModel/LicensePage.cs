@@ -53,13 +53,13 @@ namespace ObneVik.License.ViewModel
         {
             if (_licenseInfo.LicenseType == EngineLib.LicenseType.ltPaid)
             {
-                this.Header = Localization.GetString((int)LocalizationStrings.FIELD_ACTIVATED_LICENSE);
+                this.Header = Localization.GetString(LocalizationStrings.FIELD_ACTIVATED_LICENSE);
                 this.IsPaidLicense = true;
             }
             else
             {
                 this.IsPaidLicense = false;
-                this.Header = Localization.GetString((int)LocalizationStrings.FIELD_TRIAL_LICENSE_INFORMATION);
+                this.Header = Localization.GetString(LocalizationStrings.FIELD_TRIAL_LICENSE_INFORMATION);
             }
         }
 
@@ -299,7 +299,7 @@ namespace ObneVik.License.ViewModel
                                     else
                                         if (_licenseInfo.CheckLicenseResult == EngineLib.TLicenseCheckingResult.lcrConnectionError)
                                         {
-                                            DTMessageBox.Show(Localization.GetString((int)LocalizationStrings.MSG_CANNOT_CHECK_STATUS), MessageBoxButton.OK, MessageBoxImage.Error);
+                                            DTMessageBox.Show(Localization.GetString(LocalizationStrings.MSG_CANNOT_CHECK_STATUS), MessageBoxButton.OK, MessageBoxImage.Error);
                                         }
                                         else
                                         {

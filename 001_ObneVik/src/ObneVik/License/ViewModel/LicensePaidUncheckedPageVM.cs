@@ -20,7 +20,7 @@ namespace ObneVik.License.ViewModel
         {
             get
             {
-                return string.Format(Localization.GetString((int)LocalizationStrings.FIELD_PAID_UNCHECKED_INFORMATION), "DAEMON Tools Lite");
+                return string.Format(Localization.GetString(LocalizationStrings.FIELD_PAID_UNCHECKED_INFORMATION), "DAEMON Tools Lite");
             }
         }
     }

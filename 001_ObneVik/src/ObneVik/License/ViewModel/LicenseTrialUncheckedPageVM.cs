@@ -18,14 +18,14 @@ namespace ObneVik.License.ViewModel
 
         public string ThankYou
         {
-            get { return string.Format(Localization.GetString((int)LocalizationStrings.FIELD_THANK_YOU_FOR_PURCHASE), "DAEMON Tools Lite"); }
+            get { return string.Format(Localization.GetString(LocalizationStrings.FIELD_THANK_YOU_FOR_PURCHASE), "DAEMON Tools Lite"); }
         }
 
         public string ThankYouDescription
         {
             get
             {
-                return string.Format(Localization.GetString((int)LocalizationStrings.FIELD_PAID_UNCHECKED_DESCRIPTION), "DAEMON Tools Lite");
+                return string.Format(Localization.GetString(LocalizationStrings.FIELD_PAID_UNCHECKED_DESCRIPTION), "DAEMON Tools Lite");
             }
         }
     }

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
-using ViewModel.WPAppViewModels;
 using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.View.DT10WizardPages
@@ -59,7 +58,7 @@ namespace ObneVik.View.DT10WizardPages
             {
                 // FileInfo throws on a null, empty or malformed path, and the catch then falls
                 // back to a default file name.
-                fi = new FileInfo(_dataContext.SyncVHDPath);
+                fi = new FileInfo(_dataContext.ImagePath);
                 // InitialDirectory is set only for a folder that exists; otherwise the dialog
                 // picks its own start folder.
                 if (fi.Directory != null && fi.Directory.Exists)
@@ -79,7 +78,7 @@ namespace ObneVik.View.DT10WizardPages
             // SyncVHDPath unchanged.
             if (result == true)
             {
-                _dataContext.SyncVHDPath = saveFileDlg.FileName;
+                _dataContext.ImagePath = saveFileDlg.FileName;
             }
         }
     }

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.IO;
-using ViewModel.WPAppViewModels;
 using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.View.DT10WizardPages
@@ -44,7 +43,7 @@ namespace ObneVik.View.DT10WizardPages
             imagePasswordBox.Password = null;
             imageConfirmPasswordBox.Password = null;
             _dataContext.Password = null;
-            _dataContext.ConfirmPassword = null;
+            _dataContext.PasswordConfirm = null;
         }
 
         private void browseButton_Click(object sender, RoutedEventArgs e)
@@ -110,7 +109,7 @@ namespace ObneVik.View.DT10WizardPages
         /// </summary>
         private void PasswordBox_ConfirmPasswordChanged(object sender, RoutedEventArgs e)
         {
-            ((CreateTrueCryptVM)DataContext).ConfirmPassword = imageConfirmPasswordBox.Password;
+            ((CreateTrueCryptVM)DataContext).PasswordConfirm = imageConfirmPasswordBox.Password;
         }
 
     }

@@ -7,9 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using static DotNetCommon.BaseApp;
-using ObneVik.Views;
-using ObneVik.Global;
-using HelpLib;
 
 namespace ObneVik.View.DT10WizardPages
 {

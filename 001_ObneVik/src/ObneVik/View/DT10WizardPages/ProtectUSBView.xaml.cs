@@ -1,7 +1,7 @@
 /*
  * Code-behind for a wizard page that lets the user pick a device, set and confirm a password, and
  * build a file tree. Device and password input goes straight to the ProtectUSBVM data context,
- * while every tree operation goes through its linked BurnDataDiscVM, which owns the selection, the
+ * while every tree operation goes through its linked WriteDataProjectVM, which owns the selection, the
  * current and previous node and the rename, move and add commands. Left presses on empty space
  * start a rubber-band selection that is tracked on MainGrid under mouse capture. Presses on items
  * are counted against a timer to tell a double click from a slow second click, which opens rename.
@@ -22,7 +22,6 @@ using ObneVik.ViewModel;
 using System.Linq;
 using ObneVik.View.Controls;
 using System.Timers;
-using DTLiteHelper;
 using JalraLia.NET.Common.Utils;
 
 namespace ObneVik.View.DT10WizardPages
@@ -81,9 +80,9 @@ namespace ObneVik.View.DT10WizardPages
             DataContextChanged += (s, o) =>
             {
                 // The tree is stored as the element to refocus only when the data context is
-                // itself a BurnDataDiscVM; for any other context nothing is stored.
-                if (DataContext is BurnDataDiscVM)
-                    (DataContext as BurnDataDiscVM).ElementToReturnFocusTo.Value = treeView;
+                // itself a WriteDataProjectVM; for any other context nothing is stored.
+                if (DataContext is WriteDataProjectVM)
+                    (DataContext as WriteDataProjectVM).ElementToReturnFocusTo.Value = treeView;
             };
             // Every device change closes the commands popup, so a menu opened for the old device
             // list does not stay open.
@@ -191,11 +190,11 @@ namespace ObneVik.View.DT10WizardPages
         /// <summary>
         /// Looked up on every access: every tree handler needs the DataContext to be a
         /// ProtectUSBVM, or the access throws NullReferenceException; it returns null when the
-        /// linked view model is not a BurnDataDiscVM.
+        /// linked view model is not a WriteDataProjectVM.
         /// </summary>
-        private BurnDataDiscVM _treeDataContext
+        private WriteDataProjectVM _treeDataContext
         {
-            get { return (DataContext as ProtectUSBVM).LinkedViewModelVM as BurnDataDiscVM; }
+            get { return (DataContext as ProtectUSBVM).LinkedViewModelVM as WriteDataProjectVM; }
         }
 
         #region DragOverHandling
@@ -731,11 +730,11 @@ namespace ObneVik.View.DT10WizardPages
         /// </summary>
         private void Name_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as ProtectUSBVM).LinkedViewModelVM as BurnDataDiscVM).SortTreeByName();
+            ((DataContext as ProtectUSBVM).LinkedViewModelVM as WriteDataProjectVM).SortTreeByName();
         }
         private void Size_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as ProtectUSBVM).LinkedViewModelVM as BurnDataDiscVM).SortTreeBySize();
+            ((DataContext as ProtectUSBVM).LinkedViewModelVM as WriteDataProjectVM).SortTreeBySize();
         }
         #endregion
 

@@ -5,9 +5,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JalraLia.NET.Common.Interfaces;
 using JalraLia.NET.Common.Utils;
-using JalraLia.NET.Common.View.Controls;
+using ObneVik.View.Controls;
+using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.NetworkDevices.Base;
 using ObneVik.ViewModel.NetworkDeviceFiles;
 using ObneVik.ViewModel.NetworkDeviceFiles.Base;
@@ -18,7 +18,7 @@ namespace ObneVik.View.NetworkDeviceFiles
     /// Base for the device file list views; tracks which items are on screen so only those get
     /// thumbnails and progress updates, and exposes item containers for rubber-band selection.
     /// </summary>
-    public class BaseNetDeviceFilesListView : UserControl, ISelectableContainer
+    public class BaseNetDeviceFilesListView : UserControl, ISelectableContainer, INetDeviceFilesView
     {
         /// <summary>
         /// Items last reported as on screen; diffed on each pass so the thumbnail queue and
@@ -59,7 +59,7 @@ namespace ObneVik.View.NetworkDeviceFiles
             Loaded += (s, e) => {
                 // Pending drag selection is cancelled when a drag-and-drop starts, so the rubber
                 // band does not also select while files are being dragged.
-                var dragControl = DragSelection.AttachDragSelection(_listViewGrid, ListView, this, GetItemByMouseRect);
+                var dragControl = DragSelection.AttachDragSelection(_listViewGrid, ListView, this, GetItemByMousePoint);
                 if (dragControl != null) {
                     OnDragNDropStarted += () => {
                         dragControl.CancelPendingDragSelection();
@@ -92,27 +92,12 @@ namespace ObneVik.View.NetworkDeviceFiles
         }
         
         /// <summary>
-        /// Returns the ListBoxItem containers, not the data items, whose bounds in ListView
-        /// coordinates intersect the selection rectangle; items without a generated container are
-        /// skipped.
+        /// The file whose item lies under the point (in ListView coordinates), or null on empty space.
         /// </summary>
-        private List<object> GetItemByMouseRect(Rect rectToSearch)
+        private ISelectable GetItemByMousePoint(Point point)
         {
-            List<object> itemsFound = new List<object>();
-
-            foreach (object item in ListView.Items) {
-                if (!(ListView.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem listBoxItem))
-                    continue;
-
-                Rect itemRect = listBoxItem.TransformToAncestor(ListView).TransformBounds(
-                                        new Rect(0, 0, listBoxItem.ActualWidth, listBoxItem.ActualHeight));
-
-                if (rectToSearch.IntersectsWith(itemRect)) {
-                    itemsFound.Add(listBoxItem);
-                }
-            }
-
-            return itemsFound;
+            var hit = ListView.InputHitTest(point) as DependencyObject;
+            return hit?.FindParent<ListBoxItem>()?.DataContext as ISelectable;
         }
 
         public delegate void DragNDropStartedHandler();
@@ -347,38 +332,23 @@ namespace ObneVik.View.NetworkDeviceFiles
             }
         }
 
-        // ISelectableContainer
-        public IEnumerable<object> ISelectedItems
+        // ISelectableContainer: the files; their item containers carry the selection.
+        public IEnumerable<ISelectable> ISelectedItems
         {
-            get { 
-                List<object> items = new List<object>();
+            get { return ListView.SelectedItems.OfType<ISelectable>().ToList(); }
+        }
 
-                foreach (var selectedItem in ListView.SelectedItems) {
-                    ListBoxItem item =
-                        ListView.ItemContainerGenerator.ContainerFromItem(selectedItem) as ListBoxItem;
-                    
-                    items.Add(item);
-                }
-
-                return items;
+        public void SelectItem(ISelectable item, bool isSingleSelection = false)
+        {
+            if (ListView.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem container) {
+                container.IsSelected = true;
             }
         }
 
-        /// <summary>
-        /// Only ListBoxItem containers are accepted, matching what GetItemByMouseRect returns;
-        /// other objects are ignored.
-        /// </summary>
-        public void SelectItem(object item, bool isSingleSelection = false)
+        public void DeSelectItem(ISelectable item)
         {
-            if (item is ListBoxItem) {
-                (item as ListBoxItem).IsSelected = true;
-            }
-        }
-
-        public void DeSelectItem(object item)
-        {
-            if(item is ListBoxItem) {
-                (item as ListBoxItem).IsSelected = false;
+            if (ListView.ItemContainerGenerator.ContainerFromItem(item) is ListBoxItem container) {
+                container.IsSelected = false;
             }
         }
 

@@ -24,5 +24,13 @@ namespace ObneVik.View.SecondaryWindows
         {
             set { ImagePathText.Text = value; }
         }
+
+        /// <summary>Asks over the main window; null when the dialog is not confirmed.</summary>
+        public static string RequestPassword()
+        {
+            DevicePasswordRequest dialog = new DevicePasswordRequest { Owner = BaseApp.m_MainWnd };
+            dialog.ShowDialog();
+            return dialog.WindowResult == MessageBoxResult.OK ? dialog.Password : null;
+        }
     }
 }

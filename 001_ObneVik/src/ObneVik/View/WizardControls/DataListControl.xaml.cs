@@ -23,7 +23,6 @@ using ObneVik.ViewModel;
 using System.Threading;
 using ObneVik.ViewModel.Wizards.Pages;
 using System.Timers;
-using DTLiteHelper;
 using Timer = System.Timers.Timer;
 using Application = System.Windows.Application;
 using ObneVik.ViewModel.Interfaces;

@@ -28,7 +28,7 @@ namespace ObneVik.View.WizardPages
 
         private void ComboBox_DropDownOpened(object sender, EventArgs e)
         {
-            ((AdvancedMountEmuTypeVM)DataContext).FillDriveLetters();
+            ((AdvancedMountVM)DataContext).FillDriveLetters();
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ObneVik.Models;
 using ObneVik.ViewModel.Wizards;
 
 namespace ObneVik.View.WizardPages

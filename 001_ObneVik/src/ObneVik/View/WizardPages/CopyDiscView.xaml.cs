@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using DotNetCommon.ViewModel.Wizards.Pages;
 
 namespace ObneVik.View.WizardPages
 {

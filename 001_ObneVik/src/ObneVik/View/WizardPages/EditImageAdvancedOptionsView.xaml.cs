@@ -7,7 +7,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ObneVik.ViewModel.Wizards.Pages;
-using DTLite;
 using ObneVik.View.SecondaryWindows;
 
 namespace ObneVik.View.WizardPages {

@@ -8,8 +8,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using ObneVik.ViewModel.Wizards.Pages;
-using ObneVik.Models;
-using DTLite;
 using ObneVik.View.SecondaryWindows;
 using System.Windows.Media.Animation;
 

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using ObneVik.AdminRightsFeatures;
 using DotNetCommon.ViewModel.Wizards.Base;
-using DotNetCommon.ViewModel.Wizards.Pages;
 using ObneVik.ViewModel.Wizards.Base;
 
 namespace ObneVik.View.WizardPages

@@ -4,7 +4,6 @@
  */
 using DotNetCommon.Structs;
 using ObneVik.ViewModel.NetworkDeviceFiles.Base;
-using ObneVik.ViewModel.SideBar;
 
 namespace ObneVik.ViewModel.NetworkDeviceFiles
 {

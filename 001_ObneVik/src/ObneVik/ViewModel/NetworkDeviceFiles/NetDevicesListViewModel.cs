@@ -22,7 +22,6 @@ using DotNetCommon.App;
 using DotNetCommon.Structs;
 using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;
-using DotNetCommon.Utils.Threading;
 using ObneVik.MainWindow;
 using ObneVik.Utils;
 using ObneVik.ViewModel.NetworkDeviceFiles.Base;

@@ -60,8 +60,8 @@ namespace ObneVik.ViewModel.Wizards {
         protected override void CreatePages() {
             base.CreatePages();
             _sourcePage = new AdvancedMountVM(this);
-            // The drive letter is chosen on this page (CurrentDrive), so it comes first.
-            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateAdvancedMountVhdPage(), _sourcePage));
+            // Not shown as a page: it holds the drive letter the new drive gets (the first free one).
+            _sourcePage.SetInitialValues();
             _emulationTypePage = new AdvancedMountEmuTypeVM(this, new Localizable(9288));
             pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateAdvancedMountEmuTypePage(), _emulationTypePage));
         }

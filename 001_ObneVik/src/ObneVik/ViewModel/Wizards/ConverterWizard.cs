@@ -44,7 +44,7 @@ namespace ObneVik.ViewModel.Wizards
             //Prepare for mass conversion - immidiately convert images
             if(ReferenceEquals(_progressPageVM, pageViewAndModelPair.Model) )
             {
-                IMediaManager media = (IMediaManager) ObneVik.Daemon.BaseApp.daemonEngine.GetMediaManager();
+                IMediaManager media = (IMediaManager) BaseApp.daemonEngine.GetMediaManager();
                 media.CreateConvertCollection(out convertCollection);
                 convertCollection.SetLogHandler(_progressPageVM);
                 convertCollection.SetAsynchronous(1);
@@ -115,7 +115,7 @@ namespace ObneVik.ViewModel.Wizards
 
 
                     ITreeItems parent;
-                    ObneVik.Daemon.BaseApp.daemonEngine.GetImageCatalog().GetRootFolder(out parent);
+                    BaseApp.daemonEngine.GetImageCatalog().GetRootFolder(out parent);
                     string destinationName;
                     parent.GetUniqueName(System.IO.Path.GetFileNameWithoutExtension(EngineHelper.GetFileNameWithoutNumerationInBraces(destFile))
                                                                    , out destinationName);
@@ -174,7 +174,7 @@ namespace ObneVik.ViewModel.Wizards
                
                 if (bAddToIC == 1)
                 {
-                    IImageCatalog imageCatalog = (IImageCatalog)ObneVik.Daemon.BaseApp.daemonEngine.GetImageCatalog();
+                    IImageCatalog imageCatalog = (IImageCatalog)BaseApp.daemonEngine.GetImageCatalog();
                     for (int nItem = 0; nItem < nStage; nItem++)
                     {
                         convertCollection.GetItem(nItem).GetDestImagePath(out dest);

@@ -116,7 +116,7 @@ namespace ObneVik.ViewModel.Wizards
         {
             Dictionary<string, string> values = new Dictionary<string, string>();
             values.Add(Localization.GetString("TXT_IMAGE_TYPE") + ":", _editImageAdvancedOptionsVM.CurrentImageType.Value.ToString());
-            values.Add(Localization.GetString("DLG_SPAC_HDD_SZ"), _audioProjectVM.PlannedSpace.GetFileSizeString());
+            values.Add(Localization.GetString("DLG_SPAC_HDD_SZ"), EngineHelper.GetFileSizeString(_audioProjectVM.PlannedSpace));
             values.Add(Localization.GetString("DLG_IMAGE_PATH"), _editImageAdvancedOptionsVM.ImagePath);
             _progressPageVM.OperationDescriptionDictionary = values;
         }
@@ -137,7 +137,7 @@ namespace ObneVik.ViewModel.Wizards
                     ITreeItem pNewItems = null;
                     string newName;
 
-                    pRootFolder.GetUniqueName(Path.GetFileNameWithoutExtension(sOutName.GetFileNameWithoutNumerationInBraces()), out newName);
+                    pRootFolder.GetUniqueName(Path.GetFileNameWithoutExtension(EngineHelper.GetFileNameWithoutNumerationInBraces(sOutName)), out newName);
 
                     pImageCatalog.AddItem(pRootFolder, ref pNewItems);
 
@@ -163,7 +163,7 @@ namespace ObneVik.ViewModel.Wizards
             {
                 if (WizardType == ProjectType.CreateAudioImage)
                     return false;
-                return !App.IsFeatureActivated(this.FeatureGUID);
+                return !BaseApp.IsFeatureActivated(this.FeatureGUID);
             }
         }
     }

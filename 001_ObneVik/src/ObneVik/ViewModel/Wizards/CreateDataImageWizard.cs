@@ -172,7 +172,7 @@ namespace ObneVik.ViewModel.Wizards
             {
                 if (WizardType == ProjectType.CreateDataImage)
                     return false;
-                return !App.IsFeatureActivated(this.FeatureGUID);
+                return !BaseApp.IsFeatureActivated(this.FeatureGUID);
             }
         }
 

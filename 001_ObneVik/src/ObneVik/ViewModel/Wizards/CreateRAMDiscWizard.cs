@@ -142,7 +142,7 @@ namespace ObneVik.ViewModel.Wizards
                 // On any failed check the settings page is shown instead, so the user can correct
                 // the input, and 1 is returned.
                 this.CurrentPage = this.pages.FindFirstByModel(this.ramPage);
-                this.OnShowPage(this.ramPage);
+                this.OnShowPage(this.CurrentPage);
                 return 1;
             }
             //mount the disc

@@ -131,7 +131,7 @@ namespace ObneVik.ViewModel.Wizards
                 ITreeItem pNewItems = null;
                 string newName;
                 
-                pRootFolder.GetUniqueName(Path.GetFileNameWithoutExtension(trueCryptPage.ImagePath.GetFileNameWithoutNumerationInBraces()), out newName);			
+                pRootFolder.GetUniqueName(Path.GetFileNameWithoutExtension(EngineHelper.GetFileNameWithoutNumerationInBraces(trueCryptPage.ImagePath)), out newName);			
                 
                 pImageCatalog.AddItem(pRootFolder, ref pNewItems);
 

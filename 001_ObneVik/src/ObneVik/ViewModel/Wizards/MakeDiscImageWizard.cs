@@ -141,7 +141,7 @@ namespace ObneVik.ViewModel.Wizards
 
         public override bool FullyUnlocked
         {
-            get { return App.IsFeatureActivated("new-image"); }
+            get { return BaseApp.IsFeatureActivated("new-image"); }
         }
        
     }

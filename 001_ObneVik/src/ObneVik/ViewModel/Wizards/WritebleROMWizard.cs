@@ -67,13 +67,14 @@ namespace ObneVik.ViewModel.Wizards
             base.OnShowPage(pageViewAndModelPair);
         }
 
-        private void EventAggregator_WritableRomSucceded(bool bCancelled, int result)
+        private void EventAggregator_WritableRomSucceded(DTWizardBase wizard, bool bCancelled, int result)
         {
-            if (!bCancelled && Convert.ToBoolean(_writableRomVM.ShouldAddImageToIC) && result == 0)
+            if (wizard == this && !bCancelled && Convert.ToBoolean(_writableRomVM.ShouldAddImageToIC) && result == 0)
             {
                 ITreeItems itreeItems;
-                if (_writableRomVM.FolderItemInIc.treeItem != null)
-                    _writableRomVM.FolderItemInIc.treeItem.GetSubItems(out itreeItems);
+                // A catalog folder's item is also its list of items.
+                if (_writableRomVM.FolderItemInIc.treeItem is ITreeItems)
+                    itreeItems = (ITreeItems)_writableRomVM.FolderItemInIc.treeItem;
                 else
                     BaseApp.daemonEngine.GetImageCatalog().GetRootFolder(out itreeItems);
                 IImageCatalog ic = BaseApp.daemonEngine.GetImageCatalog();
@@ -102,6 +103,6 @@ namespace ObneVik.ViewModel.Wizards
 
         public override string FeatureGUID => "writable-virtual-device";
 
-        public override bool IsVisibleLearnMoreBtn => !App.IsFeatureActivated("writable-virtual-device");
+        public override bool IsVisibleLearnMoreBtn => !BaseApp.IsFeatureActivated("writable-virtual-device");
     }
 }

@@ -11,6 +11,8 @@ namespace JalraLia.NET.Common.Localization
     {
         private int _translationId;
         private string _text;
+        private string _formatString;
+        private bool _isUpperCase;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -45,9 +47,38 @@ namespace JalraLia.NET.Common.Localization
             }
         }
 
+        /// <summary>Put in place of the text's {0}.</summary>
+        public string FormatString
+        {
+            get { return _formatString; }
+            set
+            {
+                _formatString = value;
+                OnPropertyChanged("FormatString");
+                OnPropertyChanged("Value");
+            }
+        }
+
+        public bool IsUpperCase
+        {
+            get { return _isUpperCase; }
+            set
+            {
+                _isUpperCase = value;
+                OnPropertyChanged("IsUpperCase");
+                OnPropertyChanged("Value");
+            }
+        }
+
         public string Value
         {
-            get { return _text ?? DTLocalization.GetString(_translationId); }
+            get
+            {
+                string value = _text ?? DTLocalization.GetString(_translationId);
+                if (_formatString != null)
+                    value = value.Replace("{0}", _formatString);
+                return _isUpperCase ? value.ToUpper() : value;
+            }
         }
 
         public override string ToString()

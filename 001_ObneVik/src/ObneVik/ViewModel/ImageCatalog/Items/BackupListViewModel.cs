@@ -13,12 +13,11 @@ using ObneVik.ViewModel.ImageCatalog.Items.Base;
 namespace ObneVik.ViewModel.ImageCatalog.Items
 {
     /// <summary>The backup tasks page of the catalog: the tasks of this PC from the bus service's backup manager.</summary>
-    public class BackupListViewModel : ListViewModel, IDisposable
+    public partial class BackupListViewModel : ListViewModel, IDisposable
     {
         private readonly BackupRootItem _rootItem = new BackupRootItem();
         private bool _isExpanded;
         private RelayCommand _openDestinationCommand;
-        private RelayCommand _editCommand;
 
         public BackupListViewModel()
         {
@@ -44,7 +43,6 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         protected override string RegistrySaveKey => "BackupSort";
 
         public ICommand OpenDestinationCommand => _openDestinationCommand ?? (_openDestinationCommand = new RelayCommand(OpenDestination, () => SelectedItems.Count == 1));
-        public ICommand EditCommand => _editCommand ?? (_editCommand = new RelayCommand(Edit, () => SelectedItems.Count == 1));
 
         /// <summary>Reads the tasks again from the backup manager.</summary>
         public void Refresh()
@@ -97,14 +95,6 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         private void OpenDestination()
         {
             Process.Start(SelectedItems.Last().DestinationPath);
-        }
-
-        /// <summary>Opens the backup wizard on the task.</summary>
-        private void Edit()
-        {
-            ObneVik.ViewModel.SortableObservableCollection<ItemModel> tasks = new ObneVik.ViewModel.SortableObservableCollection<ItemModel>();
-            tasks.AddRange(_rootItem.ListChildren);
-            MainWindow.DTLiteUltraMainWindowVM.Instance.HomeHost.Model.CreateBackupWizard(tasks, SelectedItems.Last());
         }
 
         protected override IComparable SortKey(ItemModel item, SortBy sortBy)

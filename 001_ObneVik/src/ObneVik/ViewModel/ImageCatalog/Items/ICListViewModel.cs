@@ -16,13 +16,16 @@ using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using ObneVik.ViewModel.Wizards.Base;
 
+// The catalog tests reach ImageInfoModel, which the program declares internal.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ObneVik.Tests")]
+
 namespace ObneVik.ViewModel.ImageCatalog.Items
 {
     /// <summary>
     /// The image catalog list: the engine's catalog tree under a root item, the folder shown, the selection, and what
     /// the list and its context menu do with them (mount, add, move, delete, the image dialogs).
     /// </summary>
-    public class ICListViewModel : ListViewModel
+    public partial class ICListViewModel : ListViewModel
     {
         private ICItem _rootItem;
         private ICItem _parentItemsModel;
@@ -32,11 +35,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         private RelayCommand _addImagesCommand;
         private RelayCommand _addToCatalogCommand;
         private RelayCommand _refreshCommand;
-        private RelayCommand<object> _scanPCCommand;
         private RelayCommand _deleteCommand;
         private RelayCommand _imageInfoCommand;
         private RelayCommand _boxArtCommand;
-        private RelayCommand _advancedMountCommand;
 
         public ICListViewModel()
         {
@@ -75,11 +76,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         public ICommand AddImagesCommand => _addImagesCommand ?? (_addImagesCommand = new RelayCommand(AddImagesIC));
         public ICommand AddToCatalogCommand => _addToCatalogCommand ?? (_addToCatalogCommand = new RelayCommand(AddToCatalog));
         public ICommand RefreshCommand => _refreshCommand ?? (_refreshCommand = new RelayCommand(Refresh));
-        public ICommand ScanPCCommand => _scanPCCommand ?? (_scanPCCommand = new RelayCommand<object>(ScanPC));
         public ICommand DeleteCommand => _deleteCommand ?? (_deleteCommand = new RelayCommand(DeleteSelected, () => SelectedItems.Count > 0));
         public ICommand ImageInfoCommand => _imageInfoCommand ?? (_imageInfoCommand = new RelayCommand(ShowImageInfo, () => SelectedImage != null));
         public ICommand BoxArtCommand => _boxArtCommand ?? (_boxArtCommand = new RelayCommand(ShowBoxArt, () => SelectedImage != null));
-        public ICommand AdvancedMountCommand => _advancedMountCommand ?? (_advancedMountCommand = new RelayCommand(AdvancedMount, () => SelectedImage != null));
 
         /// <summary>The one image selected, or null.</summary>
         public ICItem SelectedImage => SelectedItems.Count == 1 ? SelectedItems[0] as ICItem : SelectedItems.Count == 0 ? null : SelectedItems.LastOrDefault() as ICItem;
@@ -209,13 +208,6 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 DevicesViewModel.Instance.UnmountImage(image.ImagePath);
         }
 
-        public void AdvancedMount()
-        {
-            ICItem image = SelectedImage;
-            if (image != null)
-                MainWindow.DTLiteUltraMainWindowVM.Instance.HomeHost.Model.CreateAdvancedMountWizard(image.ImagePath);
-        }
-
         #endregion
 
         #region Add, move, delete
@@ -328,18 +320,6 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 SelectedItems.Remove(item);
             }
             Catalog.CommitChanges();
-        }
-
-        /// <summary>Opens the scan-this-PC wizard, which adds the images it finds to the catalog.</summary>
-        public void ScanPC(object parameter)
-        {
-            MainWindow.DTLiteUltraMainWindowVM.Instance.HomeHost.Model.ActivateWizard(ProjectType.ScanThisPC);
-            EventAggregatorShowWizard();
-        }
-
-        private static void EventAggregatorShowWizard()
-        {
-            ObneVik.Utils.EventAggregator.FireShowWizardPanel();
         }
 
         #endregion

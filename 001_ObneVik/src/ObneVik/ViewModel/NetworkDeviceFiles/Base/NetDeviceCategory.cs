@@ -117,6 +117,9 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles.Base
 		/// <summary>The number of selected entries and their size in bytes, for the status line.</summary>
 		public void UpdateSelectedFilesDescription()
 		{
+			SelectedFiles.Clear();
+			foreach (var file in Files.Where(f => f.IsSelected))
+				SelectedFiles.Add(file);
 			SelectedFilesDescription = SelectedFiles.Count == 0 ? string.Empty
 				: string.Format("{0} ({1:N0})", SelectedFiles.Count, SelectedFiles.Aggregate(0UL, (sum, f) => sum + f.FileSize));
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using FileTransfer;
 using JalraLia.NET.Common.Utils.Clases;
+using ObneVik.ViewModel.Interfaces;
 
 namespace ObneVik.ViewModel.NetworkDevices.Base
 {
@@ -9,7 +10,7 @@ namespace ObneVik.ViewModel.NetworkDevices.Base
 	/// One file or folder of a network device as its category lists it, with the transfer state the service reports.
 	/// The thumbnail is the image the view shows (a BitmapImage, held as object so the entry also lives without WPF).
 	/// </summary>
-	public class BaseNetDeviceFileVM : NotifyPropertyChangedObject, ICloneable
+	public class BaseNetDeviceFileVM : NotifyPropertyChangedObject, ICloneable, ISelectable
 	{
 		private bool _isBeingTransferred;
 		private bool _isBeingSent;

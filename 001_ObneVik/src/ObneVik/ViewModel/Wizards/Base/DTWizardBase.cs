@@ -50,6 +50,10 @@ namespace ObneVik.ViewModel.Wizards.Base
 				if (!_pagesCreated)
 				{
 					CreatePages();
+					foreach (WizardPageViewAndModel page in pages)
+					{
+						page.Model.SetInitialValues();
+					}
 				}
 				return pages;
 			}
@@ -143,7 +147,10 @@ namespace ObneVik.ViewModel.Wizards.Base
 			OnShowPage(page);
 		}
 
-		/// <summary>Checks the current page (unless told not to), then shows the next one; after the last page the first.</summary>
+		/// <summary>
+		/// Checks the current page (unless told not to), then shows the next one with BaseApp.NextPressed set. After a
+		/// finished progress page the first page shows again.
+		/// </summary>
 		public void MoveToNextPage(bool checkPage)
 		{
 			WizardPageViewAndModel current = CurrentPage ?? FirstPage;
@@ -156,7 +163,7 @@ namespace ObneVik.ViewModel.Wizards.Base
 				return;
 			}
 			int index = Pages.IndexOf(current);
-			if (index + 1 >= Pages.Count)
+			if (index + 1 >= Pages.Count && current.Model.ReturnsToFirstPage)
 			{
 				CurrentPage = FirstPage;
 				return;
@@ -164,7 +171,15 @@ namespace ObneVik.ViewModel.Wizards.Base
 			BaseApp.NextPressed = true;
 			try
 			{
-				CurrentPage = Pages[index + 1];
+				if (index + 1 < Pages.Count)
+				{
+					CurrentPage = Pages[index + 1];
+				}
+				else
+				{
+					// A wizard without a progress page does its operation when its last page is shown with Next.
+					OnShowPage(current, current);
+				}
 			}
 			finally
 			{

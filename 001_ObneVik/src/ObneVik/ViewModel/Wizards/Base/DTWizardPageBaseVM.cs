@@ -147,6 +147,9 @@ namespace ObneVik.ViewModel.Wizards.Base
 
 		public virtual bool NextButtonUacRequired => false;
 
+		/// <summary>True for a last page after which Next starts the wizard again (the progress page).</summary>
+		public virtual bool ReturnsToFirstPage => false;
+
 		public virtual void OnShowPage()
 		{
 			SetNextButtonText();

@@ -324,7 +324,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     }
                     DiskType discType = CurrentSourcePhysicalDevice.Value.GetDeviceInfo(0).GetDiskType();
                     if (discType == DiskType.dtNO_MEDIA ||
-                        discType == DiskType.dtUnknown)
+                        discType == DiskType.dtUNKNOWN)
                     {
                         if (CurrentSourcePhysicalDevice.Value != null)
                         {
@@ -339,7 +339,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     }
 
                     if (CurrentDiskType == DiskType.dtNO_MEDIA ||
-                        CurrentDiskType == DiskType.dtUnknown)
+                        CurrentDiskType == DiskType.dtUNKNOWN)
                     {
                         return false;
                     }
@@ -455,9 +455,9 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
             DiskType discType = CurrentSourcePhysicalDevice.Value.GetDeviceInfo(0).GetDiskType();
             if (discType == DiskType.dtNO_MEDIA ||
-                discType == DiskType.dtUnknown ||
+                discType == DiskType.dtUNKNOWN ||
                 CurrentDiskType == DiskType.dtNO_MEDIA ||
-                CurrentDiskType == DiskType.dtUnknown)
+                CurrentDiskType == DiskType.dtUNKNOWN)
             {
                 if(CurrentPhysicalDevice.Value != null && CurrentSourcePhysicalDevice.Value != null)
                 {

@@ -113,6 +113,12 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
         private RelayCommand _browse;
 
+        /// <summary>Switches adding the container to the image catalog on or off.</summary>
+        public void ChangeAddToIC()
+        {
+            IsAddToICEnabled = !IsAddToICEnabled;
+        }
+
         public ICommand BrowseCommand
         {
             get

@@ -541,7 +541,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         /// </summary>
         public void RefreshExtension()
         {
-            ImagePath = EngineHelper.GetUniqueFileName(ImagePath.AddChangeExtension(CurrentImageTypeStr), true);
+            ImagePath = EngineHelper.GetUniqueFileName(EngineHelper.AddChangeExtension(ImagePath, CurrentImageTypeStr), true);
         }
 
         /// <summary>

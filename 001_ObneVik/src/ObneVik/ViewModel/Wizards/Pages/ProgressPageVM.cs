@@ -725,6 +725,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
             get { return IsOperationFinished; }
         }
 
+        public override bool ReturnsToFirstPage
+        {
+            get { return true; }
+        }
+
         protected override bool IsPreviousButtonVisible
         {
             get
@@ -1064,10 +1069,10 @@ namespace ObneVik.ViewModel.Wizards.Pages
             }
             if (Wizard.WizardType == ProjectType.WritableROM)
             {
-                EventAggregator.FireWritableRomCreationFinished(closewindow, result);
+                EventAggregator.FireWritableRomCreationFinished(Wizard, closewindow, result);
             }
 
-            EventAggregator.FireWizardOperationFinished();
+            EventAggregator.FireWizardOperationFinished(Wizard.WizardType, closewindow, result);
 
             Result = result;
             _timer.Stop();

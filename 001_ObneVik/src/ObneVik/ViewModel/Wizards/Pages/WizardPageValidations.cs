@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using EngineLib;
+using ObneVik.ViewModel.Wizards.Pages.Base;
 using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
@@ -11,6 +14,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
 	/// </summary>
 	public static class WizardPageValidations
 	{
+		private const int NoDeviceId = 8324;
+		private const int NoDiscId = 8719;
+		private const int EmptyPasswordId = 4706;
+		private const int PasswordMismatchId = 4201;
+
 		/// <summary>The folder of the file to be made exists.</summary>
 		public static bool IsPathParamsValid<T>(T page) where T : DTWizardPageBaseVM, IBrowseImageFileModel
 		{
@@ -27,6 +35,65 @@ namespace ObneVik.ViewModel.Wizards.Pages
 			long bytes = page.Size * (long)Math.Pow(1024, (int)page.SizeMeasurement);
 			return Check(page, Validators.ValidateFat32DestinationImageSize(page.ImagePath, bytes))
 				&& Check(page, Validators.ValidateDestinationPartitionAvailiableSpace(page.ImagePath, bytes));
+		}
+
+		/// <summary>The image to be read exists.</summary>
+		public static bool IsPathParamsForExistingImageValid<T>(T page) where T : DTWizardPageBaseVM, IBrowseImageFileModel
+		{
+			return Check(page, Validators.ValidateExistingImagePath(page.ImagePath));
+		}
+
+		/// <summary>A file of the size fits where the page saves it (free space; on FAT32 the file size limit).</summary>
+		public static bool IsFileSaveAlowedSpaceValidation<T>(T page, long size) where T : DTWizardPageBaseVM, IBrowseImageFileModel
+		{
+			return Check(page, Validators.ValidateFat32DestinationImageSize(page.ImagePath, size))
+				&& Check(page, Validators.ValidateDestinationPartitionAvailiableSpace(page.ImagePath, size));
+		}
+
+		/// <summary>A device is chosen (8324) and holds a disc (8719).</summary>
+		public static bool IsBurnToDiscValid(DeviceInfo page)
+		{
+			if (page.CurrentPhysicalDevice == null || page.CurrentPhysicalDevice.Value == null)
+			{
+				return Check(page, NoDeviceId);
+			}
+			return Check(page, page.CurrentDiskType == DiskType.dtNO_MEDIA || page.CurrentDiskType == DiskType.dtUNKNOWN ? NoDiscId : 0);
+		}
+
+		/// <summary>A password asked for is given (4706) and confirmed (4201).</summary>
+		public static bool IsPasswordParamsValid<T>(T page) where T : DTWizardPageBaseVM, IPasswordSetModel
+		{
+			if (!page.IsSetPasswordEnabled || !page.IsSetPasswordChecked)
+			{
+				return true;
+			}
+			if (string.IsNullOrEmpty(page.Password))
+			{
+				return Check(page, EmptyPasswordId);
+			}
+			return Check(page, page.Password != page.PasswordConfirm ? PasswordMismatchId : 0);
+		}
+
+		// The three rules below have no message of their own in the code: a failure only keeps Next disabled.
+
+		/// <summary>A split file has a part size.</summary>
+		public static bool IsSplitParamsValid(ISplitFileControls page)
+		{
+			return !page.IsSplitFileEnabled || !page.IsSplitFileChecked || page.SplitSize > 0;
+		}
+
+		/// <summary>The range of sectors to clear does not end before it starts.</summary>
+		public static bool IsClearSectorsParamsValid(IClearSectorsControls page)
+		{
+			return !page.IsClearSectorsEnabled || !page.IsClearSectorsChecked || page.StartSector <= page.EndSector;
+		}
+
+		/// <summary>A bootable project has a hexadecimal load segment and a sector count.</summary>
+		public static bool IsBootableParamsValid(IBootableControls page)
+		{
+			int segment;
+			return !page.IsBootable
+				|| (int.TryParse(page.LoadSegment, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out segment) && page.SectorsCount > 0);
 		}
 
 		private static bool Check(DTWizardPageBaseVM page, int errorId)

@@ -239,7 +239,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         private void AddFiles()
         {
             //Get file names
-            StringCollection fileNames = EngineHelper.ShowOpenDialog(BaseApp.langManager.GetString((int)MessagesId.ALL_FILES) + "(*.*)|*.*||", BaseApp.langManager.GetString((int)MessagesId.ADD_FILES));
+            StringCollection fileNames = EngineHelper.ShowOpenDialog(Localization.GetString((int)MessagesId.ALL_FILES) + "(*.*)|*.*||", Localization.GetString((int)MessagesId.ADD_FILES));
 
             //add files to tree if there are any
             if (fileNames != null)
@@ -1355,7 +1355,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
                     if (startFolder != null)
                     {
-                        if (item.fsItem.Type == EngineLib.ItemType.dtFolder)
+                        if (item.fsItem.Type == EngineLib.ImageType.itFolder)
                         {
                             item.FileName = EngineHelper.GetUniqueFolderName(plstDest, item.FileName);
                         }

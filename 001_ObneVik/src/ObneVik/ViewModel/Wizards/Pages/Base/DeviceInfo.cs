@@ -31,6 +31,9 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
 		private bool _verify;
 		private string _currentDiscType = "";
 		private ProjectContinuationMode _currentProjectContinuationMode;
+		private ObservableCollection<ViewModelItem<DiscType>> _availableTargetDiscTypes;
+		private ViewModelItem<DiscType> _imageTargetDiscType;
+		private ViewModelItem<DiskFileSystemType> _currentFileSystem = new ViewModelItem<DiskFileSystemType>("ISO9660/Joliet", DiskFileSystemType.fsISO9660Joliet);
 
 		protected DeviceInfo(DTWizardBase wizard, bool isBurnMode) : base(wizard, isBurnMode)
 		{
@@ -119,6 +122,49 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
 			{
 				_currentProjectContinuationMode = value;
 				OnPropertyChanged("CurrentProjectContinuationMode");
+			}
+		}
+
+		/// <summary>True when the project goes to a USB stick (the stick page is its linked parent).</summary>
+		public bool IsUsbMode => LinkedParentVM is USBCollectionDeviceBaseVM;
+
+		/// <summary>Called after the project tree changed (a data page sets it).</summary>
+		public Action PostUpdateProjectTree;
+
+		public ObservableCollection<ViewModelItem<DiscType>> AvailableTargetDiscTypes
+		{
+			get
+			{
+				if (_availableTargetDiscTypes == null)
+				{
+					_availableTargetDiscTypes = new ObservableCollection<ViewModelItem<DiscType>>();
+					foreach (DiscType type in Enum.GetValues(typeof(DiscType)))
+					{
+						_availableTargetDiscTypes.Add(new ViewModelItem<DiscType>(type.ToString(), type));
+					}
+				}
+				return _availableTargetDiscTypes;
+			}
+		}
+
+		/// <summary>The disc an image project is sized for (the smallest its data fits on).</summary>
+		public ViewModelItem<DiscType> ImageTargetDiscType
+		{
+			get { return _imageTargetDiscType ?? AvailableTargetDiscTypes[0]; }
+			set
+			{
+				_imageTargetDiscType = value;
+				OnPropertyChanged("ImageTargetDiscType");
+			}
+		}
+
+		public ViewModelItem<DiskFileSystemType> CurrentFileSystem
+		{
+			get { return _currentFileSystem; }
+			set
+			{
+				_currentFileSystem = value;
+				OnPropertyChanged("CurrentFileSystem");
 			}
 		}
 

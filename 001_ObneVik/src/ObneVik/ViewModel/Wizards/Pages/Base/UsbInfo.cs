@@ -43,6 +43,16 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             return VolumeLabel;
         }
 
+        public string GetVendor()
+        {
+            return "";
+        }
+
+        public string GetModel()
+        {
+            return FriendlyName ?? "";
+        }
+
         public void RefreshDeviceInfo(int pForce)
         {
         }

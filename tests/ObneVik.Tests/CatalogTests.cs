@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Threading;
+using DotNetCommon;
+using EngineLib;
+using EngineStandIn;
+using ObneVik.ViewModel;
+using ObneVik.ViewModel.ImageCatalog.Base;
+using ObneVik.ViewModel.ImageCatalog.Items;
+using Xunit;
+
+namespace ObneVik.Tests
+{
+	/// <summary>
+	/// The image catalog's jobs through the program's view models, on the engine stand-in handed in where the program
+	/// gets the engine and the bus service (BaseAppCore, behind BaseApp.daemonEngine and BaseDSServiceApp.dsBusService).
+	/// </summary>
+	[Collection("start")]
+	public class CatalogTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dtcatalog-" + Guid.NewGuid().ToString("N"));
+		private readonly DaemonEngineStandIn _engine;
+
+		public CatalogTests()
+		{
+			Directory.CreateDirectory(_folder);
+			_engine = new DaemonEngineStandIn(Path.Combine(_folder, "engine"));
+			BaseAppCore.DaemonEngine = _engine;
+			BaseAppCore.BusService = new BusServiceStandIn();
+		}
+
+		public void Dispose()
+		{
+			BaseAppCore.DaemonEngine = null;
+			BaseAppCore.BusService = null;
+			Directory.Delete(_folder, true);
+		}
+
+		private string Image(string name, int size = 4096)
+		{
+			string path = Path.Combine(_folder, name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			byte[] data = new byte[size];
+			new Random(size).NextBytes(data);
+			File.WriteAllBytes(path, data);
+			return path;
+		}
+
+		private static StringCollection Files(params string[] paths)
+		{
+			StringCollection files = new StringCollection();
+			files.AddRange(paths);
+			return files;
+		}
+
+		private static ICListViewModel LoadedCatalog()
+		{
+			ICListViewModel catalog = new ICListViewModel();
+			catalog.LoadImageCatalog();
+			return catalog;
+		}
+
+		[Fact]
+		public void Catalog_AddMoveDelete_ReachTheEngineCatalogUnderUniqueNames()
+		{
+			string first = Image("a/disc.iso");
+			string second = Image("b/disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+
+			List<ICItem> added = catalog.AddImages(Files(first, second));
+			Assert.Equal(new[] { "disc", "disc (2)" }, added.Select(i => i.Name));
+
+			ITreeItems root;
+			_engine.GetImageCatalog().GetRootFolder(out root);
+			ITreeItem folderItem = null;
+			_engine.GetImageCatalog().AddItem(root, ref folderItem);
+			folderItem.Name = "Games";
+			catalog = LoadedCatalog();
+			ICItem folder = catalog.ItemsModel.ListChildren.OfType<ICItem>().Single(i => i.IsTreeItem);
+			ICItem image = catalog.ItemsModel.ListChildren.OfType<ICItem>().First(i => i.ImagePath == second);
+
+			catalog.MoveItem(new List<ItemModel> { image }, folder);
+			catalog.RemoveItems(catalog.ItemsModel.ListChildren.OfType<ICItem>().Where(i => i.ImagePath == first).ToList(), true);
+
+			catalog = LoadedCatalog();
+			ICItem reloadedFolder = catalog.ItemsModel.ListChildren.OfType<ICItem>().Single();
+			Assert.Equal("Games", reloadedFolder.Name);
+			Assert.Equal(second, reloadedFolder.ListChildren.OfType<ICItem>().Single().ImagePath);
+			Assert.False(File.Exists(first));
+		}
+
+		[Fact]
+		public void AddImages_SkipsFilesAlreadyInTheCatalogAndMissingFiles()
+		{
+			string image = Image("disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.AddImages(Files(image));
+
+			List<ICItem> again = catalog.AddImages(Files(image, Path.Combine(_folder, "none.iso")));
+
+			Assert.Empty(again);
+			Assert.Single(LoadedCatalog().ItemsModel.ListChildren);
+		}
+
+		[Fact]
+		public void RemoveItems_WithoutDeleteFiles_KeepsTheImageOnDisk()
+		{
+			string image = Image("disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.RemoveItems(catalog.AddImages(Files(image)), false);
+
+			Assert.True(File.Exists(image));
+			Assert.Empty(LoadedCatalog().ItemsModel.ListChildren);
+		}
+
+		[Fact]
+		public void MountAndUnmount_ShowTheMountStateOnTheCatalogItem()
+		{
+			string path = Image("disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			ICItem image = catalog.AddImages(Files(path)).Single();
+			// The panel gets the results; its event sink calls into the WPF application, so it is unhooked here and the
+			// test does what DTLiteUltraBaseApp.OnImageMountStateChanged does with the event.
+			DevicesViewModel devices = new DevicesViewModel();
+			devices.Clean();
+			catalog.SelectICItem(image);
+
+			catalog.MountImage();
+			((ICItem)catalog.ItemsModel).ChangeImageMountState(path.ToLower());
+			Assert.Equal(0, devices.LastResult);
+			Assert.True(image.IsMounted);
+			devices.Refresh();
+			Assert.Contains(devices.Devices, d => d.Source == path);
+
+			catalog.UnmountImage();
+			((ICItem)catalog.ItemsModel).ChangeImageMountState(path.ToLower());
+			Assert.False(image.IsMounted);
+			devices.Refresh();
+			Assert.DoesNotContain(devices.Devices, d => d.Source == path);
+		}
+
+		[Fact]
+		public void Sort_SameColumnTwice_ReversesAndIsReadBackByANewList()
+		{
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.AddImages(Files(Image("b.iso", 10), Image("a.iso", 20)));
+
+			catalog.Sort("nSize");
+			Assert.Equal(new[] { "b", "a" }, catalog.ItemsModel.ListChildren.Select(i => i.Name));
+			catalog.Sort(SortBy.Size);
+			Assert.Equal(new[] { "a", "b" }, catalog.ItemsModel.ListChildren.Select(i => i.Name));
+
+			ICListViewModel reopened = LoadedCatalog();
+			Assert.Equal(SortBy.Size, reopened.CurrentSortBy);
+			Assert.False(reopened.SortAscending);
+		}
+
+		[Fact]
+		public void ImageInfo_CalculatesTheHashWithProgress_AndACancelledRunLeavesNoHash()
+		{
+			string path = Image("disc.iso", 3 * 1024 * 1024);
+			ICListViewModel catalog = LoadedCatalog();
+			ImageInfoModel info = new ImageInfoModel(catalog.AddImages(Files(path)).Single());
+			Assert.Equal(2, info.HashAlg.Count);
+
+			info.CalculateHash();
+			Assert.True(SpinWait.SpinUntil(() => !info.IsCalculating, 10000));
+			string md5;
+			using (MD5 hash = MD5.Create())
+				md5 = BitConverter.ToString(hash.ComputeHash(File.ReadAllBytes(path))).Replace("-", "");
+			Assert.Equal(md5, info.FileHash, StringComparer.OrdinalIgnoreCase);
+			Assert.Equal(100, info.CurrentProgressPos);
+
+			info.CurrentHashAlg = info.HashAlg[1];
+			info.CalculateHash();
+			info.IsCalculating = false;
+			Assert.True(SpinWait.SpinUntil(() => info.CalculateIsEnabled, 10000));
+			Assert.True(string.IsNullOrEmpty(info.FileHash));
+		}
+	}
+}
