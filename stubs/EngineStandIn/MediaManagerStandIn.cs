@@ -261,7 +261,6 @@ namespace EngineStandIn
 			if (tree != null)
 				using (var zip = new ZipArchive(content, ZipArchiveMode.Create, true))
 				{
-					zip.CreateEntry(".label").Open().Dispose();
 					foreach (var node in ((FilesTreeStandIn)tree).Root.Files())
 						using (var entry = zip.CreateEntry(node.TreePath).Open())
 						using (var file = File.OpenRead(node.source))
@@ -278,6 +277,7 @@ namespace EngineStandIn
 			return content;
 		}
 
+		/// <summary>Adds the entries of the image (a zip the stand-in wrote) to the tree as imported nodes; closes the image.</summary>
 		private static void Import(Stream image, ITree pTree)
 		{
 			var tree = (FilesTreeStandIn)pTree;
@@ -417,11 +417,9 @@ namespace EngineStandIn
 		public void ImportTree(string bsFileName, ITree pTree, string bsPassword, IReplaceItemEvents pEventHandler,
 			out DiskFileSystemType pfsType, out int pbIsAdditionalInfoPresent, out MediaType pMediaType)
 		{
-			using (var image = File.OpenRead(bsFileName))
-			{
-				Import(image, pTree);
-				pMediaType = image.Length > 4700000000L ? MediaType.dtMediaTypeBDROM : image.Length > 737280000 ? MediaType.dtMediaTypeDVD_ROM : MediaType.dtMediaTypeCDROM;
-			}
+			long length = new FileInfo(bsFileName).Length;
+			Import(File.OpenRead(bsFileName), pTree);
+			pMediaType = length > 4700000000L ? MediaType.dtMediaTypeBDROM : length > 737280000 ? MediaType.dtMediaTypeDVD_ROM : MediaType.dtMediaTypeCDROM;
 			pfsType = DiskFileSystemType.fsISO9660Joliet;
 			pbIsAdditionalInfoPresent = 0;
 		}
@@ -430,8 +428,7 @@ namespace EngineStandIn
 
 		public void ImportTreeFromDevice(ITree pTree, IPhysicalDevice pPhysicalDevice, IReplaceItemEvents pEventHandler, ref byte pbCancelState)
 		{
-			using (var content = ReadDevice(DeviceName(pPhysicalDevice)))
-				Import(content, pTree);
+			Import(ReadDevice(DeviceName(pPhysicalDevice)), pTree);
 		}
 
 		public void ConvertImages(IConvertCollection pConvertCollection)
@@ -439,6 +436,8 @@ namespace EngineStandIn
 			var c = (ParametersStandIn)pConvertCollection;
 			Operation.Run(c.LogHandler, c.Asynchronous, "Convert", report =>
 			{
+				if (c.Items.Count == 0)
+					throw Operation.Error(ErrorInvalidParameter);
 				for (int i = 0; i < c.Items.Count; i++)
 				{
 					var item = (ParametersStandIn)c.Items[i];

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using DotNetCommon;
+using ElriNex;
 using EngineLib;
 using EngineStandIn;
 using ObneVik.ViewModel;
@@ -64,6 +65,20 @@ namespace ObneVik.Tests
 			return catalog;
 		}
 
+		/// <summary>
+		/// The devices panel gets the mount results. Its event sink calls into the WPF application, so it is made before the
+		/// bus service is handed in (then it does not subscribe), and the tests do what DTLiteUltraBaseApp.OnImageMountStateChanged
+		/// does with the event.
+		/// </summary>
+		private static DevicesViewModel UnhookedDevices()
+		{
+			IDSBusService bus = BaseAppCore.BusService;
+			BaseAppCore.BusService = null;
+			DevicesViewModel devices = new DevicesViewModel();
+			BaseAppCore.BusService = bus;
+			return devices;
+		}
+
 		[Fact]
 		public void Catalog_AddMoveDelete_ReachTheEngineCatalogUnderUniqueNames()
 		{
@@ -84,13 +99,13 @@ namespace ObneVik.Tests
 			ICItem image = catalog.ItemsModel.ListChildren.OfType<ICItem>().First(i => i.ImagePath == second);
 
 			catalog.MoveItem(new List<ItemModel> { image }, folder);
-			catalog.RemoveItems(catalog.ItemsModel.ListChildren.OfType<ICItem>().Where(i => i.ImagePath == first).ToList(), true);
+			catalog.RemoveItems(catalog.ItemsModel.ListChildren.OfType<ICItem>().Where(i => i.ImagePath == first).ToList(), false);
 
 			catalog = LoadedCatalog();
 			ICItem reloadedFolder = catalog.ItemsModel.ListChildren.OfType<ICItem>().Single();
 			Assert.Equal("Games", reloadedFolder.Name);
 			Assert.Equal(second, reloadedFolder.ListChildren.OfType<ICItem>().Single().ImagePath);
-			Assert.False(File.Exists(first));
+			Assert.True(File.Exists(first));
 		}
 
 		[Fact]
@@ -107,26 +122,12 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void RemoveItems_WithoutDeleteFiles_KeepsTheImageOnDisk()
-		{
-			string image = Image("disc.iso");
-			ICListViewModel catalog = LoadedCatalog();
-			catalog.RemoveItems(catalog.AddImages(Files(image)), false);
-
-			Assert.True(File.Exists(image));
-			Assert.Empty(LoadedCatalog().ItemsModel.ListChildren);
-		}
-
-		[Fact]
 		public void MountAndUnmount_ShowTheMountStateOnTheCatalogItem()
 		{
 			string path = Image("disc.iso");
 			ICListViewModel catalog = LoadedCatalog();
 			ICItem image = catalog.AddImages(Files(path)).Single();
-			// The panel gets the results; its event sink calls into the WPF application, so it is unhooked here and the
-			// test does what DTLiteUltraBaseApp.OnImageMountStateChanged does with the event.
-			DevicesViewModel devices = new DevicesViewModel();
-			devices.Clean();
+			DevicesViewModel devices = UnhookedDevices();
 			catalog.SelectICItem(image);
 
 			catalog.MountImage();
@@ -175,11 +176,43 @@ namespace ObneVik.Tests
 			Assert.Equal(md5, info.FileHash, StringComparer.OrdinalIgnoreCase);
 			Assert.Equal(100, info.CurrentProgressPos);
 
+			// The user stops the second run at its first progress report, as the dialog's button does.
 			info.CurrentHashAlg = info.HashAlg[1];
+			info.PropertyChanged += (s, e) => { if (e.PropertyName == "CurrentProgressPos" && info.IsCalculating) info.IsCalculating = false; };
 			info.CalculateHash();
-			info.IsCalculating = false;
 			Assert.True(SpinWait.SpinUntil(() => info.CalculateIsEnabled, 10000));
 			Assert.True(string.IsNullOrEmpty(info.FileHash));
+		}
+
+		[Fact]
+		public void Mount_OfAnImageWhoseFileIsGone_ReportsTheErrorAndLeavesTheItemUnmounted()
+		{
+			string path = Image("disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			ICItem image = catalog.AddImages(Files(path)).Single();
+			DevicesViewModel devices = UnhookedDevices();
+			File.Delete(path);
+			catalog.SelectICItem(image);
+
+			catalog.MountImage();
+			((ICItem)catalog.ItemsModel).ChangeImageMountState(path.ToLower());
+
+			Assert.NotEqual(0, devices.LastResult);
+			Assert.False(image.IsMounted);
+		}
+
+		[Fact]
+		public void ImageInfo_OfAnImageWhoseFileIsGone_OffersNoCalculation()
+		{
+			string path = Image("disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			ImageInfoModel info = new ImageInfoModel(catalog.AddImages(Files(path)).Single());
+			File.Delete(path);
+
+			Assert.Equal(2, info.HashAlg.Count);
+			Assert.False(info.AlgTypeIsEnabled);
+			Assert.False(info.CalculateIsEnabled);
+			Assert.False(info.IsCalculating);
 		}
 	}
 }

@@ -5,9 +5,11 @@
  */
 using System.Collections.Specialized;
 using System.Windows;
+using System.Windows.Controls;
 using DotNetCommon.ViewModel.Wizards.Base;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using ObneVik.Utils;
+using ObneVik.View.WizardCatalogs;
 using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
@@ -36,7 +38,15 @@ namespace ObneVik.MainWindow
                 case ProjectType.EditDataImage: wizard = new CreateDataImageWizard(this, true); break;
                 case ProjectType.EditAudioImage: wizard = new CreateAudioImageWizard(this, true); break;
                 case ProjectType.DriveCreate: wizard = new AddDriveWizard(this); break;
-                case ProjectType.AddNetworkDevice: wizard = new AddNetworkDeviceWizard(this); break;
+                //case ProjectType.AddNetworkDevice: wizard = new AddNetworkDeviceWizard(this); break;
+                case ProjectType.BurnData: wizard = new BurnDataDiscWizard(this); break;
+                case ProjectType.BurnAudio: wizard = new BurnAudioDiscWizard(this); break;
+                case ProjectType.ScanThisPC: wizard = new ScanThisPCWizard(this); break;
+                case ProjectType.AdvancedMount:
+                case ProjectType.pjtAdvancedISOMountWizard:
+                case ProjectType.pjtAdvancedVHDMountWizard: wizard = new AdvancedMountWizard(this, type); break;
+                case ProjectType.pjtBackupWizard:
+                case ProjectType.pjtNetworkJobBiz: wizard = new BackupWizard(this, type); break;
                 default: wizard = null; break;
             }
             return wizard != null;
@@ -136,6 +146,11 @@ namespace ObneVik.MainWindow
             }
         }
 
+        public void CreateScanThisPCWizard()
+        {
+            RestartWizard(ProjectType.ScanThisPC, 9040);
+        }
+
         public void CreateBootableUSBWizard(string imagePath)
         {
             DTWizardBase wizard = RestartWizard(ProjectType.WriteImageUSB, 0);
@@ -143,6 +158,29 @@ namespace ObneVik.MainWindow
             {
                 ((WriteBootImageToUSBWizard)wizard).SetImagePath(imagePath);
             }
+        }
+
+        /// <summary>
+        /// Puts the wizards' launchers into the catalogs (as CreateWizardCatalogs lists them: Main, Drives, Preferences,
+        /// NewImage, DiscBurn, VirtualHDD, USB), each catalog behind its licence gate (Learn more / Unlock).
+        /// </summary>
+        private void FillWizardCatalogs()
+        {
+            FillWizardCatalog(_wizardCatalogs[3], WizardCatalogType.ImageEditor, ProjectType.GrabImage, ProjectType.ConvertImage, ProjectType.CreateDataImage, ProjectType.CreateAudioImage);
+            FillWizardCatalog(_wizardCatalogs[4], WizardCatalogType.Burn, ProjectType.BurnImage, ProjectType.BurnData, ProjectType.BurnAudio, ProjectType.CopyDisc, ProjectType.EraseDisc);
+            FillWizardCatalog(_wizardCatalogs[5], WizardCatalogType.VHD, ProjectType.CreateVHD, ProjectType.CreateTrueCryptImage, ProjectType.CreateRAMDisc, ProjectType.WritableROM);
+            FillWizardCatalog(_wizardCatalogs[6], WizardCatalogType.USB, ProjectType.WriteImageUSB, ProjectType.WriteProtectedData);
+        }
+
+        private void FillWizardCatalog(WizardCatalogBase catalog, WizardCatalogType catalogType, params ProjectType[] wizards)
+        {
+            StackPanel launchers = new StackPanel();
+            foreach (ProjectType type in wizards)
+            {
+                FilteredWizard wizard = new FilteredWizard(type, this);
+                launchers.Children.Add(new Button { Content = wizard.WizardName, Command = wizard.LaunchCommand });
+            }
+            catalog.Content = new WizardCatalogContainerUserControl { WizardCatalogType = catalogType, Column1 = launchers };
         }
     }
 }

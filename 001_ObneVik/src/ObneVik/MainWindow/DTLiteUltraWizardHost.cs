@@ -163,9 +163,8 @@ namespace ObneVik.MainWindow
 
         private void InitWizardEvents()
         {
+            // The TrueCrypt and VHD wizards add their new image to the catalog themselves.
             EventAggregator.OnWritableRomCreationFinished += EventAggregator_WritableRomSucceded;
-            EventAggregator.OnCreateTrueCryptFinished += EventAggregator_OnCreateTrueCryptSucceded;
-            EventAggregator.OnCreateVHDFinished += EventAggregator_OnCreateVHDSucceded;
         }
 
         private void EventAggregator_WritableRomSucceded(DTWizardBase Wizard, bool bCancelled, int result)

@@ -28,7 +28,7 @@ namespace ObneVik.Utils
 		/// </summary>
 		public static IDaemonProEngine DaemonEngine
 		{
-			get { return BaseApp.daemonEngine; }
+			get { return BaseAppCore.DaemonEngine; }
 		}
 
 		public static string GetPhysicalDeviceName(IPhysicalDevice physicalDevice)

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
-using DotNetCommon.App;
+using BaseDSServiceApp = DotNetCommon.BaseAppCore;
 using DotNetCommon.Utils;
 using ObneVik.ViewModel.Wizards.Pages;
 using ToastNotificationControl;
@@ -57,19 +57,49 @@ namespace ObneVik.Utils
             }
         }
 
+        /// <summary>
+        /// Answers a device's request to browse this PC (type 0) or to send files to it (type 1):
+        /// the device's permission of that kind becomes trusted or forbidden; the other is kept.
+        /// Without isSaveState a refused browse only ends the device's session.
+        /// </summary>
         public void AuthDevice(string devId, int type, bool isAuthorize, bool isSaveState)
         {
+            if (!isSaveState)
+            {
+                if (!isAuthorize && type == 0)
+                    StopBrowsingMe(devId);
+                return;
+            }
+
+            var device = FindAuthDevice(devId) ?? new ViewModel.Wizards.Pages.AuthDevice { Id = devId };
+            var level = isAuthorize ? FileTransfer.eAccessLevel.FT_ACCESS_LEVEL_TRUSTED : FileTransfer.eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN;
+            if (type == 0)
+                device.BrowseAccessLevel = level;
+            else
+                device.TransferAccessLevel = level;
+
+            try
+            {
+                BaseDSServiceApp.networkDeviceManager.UpdateAuthDevice(devId, (int)device.BrowseAccessLevel, (int)device.TransferAccessLevel);
+            }
+            catch (COMException)
+            {
+                BaseDSServiceApp.OnServiceStopped();
+            }
+
+            if (!isAuthorize && type == 0)
+                StopBrowsingMe(devId);
         }
 
         public void CancelTask(ElriNex.TTaskIdent id)
         {
             try
             {
-                DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.CancelTask(id);
+                BaseDSServiceApp.networkDeviceManager.CancelTask(id);
             }
             catch (COMException ex)
             {
-                DotNetCommon.App.BaseDSServiceApp.OnServiceStopped();
+                BaseDSServiceApp.OnServiceStopped();
             }
         }
 
@@ -77,11 +107,11 @@ namespace ObneVik.Utils
         {
             try
             {
-                DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.CancelBackupTask(info);
+                BaseDSServiceApp.networkDeviceManager.CancelBackupTask(info);
             }
             catch (COMException ex)
             {
-                DotNetCommon.App.BaseDSServiceApp.OnServiceStopped();
+                BaseDSServiceApp.OnServiceStopped();
             }
         }
 
@@ -89,11 +119,11 @@ namespace ObneVik.Utils
         {
             try
             {
-                DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.ResendTask(taskId);
+                BaseDSServiceApp.networkDeviceManager.ResendTask(taskId);
             }
             catch (COMException ex)
             {
-                DotNetCommon.App.BaseDSServiceApp.OnServiceStopped();
+                BaseDSServiceApp.OnServiceStopped();
             }
         }
 
@@ -101,17 +131,38 @@ namespace ObneVik.Utils
         {
             try
             {
-                DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.CancelResend(taskId);
+                BaseDSServiceApp.networkDeviceManager.CancelResend(taskId);
             }
             catch (COMException ex)
             {
-                DotNetCommon.App.BaseDSServiceApp.OnServiceStopped();
+                BaseDSServiceApp.OnServiceStopped();
             }
+        }
+
+        private static ViewModel.Wizards.Pages.AuthDevice FindAuthDevice(string devId)
+        {
+            ElriNex.TFTParameters parameters;
+            try
+            {
+                BaseDSServiceApp.networkDeviceManager.GetParameters(out parameters);
+            }
+            catch (COMException)
+            {
+                return null;
+            }
+            return ViewModel.Wizards.Pages.AuthDevice.ParseList(parameters.bsDevicesAuth).Find(d => d.Id == devId);
         }
 
         public void StopBrowsingMe(string devId)
         {
-            
+            try
+            {
+                BaseDSServiceApp.networkDeviceManager.StopBrowsingMe(devId);
+            }
+            catch (COMException)
+            {
+                BaseDSServiceApp.OnServiceStopped();
+            }
         }
 
         public void BlockDevice(string devId)
@@ -120,7 +171,7 @@ namespace ObneVik.Utils
 
             try
             {
-                DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.GetParameters(out parameters);
+                BaseDSServiceApp.networkDeviceManager.GetParameters(out parameters);
             }
             catch (COMException)
             {
@@ -177,20 +228,20 @@ namespace ObneVik.Utils
 
                     try
                     {
-                        DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.UpdateAuthDevice(device.Id, 2, (int)device.TransferAccessLevel);
+                        BaseDSServiceApp.networkDeviceManager.UpdateAuthDevice(device.Id, 2, (int)device.TransferAccessLevel);
                     }
                     catch (COMException)
                     {
-                        DotNetCommon.App.BaseDSServiceApp.OnServiceStopped();
+                        BaseDSServiceApp.OnServiceStopped();
                     }
 
                     try
                     {
-                        DotNetCommon.App.BaseDSServiceApp.networkDeviceManager.StopBrowsingMe(device.Id);
+                        BaseDSServiceApp.networkDeviceManager.StopBrowsingMe(device.Id);
                     }
                     catch (COMException)
                     {
-                        DotNetCommon.App.BaseDSServiceApp.OnServiceStopped();
+                        BaseDSServiceApp.OnServiceStopped();
                     }
                     break;
                 }

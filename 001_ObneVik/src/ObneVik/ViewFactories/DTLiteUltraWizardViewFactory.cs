@@ -1,8 +1,9 @@
 /*
  * Supplies the wizard pages for this edition through IWizardViewFactory. Each method builds a new
- * view on every call, so no page instance is reused. Five requests are not handled and throw
- * NotSupportedException, so callers must not ask this factory for protected properties, bootable
- * properties, advanced image edit options, TC parameters or advanced grab-disc parameters.
+ * view on every call, so no page instance is reused. Where a page has two copies (View/WizardPages,
+ * View/DT10WizardPages, View/WizardControls) the one whose code matches its page model is made. Three
+ * requests have no view in the program and throw NotSupportedException: protected properties, TC
+ * parameters and the USB grab format page (no wizard asks for them).
  */
 using System.Windows.Controls;
 using DotNetCommon.Interfaces;
@@ -14,12 +15,12 @@ namespace ObneVik.ViewFactories
 	{
 		public UserControl CreateAudioProjectPage()
 		{
-			return new AudioProjectPageView();
+			return new ObneVik.View.WizardControls.AudioListControl();
 		}
 
 		public UserControl CreateDataProjectPage()
 		{
-			return new DataProjectPageView();
+			return new ObneVik.View.WizardControls.DataListControl();
 		}
 
 		public UserControl CreateProtectedPropertiesPage()
@@ -31,12 +32,12 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateBootablePropertiesPage()
 		{
-			throw new System.NotSupportedException();
+			return new BootablePropertiesPageView();
 		}
 
 		public UserControl CrateEditImageAdvancedOptionsPage()
 		{
-			throw new System.NotSupportedException();
+			return new EditImageAdvancedOptionsView();
 		}
 
 		public UserControl CreateEraseDiscPage()
@@ -46,7 +47,7 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateBurnImagePage()
 		{
-			return new BurnImageView();
+			return new ObneVik.View.DT10WizardPages.BurnImageView();
 		}
 
 		public UserControl CreateConverterPage()
@@ -56,22 +57,22 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateCopyDiscPage()
 		{
-			return new CopyDiscView();
+			return new ObneVik.View.DT10WizardPages.CopyDiscView();
 		}
 
 		public UserControl CreateRAMDiscPage()
 		{
-			return new CreateRAMDiscView();
+			return new ObneVik.View.DT10WizardPages.CreateRAMDiscView();
 		}
 
 		public UserControl CreateTCPage()
 		{
-			return new CreateTrueCryptImageView();
+			return new ObneVik.View.DT10WizardPages.CreateTrueCryptImageView();
 		}
 
 		public UserControl CreateGrabFormatPage()
 		{
-			return new GrabFormatUSBView();
+			throw new System.NotSupportedException();
 		}
 
 		public UserControl CreateTCParamsPage()
@@ -81,7 +82,7 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateVHDPage()
 		{
-			return new CreateVHDView();
+			return new ObneVik.View.DT10WizardPages.CreateVHDView();
 		}
 
 		public UserControl CreateGrabDiscPage()
@@ -91,27 +92,27 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateGrabDiscAdvancedParamsPage()
 		{
-			throw new System.NotSupportedException();
+			return new MakeDiscImageAdvancedParamsView();
 		}
 
 		public UserControl CreateProtectUSBPage()
 		{
-			return new ProtectUSBView();
+			return new ObneVik.View.DT10WizardPages.ProtectUSBView();
 		}
 
 		public UserControl CreateBootableUSBPage()
 		{
-			return new WriteBootImageToUSBView();
+			return new ObneVik.View.DT10WizardPages.WriteBootImageToUSBView();
 		}
 
 		public UserControl CreateScanPCPage()
 		{
-			return new ScanThisPCView();
+			return new ObneVik.View.WizardControls.ScanPC.ScanListControl();
 		}
 
 		public UserControl CreateWritableROMPage()
 		{
-			return new WritableROMView();
+			return new ObneVik.View.DT10WizardPages.WritableROMView();
 		}
 
 		public UserControl CreateProgressPage()
@@ -121,12 +122,13 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateAddNetworkDrivePage()
 		{
-			return new NetworkDeviceSettingsView();
+			// NetworkDeviceSettingsView waits for its page model (NetworkDeviceSettingsVM, network area).
+			throw new System.NotSupportedException();
 		}
 
 		public UserControl CreateAdvancedMountVhdPage()
 		{
-			return new AdvancedMountVhdView();
+			return new AdvancedMountView();
 		}
 
 		public UserControl CreateAdvancedMountEmuTypePage()

@@ -13,9 +13,8 @@ using ObneVik.Utils;
 namespace ObneVik.ViewModel
 {
     /// <summary>
-    /// The devices panel: the bus service's virtual devices, kept in step with its events; mounting and unmounting on
-    /// them, and their parameters dialog. The service reports each mount's result here (the wizards hand this object
-    /// to Mount as well).
+    /// The devices panel: the bus service's virtual devices, kept in step with its events, and mounting and unmounting on
+    /// them. The service reports each mount's result here (the wizards hand this object to Mount as well).
     /// </summary>
     public partial class DevicesViewModel : NotifyPropertyChangedObject, IDSAsyncResultHandler, IDSDeviceManagerEvents
     {
@@ -111,6 +110,7 @@ namespace ObneVik.ViewModel
         /// <summary>Unmounts every device that holds the image.</summary>
         public void UnmountImage(string imagePath)
         {
+            ReadDevices();
             foreach (VirtualDevice device in new System.Collections.Generic.List<VirtualDevice>(Devices))
             {
                 if (string.Equals(device.Source, imagePath, StringComparison.OrdinalIgnoreCase))

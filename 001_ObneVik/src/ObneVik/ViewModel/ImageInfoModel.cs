@@ -296,13 +296,19 @@ namespace ObneVik.ViewModel
                 //если операция была отменена, то отправлять никаких сообщений не нужно - оно уже отправлено в обработчике эвента
                 else if(IsCalculating)
                 {                   
-                    JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox.DTMessageBox.Show(DTLocalization.GetString(1001), MessageBoxButton.OK, MessageBoxImage.Hand, null, false, MessageBoxResult.None);
+                    ShowHashError();
                 }
                 // On failure or cancellation hashString stays null, which clears the shown hash
                 // and re-enables the Calculate button.
                 FileHash = hashString;
                 IsCalculating = false;
             }, true);
+        }
+        // Apart from the callback, so the callback also runs where there is no WPF.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static void ShowHashError()
+        {
+            JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox.DTMessageBox.Show(DTLocalization.GetString(1001), MessageBoxButton.OK, MessageBoxImage.Hand, null, false, MessageBoxResult.None);
         }
         public void OnMessageBox(string Message, int MessageType)
         {

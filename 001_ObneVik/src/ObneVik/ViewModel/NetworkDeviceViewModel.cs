@@ -40,6 +40,12 @@ namespace ObneVik.ViewModel
 		/// <summary>The kind of device (FileTransfer.NetDeviceType as int).</summary>
 		public int Type { get; private set; }
 
+		/// <summary>A phone or tablet (Android, iOS), which a network backup task reads from.</summary>
+		public bool IsMobileDevice
+		{
+			get { return Type == (int)FileTransfer.NetDeviceType.Android || Type == (int)FileTransfer.NetDeviceType.iOS; }
+		}
+
 		public string Name
 		{
 			get { return _device.Name; }

@@ -13,7 +13,7 @@ using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Clases;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon;
-using DotNetCommon.App;
+using BaseDSServiceApp = DotNetCommon.BaseAppCore;
 using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;
 using ElriNex;
@@ -226,14 +226,7 @@ namespace ObneVik.ViewModel
                 {
                     if (BaseDSServiceApp.networkDeviceManager.Start(0) == EFTServiceStatus.efsFailedInit)
                     {
-                        if (DTMessageBox.Show(DTLocalization.GetString(6227),
-                                           MessageBoxButton.OK,
-                                           MessageBoxImage.Error,
-                                           null,
-                                           false) == MessageBoxResult.OK)
-                        {
-                            ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)(DTLiteUltraBaseApp.m_MainWnd.DataContext)).PreferencesCatchCommand.Execute(null);
-                        }
+                        ShowServiceStartFailed();
                         return;
                     }
                 }
@@ -241,13 +234,10 @@ namespace ObneVik.ViewModel
                 for (int i = 0; i < BaseDSServiceApp.networkDeviceManager.DeviceCount; i++)
                 {
                     TNetworkDevice networkDevice = BaseDSServiceApp.networkDeviceManager.GetDeviceByIdx(i);
-                    foreach (NetworkDeviceViewModel netvm in _networkDevicesCollection)
-                    {
-                        // Devices are matched by bsId against Device.Id. A match returns from
-                        // Init.
-                        if (netvm.Device.Id == networkDevice.bsId)
-                            return;
-                    }
+                    // Devices are matched by bsId against Device.Id. A device already listed
+                    // is skipped.
+                    if (_networkDevicesCollection.Any(netvm => netvm.Device.Id == networkDevice.bsId))
+                        continue;
 
                     _networkDevicesCollection.Add(new NetworkDeviceViewModel(networkDevice));
                     // Descending order on IsFavorite puts favorites first, then names sort
@@ -267,6 +257,37 @@ namespace ObneVik.ViewModel
             DeviceRefreshTimerInit();
 
             CheckAnnouncement();
+        }
+
+        /// <summary>
+        /// The service could not be started: the error is shown, and OK opens its settings.
+        /// (A method of its own, so Init also runs where there is no WPF.)
+        /// </summary>
+        private static void ShowServiceStartFailed()
+        {
+            if (DTMessageBox.Show(DTLocalization.GetString(6227),
+                               MessageBoxButton.OK,
+                               MessageBoxImage.Error,
+                               null,
+                               false) == MessageBoxResult.OK)
+            {
+                ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)(DTLiteUltraBaseApp.m_MainWnd.DataContext)).PreferencesCatchCommand.Execute(null);
+            }
+        }
+
+        /// <summary>
+        /// Asks the service to look for the devices again; the answers come as device events.
+        /// </summary>
+        public void Refresh()
+        {
+            try
+            {
+                BaseDSServiceApp.networkDeviceManager.RefreshDevices();
+            }
+            catch (System.Runtime.InteropServices.COMException)
+            {
+                BaseDSServiceApp.OnServiceStopped();
+            }
         }
 
         private void SendNetworkDeviceInfoAnalytics()
@@ -345,20 +366,20 @@ namespace ObneVik.ViewModel
                 // same connection-failure text used for the can't-connect case.
                 if (err == (uint)DTNetSrvDefines.TSD_ERROR_CODE.TSD_NET_CANT_CONNECT)
                 {
-                    DTMessageBox.Show(DTLocalization.GetString((uint)ObneVik.UID.IDS_PROVIDING_CONNECTION_FAILURE));
+                    DTMessageBox.Show(DTLocalization.GetString(ObneVik.UID.IDS_PROVIDING_CONNECTION_FAILURE));
                     return;
                 }
                 else if (err == (uint)DTNetSrvDefines.TSD_ERROR_CODE.TSD_NET_NETWORK_SERVICE_NOT_FOUND)	// Network service not found
                 {
-                    DTMessageBox.Show(DTLocalization.GetString((uint)ObneVik.UID.IDS_DTNETSERVICE_NOT_FOUND));
+                    DTMessageBox.Show(DTLocalization.GetString(ObneVik.UID.IDS_DTNETSERVICE_NOT_FOUND));
                     return;
                 }
                 else if (err == (uint)DTNetSrvDefines.TSD_ERROR_CODE.TSD_NET_SERVICE_INITIALIZATION_FAILURE)	//DTNetService initialization failure
                 {
-                    DTMessageBox.Show(string.Format(JalraLia.NET.Common.Localization.DTLocalization.GetString((uint)JalraLia.NET.Common.UID.IDS_ERROR_DTNETSERVICE_CORRUPTION_PLEASE_REINSTALL_APPLICATION), "DAEMON Tools Lite"));
+                    DTMessageBox.Show(string.Format(JalraLia.NET.Common.Localization.DTLocalization.GetString(JalraLia.NET.Common.UID.IDS_ERROR_DTNETSERVICE_CORRUPTION_PLEASE_REINSTALL_APPLICATION), "DAEMON Tools Lite"));
                     return;
                 }
-                DTMessageBox.Show(DTLocalization.GetString((uint)ObneVik.UID.IDS_PROVIDING_CONNECTION_FAILURE));
+                DTMessageBox.Show(DTLocalization.GetString(ObneVik.UID.IDS_PROVIDING_CONNECTION_FAILURE));
             });
         }
 
@@ -385,6 +406,8 @@ namespace ObneVik.ViewModel
                 // The matched view model's properties are set, then the list is rebuilt in the
                 // same favorite-then-name order used after an add and announced by property name.
                 var item = _networkDevicesCollection.SingleOrDefault(d => d.Device.Id == devID);
+                if (item == null)
+                    return; // not listed (a service entry, or gone already)
                 item.Name = devName;
                 item.IsFavorite = isFavorite;
                 item.IsOnline = isOnline;

@@ -45,16 +45,17 @@ namespace FileTransfer
 
 	/// <summary>
 	/// The errors the file-transfer service reports as int. The browse code and the backup code name them in two sets;
-	/// a name of one set and its match in the other are the same value.
+	/// a name of one set and its match in the other are the same value. Where a code is a Windows one it keeps its number
+	/// (183 already exists, 1223 cancelled).
 	/// </summary>
 	public enum DTError
 	{
 		OK = 0,
 		FT_SUCCESS = OK,
 		REPEAT = 1,
-		FT_OPERATION_CANCELLED = 2,
+		FT_OPERATION_CANCELLED = 1223,
 		REMOVE_CANCELLED = FT_OPERATION_CANCELLED,
-		RESOURCE_ALREADY_EXISTS = 3,
+		RESOURCE_ALREADY_EXISTS = 183,
 		CATEGORY_EMPTY = 4,
 		BROWSE_DIR_EMPTY = 5,
 		NETWORKOBJECT_NOT_FILE = 6,

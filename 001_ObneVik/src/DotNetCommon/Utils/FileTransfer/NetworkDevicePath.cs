@@ -24,7 +24,7 @@ namespace DotNetCommon.Utils.FileTransfer
 	{
 		public enum TSD_ERROR_CODE : uint
 		{
-			TSD_NET_CANT_CONNECT = 1,
+			TSD_NET_CANT_CONNECT = 10061,
 			TSD_NET_NETWORK_SERVICE_NOT_FOUND = 2,
 			TSD_NET_SERVICE_INITIALIZATION_FAILURE = 3
 		}

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Windows.Controls;
 
 namespace ObneVik.View.Controls
@@ -10,6 +11,32 @@ namespace ObneVik.View.Controls
         public GridViewColumnCollection Columns
         {
             get { return _columns; }
+        }
+
+        /// <summary>Expands the rows of the path (its items from the top down) and selects its last one.</summary>
+        public void SelectItem(IEnumerable path)
+        {
+            if (path == null)
+            {
+                return;
+            }
+            ItemsControl parent = this;
+            TreeViewItem row = null;
+            foreach (object item in path)
+            {
+                row = parent.ItemContainerGenerator.ContainerFromItem(item) as TreeViewItem;
+                if (row == null)
+                {
+                    return;
+                }
+                row.IsExpanded = true;
+                row.UpdateLayout();
+                parent = row;
+            }
+            if (row != null)
+            {
+                row.IsSelected = true;
+            }
         }
     }
 }

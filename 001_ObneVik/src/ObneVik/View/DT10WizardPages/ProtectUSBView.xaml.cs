@@ -93,7 +93,7 @@ namespace ObneVik.View.DT10WizardPages
         /// Both parameters are ignored; nothing happens when the resources hold no ContextMenu
         /// under the commandsPopup key.
         /// </summary>
-        private void HideContextMenu(string s, bool b)
+        private void HideContextMenu(string s, bool b, IntPtr context)
         {
             var cm = this.Resources["commandsPopup"] as ContextMenu;
             if (cm != null)

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using ObneVik.View.Controls;
 using ObneVik.ViewModel.Interfaces;
@@ -325,6 +326,16 @@ namespace ObneVik.View.NetworkDeviceFiles
             }
         }
         
+        /// <summary>
+        /// Each menu item's header is the program's text named by the item (its x:Name).
+        /// </summary>
+        protected void ContextMenu_Opened(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in ((ContextMenu)sender).Items.OfType<MenuItem>()) {
+                item.Header = DTLocalization.GetString(item.Name);
+            }
+        }
+
         public void OnUpdatedContent(){
             var scrollViewer = _listView.FindChild<ScrollViewer>();
             if (scrollViewer != null) {

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using JalraLia.NET.Common.Interfaces;
 using ObneVik.ViewModel.NetworkDeviceFiles;
 using ObneVik.ViewModel.NetworkDeviceFiles.Base;
 

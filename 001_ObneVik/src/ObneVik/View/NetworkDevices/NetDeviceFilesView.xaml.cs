@@ -1,15 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JalraLia.NET.Common.Breeze.Infrastructure.Helpers;
-using ObneVik.Model.AccessInterface.Controls;
-using ObneVik.Model.TransferOperations.General;
-using ObneVik.Utils.Constants;
 using ObneVik.ViewModel;
-using ObneVik.ViewModel.AccessInterface.Controls;
-using ObneVik.ViewModel.FilesOperations.General;
 using ObneVik.ViewModel.ImageCatalog.Items;
-using FileConflict = JalraLia.NET.Common.Enums.FileConflict;
 
 namespace ObneVik.View.NetworkDevices
 {
@@ -18,6 +11,7 @@ namespace ObneVik.View.NetworkDevices
         public NetDeviceFilesView()
         {
             InitializeComponent();
+            DataContext = ViewModel.NetworkDeviceFiles.NetDevicesListViewModel.Instance;
         }
 
         private void ScrollViewer_OnLoaded(object sender, RoutedEventArgs e)

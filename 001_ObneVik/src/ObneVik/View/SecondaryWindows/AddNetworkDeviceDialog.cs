@@ -29,20 +29,8 @@ using ElriNex;
 
 namespace ObneVik.View.SecondaryWindows
 {
-    public class AddNetworkDeviceDialog : BaseSecondaryWindow, IComponentConnector
+    public partial class AddNetworkDeviceDialog : BaseSecondaryWindow
     {
-        internal TextBlock LabelServersFound;
-        internal RecolorableImageButton RefreshServers;
-        internal ListBox ServersList;
-        internal Grid ServerAndPortPanel;
-        internal StackPanel ServerPanel;
-        internal BlackListCharactersTextBox ServerBox;
-        internal StackPanel PortPanel;
-        internal DigitBox PortBox;
-        internal Button OkButton;
-        internal Button CancelButton;
-        private bool _contentLoaded;
-
         public AddNetworkDeviceDialog()
         {
             InitializeComponent();
@@ -183,69 +171,6 @@ namespace ObneVik.View.SecondaryWindows
                     BaseDSServiceApp.OnServiceStopped();
                 }
             }, true);
-        }
-
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [DebuggerNonUserCode]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-                return;
-            _contentLoaded = true;
-            Application.LoadComponent(this, new Uri("/DTLite;component/view/secondarywindows/addnetworkdevicedialog.xaml", UriKind.Relative));
-        }
-
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [DebuggerNonUserCode]
-        void IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    ((BaseSecondaryWindow)target).Closing += new CancelEventHandler(DataWindow_Closing);
-                    break;
-                case 2:
-                    LabelServersFound = (TextBlock)target;
-                    break;
-                case 3:
-                    RefreshServers = (RecolorableImageButton)target;
-                    ((ButtonBase)RefreshServers).Click += new RoutedEventHandler(RefreshServers_Click);
-                    break;
-                case 4:
-                    ServersList = (ListBox)target;
-                    ServersList.MouseDoubleClick += new MouseButtonEventHandler(ServersList_OnMouseDoubleClick);
-                    ServersList.MouseDown += new MouseButtonEventHandler(ServersList_MouseDown);
-                    ServersList.PreviewKeyDown += new KeyEventHandler(ServersList_OnPreviewKeyDown);
-                    ServersList.SelectionChanged += new SelectionChangedEventHandler(ListBoxSelectionChanged_Event);
-                    break;
-                case 5:
-                    ServerAndPortPanel = (Grid)target;
-                    break;
-                case 6:
-                    ServerPanel = (StackPanel)target;
-                    break;
-                case 7:
-                    ServerBox = (BlackListCharactersTextBox)target;
-                    break;
-                case 8:
-                    PortPanel = (StackPanel)target;
-                    break;
-                case 9:
-                    PortBox = (DigitBox)target;
-                    break;
-                case 10:
-                    OkButton = (Button)target;
-                    OkButton.Click += new RoutedEventHandler(OkButton_Click);
-                    break;
-                case 11:
-                    CancelButton = (Button)target;
-                    CancelButton.Click += new RoutedEventHandler(CloseButton_Click);
-                    break;
-                default:
-                    _contentLoaded = true;
-                    break;
-            }
         }
     }
 }

@@ -83,7 +83,6 @@ namespace ObneVik.View.SecondaryWindows
                 // Marked handled so Enter stops here and does not also go on to the focused
                 // control.
                 e.Handled = true;
-                WindowResult = MessageBoxResult.OK;
                 OkButton_Click(this, null);
             }
         }

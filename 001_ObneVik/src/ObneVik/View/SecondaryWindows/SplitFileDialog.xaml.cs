@@ -57,7 +57,6 @@ namespace ObneVik.View.SecondaryWindows
                 return;
             }
 
-            WindowResult = MessageBoxResult.OK;
             uint splitSize = 0;
             // TryParse yields 0 for text that is not a number or that overflows uint, and 0 then
             // fails the 100 check. Assigning SplitSize writes the number back, so "0150" shows as
@@ -70,6 +69,7 @@ namespace ObneVik.View.SecondaryWindows
             }
             else
             {
+                WindowResult = MessageBoxResult.OK;
                 Close();
             }
         }
@@ -85,7 +85,6 @@ namespace ObneVik.View.SecondaryWindows
             if (e.Key == Key.Return)
             {
                 e.Handled = true;
-                WindowResult = MessageBoxResult.OK;
                 // Same parse and 100 check as OK, but without the empty-text early return.
                 uint splitSize = 0;
                 uint.TryParse(tbVolumeSize.Text, out splitSize);
@@ -96,6 +95,7 @@ namespace ObneVik.View.SecondaryWindows
                 }
                 else
                 {
+                    WindowResult = MessageBoxResult.OK;
                     Close();
                 }
             }

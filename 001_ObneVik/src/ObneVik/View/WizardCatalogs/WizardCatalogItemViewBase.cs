@@ -3,6 +3,8 @@ using System.Windows.Controls;
 using DotNetCommon;
 using DotNetCommon.Utils;
 using DotNetCommon.ViewModel.Wizards.Base;
+using ObneVik.Utils;
+using ObneVik.ViewModel.Wizards.Base;
 
 namespace ObneVik.View.WizardCatalogs
 {

@@ -1,6 +1,6 @@
 /*
- * Code-behind for the erase-disc page; its XAML is an empty Grid, so construction only loads that
- * layout.
+ * Code-behind for the erase-disc page; its XAML binds the page model (device, erase type, speed), so
+ * construction only loads that layout.
  */
 using System.Windows.Controls;
 

@@ -9,6 +9,7 @@ using System.Windows.Media.Animation;
 using ObneVik.AdminRightsFeatures;
 using DotNetCommon.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.View.WizardPages
 {

@@ -24,7 +24,7 @@ using JalraLia.NET.Common.Utils.Clases;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 using ElriNex;
-using DotNetCommon.App;
+using BaseDSServiceApp = DotNetCommon.BaseAppCore;
 using DotNetCommon.Structs;
 using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;
@@ -152,6 +152,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 		private void DownloadSelectedFiles()
 		{
+			var category = SelectedCategory?.Model;
+			category?.Download(category.SelectedFiles.ToList(), null);
 		}
 
 
@@ -477,7 +479,6 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 				{
 					// The error is shown and browsing of the device ends.
 					ShowError(FileTransferHelper.GetErrorText(error, Device.Name), true);
-					EventAggregator.FireOnNetworkDeviceStoppedBrowsing(Device);
 				}
 				else
 				{
@@ -529,7 +530,11 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 			{
 				WaitDialog.TryCloseWaitDialog();
 
-				EventAggregator.FireOnNetworkDeviceStoppedBrowsing(Device);
+				// On an error the branch above has already signalled the stop.
+				if (error == DTError.OK)
+				{
+					EventAggregator.FireOnNetworkDeviceStoppedBrowsing(Device);
+				}
 
 				UnSubscribe();
 			});
@@ -663,19 +668,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 			ThreadHelper.ExecuteInMainDispatcher(() =>
 			{ 
-				// Same wait dialog as for browsing. Its callback asks the service to FinishBrowse
-				// for this device.
-				WaitDialog.ShowDialogStatic(DTLocalization.GetString(5238), DTLocalization.GetString(6580), () =>
-				{
-					try
-					{
-						BaseDSServiceApp.networkDeviceManager.FinishBrowse(devId);
-					}
-					catch (COMException)
-					{
-						BaseDSServiceApp.OnServiceStopped();
-					}
-				});
+				// Same wait dialog as for browsing; its Cancel only closes it (the browse session goes on).
+				WaitDialog.ShowDialogStatic(DTLocalization.GetString(5238), DTLocalization.GetString(6580), WaitDialog.TryCloseWaitDialog);
 			}, true);
 		}
 		/// <summary>
@@ -740,8 +734,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 									// Lmd holds milliseconds after the Unix epoch; for example,
 									// 86400000 gives one day after it. If the conversion fails,
 									// LastModDate keeps its default.
-									var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-									file.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd)));
+									var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+									file.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd))).ToLocalTime();
 								}
 								catch (Exception) { }
 
@@ -768,18 +762,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 			ThreadHelper.ExecuteInMainDispatcher(() =>
 			{
-				// Same wait dialog and FinishBrowse callback as for folder creation.
-				WaitDialog.ShowDialogStatic(DTLocalization.GetString(5238), DTLocalization.GetString(6580), () =>
-				{
-					try
-					{
-						BaseDSServiceApp.networkDeviceManager.FinishBrowse(devId);
-					}
-					catch (COMException)
-					{
-						BaseDSServiceApp.OnServiceStopped();
-					}
-				});
+				// Same wait dialog as for folder creation; its Cancel only closes it.
+				WaitDialog.ShowDialogStatic(DTLocalization.GetString(5238), DTLocalization.GetString(6580), WaitDialog.TryCloseWaitDialog);
 			}, true);
 		}
 		/// <summary>
@@ -837,8 +821,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 							try
 							{
-								var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-								toBeUpdated.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd)));
+								var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+								toBeUpdated.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd))).ToLocalTime();
 							}
 							catch (Exception) { }
 
@@ -858,6 +842,11 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 		#region PreparingToStart
 		public void OnDownloadTaskStarted(TTaskIdent id, string devName)
 		{
+			// The task's progress events reach this model until the task finishes.
+			if (Device.Id == id.bsDevId)
+			{
+				SubscribeForProgressEvents(id.taskId);
+			}
 		}
 		/// <summary>
 		/// Download could be finished by
@@ -958,8 +947,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 							catch (Exception) { }
 							try
 							{
-								var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-								toBeUpdated.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd)));
+								var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+								toBeUpdated.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd))).ToLocalTime();
 							}
 							catch (Exception) { }
 
@@ -1066,6 +1055,10 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 		public void OnSendingTaskStarted(TTaskIdent id, string devName, int fileCnt)
 		{
+			if (Device.Id == id.bsDevId)
+			{
+				SubscribeForProgressEvents(id.taskId);
+			}
 		}
 
 		public void OnSendingTaskProgress(TTaskIdent id, TTaskProgressInfo progress)
@@ -1244,8 +1237,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 					catch (Exception) { }
 					try
 					{
-						var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-						existing.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd)));
+						var dtDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+						existing.LastModDate = dtDateTime.AddMilliseconds(Convert.ToDouble(Convert.ToInt64(newItem.Lmd))).ToLocalTime();
 					}
 					catch (Exception) { }
 
@@ -1620,7 +1613,7 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 						var bImg = new BitmapImage();
 						try
 						{
-							System.Drawing.Image img = System.Drawing.Image.FromFile(thumbnailPath);
+							using (System.Drawing.Image img = System.Drawing.Image.FromFile(thumbnailPath))
 							using (var memory = new System.IO.MemoryStream())
 							{
 								img.Save(memory, System.Drawing.Imaging.ImageFormat.Png);

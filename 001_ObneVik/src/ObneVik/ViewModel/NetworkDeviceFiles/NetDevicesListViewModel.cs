@@ -18,7 +18,7 @@ using System.Windows.Input;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 using DotNetCommon;
-using DotNetCommon.App;
+using BaseDSServiceApp = DotNetCommon.BaseAppCore;
 using DotNetCommon.Structs;
 using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;

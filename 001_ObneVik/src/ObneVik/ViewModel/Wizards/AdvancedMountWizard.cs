@@ -76,7 +76,7 @@ namespace ObneVik.ViewModel.Wizards
             // Next on the emulation page (the last) shows it again with NextPressed: that is the mount.
             if (pageViewAndModelPair.Model == _emulationTypePage && BaseApp.NextPressed)
             {
-                ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)BaseApp.m_MainWnd.DataContext).DevicesHost.AdvancedMount(_sourcePage.ImagePath, EmulationType, MountParameters(), null);
+                ObneVik.ViewModel.DevicesViewModel.Instance.AdvancedMount(_sourcePage.ImagePath, EmulationType, MountParameters(), null);
                 return;
             }
             base.OnShowPage(pageViewAndModelPair);

@@ -42,7 +42,7 @@ namespace ObneVik.ViewModel.Wizards
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
         {
             //Prepare for mass conversion - immidiately convert images
-            if(ReferenceEquals(_progressPageVM, pageViewAndModelPair.Model) )
+            if (ReferenceEquals(_progressPageVM, pageViewAndModelPair.Model) && BaseApp.NextPressed)
             {
                 IMediaManager media = (IMediaManager) BaseApp.daemonEngine.GetMediaManager();
                 media.CreateConvertCollection(out convertCollection);

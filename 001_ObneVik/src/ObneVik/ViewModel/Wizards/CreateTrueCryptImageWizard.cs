@@ -158,7 +158,7 @@ namespace ObneVik.ViewModel.Wizards
                 WaitDialog.ShowDialogStatic(Localization.GetString("DLG_MOUNT_TRUE_CRYPT_PART"), null, null, false, false, null);
 				
 				BaseApp.deviceManager.Mount(trueCryptPage.ImagePath, trueCryptPage.Password,
-                    0, TDeviceEmulationType.etStandard, ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)BaseApp.m_MainWnd.DataContext).DevicesHost, sEmbededHash);
+                    0, TDeviceEmulationType.etStandard, ObneVik.ViewModel.DevicesViewModel.Instance, sEmbededHash);
 		    }
         }
 		

@@ -159,7 +159,7 @@ namespace ObneVik.ViewModel.Wizards
                 map.SaveMap(out param);
 
                 WaitDialog.ShowDialogStatic(Localization.GetString(4225), null, null, false, false, null);
-                BaseApp.deviceManager.Mount(vhdPage.ImagePath, null, 0, TDeviceEmulationType.etStandard, ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)BaseApp.m_MainWnd.DataContext).DevicesHost, param);
+                BaseApp.deviceManager.Mount(vhdPage.ImagePath, null, 0, TDeviceEmulationType.etStandard, ObneVik.ViewModel.DevicesViewModel.Instance, param);
             }
         }
     }

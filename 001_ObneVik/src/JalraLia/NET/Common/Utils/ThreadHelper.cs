@@ -17,7 +17,15 @@ namespace JalraLia.NET.Common.Utils
             Dispatcher dispatcher = MainDispatcher;
             if (dispatcher == null || dispatcher.CheckAccess())
                 action();
-            else if (synchronous)
+            else
+                Dispatch(dispatcher, action, synchronous);
+        }
+
+        // Apart, so the no-dispatcher path also runs where WindowsBase has no Invoke(Action) (Mono).
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Dispatch(Dispatcher dispatcher, Action action, bool synchronous)
+        {
+            if (synchronous)
                 dispatcher.Invoke(action);
             else
                 dispatcher.BeginInvoke(action);

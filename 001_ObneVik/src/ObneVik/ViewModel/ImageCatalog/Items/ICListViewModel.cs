@@ -8,13 +8,11 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using DotNetCommon;
-using DotNetCommon.App;
 using ElriNex;
 using EngineLib;
 using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.ImageCatalog.Base;
-using ObneVik.ViewModel.Wizards.Base;
 
 // The catalog tests reach ImageInfoModel, which the program declares internal.
 [assembly: System.Runtime.CompilerServices.InternalsVisibleTo("ObneVik.Tests")]
@@ -80,8 +78,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         public ICommand ImageInfoCommand => _imageInfoCommand ?? (_imageInfoCommand = new RelayCommand(ShowImageInfo, () => SelectedImage != null));
         public ICommand BoxArtCommand => _boxArtCommand ?? (_boxArtCommand = new RelayCommand(ShowBoxArt, () => SelectedImage != null));
 
-        /// <summary>The one image selected, or null.</summary>
-        public ICItem SelectedImage => SelectedItems.Count == 1 ? SelectedItems[0] as ICItem : SelectedItems.Count == 0 ? null : SelectedItems.LastOrDefault() as ICItem;
+        /// <summary>The item selected last, or null.</summary>
+        public ICItem SelectedImage => SelectedItems.LastOrDefault() as ICItem;
 
         private IImageCatalog Catalog => BaseAppCore.DaemonEngine.GetImageCatalog();
 

@@ -1483,6 +1483,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                             ISCSIItem removeItem = firstItemWithSameComputerName.State == DTLocalization.GetString(8435) ? firstItemWithSameComputerName : lastItemWithSameComputerName;
                             Children.Remove(removeItem);
                             ListChildren.Remove(removeItem);
+                            // The entry that moved into this index is checked too.
+                            i--;
                         }
                     }
                 },true);

@@ -208,6 +208,53 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles.Base
 			CallService(() => { Service.MakeDir(_device.Id, OpenedPath?.Uri ?? CategoryPath, name); return true; }, false);
 		}
 
+		/// <summary>Every entry but '..' is selected (and there is one).</summary>
+		public bool IsAllFilesSelected
+		{
+			get { return Files.Any(f => !f.IsUp) && Files.Where(f => !f.IsUp).All(f => f.IsSelected); }
+		}
+
+		private RelayCommand _selectUnselectAllCommand;
+		/// <summary>Selects every entry but '..', or clears the selection when all were selected.</summary>
+		public ICommand SelectUnselectAllCommand
+		{
+			get
+			{
+				return _selectUnselectAllCommand ?? (_selectUnselectAllCommand = new RelayCommand(() =>
+				{
+					bool select = !IsAllFilesSelected;
+					foreach (var file in Files.Where(f => !f.IsUp))
+						file.IsSelected = select;
+					UpdateSelectedFilesDescription();
+					OnPropertyChanged("IsAllFilesSelected");
+				}));
+			}
+		}
+
+		/// <summary>Cancels every transfer task the entries of this category are part of.</summary>
+		public void CancelAllTransferTasks()
+		{
+			foreach (int taskId in Files.SelectMany(f => f.BeingTransferredTaskIds).Distinct().ToList())
+				CallService(() => { Service.CancelTask(new TTaskIdent { taskId = taskId, bsDevId = _device.Id }); return true; }, false);
+		}
+
+		private RelayCommand _cancelAllTransferTasksCommand;
+		public ICommand CancelAllTransferTasksCommand
+		{
+			get
+			{
+				return _cancelAllTransferTasksCommand ?? (_cancelAllTransferTasksCommand = new RelayCommand(CancelAllTransferTasks,
+					() => Files.Any(f => f.IsBeingTransferred)));
+			}
+		}
+
+		private RelayCommand _sendFilesCommand;
+		/// <summary>Sends files chosen on this PC into the opened folder.</summary>
+		public ICommand SendFilesCommand
+		{
+			get { return _sendFilesCommand ?? (_sendFilesCommand = new RelayCommand(() => SendFiles(NetDeviceCategoryDialogs.ChooseFiles(), null))); }
+		}
+
 		private RelayCommand _refreshCommand;
 		public ICommand RefreshCommand
 		{

@@ -38,6 +38,13 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles.Base
 				category.Download(category.SelectedFiles, folder);
 		}
 
+		/// <summary>Files of this PC chosen in the open-file dialog (empty when cancelled).</summary>
+		public static string[] ChooseFiles()
+		{
+			var dialog = new Microsoft.Win32.OpenFileDialog { Multiselect = true };
+			return dialog.ShowDialog() == true ? dialog.FileNames : new string[0];
+		}
+
 		public static void Close(object dialog)
 		{
 			(dialog as Window)?.Close();

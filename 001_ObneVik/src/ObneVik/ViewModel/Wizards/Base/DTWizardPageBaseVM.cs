@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Threading;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils.Clases;
+using ObneVik.View.SecondaryWindows;
 
 namespace ObneVik.ViewModel.Wizards.Base
 {
@@ -23,6 +24,7 @@ namespace ObneVik.ViewModel.Wizards.Base
 		private bool _firstStepEnabled = true;
 		private bool _closeEnabled = true;
 		private bool _isAddToICEnabled;
+		private string _pathInIC = "";
 
 		public DTWizardPageBaseVM(DTWizardBase wizard)
 		{
@@ -117,6 +119,19 @@ namespace ObneVik.ViewModel.Wizards.Base
 				OnPropertyChanged("IsAddToICEnabled");
 			}
 		}
+
+		/// <summary>The image catalog folder a page's result joins (its path as shown, and the folder's item).</summary>
+		public string PathInIC
+		{
+			get { return _pathInIC; }
+			set
+			{
+				_pathInIC = value;
+				OnPropertyChanged("PathInIC");
+			}
+		}
+
+		public ICFolderItem FolderItemInIc { get; set; }
 
 		public Localizable NextButtonText => _nextButtonText;
 

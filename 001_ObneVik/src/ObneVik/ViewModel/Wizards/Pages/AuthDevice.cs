@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DotNetCommon.Utils;
 using FileTransfer;
 
 namespace ObneVik.ViewModel.Wizards.Pages
@@ -12,6 +16,29 @@ namespace ObneVik.ViewModel.Wizards.Pages
 		public string Name { get; set; }
 		public eAccessLevel BrowseAccessLevel { get; set; }
 		public eAccessLevel TransferAccessLevel { get; set; }
+
+		/// <summary>The devices of a saved bsDevicesAuth map (an unreadable level reads alNone).</summary>
+		public static List<AuthDevice> ParseList(string devicesAuth)
+		{
+			var devices = new SerializableMap();
+			devices.LoadMap(devicesAuth ?? string.Empty);
+			return devices.GetMap().Select(kvp =>
+			{
+				var details = new SerializableMap();
+				details.LoadMap(kvp.Value);
+				string name, bal, tal;
+				details.GetValue("name", out name);
+				details.GetValue("bal", out bal);
+				details.GetValue("tal", out tal);
+				return new AuthDevice { Id = kvp.Key, Name = name, BrowseAccessLevel = ToLevel(bal), TransferAccessLevel = ToLevel(tal) };
+			}).ToList();
+		}
+
+		private static eAccessLevel ToLevel(string value)
+		{
+			int level;
+			return int.TryParse(value, out level) ? (eAccessLevel)level : eAccessLevel.alNone;
+		}
 	}
 
 	/// <summary>A folder of this PC shared with the devices (one entry of TFTParameters.bsSharedFolders).</summary>

@@ -9,23 +9,20 @@
  * device is initializing task creation, WaitingForAuthorization blocks the Next step, and many
  * device errors close the wizard and return to the backup page.
  */
-using Jalralia.NET.Common.DataModel;
-using JalraLia.NET.Common.End_user_lisence_Agreement_window.Model;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Attributes.Validation;
 using JalraLia.NET.Common.Utils.Clases;
-using JalraLia.NET.Common.ViewModel;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 using DotNetCommon.App;
 using DotNetCommon.FSExplorer;
 using DotNetCommon.Structs;
-using DotNetCommon.Tutorials;
 using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;
 using DotNetCommon.ViewModel.Base;
 using DotNetCommon.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.Utils;
 using ObneVik.ViewModel.ImageCatalog;
 using ObneVik.ViewModel.ImageCatalog.Items;
@@ -33,8 +30,6 @@ using ObneVik.ViewModel.ImageCatalog.Items.Base;
 using ObneVik.ViewModel.NetworkDevices;
 using ObneVik.ViewModel.NetworkDevices.Base;
 using ObneVik.ViewModel.NetworkDeviceFiles.Base;
-using ObneVik.ViewModel.Settings;
-using ObneVik.ViewModel.TaskManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -44,9 +39,8 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Input;
-using JalraLia.NET.Common.DiscTemplates.DTInformationBox;
 using ElriNex;
-using FileTransfer = DotNetCommon.Utils.FileTransfer;
+using FileTransfer;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {
@@ -642,7 +636,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             StringBuilder sb = new StringBuilder("");
             foreach (string fileFolder in FSExplorerTransportForVM.GetExceptedFileFolders())
             {
-                sb.Append(fileFolder.StrToBase64() + ";");
+                sb.Append(EngineHelper.StrToBase64(fileFolder) + ";");
             }
 
             // When the source is a whole volume, for example "D:\" where GetPathRoot returns the
@@ -651,7 +645,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if ((string.Compare(Path.GetPathRoot(_sourcePath), _sourcePath, StringComparison.OrdinalIgnoreCase) == 0))
             {
                 string systemVolumeInfoPath = _sourcePath + "System Volume Information";
-                sb.Append(systemVolumeInfoPath.StrToBase64() + ";");
+                sb.Append(EngineHelper.StrToBase64(systemVolumeInfoPath) + ";");
             }
             return sb.ToString();
         }
@@ -666,7 +660,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 // Empty pieces, such as the one after the final ';', are skipped.
                 if (!string.IsNullOrWhiteSpace(str))
-                    exceptedFileFolders.Add(str.Base64ToStr());
+                    exceptedFileFolders.Add(EngineHelper.Base64ToStr(str));
             }
 
             FSExplorerTransportForVM.SetExceptionFolders(exceptedFileFolders);

@@ -26,11 +26,13 @@ using DotNetCommon.Utils;
 using DotNetCommon.Utils.FileTransfer;
 using DotNetCommon.ViewModel.Base;
 using DotNetCommon.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.Utils;
 using ObneVik.ViewModel.ImageCatalog.Items;
 using ObneVik.ViewModel.ImageCatalog.Items.Base;
 using ObneVik.ViewModel.Wizards.Pages;
 using ElriNex;
+using FileTransfer;
 
 namespace ObneVik.ViewModel.Wizards.Pages
 {

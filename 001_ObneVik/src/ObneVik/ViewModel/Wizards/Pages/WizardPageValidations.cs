@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using EngineLib;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using DotNetCommon.Utils;
@@ -18,6 +19,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 		private const int NoDiscId = 8719;
 		private const int EmptyPasswordId = 4706;
 		private const int PasswordMismatchId = 4201;
+		private const int PathNotFoundId = 4650;
 
 		/// <summary>The folder of the file to be made exists.</summary>
 		public static bool IsPathParamsValid<T>(T page) where T : DTWizardPageBaseVM, IBrowseImageFileModel
@@ -72,6 +74,13 @@ namespace ObneVik.ViewModel.Wizards.Pages
 				return Check(page, EmptyPasswordId);
 			}
 			return Check(page, page.Password != page.PasswordConfirm ? PasswordMismatchId : 0);
+		}
+
+		/// <summary>The folder exists (4650, the "path not found" id Validators answer, unless told not to show it).</summary>
+		public static bool IsDirectoryPathParamsValidAndExists(DTWizardPageBaseVM page, bool showError, string path)
+		{
+			bool exists = !string.IsNullOrWhiteSpace(path) && Directory.Exists(path.Trim());
+			return exists || !showError || Check(page, PathNotFoundId);
 		}
 
 		// The three rules below have no message of their own in the code: a failure only keeps Next disabled.

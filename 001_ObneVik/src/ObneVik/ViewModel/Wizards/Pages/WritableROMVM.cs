@@ -3,7 +3,6 @@ using System.Windows.Input;
 using DotNetCommon.Utils;
 using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.Utils;
-using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
 using static DotNetCommon.BaseApp;
@@ -21,7 +20,6 @@ namespace ObneVik.ViewModel.Wizards.Pages
         private WritableDiscType _imageTargetDiscType = WritableDiscType.CD;
         private bool _shouldAddImageToIC = true;
         private string _imageNameInIC = "";
-        private string _pathInIC = "";
 
         public WritableROMVM(DTWizardBase wizard)
             : base(wizard)
@@ -69,19 +67,6 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 _imageNameInIC = value;
                 OnPropertyChanged("ImageNameInIC");
-            }
-        }
-
-        /// <summary>The catalog folder the image joins; no tree item means the catalog's root.</summary>
-        public ICFolderItem FolderItemInIc { get; set; }
-
-        public string PathInIC
-        {
-            get { return _pathInIC; }
-            set
-            {
-                _pathInIC = value;
-                OnPropertyChanged("PathInIC");
             }
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Input;
 
 namespace JalraLia.NET.Common.Utils.Clases
@@ -32,6 +33,25 @@ namespace JalraLia.NET.Common.Utils.Clases
         public void Execute(object parameter)
         {
             _execute();
+        }
+
+        /// <summary>Has WPF ask CanExecute again now, not only on its next re-query.</summary>
+        public void OnCanExecuteChanged()
+        {
+            try
+            {
+                InvalidateRequerySuggested();
+            }
+            catch (Exception)
+            {
+                // No WPF presentation assembly on this runtime: nothing is bound to re-query.
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InvalidateRequerySuggested()
+        {
+            CommandManager.InvalidateRequerySuggested();
         }
     }
 

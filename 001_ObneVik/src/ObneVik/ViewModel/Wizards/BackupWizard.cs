@@ -1,0 +1,105 @@
+/*
+ * Makes a backup task: the task page (name; this PC or a network device as the target), the source page (a folder
+ * with the sub-folders left out, or the device's categories), then the progress page. Next into the progress page
+ * creates the task: through the bus service's backup manager for a local task, or by finishing the task the network
+ * device prepared. The page that chooses a local task's destination is not in the repository, so a local task is
+ * created without one.
+ */
+using System;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using DotNetCommon.App;
+using DotNetCommon.Structs;
+using ElriNex;
+using ObneVik.ViewModel.ImageCatalog.Items;
+using ObneVik.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Pages;
+
+namespace ObneVik.ViewModel.Wizards
+{
+    internal class BackupWizard : DTWizardBase
+    {
+        private BackupTypeVM _typePage;
+        private BackupSourceVM _sourcePage;
+        private ProgressPageVM _progressPageVM;
+
+        public BackupWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel, ProjectType type)
+            : base(wizardModel, type)
+        {
+        }
+
+        public override string FeatureGUID => WizardType == ProjectType.pjtNetworkJobBiz ? "catch" : null;
+
+        protected override void CreatePages()
+        {
+            base.CreatePages();
+            _typePage = new BackupTypeVM(this);
+            pages.Add(new WizardPageViewAndModel(() => null, _typePage));
+            _sourcePage = new BackupSourceVM(this);
+            _sourcePage.BackupTypeVM = _typePage;
+            pages.Add(new WizardPageViewAndModel(() => null, _sourcePage));
+            _progressPageVM = new ProgressPageVM(this);
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
+        }
+
+        /// <summary>A network backup for this device.</summary>
+        public void SetNetworkDevice(NetworkDevice device)
+        {
+            if (FirstPage != null)
+            {
+                _typePage.SetNetworkDevice(device);
+            }
+        }
+
+        /// <summary>Edits a local task.</summary>
+        public void SetBackupItem(BackupItem item)
+        {
+            if (FirstPage != null)
+            {
+                _typePage.EditableBackupItem = item;
+                _sourcePage.EditableBackupItem = item;
+            }
+        }
+
+        /// <summary>Edits a network task; false when its device is not in the list.</summary>
+        public bool SetNetworkBackupItem(NetworkBackupItem item)
+        {
+            if (FirstPage == null)
+            {
+                return false;
+            }
+            _typePage.EditableBackupItem = item;
+            _sourcePage.EditableBackupItem = item;
+            return _typePage.IsNetworkDeviceTarget;
+        }
+
+        public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
+        {
+            if (_progressPageVM == pageViewAndModelPair.Model && BaseApp.NextPressed)
+            {
+                try
+                {
+                    if (_typePage.IsNetworkDeviceTarget)
+                    {
+                        BaseDSServiceApp.networkDeviceManager.FinishBackupTaskCreation(_typePage.SelectedNetworkDevice.Device.Id);
+                    }
+                    else
+                    {
+                        TSetBackupTaskParameters task = new TSetBackupTaskParameters();
+                        task.bsName = _typePage.TaskName;
+                        task.bsSource = _sourcePage.SourcePath;
+                        task.bsSourceExceptions = _sourcePage.GetExceptionFoldersInbase64();
+                        task.startDate = DateTime.Now;
+                        task.bStartTask = 1;
+                        BaseApp.dsBusService.BackupManager.CreateTask(task, (uint)Process.GetCurrentProcess().Id, _progressPageVM);
+                    }
+                }
+                catch (COMException)
+                {
+                    BaseDSServiceApp.OnServiceStopped();
+                }
+            }
+            base.OnShowPage(pageViewAndModelPair);
+        }
+    }
+}
