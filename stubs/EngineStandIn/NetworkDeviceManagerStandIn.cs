@@ -22,6 +22,8 @@ namespace EngineStandIn
 		private readonly List<IDSNetworkDeviceManagerEvents> _handlers = new List<IDSNetworkDeviceManagerEvents>();
 		private readonly Dictionary<int, string> _tasks = new Dictionary<int, string>();
 		private readonly Dictionary<string, int[]> _auth = new Dictionary<string, int[]>();
+		private readonly Dictionary<string, string> _authNames = new Dictionary<string, string>();
+		private string _devName, _storage, _sharedFolders;
 		private readonly HashSet<string> _creatingBackup = new HashSet<string>();
 		private EFTServiceStatus _status = EFTServiceStatus.efsStopped;
 
@@ -168,13 +170,44 @@ namespace EngineStandIn
 			return _devices[index];
 		}
 
+		/// <summary>bsDevicesAuth: a map of device id to the device's map ("name", "bal" browse level, "tal" transfer level).</summary>
 		public void GetParameters(out TFTParameters parameters)
 		{
 			parameters = new TFTParameters
 			{
-				bsDevName = Environment.MachineName, bsStorage = Path.Combine(_folder, "Received"), port = _port, bsInterface = "", bsSharedFolders = "",
-				bsDevicesAuth = string.Join("\n", _auth.Select(a => a.Key + "\t" + a.Value[0] + "\t" + a.Value[1])),
+				bsDevName = _devName ?? Environment.MachineName, bsStorage = _storage ?? Path.Combine(_folder, "Received"), port = _port, bsInterface = "",
+				bsSharedFolders = _sharedFolders ?? "",
+				bsDevicesAuth = Map(_auth.SelectMany(a => new[] { a.Key, Map("name", AuthName(a.Key), "bal", a.Value[0].ToString(), "tal", a.Value[1].ToString()) }).ToArray()),
 			};
+		}
+
+		private string AuthName(string devId)
+		{
+			string name;
+			return _authNames.TryGetValue(devId, out name) ? name : _devices.Where(d => d.bsId == devId).Select(d => d.bsName).FirstOrDefault() ?? devId;
+		}
+
+		/// <summary>Keeps the settings; the receive folder must exist. The devices of bsDevicesAuth replace the allowed devices.</summary>
+		public void SetParameters(TFTParameters parameters)
+		{
+			if (!Directory.Exists(parameters.bsStorage))
+				throw Operation.Error(Operation.ErrorPathNotFound);
+			_devName = parameters.bsDevName;
+			_storage = parameters.bsStorage;
+			_sharedFolders = parameters.bsSharedFolders;
+			_auth.Clear();
+			_authNames.Clear();
+			foreach (var device in ReadMap(parameters.bsDevicesAuth ?? ""))
+			{
+				var details = ReadMap(device.Value);
+				int browse, transfer;
+				string text;
+				int.TryParse(details.TryGetValue("bal", out text) ? text : "0", out browse);
+				int.TryParse(details.TryGetValue("tal", out text) ? text : "0", out transfer);
+				_auth[device.Key] = new[] { browse, transfer };
+				if (details.TryGetValue("name", out text))
+					_authNames[device.Key] = text;
+			}
 		}
 
 		private void RequireStarted()

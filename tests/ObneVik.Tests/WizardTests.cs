@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using DotNetCommon;
 using DotNetCommon.Utils;
 using ElriNex;
+using EngineStandIn;
 using JalraLia.NET.Common.Localization;
 using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
@@ -105,6 +107,33 @@ namespace ObneVik.Tests
 
 			linked.MountFolderPath = Path.GetTempPath();
 			Assert.True(page.NextIsEnabled);
+		}
+	}
+
+	/// <summary>The wizards' feature check against the engine stand-in, where no feature is activated.</summary>
+	[Collection("start")]
+	public class WizardFeatureTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dtwizard-" + Guid.NewGuid().ToString("N"));
+
+		public WizardFeatureTests()
+		{
+			BaseAppCore.DaemonEngine = new DaemonEngineStandIn(_folder);
+		}
+
+		public void Dispose()
+		{
+			BaseAppCore.DaemonEngine = null;
+			Directory.Delete(_folder, true);
+		}
+
+		[Fact]
+		public void AWizardWhoseFeatureIsNotActivatedStopsBeforeItsOperation()
+		{
+			var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
+			Assert.Equal("free", wizard.FeatureGUID);
+			Assert.False(wizard.IsWizardUnlocked);
+			Assert.False(wizard.CheckFeatureState());
 		}
 	}
 }

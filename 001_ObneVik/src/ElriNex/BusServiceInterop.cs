@@ -212,6 +212,9 @@ namespace ElriNex
         void FinishBackupTaskCreation([In, MarshalAs(UnmanagedType.BStr)] string bsDevId);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void SetParameters([In] TFTParameters parameters);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void UpdateDevice([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsName, [In] int bIsFavorite);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]

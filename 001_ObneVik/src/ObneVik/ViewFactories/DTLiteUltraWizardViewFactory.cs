@@ -122,8 +122,7 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateAddNetworkDrivePage()
 		{
-			// NetworkDeviceSettingsView waits for its page model (NetworkDeviceSettingsVM, network area).
-			throw new System.NotSupportedException();
+			return new ObneVik.View.DT10WizardPages.NetworkDeviceSettingsView();
 		}
 
 		public UserControl CreateAdvancedMountVhdPage()

@@ -1,13 +1,15 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using EngineLib;
 using JalraLia.NET.Common.Utils.Clases;
+using ObneVik.ViewModel.Interfaces;
 
 namespace ObneVik.ViewModel
 {
     /// <summary>A file or folder of a data project's tree (FSTreeModel), over the engine's node.</summary>
-    public class FSItem : NotifyPropertyChangedObject
+    public class FSItem : NotifyPropertyChangedObject, ISelectable
     {
         private string _fileName;
         private string _size;
@@ -28,6 +30,21 @@ namespace ObneVik.ViewModel
         public ObservableCollection<FSItem> Children { get; } = new ObservableCollection<FSItem>();
 
         public FSItem Parent { get; set; }
+
+        /// <summary>The items from this one down to item (both included); empty when item is not under this one.</summary>
+        public IEnumerable<FSItem> FindPathForItem(FSItem item)
+        {
+            List<FSItem> path = new List<FSItem>();
+            for (FSItem current = item; current != null; current = current.Parent)
+            {
+                path.Insert(0, current);
+                if (current == this)
+                {
+                    return path;
+                }
+            }
+            return new List<FSItem>();
+        }
 
         public INode fsItem { get; set; }
 

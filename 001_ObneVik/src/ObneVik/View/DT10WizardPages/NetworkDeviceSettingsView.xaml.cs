@@ -14,16 +14,10 @@ using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.View.DT10WizardPages
 {
-    public class NetworkDeviceSettingsView : UserControl, System.Windows.Markup.IComponentConnector
+    public partial class NetworkDeviceSettingsView : UserControl
     {
         private NetworkDeviceSettingsVM _dataContext;
 
-        internal Button btnBrowseFolder;
-        internal TextBlock LabelFindedServers;
-        internal JalraLia.NET.Common.View.Controls.Buttons.RecolorableImageButton RemoveAuthDevice;
-        internal DataGrid AuthDevicesListView;
-        internal DataGridTextColumn Column;
-        private bool _contentLoaded;
 
         public NetworkDeviceSettingsView()
         {
@@ -126,52 +120,6 @@ namespace ObneVik.View.DT10WizardPages
                 DataGridRow row = dep as DataGridRow;
                 AuthDevicesListView.SelectedItem = row.DataContext;
             }
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/DTLite;component/view/dt10wizardpages/networkdevicesettingsview" + ".xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode]
-        [GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        [EditorBrowsable(EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            switch (connectionId)
-            {
-                case 1:
-                    btnBrowseFolder = (Button)target;
-                    btnBrowseFolder.Click += btnBrowseFolder_Click;
-                    return;
-                case 2:
-                    LabelFindedServers = (TextBlock)(target);
-                    return;
-                case 3:
-                    RemoveAuthDevice = (JalraLia.NET.Common.View.Controls.Buttons.RecolorableImageButton)(target);
-                    return;
-                case 4:
-                    AuthDevicesListView = (DataGrid)(target);
-                    AuthDevicesListView.PreviewMouseDown += AuthDevicesListView_OnPreviewMouseDown;
-                    AuthDevicesListView.PreviewKeyDown += AuthDevicesListView_OnPreviewKeyDown;
-                    AuthDevicesListView.MouseRightButtonUp += AuthDevicesListView_OnMouseRightButtonUp;
-                    return;
-                case 5:
-                    ((MenuItem)(target)).Click += MenuItem_OnClick;
-                    return;
-                case 6:
-                    Column = ((DataGridTextColumn)(target));
-                    return;
-            }
-            _contentLoaded = true;
         }
     }
 }

@@ -29,8 +29,12 @@ namespace ObneVik.ViewModel.Wizards
 
         public WritebleROMWizard(DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.WritableROM)
         {
-            EventAggregator.OnWritableRomCreationFinished += EventAggregator_WritableRomSucceded;
+            // The program's host adds the new image to the catalog (DTLiteUltraWizardHost subscribes the same event), so the
+            // wizard's own handler is not subscribed as well: the image is added once.
         }
+
+        /// <summary>The page the host reads when it adds the image to the catalog.</summary>
+        internal WritableROMVM WritableRomVM => _writableRomVM;
 
         #endregion
         protected override void CreatePages()

@@ -148,7 +148,7 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles.Base
 		{
 			OpenedPath = folder == null || (folder.IsUp && folder.Path == CategoryPath)
 				? new NetworkDevicePath(Name?.Value, CategoryPath, CategoryFormattedPath)
-				: new NetworkDevicePath(folder.FileName, folder.Path, folder.FormattedPath);
+				: new NetworkDevicePath(folder.IsUp ? folder.Path.Substring(folder.Path.LastIndexOf('/') + 1) : folder.FileName, folder.Path, folder.FormattedPath);
 			SelectedFiles.Clear();
 			Files.Clear();
 			CallService(() => { Service.RequestContent(_device.Id, OpenedPath.Uri); return true; }, false);

@@ -61,9 +61,17 @@ namespace ObneVik.ViewModel.Wizards.Base
 
 		public WizardPageViewAndModel FirstPage => Pages.FirstOrDefault();
 
+		/// <summary>The page shown; a wizard shown for the first time shows its first page.</summary>
 		public WizardPageViewAndModel CurrentPage
 		{
-			get { return _currentPage; }
+			get
+			{
+				if (_currentPage == null && Pages.Count > 0)
+				{
+					CurrentPage = FirstPage;
+				}
+				return _currentPage;
+			}
 			set
 			{
 				if (_currentPage == value)

@@ -35,7 +35,13 @@ namespace ObneVik.ViewModel.Wizards.Base
 				{
 					_view = _makeView();
 				}
-				return (UserControl)_view;
+				UserControl view = (UserControl)_view;
+				if (view != null && view.DataContext != Model)
+				{
+					// The page view works on its page model.
+					view.DataContext = Model;
+				}
+				return view;
 			}
 		}
 	}

@@ -34,6 +34,24 @@ namespace ObneVik.ViewModel.Wizards.Pages
 			}).ToList();
 		}
 
+		public static string SaveList(IEnumerable<AuthDevice> list)
+		{
+			var devices = new SerializableMap();
+			foreach (AuthDevice device in list)
+			{
+				var details = new SerializableMap();
+				details.AddPair("name", device.Name ?? string.Empty);
+				details.AddPair("bal", ((int)device.BrowseAccessLevel).ToString());
+				details.AddPair("tal", ((int)device.TransferAccessLevel).ToString());
+				string text;
+				details.SaveMap(out text);
+				devices.AddPair(device.Id, text);
+			}
+			string result;
+			devices.SaveMap(out result);
+			return result;
+		}
+
 		private static eAccessLevel ToLevel(string value)
 		{
 			int level;
@@ -41,10 +59,27 @@ namespace ObneVik.ViewModel.Wizards.Pages
 		}
 	}
 
-	/// <summary>A folder of this PC shared with the devices (one entry of TFTParameters.bsSharedFolders).</summary>
+	/// <summary>A folder of this PC shared with the devices (TFTParameters.bsSharedFolders: a map path -> name).</summary>
 	public class SharedFolder
 	{
 		public string Path { get; set; }
 		public string Name { get; set; }
+
+		public static List<SharedFolder> ParseList(string sharedFolders)
+		{
+			var map = new SerializableMap();
+			map.LoadMap(sharedFolders ?? string.Empty);
+			return map.GetMap().Select(kvp => new SharedFolder { Path = kvp.Key, Name = kvp.Value }).ToList();
+		}
+
+		public static string SaveList(IEnumerable<SharedFolder> list)
+		{
+			var map = new SerializableMap();
+			foreach (SharedFolder folder in list)
+				map.AddPair(folder.Path, folder.Name ?? string.Empty);
+			string result;
+			map.SaveMap(out result);
+			return result;
+		}
 	}
 }

@@ -1174,7 +1174,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
         public void OnProgress(long nCurrentSector, long nTotalPos)
         {
-            CurrentFileProgressPos = (int)(nCurrentSector * 100.0/ nTotalPos);
+            // A total of 0 (nothing known yet) reads as no progress rather than an undefined division.
+            CurrentFileProgressPos = nTotalPos > 0 ? (int)(nCurrentSector * 100.0 / nTotalPos) : 0;
         }
 
         public void OnCheckCancel(out int pbIsCanceled)

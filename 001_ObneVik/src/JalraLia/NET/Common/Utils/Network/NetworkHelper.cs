@@ -16,7 +16,7 @@ namespace JalraLia.NET.Common.Utils.Network
 	/// <summary>
 	/// Looks for the hosts of this PC's local networks: every address of each IPv4 network an interface is up on
 	/// (at most its /24) is pinged, and each host that answers is reported to the handler with its DNS name
-	/// (the address when it has none). The MAC address is not known here and is reported empty.
+	/// (the address when it has none), on the main dispatcher. The MAC address is not known here and is reported empty.
 	/// </summary>
 	public class NetworkHelper
 	{
@@ -48,8 +48,11 @@ namespace JalraLia.NET.Common.Utils.Network
 				catch (Exception) { }
 				finally
 				{
-					_isRunning = false;
-					OnRefreshFinished?.Invoke();
+					ThreadHelper.ExecuteInMainDispatcher(() =>
+					{
+						_isRunning = false;
+						OnRefreshFinished?.Invoke();
+					});
 				}
 			});
 		}
@@ -70,7 +73,7 @@ namespace JalraLia.NET.Common.Utils.Network
 					name = (await Dns.GetHostEntryAsync(address)).HostName;
 				}
 				catch (SocketException) { }
-				_handler.OnLanDeviceFound(address.ToString(), name, string.Empty);
+				ThreadHelper.ExecuteInMainDispatcher(() => _handler.OnLanDeviceFound(address.ToString(), name, string.Empty));
 			}
 			catch (Exception) { }
 		}

@@ -79,7 +79,7 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
 
 		public virtual bool IsSpeedEnabled => _speedsCollection.Count > 0;
 
-		public new bool Finalize
+		public bool Finalize
 		{
 			get { return _finalize; }
 			set

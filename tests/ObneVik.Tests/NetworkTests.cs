@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DotNetCommon;
+using DotNetCommon.Structs;
+using DotNetCommon.Utils.FileTransfer;
+using ElriNex;
+using EngineStandIn;
+using FileTransfer;
+using JalraLia.NET.Common.Localization;
+using ObneVik.Utils;
+using ObneVik.ViewModel.NetworkDeviceFiles.Base;
+using ObneVik.ViewModel.NetworkDevices.Base;
+using Xunit;
+
+namespace ObneVik.Tests
+{
+	/// <summary>
+	/// Network devices and file transfer through the program's own classes, on the file-transfer stand-in handed in where the
+	/// program holds the service (BaseAppCore, behind BaseDSServiceApp.networkDeviceManager); its answers come back through
+	/// FileTransferHelper, the program's one sink of the service's events.
+	/// </summary>
+	[Collection("start")]
+	public class NetworkTests : IDisposable
+	{
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dtnetwork-" + Guid.NewGuid().ToString("N"));
+		private readonly NetworkDeviceManagerStandIn _service;
+		private readonly TNetworkDevice _phone;
+		private readonly Events _events = new Events();
+
+		public NetworkTests()
+		{
+			Directory.CreateDirectory(_folder);
+			_service = new NetworkDeviceManagerStandIn(_folder, 47100);
+			BaseAppCore.NetworkDeviceManager = _service;
+			_service.Start(0);
+			_phone = _service.AddReachableDevice("10.0.0.5", 47100, "Phone", (int)NetDeviceType.Android);
+			FileTransferHelper.Instance.AddDeviceHandler(_events);
+			FileTransferHelper.Instance.AddBrowseEventsHandler(_events);
+			_service.DiscoverDevice("10.0.0.5", 47100);
+			string photos = Path.Combine(_service.DeviceFolder(_phone.bsId), "Photos");
+			Directory.CreateDirectory(Path.Combine(photos, "Trip"));
+			File.WriteAllText(Path.Combine(photos, "b.jpg"), "bb");
+			File.WriteAllText(Path.Combine(photos, "Trip", "a.jpg"), "a");
+		}
+
+		public void Dispose()
+		{
+			FileTransferHelper.Instance.Dispose();
+			BaseAppCore.NetworkDeviceManager = null;
+			Directory.Delete(_folder, true);
+		}
+
+		private NetDeviceCategory Photos()
+		{
+			var device = new NetworkDevice { Id = _phone.bsId, Name = _phone.bsName };
+			return new NetDeviceCategory(device) { Name = new Localizable("Photos"), CategoryPath = "Photos", Type = eFSCategory.Images };
+		}
+
+		private string DeviceFile(string path)
+		{
+			return Path.Combine(_service.DeviceFolder(_phone.bsId), path.Replace('/', Path.DirectorySeparatorChar));
+		}
+
+		[Fact]
+		public void DeviceListFollowsTheServicesEvents()
+		{
+			Assert.Equal(new[] { "added " + _phone.bsId }, _events.Log);
+
+			_service.UpdateDevice(_phone.bsId, "My phone", 1);
+			_service.RemoveDevice(_phone.bsId);
+
+			Assert.Equal(new[] { "added " + _phone.bsId, "updated " + _phone.bsId + " My phone True True", "removed " + _phone.bsId }, _events.Log);
+		}
+
+		[Fact]
+		public void OpeningAFolderListsItsContentBelowTheUpEntry()
+		{
+			NetDeviceCategory category = Photos();
+			category.RequestContent(new BaseNetDeviceFileVM { FileName = "Trip", Path = "Photos/Trip", IsDirectory = true });
+
+			Assert.Equal("Photos/Trip", category.OpenedPath.Uri);
+			Assert.Equal(0, _events.LastError);
+			var files = FileTransferUtils.SortNetworkFiles(category.Type,
+				FileTransferUtils.ParseNetDeviceFiles(category, _events.LastList.bsParent, _events.LastList.bsStructure));
+			Assert.Equal(new[] { "..", "a.jpg" }, files.Select(f => f.FileName));
+			Assert.True(files[0].IsUp);
+			Assert.Equal("Photos", files[0].Path);
+			Assert.Equal(1UL, files[1].FileSize);
+			Assert.Equal(DateTimeKind.Local, files[1].LastModDate.Kind);
+		}
+
+		[Fact]
+		public void DownloadAndSendAreReportedThroughTheirEvents()
+		{
+			NetDeviceCategory category = Photos();
+			var file = new BaseNetDeviceFileVM { FileName = "b.jpg", Path = "Photos/b.jpg" };
+			string local = Path.Combine(_folder, "local");
+			Directory.CreateDirectory(local);
+
+			int taskId = category.Download(new[] { file }, local);
+
+			Assert.Equal("bb", File.ReadAllText(Path.Combine(local, "b.jpg")));
+			Assert.Contains(taskId, file.BeingTransferredTaskIds);
+			Assert.Equal(new[] { "download started " + taskId, "received " + taskId + " Photos/b.jpg 0", "download finished " + taskId + " 0" },
+				_events.Log.Skip(1));
+
+			_events.Log.Clear();
+			category.RequestContent(null);
+			int sendId = category.SendFiles(new[] { Path.Combine(local, "b.jpg") }, new BaseNetDeviceFileVM { Path = "Photos/Trip", IsDirectory = true });
+
+			Assert.Equal("bb", File.ReadAllText(DeviceFile("Photos/Trip/b.jpg")));
+			Assert.Equal(new[] { "sending started " + sendId, "sent " + sendId + " Photos/Trip/b.jpg 0", "sending finished " + sendId + " 0" },
+				_events.Log.Skip(2));
+		}
+
+		[Fact]
+		public void RenameRemoveAndCreateFolderChangeTheDevicesFiles()
+		{
+			NetDeviceCategory category = Photos();
+			category.RequestContent(null);
+
+			category.RenameFile(new BaseNetDeviceFileVM { FileName = "b.jpg", Path = "Photos/b.jpg" }, "c.jpg");
+			category.CreateFolder("New");
+			category.RemoveFiles(new[] { new BaseNetDeviceFileVM { FileName = "Trip", Path = "Photos/Trip", IsDirectory = true } });
+
+			Assert.True(File.Exists(DeviceFile("Photos/c.jpg")));
+			Assert.True(Directory.Exists(DeviceFile("Photos/New")));
+			Assert.False(Directory.Exists(DeviceFile("Photos/Trip")));
+			Assert.Equal(new[] { "renamed Photos/b.jpg 0", "mkdir Photos 0", "removed file Photos/Trip 0" }, _events.Log.Skip(3));
+		}
+
+		[Fact]
+		public void AnExistingFolderNameIsReportedAsAlreadyExisting()
+		{
+			NetDeviceCategory category = Photos();
+			category.RequestContent(null);
+
+			category.CreateFolder("Trip");
+
+			Assert.Equal(DTError.RESOURCE_ALREADY_EXISTS, (DTError)_events.LastError);
+		}
+
+		[Fact]
+		public void UnchangedOrEmptyNamesAskNothingOfTheService()
+		{
+			NetDeviceCategory category = Photos();
+			var file = new BaseNetDeviceFileVM { FileName = "b.jpg", Path = "Photos/b.jpg" };
+
+			category.RenameFile(file, "b.jpg");
+			category.RenameFile(file, " ");
+			category.CreateFolder(null);
+			category.RemoveFiles(new[] { new BaseNetDeviceFileVM { IsUp = true, Path = "Photos" } });
+
+			Assert.Equal(new[] { "added " + _phone.bsId }, _events.Log);
+		}
+
+		[Fact]
+		public void AuthorisingAndBlockingADeviceSetItsPermissions()
+		{
+			var handler = new NetworkDeviceLogActionHandler();
+			_service.BrowsingMe.Add(_phone.bsId);
+
+			handler.AuthDevice(_phone.bsId, 1, true, true);
+			handler.BlockDevice(_phone.bsId);
+
+			TFTParameters parameters;
+			_service.GetParameters(out parameters);
+			var device = ObneVik.ViewModel.Wizards.Pages.AuthDevice.ParseList(parameters.bsDevicesAuth).Single();
+			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN, device.BrowseAccessLevel);
+			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_TRUSTED, device.TransferAccessLevel);
+			Assert.DoesNotContain(_phone.bsId, _service.BrowsingMe);
+		}
+
+		[Fact]
+		public void TransferSettingsAreSavedToTheServiceAndReadBack()
+		{
+			string received = Path.Combine(_folder, "Received here");
+			Directory.CreateDirectory(received);
+			_service.UpdateAuthDevice(_phone.bsId, (int)eAccessLevel.FT_ACCESS_LEVEL_TRUSTED, (int)eAccessLevel.FT_ACCESS_LEVEL_REQUEST);
+			_service.UpdateAuthDevice("10.0.0.9:47100", (int)eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN, (int)eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN);
+			var page = new ObneVik.ViewModel.Wizards.Pages.NetworkDeviceSettingsVM(null);
+
+			page.SavingFolder = received;
+			page.SelectedDevice = page.AuthDevices.Single(d => d.Id == "10.0.0.9:47100");
+			page.RemoveAuthDeviceCommand.Execute(null);
+			page.AddSharedFolder(new ObneVik.ViewModel.Wizards.Pages.SharedFolder { Path = _folder, Name = "Work" });
+
+			var reread = new ObneVik.ViewModel.Wizards.Pages.NetworkDeviceSettingsVM(null);
+			Assert.Equal(received, reread.SavingFolder);
+			var device = reread.AuthDevices.Single();
+			Assert.Equal(_phone.bsId, device.Id);
+			Assert.Equal("Phone", device.Name);
+			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_REQUEST, device.TransferAccessLevel);
+			Assert.Equal("Work", reread.SharedFolders.Single(f => f.Path == _folder).Name);
+		}
+
+		[Fact]
+		public void NetworkBackupTasksAreReadWithTheirNextStartInLocalTime()
+		{
+			_service.BackupTasks.Add(new TBackupTaskInfo
+			{
+				baseInfo = new TBackupTaskBaseInfo { bsId = "t1", bsSourceDevId = _phone.bsId }, bsName = "Photos backup",
+				creationTime = 1000, every = 86400000, devType = (int)NetDeviceType.Android
+			});
+
+			TBackupTaskInfo task = FileTransferUtils.ParseBackupTasks(_service.GetBackupTasks()).Single();
+
+			Assert.Equal("Photos backup", task.bsName);
+			Assert.Equal(_phone.bsId, task.baseInfo.bsSourceDevId);
+			Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 1, DateTimeKind.Utc).ToLocalTime(), FileTransferUtils.GetBackupTaskStartDate(task));
+		}
+
+		[Fact]
+		public void AListenerThatFailsDoesNotKeepTheEventFromTheOthers()
+		{
+			var failing = new Events { Fail = true };
+			FileTransferHelper.Instance.RemoveDeviceHandler(_events);
+			FileTransferHelper.Instance.AddDeviceHandler(failing);
+			FileTransferHelper.Instance.AddDeviceHandler(_events);
+			_events.Log.Clear();
+
+			_service.RemoveDevice(_phone.bsId);
+
+			Assert.Equal(new[] { "removed " + _phone.bsId }, _events.Log);
+		}
+
+		[Fact]
+		public void ProgressOfATaskReachesOnlyTheListenersOfThatTask()
+		{
+			var first = new Events();
+			var second = new Events();
+			FileTransferHelper.Instance.AddFilePreciseProgressHandler(first, 1);
+			FileTransferHelper.Instance.AddFilePreciseProgressHandler(second, 2);
+
+			FileTransferHelper.Instance.OnFileSubscribedToProgress(new TTaskIdent { taskId = 2, bsDevId = _phone.bsId }, "Photos/b.jpg", 40);
+
+			Assert.Empty(first.Log);
+			Assert.Equal(new[] { "progress 2 Photos/b.jpg 40" }, second.Log);
+		}
+
+		[Fact]
+		public void AnEntryStaysInTransferUntilItsLastTaskEnds()
+		{
+			var file = new BaseNetDeviceFileVM { IsBeingTransferred = true, BeingTransferredProgress = 30 };
+			file.BeingTransferredTaskIds.Add(1);
+			file.BeingTransferredTaskIds.Add(2);
+
+			file.ClearProgress(1);
+			Assert.True(file.IsBeingTransferred);
+
+			file.ClearProgress(2);
+			Assert.False(file.IsBeingTransferred);
+			Assert.Equal(0, file.BeingTransferredProgress);
+		}
+
+		[Fact]
+		public void GalleryCategoriesShowTheNewestFirstAndTheOthersByName()
+		{
+			var older = new BaseNetDeviceFileVM { FileName = "a.jpg", LastModDate = new DateTime(2020, 1, 1) };
+			var newer = new BaseNetDeviceFileVM { FileName = "b.jpg", LastModDate = new DateTime(2021, 1, 1) };
+			var folder = new BaseNetDeviceFileVM { FileName = "z", IsDirectory = true };
+
+			Assert.Equal(new[] { "z", "b.jpg", "a.jpg" }, FileTransferUtils.SortNetworkFiles(eFSCategory.Images, new[] { older, newer, folder }).Select(f => f.FileName));
+			Assert.Equal(new[] { "z", "a.jpg", "b.jpg" }, FileTransferUtils.SortNetworkFiles(eFSCategory.Other, new[] { newer, older, folder }).Select(f => f.FileName));
+		}
+
+		[Fact]
+		public void SelectAllTakesEveryEntryButTheUpOneAndSelectsNothingTheSecondTime()
+		{
+			NetDeviceCategory category = Photos();
+			category.Files.Add(new BaseNetDeviceFileVM { IsUp = true, FileName = ".." });
+			category.Files.Add(new BaseNetDeviceFileVM { FileName = "a.jpg", FileSize = 2 });
+			category.Files.Add(new BaseNetDeviceFileVM { FileName = "b.jpg", FileSize = 3 });
+
+			category.SelectUnselectAllCommand.Execute(null);
+			Assert.Equal(new[] { "a.jpg", "b.jpg" }, category.SelectedFiles.Select(f => f.FileName));
+			Assert.True(category.IsAllFilesSelected);
+
+			category.SelectUnselectAllCommand.Execute(null);
+			Assert.Empty(category.SelectedFiles);
+		}
+
+		/// <summary>Records the service's answers as FileTransferHelper hands them on.</summary>
+		private class Events : IFileTransferDeviceEvents, IFileTransferBrowseEvents, IFTFilePreciseProgressEvents
+		{
+			public readonly List<string> Log = new List<string>();
+			public bool Fail;
+			public TFSList LastList;
+			public int LastError;
+
+			private void Add(string entry)
+			{
+				if (Fail)
+					throw new InvalidOperationException(entry);
+				Log.Add(entry);
+			}
+
+			public void OnDeviceAdded(TNetworkDevice device) { Add("added " + device.bsId); }
+			public void OnDeviceFound(TNetworkDevice device) { }
+			public void OnDeviceNotFound(int err) { Add("not found " + err); }
+			public void OnDeviceRemoved(string id) { Add("removed " + id); }
+			public void OnDeviceUpdated(string devID, string devName, bool isFavorite, bool isOnline) { Add("updated " + devID + " " + devName + " " + isFavorite + " " + isOnline); }
+			public void OnRequestContentStarted(string devID) { Add("content started"); }
+			public void OnRequestContentFinished(string devID, TFSList list, int err) { LastList = list; LastError = err; Add("content " + list.bsParent + " " + err); }
+			public void OnRequestContentContinues(string devId, TFSList list, int err) { }
+			public void OnStartedBrowsingSmb(string devId, string devName) { }
+			public void OnFinishedBrowsingSmb(string devId, int err) { }
+			public void OnRemoveFilesStarted(string devId) { }
+			public void OnFileRemoved(string devId, int err, string path) { Add("removed file " + path + " " + err); }
+			public void OnRemoveFilesFinished(string devId, int err) { }
+			public void OnMkDirStarted(string devId) { }
+			public void OnMkDirFinished(string devId, string parentPath, TFSItem newItem, int err) { LastError = err; Add("mkdir " + parentPath + " " + err); }
+			public void OnRenameFileStarted(string devId) { }
+			public void OnRenameFileFinished(string devId, string oldPath, TFSItem newItem, int err) { Add("renamed " + oldPath + " " + err); }
+			public void OnDownloadTaskStarted(TTaskIdent id, string devName) { Add("download started " + id.taskId); }
+			public void OnDownloadTaskFinished(TTaskIdent id, int err) { Add("download finished " + id.taskId + " " + err); }
+			public void OnFileImported(string devId, string oldPath, TFSItem newItem, int err) { }
+			public void OnAddProgressPlaceholders(string devId, TPlaceholdersList list, int err) { }
+			public void OnWillBeSentToAnotherCategory(string devId) { }
+			public void OnPreparingSendingTask(TTaskIdent id, string devName) { }
+			public void OnSendingTaskStarted(TTaskIdent id, string devName, int fileCnt) { Add("sending started " + id.taskId); }
+			public void OnSendingTaskFinished(TTaskIdent id, int err, bool repeat, bool isInitiator) { Add("sending finished " + id.taskId + " " + err); }
+			public void OnReceivingTaskStarted(TTaskIdent id, string devName, int fileCnt) { }
+			public void OnReceivingTaskFinished(TTaskIdent id, int err) { }
+			public void OnNonGalleryFilesSend(TTaskIdent taskId, string devName, int fileCnt) { }
+			public void OnFileSendingStarted(TTaskIdent id, string path) { }
+			public void OnFileSendingFinished(TTaskIdent id, int err, int warn, TFSItem oldItem, TFSItem newItem) { Add("sent " + id.taskId + " " + newItem.Path + " " + err); }
+			public void OnFileReceivingStarted(TTaskIdent id, string path, string tmpPath) { }
+			public void OnFileReceivingFinished(TTaskIdent id, int err, int warn, string savedToPath, string formattedPath) { Add("received " + id.taskId + " " + formattedPath + " " + err); }
+			public void OnFileSubscribedToProgress(TTaskIdent id, string formattedPath, int value) { Add("progress " + id.taskId + " " + formattedPath + " " + value); }
+		}
+	}
+}
