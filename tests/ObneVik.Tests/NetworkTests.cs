@@ -64,14 +64,36 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void DeviceListFollowsTheServicesEvents()
+		public void TheDeviceListFollowsTheServicesEvents()
 		{
-			Assert.Equal(new[] { "added " + _phone.bsId }, _events.Log);
+			var list = new ObneVik.ViewModel.NetworkDevicesViewModel();
+			list.Init();
+			var tablet = _service.AddReachableDevice("10.0.0.6", 47100, "Tablet", (int)NetDeviceType.Android);
 
-			_service.UpdateDevice(_phone.bsId, "My phone", 1);
-			_service.RemoveDevice(_phone.bsId);
+			_service.DiscoverDevice("10.0.0.6", 47100);
+			list.NetworkDevicesCollection.Single(d => d.Device.Id == _phone.bsId).FavoriteCommand.Execute(null);
+			list.NetworkDevicesCollection.Single(d => d.Device.Id == tablet.bsId).Rename("A tablet");
+			Assert.Equal(new[] { "Phone", "A tablet" }, list.NetworkDevicesCollection.Select(d => d.Name));
+			Assert.True(list.NetworkDevicesCollection[0].IsFavorite);
 
-			Assert.Equal(new[] { "added " + _phone.bsId, "updated " + _phone.bsId + " My phone True True", "removed " + _phone.bsId }, _events.Log);
+			list.NetworkDevicesCollection[0].Remove();
+			Assert.Equal(new[] { tablet.bsId }, list.NetworkDevicesCollection.Select(d => d.Device.Id));
+			list.Dispose();
+		}
+
+		[Fact]
+		public void TheServicesOwnEntryIsNeverListedAndItsUpdatesAreIgnored()
+		{
+			var service = _service.AddReachableDevice("10.0.0.1", 47100, "Service", (int)NetDeviceType.DeviceService);
+			_service.DiscoverDevice("10.0.0.1", 47100);
+			var list = new ObneVik.ViewModel.NetworkDevicesViewModel();
+			list.Init();
+			Assert.Equal(new[] { _phone.bsId }, list.NetworkDevicesCollection.Select(d => d.Device.Id));
+
+			_service.UpdateDevice(service.bsId, "Renamed", 1);
+
+			Assert.Equal(new[] { "Phone" }, list.NetworkDevicesCollection.Select(d => d.Name));
+			list.Dispose();
 		}
 
 		[Fact]

@@ -235,8 +235,9 @@ namespace ObneVik.ViewModel
                 {
                     TNetworkDevice networkDevice = BaseDSServiceApp.networkDeviceManager.GetDeviceByIdx(i);
                     // Devices are matched by bsId against Device.Id. A device already listed
-                    // is skipped.
-                    if (_networkDevicesCollection.Any(netvm => netvm.Device.Id == networkDevice.bsId))
+                    // is skipped, and so is the service's own entry (as OnDeviceAdded does).
+                    if (_networkDevicesCollection.Any(netvm => netvm.Device.Id == networkDevice.bsId)
+                        || networkDevice.type == (int)FileTransfer.NetDeviceType.DeviceService)
                         continue;
 
                     _networkDevicesCollection.Add(new NetworkDeviceViewModel(networkDevice));
