@@ -509,6 +509,7 @@ namespace ObneVik.MainWindow
 
             DevicesHost = new DevicesViewModel();
             NetworkDevicesHost = new NetworkDevicesViewModel();
+            NetworkDevicesHost.Init();
 
             ImageCatalogHost = new ViewModelPair<CatalogListViewModel>(new DT10ImagesView() , CatalogListViewModel.Instance);
             this.WizardContainerControl = new WizardContainer();

@@ -224,6 +224,7 @@ namespace ObneVik.MainWindow
                 new VirtualHDDCatalogView(),
                 new USBCatalogView()
             };
+            FillWizardCatalogs();
         }
     }
 }

@@ -63,6 +63,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             {
                 DevicesViewModel.ServiceStopped();
             }
+            AddNetworkTasks();
             InitFilteredImageCollection();
         }
 
