@@ -12,6 +12,7 @@ using EngineStandIn;
 using ObneVik.ViewModel;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using ObneVik.ViewModel.ImageCatalog.Items;
+using ObneVik.ViewModel.SecondaryWindows;
 using Xunit;
 
 namespace ObneVik.Tests
@@ -213,6 +214,24 @@ namespace ObneVik.Tests
 			Assert.False(info.AlgTypeIsEnabled);
 			Assert.False(info.CalculateIsEnabled);
 			Assert.False(info.IsCalculating);
+		}
+
+		/// <summary>
+		/// A VHD's stored default device is a mask (2: fixed, 1: read-only); the choices read from it and written back.
+		/// The device-parameters dialog's model has fields of WPF types, which Mono cannot load, so its Apply has no test here.
+		/// </summary>
+		[Fact]
+		public void ImageProperties_VhdMask_IsReadIntoTheChoicesAndWrittenBackWithTheChange()
+		{
+			ImagePropertiesDialogVM properties = new ImagePropertiesDialogVM();
+			properties.SetVHDParamsFromMask(3);
+			Assert.True(properties.FixedVHD && properties.ReadOnlyVHD);
+			Assert.False(properties.RemovableVHD || properties.WritableVHD);
+
+			properties.FixedVHD = false;
+			properties.RemovableVHD = true;
+
+			Assert.Equal(1, properties.GetVHDParamsFromMask());
 		}
 	}
 }

@@ -137,6 +137,14 @@ namespace ObneVik.Tests
 			TranslationManager.Instance.OnLanguageChanged();
 			Assert.Equal("Value", changed);
 			Assert.Equal("5124", text.Value);
+
+			// A named id (no number in the repo) goes by name until a numeric id replaces it; {0} takes FormatString.
+			var named = new Localizable(DTLocalization.msgID.Finish) { IsUpperCase = true };
+			Assert.Equal("FINISH", named.Value);
+			named.TranslationId = 8734;
+			Assert.Equal("8734", named.Value);
+			Assert.Equal("4 GB free", new Localizable("{0} free") { FormatString = "4 GB" }.Value);
+			Assert.Equal("", new Localizable().Value);
 		}
 	}
 }

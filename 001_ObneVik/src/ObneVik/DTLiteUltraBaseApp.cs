@@ -14,6 +14,9 @@ namespace ObneVik
 {
 	public class DTLiteUltraBaseApp : BaseDSServiceApp
 	{
+		/// <summary>How the image catalog lays out its items (the IC view converters read it).</summary>
+		public enum ICView { DetailedListView, DetailedMediumIcons, DetailedSmallIcons }
+
 		public static DTLiteMainWindow m_MainWnd
 		{
 			get

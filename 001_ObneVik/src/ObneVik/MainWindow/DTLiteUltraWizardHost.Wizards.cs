@@ -47,6 +47,11 @@ namespace ObneVik.MainWindow
                 case ProjectType.pjtAdvancedVHDMountWizard: wizard = new AdvancedMountWizard(this, type); break;
                 case ProjectType.pjtBackupWizard:
                 case ProjectType.pjtNetworkJobBiz: wizard = new BackupWizard(this, type); break;
+                case ProjectType.PreferencesGeneral:
+                case ProjectType.PreferencesIntegration:
+                case ProjectType.PreferencesProxy:
+                case ProjectType.PreferencesConfirms:
+                case ProjectType.PreferencesCusFolders: wizard = new PreferencesWizard(this, type); break;
                 default: wizard = null; break;
             }
             return wizard != null;

@@ -377,7 +377,7 @@ namespace ObneVik.ViewModel
                 }
                 else if (err == (uint)DTNetSrvDefines.TSD_ERROR_CODE.TSD_NET_SERVICE_INITIALIZATION_FAILURE)	//DTNetService initialization failure
                 {
-                    DTMessageBox.Show(string.Format(JalraLia.NET.Common.Localization.DTLocalization.GetString(JalraLia.NET.Common.UID.IDS_ERROR_DTNETSERVICE_CORRUPTION_PLEASE_REINSTALL_APPLICATION), "DAEMON Tools Lite"));
+                    DTMessageBox.Show(string.Format(JalraLia.NET.Common.Localization.DTLocalization.GetString(ObneVik.UID.IDS_ERROR_DTNETSERVICE_CORRUPTION_PLEASE_REINSTALL_APPLICATION), "DAEMON Tools Lite"));
                     return;
                 }
                 DTMessageBox.Show(DTLocalization.GetString(ObneVik.UID.IDS_PROVIDING_CONNECTION_FAILURE));

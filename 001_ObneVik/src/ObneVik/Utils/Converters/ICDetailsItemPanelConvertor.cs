@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
-using DTLiteUltraBaseApp;
+using static ObneVik.DTLiteUltraBaseApp;
 
 namespace ObneVik.Utils.Converters
 {

@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ObneVik.Utils;
+using JalraLia.NET.Common.Utils;
 using ObneVik.Utils.AttachedBehaviours;
 
 namespace ObneVik.View.Controls

@@ -39,12 +39,10 @@ namespace ObneVik.View.SecondaryWindows
         {
             var browseFolder = new FolderBrowserDialog();
             var dialogResult = browseFolder.ShowDialog();
-            if (dialogResult == DialogResult.OK)
+            if (dialogResult == System.Windows.Forms.DialogResult.OK)
             {
-                // The Apply state depends on the chosen folder, so it is refreshed by hand after
-                // the path is set.
+                // The path's setter also announces IsApplyEnabled, which depends on the folder.
                 _dataContext.MountFolderPath = browseFolder.SelectedPath;
-                _dataContext.RaisePropertyChanged("IsApplyEnabled");
             }
         }
 
@@ -54,10 +52,13 @@ namespace ObneVik.View.SecondaryWindows
         }
 
         /// <summary>
-        /// OK only closes the window; it saves nothing here.
+        /// OK applies the parameters to the device and closes the window.
         /// </summary>
         protected override void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            if (!_dataContext.IsApplyEnabled)
+                return;
+            _dataContext.ApplyCommand.Execute(null);
             Close();
         }
     }

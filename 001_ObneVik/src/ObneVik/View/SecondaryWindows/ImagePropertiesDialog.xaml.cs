@@ -27,12 +27,13 @@ namespace ObneVik.View.SecondaryWindows
         public ImagePropertiesDialog(ICItem icItem)
         {
             InitializeComponent();
+            DataContext = new ImagePropertiesDialogVM();
             Loaded += OnLoaded;
             _icItem = icItem;
         }
 
         /// <summary>
-        /// Runs on Loaded rather than in the constructor because DataContext is only known by then.
+        /// Reads the image's stored mount options into the view model once the window has loaded.
         /// </summary>
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {

@@ -107,6 +107,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
                 OnPropertyChanged("DvdRegionIsEnabled");
                 OnPropertyChanged("MountToFolderEnabled");
                 OnPropertyChanged("MountToFolderVisibility");
+                OnPropertyChanged("VisibilityWorkAfterEject");
             }
         }
 
@@ -143,7 +144,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
         {
             get
             {
-                if (DeviceType == EDeviceType.enDVD && IsAttachSupported)
+                if (DeviceType == EDeviceType.enODD && IsAttachSupported)
                     return true;
                 else
                     return false;
@@ -184,7 +185,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
 
         public Visibility VisibilityDvdRegion
         {
-            get { return DeviceType == EDeviceType.enDVD ? Visibility.Visible : Visibility.Collapsed; }
+            get { return DeviceType == EDeviceType.enODD ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         /// <summary>
@@ -192,13 +193,13 @@ namespace ObneVik.ViewModel.SecondaryWindows
         /// </summary>
         public Visibility MountToFolderVisibility
         {
-            get { return DeviceType == EDeviceType.enHDD || (DeviceType == EDeviceType.enDVD && !Device.IsWritable) ? Visibility.Visible : Visibility.Collapsed; }
+            get { return DeviceType == EDeviceType.enHDD || (DeviceType == EDeviceType.enODD && !Device.IsWritable) ? Visibility.Visible : Visibility.Collapsed; }
         }
 
         public Visibility VisibilityWorkAfterEject
         {
             // The after-eject option is shown only for writable DVD devices.
-            get { return DeviceType == EDeviceType.enDVD && Device.IsWritable ? Visibility.Visible : Visibility.Collapsed; }
+            get { return DeviceType == EDeviceType.enODD && Device.IsWritable ? Visibility.Visible : Visibility.Collapsed; }
         }
         public ICommand ApplyCommand
         {
@@ -212,7 +213,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
             string mountPoint = MountToFolder ? MountFolderPath : "";
             // '-' is the "not set" letter. It matches the value of the "not set" item that
             // FillDriveLetters puts first in the list.
-            char letter = (MountToLetter) ? (char)(CurrentDeviceLetter.Value) : '-';
+            char letter = (MountToLetter && CurrentDeviceLetter != null) ? (char)(CurrentDeviceLetter.Value) : '-';
 
             // Each setting is sent to the device only when it differs from the device's current
             // value, so unchanged settings cause no calls. The letter is set before the mount
@@ -224,7 +225,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
 
             // The DVD region is sent only when the device reports attach support. Otherwise the
             // region chosen in the list is ignored.
-            if (Device.IsAttachSupported && Device.DvdRegion != CurrentDvdRegion.Value)
+            if (Device.IsAttachSupported && CurrentDvdRegion != null && Device.DvdRegion != CurrentDvdRegion.Value)
                 Device.SetDVDRegion(CurrentDvdRegion.Value);
 
             if (Device.IsWorkAfterEject != IsWorkAfterEject)
@@ -415,7 +416,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
             // in use, and the list runs E: to Z:.
             char lastDrive = logicDrives[0][0];
             LettersCollection = new SortableObservableCollection<ViewModelItem<char>>();
-            _notsetitem = new ViewModelItem<char>(Localizations.LBL_SETTINGSNOTSET, '-');
+            _notsetitem = new ViewModelItem<char>(DTLocalization.GetString(Localizations.LBL_SETTINGSNOTSET), '-');
             LettersCollection.Add(_notsetitem);
 
             ViewModelItem<char> current = null;
@@ -458,8 +459,8 @@ namespace ObneVik.ViewModel.SecondaryWindows
         public void FillAttachPriority(int currentPriority)
         {
             AttachPriorityCollection = new ObservableCollection<ViewModelItem<int>>();
-            AttachPriorityCollection.Add(new ViewModelItem<int>(Localizations.LBL_SETTINGSAPBYREGISTRATION, 0));
-            AttachPriorityCollection.Add(new ViewModelItem<int>(Localizations.LBL_SETTINGSAPBYSETTINGS, 1));
+            AttachPriorityCollection.Add(new ViewModelItem<int>(DTLocalization.GetString(Localizations.LBL_SETTINGSAPBYREGISTRATION), 0));
+            AttachPriorityCollection.Add(new ViewModelItem<int>(DTLocalization.GetString(Localizations.LBL_SETTINGSAPBYSETTINGS), 1));
 
             // On an OS with major version 10, "by settings" is always selected and currentPriority
             // is ignored.
@@ -476,7 +477,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
         {
             DvdRegionCollection = new ObservableCollection<ViewModelItem<int>>();
 
-            DvdRegionCollection.Add(new ViewModelItem<int>(Localizations.LBL_SETTINGSNOTSET, 0));
+            DvdRegionCollection.Add(new ViewModelItem<int>(DTLocalization.GetString(Localizations.LBL_SETTINGSNOTSET), 0));
 
             for (int i = 1; i < 9; i++)
                 DvdRegionCollection.Add(new ViewModelItem<int>(i.ToString(), i));
@@ -503,8 +504,8 @@ namespace ObneVik.ViewModel.SecondaryWindows
                 if (MountFolderPath == null || MountFolderPath.Trim() == "" ||
                     Validators.ValidateExistingDirectoryPath(MountFolderPath) != null)
                 {
-                    ErrorText.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEXISTS;
-                    ErrorDescription.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEXISTSDEVPANEL;
+                    ErrorText.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEXISTS;
+                    ErrorDescription.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEXISTSDEVPANEL;
                     ErrorMessageImage = MessageBoxImage.Warning;
                     return false;
                 }
@@ -515,16 +516,16 @@ namespace ObneVik.ViewModel.SecondaryWindows
                     // The mount folder must be empty.
                     if (Directory.EnumerateFileSystemEntries(MountFolderPath).Any())
                     {
-                        ErrorText.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEMPTY;
-                        ErrorDescription.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEMPTYDEVPANEL;
+                        ErrorText.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEMPTY;
+                        ErrorDescription.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYNOTEMPTYDEVPANEL;
                         ErrorMessageImage = MessageBoxImage.Warning;
                         return false;
                     }
                     // UNC paths (starting with \\) are rejected.
                     if (MountFolderPath.Substring(0, 2) == @"\\")
                     {
-                        ErrorText.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED;
-                        ErrorDescription.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL;
+                        ErrorText.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED;
+                        ErrorDescription.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL;
                         ErrorMessageImage = MessageBoxImage.Warning;
                         return false;
                     }
@@ -540,8 +541,8 @@ namespace ObneVik.ViewModel.SecondaryWindows
                             // the drive that the path starts with is checked.
                             if (drive.DriveType == DriveType.Removable || drive.DriveType == DriveType.Network || drive.DriveType == DriveType.CDRom)
                             {
-                                ErrorText.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED;
-                                ErrorDescription.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL;
+                                ErrorText.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED;
+                                ErrorDescription.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL;
                                 ErrorMessageImage = MessageBoxImage.Warning;
                                 return false;
                             }
@@ -550,8 +551,8 @@ namespace ObneVik.ViewModel.SecondaryWindows
                 }
                 catch (System.Exception)
                 {
-                    ErrorText.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED;
-                    ErrorDescription.TranslationId = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL;
+                    ErrorText.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED;
+                    ErrorDescription.TranslationName = Localizations.STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL;
                     ErrorMessageImage = MessageBoxImage.Warning;
                     return false;
                 }
@@ -562,8 +563,8 @@ namespace ObneVik.ViewModel.SecondaryWindows
             {
                 if (!MountToFolder)
                 {
-                    ErrorText.TranslationId = Localizations.STR_MOUNT_NOTSETWARNING;
-                    ErrorDescription.TranslationId = Localizations.STR_MOUNT_NOTSETWARNINGDEVPANEL;
+                    ErrorText.TranslationName = Localizations.STR_MOUNT_NOTSETWARNING;
+                    ErrorDescription.TranslationName = Localizations.STR_MOUNT_NOTSETWARNINGDEVPANEL;
                     ErrorMessageImage = MessageBoxImage.Warning;
                     return true;
                 }
@@ -642,7 +643,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
             {
                 // Hidden rather than Collapsed keeps the icon's space in the layout when there is
                 // no error.
-                return (ErrorText.TranslationId != 0) ? Visibility.Visible : Visibility.Hidden;
+                return (ErrorText.TranslationName != null) ? Visibility.Visible : Visibility.Hidden;
             }
         }
 
@@ -660,7 +661,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
         {
             get
             {
-                return (ErrorDescription.TranslationId == 0) ? Visibility.Collapsed : Visibility.Visible;
+                return (ErrorDescription.TranslationName == null) ? Visibility.Collapsed : Visibility.Visible;
             }
         }
 
@@ -950,9 +951,9 @@ namespace ObneVik.ViewModel.SecondaryWindows
         /// </summary>
         public void FillEmulationTypes(TDeviceEmulationType emulationType = TDeviceEmulationType.etStandard)
         {
-            DeviceEmulationTypes.Add(new ViewModelItem<TDeviceEmulationType>(Localizations.LBL_EMUL_STANDARD, TDeviceEmulationType.etStandard));
-            DeviceEmulationTypes.Add(new ViewModelItem<TDeviceEmulationType>(Localizations.LBL_EMUL_SCSI, TDeviceEmulationType.etSCSI));
-            DeviceEmulationTypes.Add(new ViewModelItem<TDeviceEmulationType>(Localizations.LBL_EMUL_IDE, TDeviceEmulationType.etIDE));
+            DeviceEmulationTypes.Add(new ViewModelItem<TDeviceEmulationType>(DTLocalization.GetString(Localizations.LBL_EMUL_STANDARD), TDeviceEmulationType.etStandard));
+            DeviceEmulationTypes.Add(new ViewModelItem<TDeviceEmulationType>(DTLocalization.GetString(Localizations.LBL_EMUL_SCSI), TDeviceEmulationType.etSCSI));
+            DeviceEmulationTypes.Add(new ViewModelItem<TDeviceEmulationType>(DTLocalization.GetString(Localizations.LBL_EMUL_IDE), TDeviceEmulationType.etIDE));
             CurrentEmulationType = DeviceEmulationTypes.FirstOrDefault(emul => emul.Value == emulationType);
         }
 
@@ -964,7 +965,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
         {
             string[] logicDrives = Environment.GetLogicalDrives();
 
-            DrivesCollection.Add(new ViewModelItem<string>(Localizations.LBL_E_NOTCONNECTED, ""));
+            DrivesCollection.Add(new ViewModelItem<string>(DTLocalization.GetString(Localizations.LBL_E_NOTCONNECTED), ""));
 
             for (int i = 0; i < 26; i++)
             {
@@ -979,7 +980,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
                     DrivesCollection.Add(new ViewModelItem<string>(cc + ":", cc + ":\\"));
                 }
             }
-            DrivesCollection.Add(new ViewModelItem<string>(Localizations.LBL_SETTINGSNOTSET, "-"));
+            DrivesCollection.Add(new ViewModelItem<string>(DTLocalization.GetString(Localizations.LBL_SETTINGSNOTSET), "-"));
             CurrentDrive = DrivesCollection.FirstOrDefault(drive => drive.Value == currentLetter);
         }
 
@@ -1042,7 +1043,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
         {
             DvdRegionCollection = new ObservableCollection<ViewModelItem<int>>();
 
-            DvdRegionCollection.Add(new ViewModelItem<int>(Localizations.LBL_SETTINGSNOTSET, 0));
+            DvdRegionCollection.Add(new ViewModelItem<int>(DTLocalization.GetString(Localizations.LBL_SETTINGSNOTSET), 0));
 
             for (int i = 1; i < 9; i++)
                 DvdRegionCollection.Add(new ViewModelItem<int>(i.ToString(), i));
@@ -1051,5 +1052,28 @@ namespace ObneVik.ViewModel.SecondaryWindows
             CurrentDvdRegion = CurrentDvdRegion ?? DvdRegionCollection.FirstOrDefault(region => region.Value == currentDvdregion);
         }
         #endregion
+    }
+
+    /// <summary>
+    /// Names of the texts the two dialogs show. Their numeric ids are in no file of the repo, so they are looked up
+    /// by name (DTLocalization.GetString(Enum)).
+    /// </summary>
+    public enum Localizations
+    {
+        LBL_SETTINGSNOTSET,
+        LBL_SETTINGSAPBYREGISTRATION,
+        LBL_SETTINGSAPBYSETTINGS,
+        LBL_EMUL_STANDARD,
+        LBL_EMUL_SCSI,
+        LBL_EMUL_IDE,
+        LBL_E_NOTCONNECTED,
+        STR_FIELD_REQUIREDDIRECTORYNOTEXISTS,
+        STR_FIELD_REQUIREDDIRECTORYNOTEXISTSDEVPANEL,
+        STR_FIELD_REQUIREDDIRECTORYNOTEMPTY,
+        STR_FIELD_REQUIREDDIRECTORYNOTEMPTYDEVPANEL,
+        STR_FIELD_REQUIREDDIRECTORYWRONGSELECTED,
+        STR_FIELD_REQUIREDDIRECTORYWRONGSELECTEDDEVPANEL,
+        STR_MOUNT_NOTSETWARNING,
+        STR_MOUNT_NOTSETWARNINGDEVPANEL
     }
 }

@@ -76,7 +76,8 @@ namespace JalraLia.NET.Common.Localization
         }
 
         /// <summary>
-        /// A named id (msgID, StringID) has no number in the resource; it goes the way GetString(string) goes.
+        /// A named id (an enum member: msgID, StringID, ObneVik.UID, the wizards' MessagesId/Errors, the licence and dialog
+        /// LocalizationStrings) has no number in the repo; it goes by its name, the way GetString(string) goes.
         /// </summary>
         public static string GetString(Enum id)
         {

@@ -11,6 +11,7 @@ namespace JalraLia.NET.Common.Localization
     {
         private int _translationId;
         private string _text;
+        private Enum _translationName;
         private string _formatString;
         private bool _isUpperCase;
 
@@ -31,8 +32,9 @@ namespace JalraLia.NET.Common.Localization
             _text = text;
         }
 
-        public Localizable(Enum id) : this(DTLocalization.GetString(id))
+        public Localizable(Enum id) : this()
         {
+            _translationName = id;
         }
 
         public int TranslationId
@@ -41,8 +43,22 @@ namespace JalraLia.NET.Common.Localization
             set
             {
                 _translationId = value;
+                _translationName = null;
                 _text = null;
                 OnPropertyChanged("TranslationId");
+                OnPropertyChanged("Value");
+            }
+        }
+
+        /// <summary>A named id (no number in the repo), looked up by name.</summary>
+        public Enum TranslationName
+        {
+            get { return _translationName; }
+            set
+            {
+                _translationName = value;
+                _text = null;
+                OnPropertyChanged("TranslationName");
                 OnPropertyChanged("Value");
             }
         }
@@ -74,7 +90,9 @@ namespace JalraLia.NET.Common.Localization
         {
             get
             {
-                string value = _text ?? DTLocalization.GetString(_translationId);
+                // Id 0 is no text (the pages clear an error with it).
+                string value = _text ?? (_translationName != null ? DTLocalization.GetString(_translationName)
+                    : _translationId == 0 ? "" : DTLocalization.GetString(_translationId));
                 if (_formatString != null)
                     value = value.Replace("{0}", _formatString);
                 return _isUpperCase ? value.ToUpper() : value;

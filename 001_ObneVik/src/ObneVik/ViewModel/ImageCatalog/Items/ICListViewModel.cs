@@ -36,6 +36,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         private RelayCommand _deleteCommand;
         private RelayCommand _imageInfoCommand;
         private RelayCommand _boxArtCommand;
+        private RelayCommand _propertiesCommand;
 
         public ICListViewModel()
         {
@@ -77,6 +78,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         public ICommand DeleteCommand => _deleteCommand ?? (_deleteCommand = new RelayCommand(DeleteSelected, () => SelectedItems.Count > 0));
         public ICommand ImageInfoCommand => _imageInfoCommand ?? (_imageInfoCommand = new RelayCommand(ShowImageInfo, () => SelectedImage != null));
         public ICommand BoxArtCommand => _boxArtCommand ?? (_boxArtCommand = new RelayCommand(ShowBoxArt, () => SelectedImage != null));
+        public ICommand PropertiesCommand => _propertiesCommand ?? (_propertiesCommand = new RelayCommand(ShowImageProperties, () => SelectedImage != null && SelectedImage.IsImage));
 
         /// <summary>The item selected last, or null.</summary>
         public ICItem SelectedImage => SelectedItems.LastOrDefault() as ICItem;
@@ -332,6 +334,12 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         public void ShowBoxArt()
         {
             new AddChangeGameSpaceBoxArt(SelectedImage) { Owner = BaseApp.m_MainWnd }.ShowDialog();
+        }
+
+        /// <summary>The image's default mount options; the dialog saves them to the image info and commits the catalog.</summary>
+        public void ShowImageProperties()
+        {
+            new ImagePropertiesDialog(SelectedImage) { Owner = BaseApp.m_MainWnd }.ShowDialog();
         }
 
         #endregion

@@ -552,7 +552,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (WaitingForAuthorization)
             {
                 ErrorMessageImage = MessageBoxImage.Information;
-                ErrorText.TranslationId = (int)DTLocalization.msgID.WarningWaitForAuthorization;
+                ErrorText.TranslationName = DTLocalization.msgID.WarningWaitForAuthorization;
                 return false;
             }
             if (BackupTypeVM.IsNetworkDeviceTarget)
@@ -580,7 +580,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (FSExplorerTransportForVM.IsTreeRefreshing)
             {
                 ErrorMessageImage = MessageBoxImage.Information;
-                ErrorText.TranslationId = (int)DTLocalization.msgID.WarningWaitForFoldersToBeLoaded;
+                ErrorText.TranslationName = DTLocalization.msgID.WarningWaitForFoldersToBeLoaded;
                 return false;
             }
             // The typed name is trimmed before lookup, so " Backup task " collides with "Backup
@@ -588,8 +588,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (_allTaskNames != null && _allTaskNames.Contains(_taskName.Trim()))
             {
                 ErrorMessageImage = MessageBoxImage.Error;
-                ErrorText.TranslationId = (int)DTLocalization.msgID.ErrorBackupNameExists_title;
-                ErrorDescription.TranslationId = (int)DTLocalization.msgID.ErrorBackupNameExists_description;
+                ErrorText.TranslationName = DTLocalization.msgID.ErrorBackupNameExists_title;
+                ErrorDescription.TranslationName = DTLocalization.msgID.ErrorBackupNameExists_description;
                 return false;
             }
             return base.CanMoveToNextPage(resetErrorState, notifyLinkedModel);

@@ -390,7 +390,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
                 if (Validators.ValidateDestinationImagePath(ImagePath) != (int)UID.NOERROR)
                 {
-                    ErrorText.TranslationId = UID.DT40WP2_ERR_INCORRECT_PATH;
+                    ErrorText.TranslationName = UID.DT40WP2_ERR_INCORRECT_PATH;
                     ErrorMessageImage = MessageBoxImage.Exclamation;
                     return false;
                 }
@@ -412,8 +412,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         if (EngineHelper.IsImageInUse(fi.FullName))
                         {
                             ErrorMessageImage = MessageBoxImage.Exclamation;
-                            ErrorText.TranslationId = UID.DT40WP7_SETUPSVHD_WARNING1;
-                            ErrorDescription.TranslationId = UID.DT40WP7_SETUPSVHD_MSG_INFO_INUSE;
+                            ErrorText.TranslationName = UID.DT40WP7_SETUPSVHD_WARNING1;
+                            ErrorDescription.TranslationName = UID.DT40WP7_SETUPSVHD_MSG_INFO_INUSE;
                             return false;
                         }
 
@@ -466,7 +466,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (Size * Math.Pow(1024, (int)SizeMeasurement - 2) < 12)
             {
                 ErrorMessageImage = MessageBoxImage.Exclamation;
-                ErrorText.TranslationId = UID.DT40WP5_MIN_SIZE_ALERT;
+                ErrorText.TranslationName = UID.DT40WP5_MIN_SIZE_ALERT;
                 return false;
             }
 
@@ -477,14 +477,14 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 if (FileSystem == HDDFS.FAT32 && DriveLabel.Count() > 11)
                 {
                     ErrorMessageImage = MessageBoxImage.Error;
-                    ErrorText.TranslationId = UID.DT40WP5_ERR_FAT32_MAX_LABEL;
+                    ErrorText.TranslationName = UID.DT40WP5_ERR_FAT32_MAX_LABEL;
                     return false;
                 }
 
                 if (FileSystem == HDDFS.NTFS && DriveLabel.Count() > 32)
                 {
                     ErrorMessageImage = MessageBoxImage.Error;
-                    ErrorText.TranslationId = UID.DT40WP5_ERR_NTFS_MAX_LABEL;
+                    ErrorText.TranslationName = UID.DT40WP5_ERR_NTFS_MAX_LABEL;
                     return false;
                 }
             }
@@ -503,8 +503,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (Size * Math.Pow(1024, (int)SizeMeasurement - 2) > FreeRAM)
             {
                 ErrorMessageImage = MessageBoxImage.Exclamation;
-                ErrorText.TranslationId = UID.DT40WP5_RAM_EXCEED;
-                ErrorDescription.TranslationId = UID.DT40WP5_RAM_RECOMMEND;
+                ErrorText.TranslationName = UID.DT40WP5_RAM_EXCEED;
+                ErrorDescription.TranslationName = UID.DT40WP5_RAM_RECOMMEND;
                 return false;
             }
 
@@ -514,8 +514,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (Size * Math.Pow(1024, (int)SizeMeasurement - 2) > ReccommendedRAM)
             {
                 ErrorMessageImage = MessageBoxImage.Asterisk;
-                ErrorText.TranslationId = UID.DT40WP5_RAM_EXCEED2;
-                ErrorDescription.TranslationId = UID.DT40WP5_RAM_EXCEED3;
+                ErrorText.TranslationName = UID.DT40WP5_RAM_EXCEED2;
+                ErrorDescription.TranslationName = UID.DT40WP5_RAM_EXCEED3;
                 return base.CanMoveToNextPage(false);
             }
             #endregion

@@ -447,7 +447,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     DriveLabel.Count() > 32)
                 {
                     ErrorMessageImage = MessageBoxImage.Error;
-                    ErrorText.TranslationId = (int)Errors.HorusMaxLabelLength32;
+                    ErrorText.TranslationName = Errors.HorusMaxLabelLength32;
                     return false;
                 }
 
@@ -455,14 +455,14 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     DriveLabel.Count() > 11)
                 {
                     ErrorMessageImage = MessageBoxImage.Error;
-                    ErrorText.TranslationId = (int)Errors.HorusMaxLabelLength11;
+                    ErrorText.TranslationName = Errors.HorusMaxLabelLength11;
                     return false;
                 }
             }
             if (!IsFormatting)
             {
-                ErrorText.TranslationId = (int)Errors.HorusInputValueIsInvalid;
-                ErrorDescription.TranslationId = (int)Errors.HorusMustCheckFormatOption;
+                ErrorText.TranslationName = Errors.HorusInputValueIsInvalid;
+                ErrorDescription.TranslationName = Errors.HorusMustCheckFormatOption;
                 ErrorMessageImage = MessageBoxImage.Asterisk;
                 return base.CanMoveToNextPage(false);
             }

@@ -68,7 +68,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         
         public override void SetNextButtonText()
         {
-            _nextButtonText.TranslationId = IsTrueCryptFirstPage ? (int)Errors.HorusCreateTrueCrypt : (int)Errors.HorusNext;
+            _nextButtonText.TranslationName = IsTrueCryptFirstPage ? Errors.HorusCreateTrueCrypt : Errors.HorusNext;
         }
 
         public override bool CanMoveToNextPage(bool resetErrorState = true, bool notifyLinkedModel = true)

@@ -1,6 +1,6 @@
-// The named string ids the wizard pages use. Their numbers in the language resource are not in the repository, so
-// these declarations only give each name a distinct value: the text shown for them is the localization's plain answer
-// for an id it does not hold, until the resource's numbers are known.
+// The named string ids the wizard pages use. Their numbers in the language resource are not in the repository, so they
+// are looked up by name (Localization.GetString(Enum), Localizable.TranslationName), never by their value. The pages'
+// UID names are in ObneVik.UID.
 namespace ObneVik.ViewModel.Wizards.Pages
 {
     public enum MessagesId
@@ -16,15 +16,5 @@ namespace ObneVik.ViewModel.Wizards.Pages
     {
         HorusCreateTrueCrypt, HorusInputValueIsInvalid, HorusMaxLabelLength11, HorusMaxLabelLength32, HorusMustCheckFormatOption,
         HorusNext
-    }
-
-    /// <summary>NOERROR is the 0 that Validators answer for a valid value.</summary>
-    public static class UID
-    {
-        public const int NOERROR = 0;
-        public const int UID_0102_002 = 1, UID_0102_003 = 2, DT40WP2_ERR_INCORRECT_PATH = 3, DT40WP5_ERR_FAT32_MAX_LABEL = 4,
-            DT40WP5_ERR_NTFS_MAX_LABEL = 5, DT40WP5_FREERAM_STRING = 6, DT40WP5_MIN_SIZE_ALERT = 7, DT40WP5_RAM_EXCEED = 8,
-            DT40WP5_RAM_EXCEED2 = 9, DT40WP5_RAM_EXCEED3 = 10, DT40WP5_RAM_RECOMMEND = 11, DT40WP5_YOUAREUSING = 12,
-            DT40WP7_SETUPSVHD_MSG_INFO_INUSE = 13, DT40WP7_SETUPSVHD_WARNING1 = 14;
     }
 }

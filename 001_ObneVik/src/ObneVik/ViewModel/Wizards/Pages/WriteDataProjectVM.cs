@@ -203,7 +203,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 DeSelectAll();
             }
 
-            FSItem newFolder = fsTree.CreateFolder(item, Localization.GetString((int)MessagesId.NEW_FOLDER));
+            FSItem newFolder = fsTree.CreateFolder(item, Localization.GetString(MessagesId.NEW_FOLDER));
             item.IsExpanded = true;
             newFolder.bSelected = true;
             newFolder.IsExpanded = true;
@@ -239,7 +239,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         private void AddFiles()
         {
             //Get file names
-            StringCollection fileNames = EngineHelper.ShowOpenDialog(Localization.GetString((int)MessagesId.ALL_FILES) + "(*.*)|*.*||", Localization.GetString((int)MessagesId.ADD_FILES));
+            StringCollection fileNames = EngineHelper.ShowOpenDialog(Localization.GetString(MessagesId.ALL_FILES) + "(*.*)|*.*||", Localization.GetString(MessagesId.ADD_FILES));
 
             //add files to tree if there are any
             if (fileNames != null)
@@ -320,7 +320,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 return;
             }
-            if (DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString((int)MessagesId.WANT_TO_DELETE_FILES), System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            if (DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString(MessagesId.WANT_TO_DELETE_FILES), System.Windows.MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 long prevSize = fsTree.ProjectSize;
 
@@ -456,7 +456,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             if (
                 DTMessageBox.Show(
                     Wizard.WizardWindow,
-                    Localization.GetString((int)MessagesId.CLEAR_FILES),
+                    Localization.GetString(MessagesId.CLEAR_FILES),
                     System.Windows.MessageBoxButton.YesNo,
                     MessageBoxImage.Question)
                 == MessageBoxResult.Yes)
@@ -687,11 +687,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
         {
             _emulationTypesCollection = new List<ViewModelItem<EngineLib.TEmulationType>>();
 
-            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>((int)MessagesId.NONE, EngineLib.TEmulationType.etNoEmulation));
-            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>((int)MessagesId.EMULATED_120_DISKETTE, EngineLib.TEmulationType.et120diskette));
-            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>((int)MessagesId.EMULATED_144_DISKETTE, EngineLib.TEmulationType.et144diskette));
-            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>((int)MessagesId.EMULATED_288_DISKETTE, EngineLib.TEmulationType.et288diskette));
-            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>((int)MessagesId.EMULATED_HDD, EngineLib.TEmulationType.etHardDrive));
+            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>(Localization.GetString(MessagesId.NONE), EngineLib.TEmulationType.etNoEmulation));
+            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>(Localization.GetString(MessagesId.EMULATED_120_DISKETTE), EngineLib.TEmulationType.et120diskette));
+            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>(Localization.GetString(MessagesId.EMULATED_144_DISKETTE), EngineLib.TEmulationType.et144diskette));
+            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>(Localization.GetString(MessagesId.EMULATED_288_DISKETTE), EngineLib.TEmulationType.et288diskette));
+            _emulationTypesCollection.Add(new ViewModelItem<EngineLib.TEmulationType>(Localization.GetString(MessagesId.EMULATED_HDD), EngineLib.TEmulationType.etHardDrive));
 
             _currentEmulationType = _emulationTypesCollection.FirstOrDefault(baType => { return baType.Value == _emuTypeDefault; });
         }
@@ -727,24 +727,24 @@ namespace ObneVik.ViewModel.Wizards.Pages
             fsTree = new FSTreeModel(ProjectTree, Wizard.WizardWindow, ElementToReturnFocusTo);
             if (Wizard.WizardType == ProjectType.BurnData)
             {
-                PageName.TranslationId = (int)MessagesId.BURN_DATA;
+                PageName.TranslationName = MessagesId.BURN_DATA;
                 SmallPageIco = Application.Current.TryFindResource("IcoSmallBurnData") as ImageSource;
                 OnPostUpdateDiscInfo();
                 PostUpdateProjectTree = new Action(OnPostUpdateDiscInfo);
             }
             else if (Wizard.WizardType == ProjectType.WriteProtectedData)
             {
-                PageName.TranslationId = (int)MessagesId.WRITE_PROTECTED_DATA;
+                PageName.TranslationName = MessagesId.WRITE_PROTECTED_DATA;
                 SmallPageIco = Application.Current.TryFindResource("IcoSmallWriteProtectedData") as ImageSource;
             }
             else
             {
-                PageName.TranslationId = (int)MessagesId.EDIT_AUDIO_IMAGE;
+                PageName.TranslationName = MessagesId.EDIT_AUDIO_IMAGE;
                 SmallPageIco = Application.Current.TryFindResource("IcoSmallEditImage") as ImageSource;
             }
             if (Wizard.WizardType == ProjectType.EditDataImage)
             {
-                PageName.TranslationId = (int)MessagesId.EDIT_AUDIO_IMAGE_ADVANCED_OPTIONS;
+                PageName.TranslationName = MessagesId.EDIT_AUDIO_IMAGE_ADVANCED_OPTIONS;
             }
             if (Wizard.WizardType == ProjectType.BurnData || Wizard.WizardType == ProjectType.WriteProtectedData)
             {
@@ -773,12 +773,12 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 if (IsBurnMode)
                 {
-                    var message = Localization.GetString((int) MessagesId.ADD_FILES_TO_PROJECT);
+                    var message = Localization.GetString(MessagesId.ADD_FILES_TO_PROJECT);
                     DTMessageBox.Show(Wizard.WizardWindow, message, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 else
                 {
-                    var message = Localization.GetString((int) MessagesId.ADD_FILES_TO_MOUNT);
+                    var message = Localization.GetString(MessagesId.ADD_FILES_TO_MOUNT);
                     DTMessageBox.Show(Wizard.WizardWindow, message, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 return false;
@@ -791,23 +791,23 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 {
                     if (IsBurnMode || IsUsbMode)
                     {
-                        var message = Localization.GetString((int) MessagesId.START_BURNING_WITH_REMOVE);
+                        var message = Localization.GetString(MessagesId.START_BURNING_WITH_REMOVE);
                         DTMessageBox.Show(Wizard.WizardWindow, message, MessageBoxButton.OK, MessageBoxImage.Hand);
                         return false;
                     }
                     else
                     {
-                        var message = Localization.GetString((int) MessagesId.START_MOUNTING_WITH_REMOVE);
+                        var message = Localization.GetString(MessagesId.START_MOUNTING_WITH_REMOVE);
                         try
                         {
                             if (CurrentPhysicalDevice == null && LinkedParentVM != null && LinkedParentVM is USBCollectionDeviceBaseVM)
                             {
-                                message = String.Format(Localization.GetString((int) MessagesId.START_MOUNTING_WITH_REMOVE),
+                                message = String.Format(Localization.GetString(MessagesId.START_MOUNTING_WITH_REMOVE),
                                     (LinkedParentVM as USBCollectionDeviceBaseVM).CurrentPhysicalDevice.DisplayName);
                             }
                             else
                             {
-                                message = String.Format(Localization.GetString((int) MessagesId.START_MOUNTING_WITH_REMOVE),
+                                message = String.Format(Localization.GetString(MessagesId.START_MOUNTING_WITH_REMOVE),
                                     ImageTargetDiscType.DisplayName);
                             }
                         }
@@ -832,29 +832,29 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     (LinkedParentVM as USBCollectionDeviceBaseVM).CurrentPhysicalDevice.Value.DriveFormat.ToLower() == "fat32" &&
                     maxFileSize > SIZE_4GB)
                 {
-                    DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString((int) MessagesId.FILE_TOO_BIG_FOR_FAT32),
+                    DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString(MessagesId.FILE_TOO_BIG_FOR_FAT32),
                         MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
                 }
 
                 if (CurrentFileSystem.Value != EngineLib.DiskFileSystemType.fsUDF && maxFileSize > SIZE_4GB)
                 {
-                    DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString((int) MessagesId.FILE_TOO_BIG),
+                    DTMessageBox.Show(Wizard.WizardWindow, Localization.GetString(MessagesId.FILE_TOO_BIG),
                         MessageBoxButton.OK, MessageBoxImage.Hand);
                     return false;
                 }
 
-                int messageId = 0;
+                MessagesId? messageId = null;
                 if (CurrentFileSystem.Value != EngineLib.DiskFileSystemType.fsUDF && maxFileSize > SIZE_2GB)
                 {
-                    messageId = (int) MessagesId.FILE_BIGGER_THAN_2G;
+                    messageId = MessagesId.FILE_BIGGER_THAN_2G;
                 }
-                if (messageId != 0)
+                if (messageId != null)
                 {
                     var messageResult =
                         DTMessageBox.Show(
                             Wizard.WizardWindow,
-                            Localization.GetString(messageId),
+                            Localization.GetString(messageId.Value),
                             MessageBoxButton.YesNo,
                             MessageBoxImage.Question);
                     if (messageResult != MessageBoxResult.Yes)
@@ -883,7 +883,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 deviceId = CurrentPhysicalDevice.Value.GetDeviceId();
             }
-            WaitDialog.ShowDialogStatic(Localization.GetString((int)MessagesId.READ_IMPORTED_DEVICE));
+            WaitDialog.ShowDialogStatic(Localization.GetString(MessagesId.READ_IMPORTED_DEVICE));
             ProjectTree.DeleteAllImported();
             if (CurrentProjectContinuationMode == BaseApp.ProjectContinuationMode.Continue &&
                 CurrentPhysicalDevice != null && CurrentPhysicalDevice.Value != null)
@@ -1005,7 +1005,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         {
             if (ProjectIsChanged())
             {
-                var message = Localization.GetString((int) MessagesId.FORMAT_WILL_ERASE);
+                var message = Localization.GetString(MessagesId.FORMAT_WILL_ERASE);
                 if (!silent && DTMessageBox.Show(Wizard.WizardWindow, message, MessageBoxButton.YesNo, MessageBoxImage.Question) ==
                     MessageBoxResult.No)
                 {
@@ -1110,7 +1110,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             string mainText = null;
             ThreadHelper.ExecuteInMainDispatcher(() =>
             {
-                mainText = Localization.GetString((int)MessagesId.READ_IMPORTED_DEVICE) + "...";
+                mainText = Localization.GetString(MessagesId.READ_IMPORTED_DEVICE) + "...";
                 WaitDialog.ShowDialogStatic(mainText, null, null, false, true);
                 mediaManager = BaseApp.daemonEngine.GetMediaManager();
             });
@@ -1303,8 +1303,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
         {
             m_PrevProjectSize = fsTree.ProjectSize;
 
-            string title = Localization.GetString((int)MessagesId.IMPORTING_FILES);
-            string text = Localization.GetString((int)MessagesId.PLEASE_WAIT);
+            string title = Localization.GetString(MessagesId.IMPORTING_FILES);
+            string text = Localization.GetString(MessagesId.PLEASE_WAIT);
             fsTree.SetFileSystem(CurrentFileSystem.Value);
             WaitDialog.ShowDialogStatic(title, text, null, true);
 
@@ -1620,11 +1620,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
         {
             if (_prevNeedErase == false && UsedSpace > 0)
             {
-                IsSetPasswordCheckBoxTooltip = Localization.GetString((int) MessagesId.WRITE_PROTECTED_DISABLED);
+                IsSetPasswordCheckBoxTooltip = Localization.GetString(MessagesId.WRITE_PROTECTED_DISABLED);
             }
             else if (IsBootable == true)
             {
-                IsSetPasswordCheckBoxTooltip = Localization.GetString((int) MessagesId.WRITE_PROTECTED_BOOTABLE_DISABLED);
+                IsSetPasswordCheckBoxTooltip = Localization.GetString(MessagesId.WRITE_PROTECTED_BOOTABLE_DISABLED);
             }
             else
             {

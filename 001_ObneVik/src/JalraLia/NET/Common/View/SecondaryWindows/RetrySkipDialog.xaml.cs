@@ -3,6 +3,7 @@ using System.Windows.Input;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
+using ObneVik.View.SecondaryWindows;
 
 namespace JalraLia.NET.Common.View.SecondaryWindows
 {
