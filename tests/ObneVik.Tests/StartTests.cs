@@ -39,7 +39,7 @@ namespace ObneVik.Tests
 			Assert.Equal("cpBurnImage", BaseAppCore.CommandLineAction);
 			Assert.Equal(@"C:\images\disc.iso", BaseAppCore.CommandLineAdditionalParam);
 			Assert.Same(engine, BaseAppCore.DaemonEngine);
-			Assert.NotNull(BaseAppCore.Settings);
+			Assert.NotNull(BaseAppCore.settings);
 			Assert.NotNull(BaseAppCore.UserPreferences);
 		}
 

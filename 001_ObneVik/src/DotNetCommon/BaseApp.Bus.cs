@@ -11,12 +11,9 @@ namespace DotNetCommon
 		public static IDSBusService BusService;
 
 		public static IDSNetworkDeviceManager NetworkDeviceManager;
-	}
 
-	public partial class BaseApp
-	{
-		public static IDSBusService dsBusService => BaseAppCore.BusService;
+		public static IDSBusService dsBusService => BusService;
 
-		public static IDSDeviceManager deviceManager => BaseAppCore.BusService?.DeviceManager;
+		public static IDSDeviceManager deviceManager => BusService?.DeviceManager;
 	}
 }

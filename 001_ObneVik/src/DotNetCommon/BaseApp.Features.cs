@@ -9,7 +9,7 @@ namespace DotNetCommon
 	/// The feature gates: each reads the engine's answer (through the licence page's view model); the engine decides
 	/// what is activated and what a trial or purchase does.
 	/// </summary>
-	public partial class BaseApp
+	public static partial class BaseAppCore
 	{
 		private static LicenseViewModel LicensePage => m_MainWnd?.MainWindowViewModel?.LicenseViewModel;
 

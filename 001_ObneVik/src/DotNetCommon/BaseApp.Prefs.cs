@@ -1,6 +1,6 @@
 namespace DotNetCommon
 {
-	public partial class BaseApp
+	public static partial class BaseAppCore
 	{
 		/// <summary>
 		/// Starts or stops the tray agent as the settings say (the General page saves UseTrayAgent and Autostart first).

@@ -1,7 +1,7 @@
-// Files name this class as a namespace "BaseApp" (using BaseApp;), as ObneVik.Daemon.BaseApp and bare from ObneVik.*.
-// A namespace BaseApp would hide this class in every file that imports DotNetCommon, so there is none: this one alias
-// makes the bare name reach the class everywhere.
-global using BaseApp = DotNetCommon.BaseApp;
+// Files name the program's statics as a namespace "BaseApp" (using BaseApp;), as ObneVik.Daemon.BaseApp and bare from
+// ObneVik.*. A namespace BaseApp would hide the class in every file that imports DotNetCommon, so there is none: this one
+// alias makes the bare name reach the statics everywhere outside DotNetCommon (inside it, BaseApp is the Application).
+global using BaseApp = DotNetCommon.BaseAppCore;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -21,10 +21,10 @@ using ObneVik.ViewModel.Wizards.Base;
 namespace DotNetCommon
 {
 	/// <summary>
-	/// The application base: the program's statics, and its start (BaseMain). The part of the start that needs no
-	/// screen and the state it makes live in BaseAppCore; the statics below read and write it.
+	/// The program's statics and its start (BaseMain). They hold no WPF type in a field, so a class that names them
+	/// also loads where there is no PresentationFramework; the Application itself is BaseApp below.
 	/// </summary>
-	public partial class BaseApp : Application
+	public static partial class BaseAppCore
 	{
 		#region Nested enums
 
@@ -61,7 +61,15 @@ namespace DotNetCommon
 
 		private static Mutex _singleInstance;
 
-		public static BaseMainWindow m_MainWnd;
+		// Held as object, so that this class loads without PresentationFramework.
+		private static object _mainWnd;
+
+		public static BaseMainWindow m_MainWnd
+		{
+			get { return (BaseMainWindow)_mainWnd; }
+			set { _mainWnd = value; }
+		}
+
 		public static IAppFactory MainAppFactory;
 		public static IMainWindowFactory MainWindowFactory;
 		public static IWizardViewFactory WizardViewFactory;
@@ -82,13 +90,11 @@ namespace DotNetCommon
 
 		public static IDaemonProEngine daemonEngine
 		{
-			get { return BaseAppCore.DaemonEngine; }
-			set { BaseAppCore.DaemonEngine = value; }
+			get { return DaemonEngine; }
+			set { DaemonEngine = value; }
 		}
 
-		public static SettingsStore settings => BaseAppCore.Settings;
-
-		public static UserPreferences UserPreferencesManager => BaseAppCore.UserPreferences;
+		public static UserPreferences UserPreferencesManager => UserPreferences;
 
 		/// <summary>cpNone when the command line names no action or an unknown one.</summary>
 		public static CommandLineParam commandLineParam
@@ -96,15 +102,15 @@ namespace DotNetCommon
 			get
 			{
 				CommandLineParam param;
-				return Enum.TryParse(BaseAppCore.CommandLineAction, true, out param) ? param : CommandLineParam.cpNone;
+				return Enum.TryParse(CommandLineAction, true, out param) ? param : CommandLineParam.cpNone;
 			}
-			set { BaseAppCore.CommandLineAction = value.ToString(); }
+			set { CommandLineAction = value.ToString(); }
 		}
 
 		public static string commandLineAdditionalParam
 		{
-			get { return BaseAppCore.CommandLineAdditionalParam; }
-			set { BaseAppCore.CommandLineAdditionalParam = value; }
+			get { return CommandLineAdditionalParam; }
+			set { CommandLineAdditionalParam = value; }
 		}
 
 		[DllImport("ole32.dll")]
@@ -116,12 +122,9 @@ namespace DotNetCommon
 		[DllImport("user32.dll")]
 		public static extern bool PostMessage(IntPtr hWnd, uint msg, int wParam, int lParam);
 
-		/// <summary>The App's tracer (GetETWTracerForCurrentApplication).</summary>
-		public ILogmanTracer logger;
-
 		public static BaseApp GetInstance()
 		{
-			return Current as BaseApp;
+			return Application.Current as BaseApp;
 		}
 
 		public static void TraceWrite(string message)
@@ -143,7 +146,7 @@ namespace DotNetCommon
 		/// </summary>
 		public static void BaseMain(string[] args)
 		{
-			BaseAppCore.Prepare(args);
+			Prepare(args);
 			bool firstInstance;
 			_singleInstance = new Mutex(true, "ObneVikMainProgram", out firstInstance);
 			if (!firstInstance)
@@ -164,21 +167,6 @@ namespace DotNetCommon
 		}
 
 		static partial void CreateLicense();
-
-		public static bool IsFeatureActivated(string featureId)
-		{
-			return BaseAppCore.IsFeatureActivated(featureId);
-		}
-
-		public static bool FeatureCanBeTrial(string featureId)
-		{
-			return BaseAppCore.FeatureCanBeTrial(featureId);
-		}
-
-		public static bool IsUpdateAvailable()
-		{
-			return BaseAppCore.IsUpdateAvailable();
-		}
 
 		/// <summary>The catalog page that lists the wizard; the main page for the others.</summary>
 		public static WizardCatalogType GetWizardCatalogTypeFromProjectType(ProjectType type)
@@ -228,6 +216,13 @@ namespace DotNetCommon
 					return WizardCatalogType.MainPage;
 			}
 		}
+	}
+
+	/// <summary>The program's Application: the factory makes it, BaseAppCore.BaseMain runs it.</summary>
+	public partial class BaseApp : Application
+	{
+		/// <summary>The App's tracer (GetETWTracerForCurrentApplication).</summary>
+		public ILogmanTracer logger;
 
 		public virtual void Init()
 		{
@@ -244,12 +239,12 @@ namespace DotNetCommon
 		/// </summary>
 		public void FinishInitialization()
 		{
-			IntPtr handle = new WindowInteropHelper(m_MainWnd).Handle;
+			IntPtr handle = new WindowInteropHelper(BaseAppCore.m_MainWnd).Handle;
 			int adminRequired, rebootRequired;
-			daemonEngine.Initialization(handle, out adminRequired, out rebootRequired);
+			BaseAppCore.daemonEngine.Initialization(handle, out adminRequired, out rebootRequired);
 			if (adminRequired != 0)
 			{
-				AdminOperationsDecider.Initialization(handle, out adminRequired, out rebootRequired);
+				BaseAppCore.AdminOperationsDecider.Initialization(handle, out adminRequired, out rebootRequired);
 			}
 		}
 	}

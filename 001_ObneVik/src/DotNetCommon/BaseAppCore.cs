@@ -8,9 +8,8 @@ using JalraLia.NET.Common.Utils.PreferencesUtils;
 namespace DotNetCommon
 {
 	/// <summary>
-	/// BaseApp's start up to the point where WPF needs a screen: the command line, the engine, the settings and the
-	/// user preferences. BaseApp's statics of the same names read and write these fields, so there is one state; this
-	/// class holds no WPF type, so it also runs where there is no PresentationFramework.
+	/// The start up to the point where WPF needs a screen: the command line, the engine, the settings and the user
+	/// preferences.
 	/// </summary>
 	public static partial class BaseAppCore
 	{
@@ -22,7 +21,7 @@ namespace DotNetCommon
 
 		public static string CommandLineAdditionalParam = "";
 
-		public static SettingsStore Settings;
+		public static SettingsStore settings;
 
 		public static UserPreferences UserPreferences;
 
@@ -36,7 +35,7 @@ namespace DotNetCommon
 			{
 				GetDTEngine(ref DaemonEngine);
 			}
-			Settings = new SettingsStore();
+			settings = new SettingsStore();
 			UserPreferences = new UserPreferences();
 		}
 

@@ -10,7 +10,7 @@ namespace DotNetCommon
 	public class BaseMainWindow : Window
 	{
 		/// <summary>The registered message a second instance posts, with its command-line action in wParam.</summary>
-		public static readonly int RestoreWindow = (int)BaseApp.RegisterWindowMessage("ObneVik.RestoreWindow");
+		public static readonly int RestoreWindow = (int)BaseAppCore.RegisterWindowMessage("ObneVik.RestoreWindow");
 
 		public BaseMainWindow(BaseMainWindowVM dataContext)
 		{
@@ -103,7 +103,7 @@ namespace DotNetCommon
 				{
 					if ((drives & (1 << i)) != 0)
 					{
-						BaseApp.FireDeviceChanged((char)('A' + i) + ":", false);
+						BaseAppCore.FireDeviceChanged((char)('A' + i) + ":", false);
 					}
 				}
 			}

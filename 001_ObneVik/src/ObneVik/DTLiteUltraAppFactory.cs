@@ -5,7 +5,7 @@ namespace ObneVik
 {
 	public class DTLiteUltraAppFactory : IAppFactory
 	{
-		public BaseApp CreateApp()
+		public DotNetCommon.BaseApp CreateApp()
 		{
 			return new App();
 		}

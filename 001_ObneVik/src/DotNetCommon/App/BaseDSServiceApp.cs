@@ -7,10 +7,14 @@ namespace DotNetCommon.App
 	{
 		public static IDSNetworkDeviceManager networkDeviceManager => BaseAppCore.NetworkDeviceManager;
 
+		public static IDSBusService dsBusService => BaseAppCore.BusService;
+
+		public static IDSDeviceManager deviceManager => BaseAppCore.deviceManager;
+
 		/// <summary>Called where a bus-service call fails with a COM error: the service is gone, which is traced.</summary>
 		public static void OnServiceStopped()
 		{
-			TraceWrite("The bus service stopped answering.");
+			BaseAppCore.TraceWrite("The bus service stopped answering.");
 		}
 	}
 }

@@ -263,7 +263,7 @@ namespace ObneVik.MainWindow
         /// </summary>
         private void OnContentRendered(object sender, EventArgs e)
         {
-            ((BaseApp)Application.Current).FinishInitialization();
+            ((DotNetCommon.BaseApp)Application.Current).FinishInitialization();
             
             SetDataContext(DTLiteUltraMainWindowVM.Instance);
             ((DTLiteUltraMainWindowVM)DataContext).ActivateWizardCatalog(WizardCatalogType.MainPage);

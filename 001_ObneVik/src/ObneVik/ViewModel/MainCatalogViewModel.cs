@@ -80,7 +80,7 @@ namespace ObneVik.ViewModel
             {
                 // The margin is computed on every read, so the update-available handler only has
                 // to raise a change notification for bindings to pick up the new value.
-                if (!DotNetCommon.BaseApp.IsUpdateAvailable())
+                if (!DotNetCommon.BaseAppCore.IsUpdateAvailable())
                     return MIN_MARGIN;
                 return MAX_MARGIN;
             }

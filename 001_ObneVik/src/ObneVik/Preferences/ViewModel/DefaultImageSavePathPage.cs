@@ -9,7 +9,7 @@ using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon;
 using DotNetCommon.Utils;
 using ObneVik.Preferences.ViewModel.Base;
-using CustomFolder = DotNetCommon.BaseApp.CustomFolder;
+using CustomFolder = DotNetCommon.BaseAppCore.CustomFolder;
 using Settings = DotNetCommon.Utils.Settings;
 using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;

@@ -338,7 +338,7 @@ namespace ObneVik.View.Controls
             // catalog type that the parsed ProjectType maps to. For example, "Burn" matches the
             // Burn entry directly, while another project type name reaches an entry through
             // GetWizardCatalogTypeFromProjectType.
-            var wizardSideBar = _dt10SideBarItems.FirstOrDefault(item => item.AssocatedTypeString == wizardProjectType || (projectTypeParsed && item.AssocatedTypeString == DotNetCommon.BaseApp.GetWizardCatalogTypeFromProjectType(wizardTypeParseResult).ToString()));
+            var wizardSideBar = _dt10SideBarItems.FirstOrDefault(item => item.AssocatedTypeString == wizardProjectType || (projectTypeParsed && item.AssocatedTypeString == DotNetCommon.BaseAppCore.GetWizardCatalogTypeFromProjectType(wizardTypeParseResult).ToString()));
 
             // With no matching entry, the current selection is left unchanged.
             if (wizardSideBar != null)

@@ -6,7 +6,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 
 namespace ObneVik.View.DT10WizardPages
 {

@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 using ObneVik.Utils;
 using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.Wizards.Pages;

@@ -27,20 +27,20 @@ namespace ObneVik.View.SecondaryWindows
         /// values.
         /// </summary>
         public string Title {
-            get { return DotNetCommon.BaseApp.GetFeatureByGUID(Id)?.BigNameWithTrial; }
+            get { return DotNetCommon.BaseAppCore.GetFeatureByGUID(Id)?.BigNameWithTrial; }
             set { }
         }
         public string Description {
             get
             {
                 // Description.Value is read without a null check on Description itself.
-                return DotNetCommon.BaseApp.GetFeatureByGUID(Id)?.Description.Value;
+                return DotNetCommon.BaseAppCore.GetFeatureByGUID(Id)?.Description.Value;
             }
             set { }
         }
 
         public ImageSource Icon {
-            get { return DotNetCommon.BaseApp.GetFeatureByGUID(Id)?.Picture; }
+            get { return DotNetCommon.BaseAppCore.GetFeatureByGUID(Id)?.Picture; }
             set {}
         }
 

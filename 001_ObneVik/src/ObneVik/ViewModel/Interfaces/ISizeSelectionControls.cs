@@ -1,4 +1,4 @@
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 
 namespace ObneVik.ViewModel.Interfaces {
     public interface ISizeSelectionControls {

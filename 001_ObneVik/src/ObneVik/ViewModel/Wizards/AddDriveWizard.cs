@@ -73,7 +73,7 @@ namespace ObneVik.ViewModel.Wizards {
         private void CloseWizard()
         {            
             //Continue             
-            DotNetCommon.BaseApp.NextPressed = true;
+            DotNetCommon.BaseAppCore.NextPressed = true;
             this.MoveNextCommand.Execute(null);
             
         }
@@ -81,7 +81,7 @@ namespace ObneVik.ViewModel.Wizards {
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair, WizardPageViewAndModel oldPageViewAndModelPair = null) {
             // Runs the drive creation only on reaching the emulation-type page with NextPressed
             // set; any other page, or this page without that flag, takes the base behaviour.
-            if (pageViewAndModelPair.Model == _emulationTypePage && DotNetCommon.BaseApp.NextPressed)
+            if (pageViewAndModelPair.Model == _emulationTypePage && DotNetCommon.BaseAppCore.NextPressed)
             {
                 //was clicked Add button
                 SenderGoogleAnalytics.SendMessageEvent("Wizards", "AddDrive", "Started");
@@ -142,7 +142,7 @@ namespace ObneVik.ViewModel.Wizards {
         {
             get
             {
-                return !DotNetCommon.BaseApp.IsFeatureActivated("free");
+                return !DotNetCommon.BaseAppCore.IsFeatureActivated("free");
             }
         }
 

@@ -13,7 +13,7 @@ using System.ComponentModel;
 using System.IO;
 using ObneVik.ViewModel.Wizards.Pages.Base;
 using System.Windows;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 using EngineLib;
 using System.Windows.Input;
 using Microsoft.Win32;

@@ -6,7 +6,7 @@ using System.Linq;
 using System.Management;
 using System.Windows;
 using System.Windows.Input;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 using ObneVik.Utils;
 using DotNetCommon.Utils;
 using ObneVik.ViewModel.Interfaces;

@@ -2,7 +2,7 @@ using System;
 using System.Management;
 using System.Windows;
 using System.Windows.Input;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 using ObneVik.Utils;
 using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.ViewModel.Interfaces;

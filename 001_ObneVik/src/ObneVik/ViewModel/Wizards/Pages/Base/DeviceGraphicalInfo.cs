@@ -3,7 +3,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 using ObneVik.Interfaces;
 using ObneVik.Utils;
 using ObneVik.Utils.Droid2Go;

@@ -8,7 +8,7 @@ using JalraLia.NET.Common.Utils.Clases;
 using ObneVik.Utils;
 using ObneVik.ViewModel.Interfaces;
 using ObneVik.ViewModel.Wizards.Base;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 
 namespace ObneVik.ViewModel.Wizards.Pages.Base
 {

@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using System.Windows;
-using static DotNetCommon.BaseApp;
+using static DotNetCommon.BaseAppCore;
 using ObneVik.Interfaces;
 using ObneVik.Utils;
 using DotNetCommon.Utils;
