@@ -218,6 +218,40 @@ namespace ObneVik.Tests
 			Assert.Equal("Work", reread.SharedFolders.Single(f => f.Path == _folder).Name);
 		}
 
+		/// <summary>
+		/// The network-device page opened from another sidebar section: the sidebar moves to the Settings catalog, and the
+		/// main window drops the wizard current until then (as it does for a catalog name); the page stays current.
+		/// </summary>
+		[Fact]
+		public void TheNetworkDevicePageStaysShownWhenTheSidebarMovesToItsSection()
+		{
+			var host = new PageHost();
+			host.ActivateWizard(ObneVik.ViewModel.Wizards.Base.ProjectType.AddNetworkDevice);
+			ObneVik.ViewModel.Wizards.Base.DTWizardBase previous = host.CurrentWizard;
+			EventAggregator.WizardChangedHandler sidebarMoves = type => { if (type == "NetDevices") host.DestroyCurrentWizard(); };
+			EventAggregator.OnWizardChanged += sidebarMoves;
+			try
+			{
+				Assert.True(host.ActivateWizard(ObneVik.ViewModel.Wizards.Base.ProjectType.NetDevices));
+			}
+			finally
+			{
+				EventAggregator.OnWizardChanged -= sidebarMoves;
+			}
+			Assert.Equal(ObneVik.ViewModel.Wizards.Base.ProjectType.NetDevices, host.CurrentWizard.WizardType);
+			Assert.DoesNotContain(previous, host.Wizards.Values);
+		}
+
+		/// <summary>Makes the transfer-settings wizard for both of its types, as the program's host does.</summary>
+		private class PageHost : DotNetCommon.ViewModel.Wizards.Base.DTWizardHostBase
+		{
+			public override bool CreateWizard(ObneVik.ViewModel.Wizards.Base.ProjectType type, out ObneVik.ViewModel.Wizards.Base.DTWizardBase wizard)
+			{
+				wizard = new ObneVik.ViewModel.Wizards.AddNetworkDeviceWizard(this, type);
+				return true;
+			}
+		}
+
 		[Fact]
 		public void NetworkBackupTasksAreReadWithTheirNextStartInLocalTime()
 		{

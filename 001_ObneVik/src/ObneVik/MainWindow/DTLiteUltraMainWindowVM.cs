@@ -509,7 +509,6 @@ namespace ObneVik.MainWindow
 
             DevicesHost = new DevicesViewModel();
             NetworkDevicesHost = new NetworkDevicesViewModel();
-            NetworkDevicesHost.Init();
 
             ImageCatalogHost = new ViewModelPair<CatalogListViewModel>(new DT10ImagesView() , CatalogListViewModel.Instance);
             this.WizardContainerControl = new WizardContainer();
@@ -573,6 +572,9 @@ namespace ObneVik.MainWindow
             };
 
             EventAggregator.OnUpdateIsAvailable += () => OnPropertyChanged(nameof(IsUpdateAvailable));
+
+            // Last: a service that cannot start opens its settings page through HomeHost.
+            NetworkDevicesHost.Init();
         }
 
         public void OnMainGUIContentChanged(string wizardType)

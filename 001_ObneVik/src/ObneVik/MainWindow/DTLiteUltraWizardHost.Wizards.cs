@@ -38,7 +38,8 @@ namespace ObneVik.MainWindow
                 case ProjectType.EditDataImage: wizard = new CreateDataImageWizard(this, true); break;
                 case ProjectType.EditAudioImage: wizard = new CreateAudioImageWizard(this, true); break;
                 case ProjectType.DriveCreate: wizard = new AddDriveWizard(this); break;
-                case ProjectType.AddNetworkDevice: wizard = new AddNetworkDeviceWizard(this); break;
+                case ProjectType.AddNetworkDevice:
+                case ProjectType.NetDevices: wizard = new AddNetworkDeviceWizard(this, type); break;
                 case ProjectType.BurnData: wizard = new BurnDataDiscWizard(this); break;
                 case ProjectType.BurnAudio: wizard = new BurnAudioDiscWizard(this); break;
                 case ProjectType.ScanThisPC: wizard = new ScanThisPCWizard(this); break;

@@ -272,7 +272,7 @@ namespace ObneVik.ViewModel
                                null,
                                false) == MessageBoxResult.OK)
             {
-                ((ObneVik.MainWindow.DTLiteUltraMainWindowVM)(DTLiteUltraBaseApp.m_MainWnd.DataContext)).PreferencesCatchCommand.Execute(null);
+                ObneVik.MainWindow.DTLiteUltraMainWindowVM.Instance.PreferencesCatchCommand.Execute(null);
             }
         }
 

@@ -10,6 +10,7 @@ using System.Windows.Media;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.View.SecondaryWindows.DTMessageBox;
 using DotNetCommon.Utils;
+using ObneVik.View.SecondaryWindows;
 using ObneVik.ViewModel.Wizards.Pages;
 
 namespace ObneVik.View.DT10WizardPages
@@ -93,6 +94,30 @@ namespace ObneVik.View.DT10WizardPages
         {
             if (_dataContext.RemoveAuthDeviceCommand.CanExecute(null))
                 _dataContext.RemoveAuthDeviceCommand.Execute(null);
+        }
+
+        /// <summary>The selected device's permissions, set on the service when the dialog is confirmed.</summary>
+        private void AuthDevicesListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var device = _dataContext.SelectedDevice;
+            if (device == null)
+                return;
+
+            var dialog = new NetDeviceManagePermissions(device) { Owner = Window.GetWindow(this) };
+            dialog.ShowDialog();
+            if (dialog.WindowResult == MessageBoxResult.OK && dialog.CurrentBrowsePermission != null && dialog.CurrentTransferPermission != null)
+            {
+                _dataContext.SetPermissions(device, dialog.CurrentBrowsePermission.Value, dialog.CurrentTransferPermission.Value);
+                AuthDevicesListView.Items.Refresh();
+            }
+        }
+
+        private void btnAddSharedFolder_Click(object sender, RoutedEventArgs e)
+        {
+            var dialog = new NetDeviceManageSharedFolder(new SharedFolder()) { Owner = Window.GetWindow(this) };
+            dialog.ShowDialog();
+            if (dialog.WindowResult == MessageBoxResult.OK)
+                _dataContext.AddSharedFolder(new SharedFolder { Path = dialog.Path, Name = dialog.FolderName });
         }
 
         private void AuthDevicesListView_OnMouseRightButtonUp(object sender, MouseButtonEventArgs e)

@@ -6,12 +6,12 @@ using ObneVik.ViewModel.Wizards.Base;
 namespace ObneVik.ViewModel.Wizards
 {
     /// <summary>
-    /// Wizard of project type AddNetworkDevice whose only page of its own is the network device
-    /// settings page, added after the base pages.
+    /// Wizard of project type AddNetworkDevice (or NetDevices, the main window's network-device page)
+    /// whose only page of its own is the network device settings page, added after the base pages.
     /// </summary>
     internal class AddNetworkDeviceWizard : DTWizardBase
     {
-        public AddNetworkDeviceWizard(DTWizardHostBase wizardModel) : base(wizardModel, ProjectType.AddNetworkDevice) { }
+        public AddNetworkDeviceWizard(DTWizardHostBase wizardModel, ProjectType type) : base(wizardModel, type) { }
 
         private NetworkDeviceSettingsVM _addNetworkDeviceVM;
 

@@ -71,12 +71,15 @@ namespace DotNetCommon.ViewModel.Wizards.Base
 			return true;
 		}
 
-		/// <summary>Makes the wizard the current one and shows its panel.</summary>
+		/// <summary>
+		/// Makes the wizard the current one and shows its panel. The change is announced first: a wizard of another
+		/// sidebar section moves the sidebar to that section's catalog, which drops the wizard current until then.
+		/// </summary>
 		public void ActivateWizard(DTWizardBase wizard)
 		{
+			EventAggregator.FireWizardChanged(wizard.WizardType.ToString());
 			_wizards[wizard.WizardType] = wizard;
 			CurrentWizard = wizard;
-			EventAggregator.FireWizardChanged(wizard.WizardType.ToString());
 			EventAggregator.FireShowWizardPanel();
 		}
 
