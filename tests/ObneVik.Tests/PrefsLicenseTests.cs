@@ -70,6 +70,19 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
+		public void TheLicencePageOffersNoTrialOfAFeatureTheEngineGivesNoTrialDaysButOffersItsPurchase()
+		{
+			var licensePage = new LicenseViewModel();
+			licensePage.RefreshFeatures(true);
+			Assert.False(licensePage.BuyFeatureCommand.CanExecute(null));
+
+			licensePage.SelectedFeature = licensePage.GetFeature("catch");
+
+			Assert.False(licensePage.TryFeatureCommand.CanExecute(null));
+			Assert.True(licensePage.BuyFeatureCommand.CanExecute(null));
+		}
+
+		[Fact]
 		public void TheWizardsPageCommandsMoveBetweenPagesAndClosingUnlicensedEndsTheProgram()
 		{
 			LicenseWizardVM wizard = WizardForEngineAnswer();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 using EngineLib;
 using JalraLia.NET.Common.Localization;
@@ -95,6 +96,18 @@ namespace DotNetCommon.Licensing
 		{
 			return _features.Find(f => f.Id == id) ?? new Feature(id, FeatureLicenseStatus.flsNotActivated, 0);
 		}
+
+		private RelayCommand _tryFeatureCommand;
+		private RelayCommand _buyFeatureCommand;
+		private RelayCommand _showLicenseDialogCommand;
+
+		/// <summary>The selected feature's trial or purchase, as the engine answers it (BaseAppCore.TryFeature / BuyFeature).</summary>
+		public ICommand TryFeatureCommand => _tryFeatureCommand ?? (_tryFeatureCommand = new RelayCommand(() => BaseAppCore.TryFeature(SelectedFeature.Id), () => SelectedFeature != null && SelectedFeature.CanBeTrial));
+
+		public ICommand BuyFeatureCommand => _buyFeatureCommand ?? (_buyFeatureCommand = new RelayCommand(() => BaseAppCore.BuyFeature(SelectedFeature.Id), () => SelectedFeature != null && !SelectedFeature.IsActivated));
+
+		/// <summary>The licence wizard at its information page (License.ShowLicenseDialog), whose Activate leads to the serial entry.</summary>
+		public ICommand ShowLicenseDialogCommand => _showLicenseDialogCommand ?? (_showLicenseDialogCommand = new RelayCommand(() => BaseAppCore.m_License.ShowLicenseDialog()));
 	}
 
 	public static class LicenseUtils

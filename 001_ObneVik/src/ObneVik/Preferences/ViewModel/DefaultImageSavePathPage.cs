@@ -238,7 +238,9 @@ namespace ObneVik.Preferences.ViewModel
 
         public override bool CanApply()
         {
-            return base.CanApply();
+            // The custom folders are checked only while they are used (the saved paths are kept when they are off).
+            return base.CanApply() && (!IsCustomFoldersChecked
+                || (IsPathValid(ImagesPath) && IsPathValid(VHDPath) && IsPathValid(TCPath) && IsPathValid(VirtualBurnerPath)));
         }
         
         /// <summary>

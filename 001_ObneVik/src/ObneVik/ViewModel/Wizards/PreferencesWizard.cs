@@ -59,6 +59,12 @@ namespace ObneVik.ViewModel.Wizards
 
             public override bool MoveNextPageCommandExecute()
             {
+                // The page's own check (the default folders' paths) stops the apply; its error shows as this page's.
+                if (!_page.CanApply())
+                {
+                    ErrorText.TranslationId = _page.ErrorText.TranslationId;
+                    return false;
+                }
                 _page.Apply(true);
                 return true;
             }
