@@ -168,10 +168,12 @@ namespace ObneVik.MainWindow
 
         /// <summary>
         /// Puts the wizards' launchers into the catalogs (as CreateWizardCatalogs lists them: Main, Drives, Preferences,
-        /// NewImage, DiscBurn, VirtualHDD, USB), each catalog behind its licence gate (Learn more / Unlock).
+        /// NewImage, DiscBurn, VirtualHDD, USB), each catalog behind its licence gate (Learn more / Unlock). The main
+        /// and preferences catalogs have their own views.
         /// </summary>
         private void FillWizardCatalogs()
         {
+            FillWizardCatalog(_wizardCatalogs[1], WizardCatalogType.Drives, ProjectType.DriveCreate, ProjectType.AdvancedMount, ProjectType.AddNetworkDevice);
             FillWizardCatalog(_wizardCatalogs[3], WizardCatalogType.ImageEditor, ProjectType.GrabImage, ProjectType.ConvertImage, ProjectType.CreateDataImage, ProjectType.CreateAudioImage);
             FillWizardCatalog(_wizardCatalogs[4], WizardCatalogType.Burn, ProjectType.BurnImage, ProjectType.BurnData, ProjectType.BurnAudio, ProjectType.CopyDisc, ProjectType.EraseDisc);
             FillWizardCatalog(_wizardCatalogs[5], WizardCatalogType.VHD, ProjectType.CreateVHD, ProjectType.CreateTrueCryptImage, ProjectType.CreateRAMDisc, ProjectType.WritableROM);
