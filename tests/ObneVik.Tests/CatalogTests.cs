@@ -145,6 +145,35 @@ namespace ObneVik.Tests
 			Assert.DoesNotContain(devices.Devices, d => d.Source == path);
 		}
 
+		/// <summary>
+		/// The application hands the mount state on with the path lower-cased; it reaches an image inside a catalog folder
+		/// whose path has capitals.
+		/// </summary>
+		[Fact]
+		public void MountState_ReachesAnImageInsideAFolder_WhateverTheCaseOfItsPath()
+		{
+			string path = Image("Games/Disc.ISO");
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.AddImages(Files(path));
+			ITreeItems root;
+			_engine.GetImageCatalog().GetRootFolder(out root);
+			ITreeItem folderItem = null;
+			_engine.GetImageCatalog().AddItem(root, ref folderItem);
+			folderItem.Name = "Games";
+			catalog = LoadedCatalog();
+			catalog.MoveItem(new List<ItemModel> { catalog.ItemsModel.ListChildren.OfType<ICItem>().Single(i => i.ImagePath == path) },
+				catalog.ItemsModel.ListChildren.OfType<ICItem>().Single(i => i.IsTreeItem));
+			catalog = LoadedCatalog();
+			ICItem image = catalog.ItemsModel.ListChildren.OfType<ICItem>().Single().ListChildren.OfType<ICItem>().Single();
+			UnhookedDevices();
+			catalog.SelectICItem(image);
+
+			catalog.MountImage();
+			((ICItem)catalog.ItemsModel).ChangeImageMountState(path.ToLower());
+
+			Assert.True(image.IsMounted);
+		}
+
 		[Fact]
 		public void Sort_SameColumnTwice_ReversesAndIsReadBackByANewList()
 		{
@@ -217,8 +246,36 @@ namespace ObneVik.Tests
 		}
 
 		/// <summary>
+		/// What the device-parameters dialog's Apply sends (its model cannot load under Mono: its field _errorMessageImage is a
+		/// PresentationFramework type): each setting reaches the device manager alone and the device reads it back, '-' being
+		/// no letter, so Apply's compare-before-set sees the new state.
+		/// </summary>
+		[Fact]
+		public void DeviceParameters_EachSettingReachesTheDeviceManagerAloneAndIsReadBack()
+		{
+			string path = Image("disc.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.SelectICItem(catalog.AddImages(Files(path)).Single());
+			DevicesViewModel devices = UnhookedDevices();
+			catalog.MountImage();
+			devices.Refresh();
+			VirtualDevice device = devices.Devices.Single(d => d.Source == path);
+			string folder = Directory.CreateDirectory(Path.Combine(_folder, "mnt")).FullName;
+
+			device.SetDeviceLetter('q');
+			device.SetMountPoint(folder);
+			device.SetDVDRegion(2);
+			device.SetWorkAfterEject(true);
+			Assert.Equal(('Q', folder, 2, true), (device.DeviceLetter, device.MountFolder, device.DvdRegion, device.IsWorkAfterEject));
+
+			device.SetDeviceLetter('-');
+			devices.Refresh();
+			VirtualDevice reread = devices.Devices.Single(d => d.Source == path);
+			Assert.Equal(('-', folder, 2, true), (reread.DeviceLetter, reread.MountFolder, reread.DvdRegion, reread.IsWorkAfterEject));
+		}
+
+		/// <summary>
 		/// A VHD's stored default device is a mask (2: fixed, 1: read-only); the choices read from it and written back.
-		/// The device-parameters dialog's model has fields of WPF types, which Mono cannot load, so its Apply has no test here.
 		/// </summary>
 		[Fact]
 		public void ImageProperties_VhdMask_IsReadIntoTheChoicesAndWrittenBackWithTheChange()

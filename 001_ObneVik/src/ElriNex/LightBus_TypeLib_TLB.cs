@@ -53,7 +53,6 @@ namespace ElriNex
 		enHDD        = 0x00000001,
 		enUSB        = 0x00000002,
 		enOther      = 0x00000003,
-		enDVD        = enODD,
 	}
 
 	public enum EFTError
