@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using DotNetCommon;
 using DotNetCommon.Utils;
 using ElriNex;
+using EngineLib;
 using EngineStandIn;
 using JalraLia.NET.Common.Localization;
+using JalraLia.NET.Common.Utils;
+using Microsoft.Win32;
 using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
@@ -13,9 +18,9 @@ using Xunit;
 namespace ObneVik.Tests
 {
 	/// <summary>
-	/// The wizard page rules whose code runs without WPF. The wizards' steps into the engine name BaseApp (a WPF
-	/// Application, with the nested enums the pages use) and the pages' error rules set a MessageBoxImage; Mono cannot
-	/// load those, so they are not reached here.
+	/// The wizard page rules whose code runs without WPF. The wizards' steps into the engine pass through their progress
+	/// page (WPF-typed fields), and CanMoveToNextPage of most pages sets a MessageBoxImage; Mono cannot load those, so
+	/// the pages' checks are reached through the rules those methods call (WizardPageValidations).
 	/// </summary>
 	public class WizardTests
 	{
@@ -134,6 +139,120 @@ namespace ObneVik.Tests
 			Assert.Equal("free", wizard.FeatureGUID);
 			Assert.False(wizard.IsWizardUnlocked);
 			Assert.False(wizard.CheckFeatureState());
+		}
+	}
+
+	/// <summary>The page models of the operation wizards, with the engine stand-in; the settings they save are restored.</summary>
+	[Collection("start")]
+	public class WizardPageTests : IDisposable
+	{
+		private static readonly string[] SettingsKeys = { "GuiNamespace", "Config\\CustomFolders" };
+		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dtwizpage-" + Guid.NewGuid().ToString("N"));
+		private readonly Dictionary<string, Dictionary<string, object>> _savedSettings = new Dictionary<string, Dictionary<string, object>>();
+
+		public WizardPageTests()
+		{
+			Directory.CreateDirectory(_folder);
+			BaseAppCore.DaemonEngine = new DaemonEngineStandIn(_folder);
+			foreach (string key in SettingsKeys)
+			{
+				using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(RegistryHelper.ProgramKey + "\\" + key))
+					_savedSettings[key] = regKey.GetValueNames().ToDictionary(name => name, name => regKey.GetValue(name));
+			}
+			RegistryHelper.SetValue("Config\\CustomFolders", "CustomFoldersEnabled", false);
+		}
+
+		public void Dispose()
+		{
+			foreach (string key in SettingsKeys)
+			{
+				using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(RegistryHelper.ProgramKey + "\\" + key))
+				{
+					foreach (string name in regKey.GetValueNames().Where(name => !_savedSettings[key].ContainsKey(name)))
+						regKey.DeleteValue(name);
+					foreach (KeyValuePair<string, object> value in _savedSettings[key])
+						regKey.SetValue(value.Key, value.Value);
+				}
+			}
+			BaseAppCore.DaemonEngine = null;
+			Directory.Delete(_folder, true);
+		}
+
+		[Fact]
+		public void VhdPageNeedsAnExistingFolderAndRoomForAFixedDiskOfTheSizeInItsUnit()
+		{
+			var page = new CreateVHDVM(null);
+			page.ImagePath = Path.Combine(_folder, "missing", "disk.vhd");
+			Assert.False(WizardPageValidations.IsPathParamsValid(page));
+			Assert.Equal(4650, page.ErrorText.TranslationId);
+			page.ImagePath = Path.Combine(_folder, "disk.vhd");
+			Assert.True(WizardPageValidations.IsPathParamsValid(page));
+
+			// One more than the free gigabytes: as megabytes it fits, as gigabytes it does not.
+			long free = new DriveInfo(Path.GetPathRoot(_folder)).AvailableFreeSpace;
+			page.Size = (uint)(free / (1024L * 1024 * 1024) + 1);
+			page.SizeMeasurement = BaseAppCore.SizeMeasurement.MB;
+			Assert.True(WizardPageValidations.IsVHDSizeValid(page, true));
+			page.SizeMeasurement = BaseAppCore.SizeMeasurement.GB;
+			Assert.False(WizardPageValidations.IsVHDSizeValid(page, true));
+			Assert.Equal(8687, page.ErrorText.TranslationId);
+			// A dynamic disk grows as it is written, so its size is not checked.
+			Assert.True(WizardPageValidations.IsVHDSizeValid(page, false));
+		}
+
+		[Fact]
+		public void TrueCryptPageNeedsAPasswordConfirmedTheSame()
+		{
+			var page = new CreateTrueCryptVM(null);
+			page.Password = "";
+			Assert.False(WizardPageValidations.IsPasswordParamsValid(page));
+			Assert.Equal(4706, page.ErrorText.TranslationId);
+			page.Password = "secret";
+			page.PasswordConfirm = "Secret";
+			Assert.False(WizardPageValidations.IsPasswordParamsValid(page));
+			Assert.Equal(4201, page.ErrorText.TranslationId);
+			page.PasswordConfirm = "secret";
+			Assert.True(WizardPageValidations.IsPasswordParamsValid(page));
+		}
+
+		[Fact]
+		public void ConverterChecksSplitAndClearedSectorsOnlyWhereTheFormatOffersThem()
+		{
+			var page = new ConverterParamsVM(null);
+			page.CurrentFormat = OutputFormat.MDS;
+			page.IsSplitFileChecked = true;
+			page.SplitSize = 0;
+			Assert.True(page.IsSplitFileEnabled);
+			Assert.False(WizardPageValidations.IsSplitParamsValid(page));
+			page.IsClearSectorsChecked = true;
+			page.StartSector = 20;
+			page.EndSector = 10;
+			Assert.False(WizardPageValidations.IsClearSectorsParamsValid(page));
+
+			// ISO has no parts, cleared sectors, password or compression: asking unchecks them.
+			page.IsSetPasswordChecked = true;
+			page.IsCompressDataEnabled = 1;
+			page.CurrentFormat = OutputFormat.ISO;
+			Assert.False(page.IsSplitFileEnabled || page.IsClearSectorsEnabled || page.IsSetPasswordEnabled || page.CompressImageAllowed);
+			Assert.False(page.IsSplitFileChecked || page.IsClearSectorsChecked || page.IsSetPasswordChecked);
+			Assert.Equal(0, page.IsCompressDataEnabled);
+			Assert.True(WizardPageValidations.IsSplitParamsValid(page));
+			Assert.True(WizardPageValidations.IsClearSectorsParamsValid(page));
+		}
+
+		[Fact]
+		public void BootableImageNeedsAHexadecimalLoadSegmentAndSectorsToLoad()
+		{
+			var page = new EditImageAdvancedOptionsVM(null);
+			page.IsBootable = true;
+			Assert.True(WizardPageValidations.IsBootableParamsValid(page));
+			page.LoadSegment = "7CG";
+			Assert.False(WizardPageValidations.IsBootableParamsValid(page));
+			page.LoadSegment = "7C0";
+			page.SectorsCount = 0;
+			Assert.False(WizardPageValidations.IsBootableParamsValid(page));
+			page.IsBootable = false;
+			Assert.True(WizardPageValidations.IsBootableParamsValid(page));
 		}
 	}
 }

@@ -278,8 +278,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
             MountResult result = MountResult.mrFailed;
             do
             {
-                // The probe repeats until it reports Ok or InvalidPassword. A wrong password is
-                // accepted here and is dealt with only when moving to the next page.
+                // Any result but Ok or InvalidPassword stops here with error 8147. A wrong password
+                // is accepted here and is dealt with only when moving to the next page.
                 BaseApp.daemonEngine.GetMediaManager().CheckImageFile(ImagePath, Password, destinationSize, out result);
                 if (result != MountResult.mrOk && result != MountResult.mrInvalidPassword) // mrFailed, mrAccessDenied, ...
                 {
