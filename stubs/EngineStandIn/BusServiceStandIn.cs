@@ -171,10 +171,33 @@ namespace EngineStandIn
 			return CryptedExtensions.Contains(Path.GetExtension(path).ToLowerInvariant());
 		}
 
+		/// <summary>
+		/// Mounts the image on a new device (no image: an empty drive), with the options of the map bsParams: CurrentDrive
+		/// (a letter, "-" for none), MountFolderPath, DvdRegion, AttachPhysDevice.
+		/// </summary>
 		public void Mount(string bsImagePath, string bsPassword, int nFlags, TDeviceEmulationType emulationType, IDSAsyncResultHandler pResultHandler, string bsParams)
 		{
 			Operation.Run(pResultHandler, report =>
 			{
+				var options = NetworkDeviceManagerStandIn.ReadMap(bsParams);
+				string letter, folder, region, attached;
+				options.TryGetValue("CurrentDrive", out letter);
+				options.TryGetValue("MountFolderPath", out folder);
+				options.TryGetValue("DvdRegion", out region);
+				options.TryGetValue("AttachPhysDevice", out attached);
+				var path = string.IsNullOrEmpty(letter) ? null : letter == "-" ? "" : letter.Substring(0, 1).ToUpperInvariant() + ":";
+				if (!string.IsNullOrEmpty(path) && _devices.Any(d => d.bsDevicePath == path))
+					return ErrorAlreadyExists;
+				if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
+					return Operation.ErrorPathNotFound;
+				var device = new TDevice { edDeviceType = EDeviceType.enODD, bsSource = bsImagePath ?? "", emulationType = emulationType, bsDevicePath = path,
+					bsMountedFolder = folder, nDvdRegion = int.TryParse(region, out var dvdRegion) ? dvdRegion : 0, bsAttachedId = attached };
+				if (string.IsNullOrEmpty(bsImagePath))
+				{
+					AddDevice(device);
+					DevicesChanged(null);
+					return 0;
+				}
 				if (!File.Exists(bsImagePath))
 					return Operation.ErrorFileNotFound;
 				if (_devices.Any(d => string.Equals(d.bsSource, bsImagePath, StringComparison.OrdinalIgnoreCase)))
@@ -189,8 +212,9 @@ namespace EngineStandIn
 				}
 				else if (new ImageInfoStandIn(bsImagePath).ImageValidation != EngineLib.ImageValidation.ivValid)
 					return ErrorInvalidData;
-				var type = HddExtensions.Contains(Path.GetExtension(bsImagePath).ToLowerInvariant()) ? EDeviceType.enHDD : EDeviceType.enODD;
-				AddDevice(new TDevice { edDeviceType = type, bsSource = bsImagePath, emulationType = emulationType });
+				if (HddExtensions.Contains(Path.GetExtension(bsImagePath).ToLowerInvariant()))
+					device.edDeviceType = EDeviceType.enHDD;
+				AddDevice(device);
 				report(100);
 				DevicesChanged(bsImagePath);
 				return 0;
@@ -226,14 +250,14 @@ namespace EngineStandIn
 			});
 		}
 
-		/// <summary>Adds the device under the first free drive letter from E, with a new id.</summary>
+		/// <summary>Adds the device under the drive letter it asks for, else the first free one from E, with a new id.</summary>
 		private void AddDevice(TDevice device)
 		{
 			var letter = Enumerable.Range('E', 22).Select(c => (char)c).FirstOrDefault(c => _devices.All(d => d.bsDevicePath != c + ":"));
 			device.bsId = "dev" + _nextDevice++;
 			device.bsName = Path.GetFileName(device.bsSource);
 			device.bsDeviceType = device.edDeviceType.ToString().Substring(2);
-			device.bsDevicePath = letter == 0 ? "" : letter + ":";
+			device.bsDevicePath = device.bsDevicePath ?? (letter == 0 ? "" : letter + ":");
 			device.bIsAdvancedDevice = device.emulationType == TDeviceEmulationType.etStandard ? 0 : 1;
 			_devices.Add(device);
 		}

@@ -1,5 +1,6 @@
 // Stand-in for the native engine's image catalog and image information: a tree of folders and items kept in memory
 // and written to catalog.xml under the state folder on CommitChanges; image information is read from the real file.
+// The image search walks the real folders and adds what it finds to the catalog.
 // Not the real engine.
 using System;
 using System.Collections.Generic;
@@ -31,9 +32,20 @@ namespace EngineStandIn
 			if (item.Parent == null || !item.Parent.Children.Remove(item))
 				throw Operation.Error(Operation.ErrorNotFound);
 			if (bDeleteFiles != 0)
-				foreach (var path in item.Descendants().Select(i => i.Info.Path).Where(File.Exists))
-					File.Delete(path);
+				foreach (var path in new[] { item }.Concat(item.Descendants()).Select(i => i.Info.Path).Where(File.Exists))
+					foreach (var file in ImageFiles(path))
+						File.Delete(file);
 			_handlers.ForEach(h => h.OnItemDelete(item));
+		}
+
+		/// <summary>The image file, and for a descriptor (.mds) its data file .mdf and split parts .md0, .md1...</summary>
+		private static IEnumerable<string> ImageFiles(string path)
+		{
+			yield return path;
+			if (string.Equals(Path.GetExtension(path), ".mds", StringComparison.OrdinalIgnoreCase))
+				foreach (var part in Directory.GetFiles(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + ".md*"))
+					if (System.Text.RegularExpressions.Regex.IsMatch(Path.GetExtension(part), @"^\.md(f|\d+)$", System.Text.RegularExpressions.RegexOptions.IgnoreCase))
+						yield return part;
 		}
 
 		public void CommitChanges() { Root.ToXml().Save(_file); }
@@ -78,8 +90,67 @@ namespace EngineStandIn
 
 		public void SendInterprocessEvents(int bEnabled) { }
 		public void EnableImageInfoFromNet(ref int pVal) { }
-		public ISearchImagesParameters CreateSearchImagesParameters() { throw new NotSupportedException("CreateSearchImagesParameters"); }
-		public void FindImages(ISearchImagesParameters pSearchParams, int bAsynch) { throw new NotSupportedException("FindImages"); }
+		public ISearchImagesParameters CreateSearchImagesParameters() { return new ParametersStandIn(); }
+
+		/// <summary>
+		/// Searches the folders asked (and their sub-folders when asked) for files with the extensions asked; each one
+		/// found is counted and reported to the log handler, and one not in the catalog yet is added to its root under a
+		/// unique name (the catalog's handlers get OnItemAdd). The catalog is committed at the end, also when canceled.
+		/// </summary>
+		public void FindImages(ISearchImagesParameters pSearchParams, int bAsynch)
+		{
+			var p = (ParametersStandIn)pSearchParams;
+			p.FoundCount = 0;
+			Operation.Run(p.LogHandler, bAsynch, string.Join("; ", p.Folders), report =>
+			{
+				if (p.Extensions.Count == 0)
+					throw Operation.Error(Operation.ErrorInvalidParameter);
+				var folders = p.Folders.Where(Directory.Exists).ToList();
+				bool done = true;
+				for (int i = 0; i < folders.Count && done; i++)
+					done = Search(p, folders[i], 100.0 * i / folders.Count, 100.0 * (i + 1) / folders.Count, report);
+				CommitChanges();
+				return done ? Operation.Ok : Operation.EAbort;
+			});
+		}
+
+		/// <summary>
+		/// Searches one folder, its share of the progress split among its sub-folders; links are not followed, system
+		/// folders only when asked, and a folder that cannot be read is passed over. False once the caller cancels.
+		/// </summary>
+		private bool Search(ParametersStandIn p, string folder, double from, double to, ProgressReport report)
+		{
+			string[] files, folders;
+			var skipped = p.SearchSystemFolders != 0 ? FileAttributes.ReparsePoint : FileAttributes.ReparsePoint | FileAttributes.System;
+			try
+			{
+				files = Directory.GetFiles(folder);
+				folders = p.SearchSubFolders == 0 ? new string[0]
+					: Directory.GetDirectories(folder).Where(f => (new DirectoryInfo(f).Attributes & skipped) == 0).ToArray();
+			}
+			catch (Exception e) when (e is UnauthorizedAccessException || e is IOException)
+			{
+				return report(to);
+			}
+			foreach (var file in files.Where(f => p.Extensions.Contains(Path.GetExtension(f).ToLowerInvariant())))
+			{
+				p.FoundCount++;
+				p.LogHandler?.OnBurnMessage(file, TMediaProcessLogMessageType.lmtInformation);
+				if (Root.Find(file, FieldType.ftFileName) != null)
+					continue;
+				var item = new CatalogItemStandIn(null);
+				Root.GetUniqueName(Path.GetFileNameWithoutExtension(file), out var name);
+				item.Name = name;
+				item.Info.Path = file;
+				item.Info.Validate();
+				ITreeItem added = item;
+				AddItem(Root, ref added);
+			}
+			for (int i = 0; i < folders.Length; i++)
+				if (!Search(p, folders[i], from + (to - from) * i / folders.Length, from + (to - from) * (i + 1) / folders.Length, report))
+					return false;
+			return report(to);
+		}
 	}
 
 	/// <summary>A catalog folder or image item: its children make it a folder.</summary>

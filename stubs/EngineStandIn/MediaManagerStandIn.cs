@@ -438,12 +438,15 @@ namespace EngineStandIn
 			{
 				if (c.Items.Count == 0)
 					throw Operation.Error(ErrorInvalidParameter);
+				// One stage per image: the converter wizard reads the stage reached as the count of images started.
+				c.LogHandler?.SetMaxStages(c.Items.Count);
 				for (int i = 0; i < c.Items.Count; i++)
 				{
 					var item = (ParametersStandIn)c.Items[i];
+					c.LogHandler?.SetCurrentStage(i + 1);
 					using (var source = File.OpenRead(item.SourceImage))
 					using (var destination = File.Create(item.DestImagePath))
-						if (!Operation.Copy(source, destination, -1, report, 100.0 * i / c.Items.Count, 100.0 * (i + 1) / c.Items.Count))
+						if (!Operation.Copy(source, destination, -1, report))
 							return Operation.EAbort;
 				}
 				return 0;

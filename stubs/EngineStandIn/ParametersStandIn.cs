@@ -1,12 +1,12 @@
-// Stand-in for the native engine's operation parameters (burn, erase, grab, copy, save, convert, hash): one plain
-// holder of whatever the caller sets. Not the real engine.
+// Stand-in for the native engine's operation parameters (burn, erase, grab, copy, save, convert, hash, image search):
+// one plain holder of whatever the caller sets. Not the real engine.
 using System.Collections.Generic;
 using EngineLib;
 
 namespace EngineStandIn
 {
 	public class ParametersStandIn : IBurnParameters, IEraseParameters, IGrabParameters, IDiskCopyParameters,
-		ISaveImageParameters, IConvertParameters, IConvertCollection, IHashParameters
+		ISaveImageParameters, IConvertParameters, IConvertCollection, IHashParameters, ISearchImagesParameters
 	{
 		public IMediaProcessLogHandler LogHandler;
 		public int Asynchronous;
@@ -27,6 +27,8 @@ namespace EngineStandIn
 		public string ICImageName;
 		public HashType HashType;
 		public readonly List<IConvertParameters> Items = new List<IConvertParameters>();
+		public readonly List<string> Folders = new List<string>(), Extensions = new List<string>();
+		public int SearchSubFolders, SearchSystemFolders, FoundCount;
 
 		public void SetLogHandler(IMediaProcessLogHandler pVal) { LogHandler = pVal; }
 		public void SetAsynchronous(int bAsynch) { Asynchronous = bAsynch; }
@@ -84,5 +86,17 @@ namespace EngineStandIn
 		public IConvertParameters GetItem(int Index) { return Items[Index]; }
 		public void SetFilePath(string bsFilePath) { HashFilePath = bsFilePath; }
 		public void SetHashType(HashType hashType) { HashType = hashType; }
+		public void AddFolder(string bsFolder) { Folders.Add(bsFolder); }
+		public void AddExtension(string bsFileExtension) { Extensions.Add("." + bsFileExtension.TrimStart('.').ToLowerInvariant()); }
+		public void SetSearchSubFolders(int bSearch) { SearchSubFolders = bSearch; }
+		public void SetSearchSystemFolders(int bSearch) { SearchSystemFolders = bSearch; }
+		public void GetFindedCount(out int pnCount) { pnCount = FoundCount; }
+
+		public void Clear()
+		{
+			Folders.Clear();
+			Extensions.Clear();
+			FoundCount = 0;
+		}
 	}
 }

@@ -9,10 +9,14 @@ using DotNetCommon;
 using ElriNex;
 using EngineLib;
 using EngineStandIn;
+using ObneVik.Utils.FakeInterfaceRealizations;
 using ObneVik.ViewModel;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using ObneVik.ViewModel.ImageCatalog.Items;
 using ObneVik.ViewModel.SecondaryWindows;
+using ObneVik.ViewModel.Wizards;
+using ObneVik.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Pages;
 using Xunit;
 
 namespace ObneVik.Tests
@@ -123,6 +127,58 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
+		public void Delete_AlsoFromDisk_RemovesTheImageWithItsDataFiles()
+		{
+			string descriptor = Image("a/disc.mds");
+			string data = Image("a/disc.mdf");
+			string other = Image("a/disc2.iso");
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.AddImages(Files(descriptor, other));
+
+			catalog.RemoveItems(catalog.ItemsModel.ListChildren.OfType<ICItem>().Where(i => i.ImagePath == descriptor).ToList(), true);
+
+			Assert.False(File.Exists(descriptor) || File.Exists(data));
+			Assert.True(File.Exists(other));
+			Assert.Equal(other, LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Single().ImagePath);
+		}
+
+		/// <summary>
+		/// Scan this PC (Ctrl+F): the engine search the wizard's progress step starts, then the catalog list. The step
+		/// (ScanThisPCWizard.OnShowPage), its progress page and the scan page's folder list (ScanFolderList reads the Windows
+		/// folder's root) cannot run under Mono, so the test makes the step's calls for one chosen folder, with the program's
+		/// non-GUI log handler in place of the progress page, and reads the result through the catalog's view model.
+		/// </summary>
+		[Fact]
+		public void ScanThisPC_AddsTheImagesFoundInTheChosenFoldersToTheCatalog()
+		{
+			string known = Image("scan/known.iso");
+			string found = Image("scan/games/deep/game.mds");
+			Image("scan/notes.txt");
+			Image("elsewhere/other.iso");
+			LoadedCatalog().AddImages(Files(known));
+
+			IImageCatalog engineCatalog = _engine.GetImageCatalog();
+			ISearchImagesParameters search = engineCatalog.CreateSearchImagesParameters();
+			search.AddFolder(Path.Combine(_folder, "scan"));
+			ISupportedImages formats = _engine.GetSupportedImages();
+			for (int i = 0; i < formats.GetCount(); i++)
+				search.AddExtension(Path.GetExtension(formats.GetItem(i).GetMask()).TrimStart('.'));
+			search.SetSearchSubFolders(1);
+			NonGuiIMediaProcessLogHandler handler = new NonGuiIMediaProcessLogHandler();
+			int result = -1;
+			handler.OnActionFinished += r => result = r;
+			search.SetLogHandler(handler);
+			engineCatalog.FindImages(search, 1);
+
+			Assert.True(SpinWait.SpinUntil(() => result != -1, 10000));
+			Assert.Equal(0, result);
+			int count;
+			search.GetFindedCount(out count);
+			Assert.Equal(2, count);
+			Assert.Equal(new[] { known, found }, LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Select(i => i.ImagePath));
+		}
+
+		[Fact]
 		public void MountAndUnmount_ShowTheMountStateOnTheCatalogItem()
 		{
 			string path = Image("disc.iso");
@@ -172,6 +228,36 @@ namespace ObneVik.Tests
 			((ICItem)catalog.ItemsModel).ChangeImageMountState(path.ToLower());
 
 			Assert.True(image.IsMounted);
+		}
+
+		/// <summary>
+		/// Advanced mount: the options of the wizard's pages reach the device. The wizard's last step names BaseApp, so the
+		/// test hands the wizard's parameters to the devices panel as that step does.
+		/// </summary>
+		[Fact]
+		public void AdvancedMount_TheDeviceTakesTheLetterOrFolderAndTheRegionChosen()
+		{
+			string first = Image("disc.iso");
+			string second = Image("other.iso");
+			DevicesViewModel devices = UnhookedDevices();
+			var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
+			wizard.SetImagePath(first);
+			var emulation = (AdvancedMountEmuTypeVM)wizard.Pages[1].Model;
+			emulation.CurrentDvdRegion = emulation.DvdRegions[2];
+
+			devices.AdvancedMount(first, wizard.EmulationType, wizard.MountParameters(), null);
+			wizard.SetImagePath(second);
+			emulation.MountToFolder = true;
+			emulation.MountFolderPath = _folder;
+			devices.AdvancedMount(second, wizard.EmulationType, wizard.MountParameters(), null);
+
+			devices.Refresh();
+			VirtualDevice onLetter = devices.Devices.Single(d => d.Source == first);
+			Assert.Equal(((AdvancedMountVM)wizard.Pages[0].Model).CurrentDrive.Value[0], onLetter.DeviceLetter);
+			Assert.Equal(2, onLetter.DvdRegion);
+			VirtualDevice inFolder = devices.Devices.Single(d => d.Source == second);
+			Assert.Equal('-', inFolder.DeviceLetter);
+			Assert.Equal(_folder, inFolder.MountFolder);
 		}
 
 		[Fact]

@@ -13,6 +13,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             : base(wizard)
         {
             ScanFoldersCollection = new ScanFolderList();
+            ScanFoldersCollection.ResetToDefault();
             SelectedItems = new List<ScanFolder>();
             PageName.TranslationId = 9040;
         }
