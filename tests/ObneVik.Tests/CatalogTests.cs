@@ -376,5 +376,46 @@ namespace ObneVik.Tests
 
 			Assert.Equal(1, properties.GetVHDParamsFromMask());
 		}
+
+		/// <summary>
+		/// The list view's rows are bound to IsSelectedInList, so clearing the flag deselects the row, whose selection
+		/// change comes back as DeSelectICItem while DeSelectAll is still going through the selection.
+		/// </summary>
+		[Fact]
+		public void DeSelectAll_WhileTheListDeselectsEachRowBack_ClearsTheWholeSelection()
+		{
+			ICListViewModel catalog = LoadedCatalog();
+			List<ICItem> images = catalog.AddImages(Files(Image("a.iso"), Image("b.iso")));
+			foreach (ICItem image in images)
+			{
+				catalog.SelectICItem(image);
+				image.PropertyChanged += (s, e) => { if (e.PropertyName == "IsSelectedInList" && !image.IsSelectedInList) catalog.DeSelectICItem(image); };
+			}
+
+			catalog.DeSelectAll();
+
+			Assert.Empty(catalog.SelectedItems);
+			Assert.DoesNotContain(images, i => i.IsSelectedInList);
+		}
+
+		/// <summary>The image dialogs of the context menu act on an image; a catalog folder offers none of them.</summary>
+		[Fact]
+		public void ImageDialogs_AreOfferedForAnImage_NotForAFolder()
+		{
+			ITreeItems root;
+			_engine.GetImageCatalog().GetRootFolder(out root);
+			ITreeItem folderItem = null;
+			_engine.GetImageCatalog().AddItem(root, ref folderItem);
+			folderItem.Name = "Games";
+			ICListViewModel catalog = LoadedCatalog();
+			ICItem image = catalog.AddImages(Files(Image("a.iso"))).Single();
+			ICItem folder = catalog.ItemsModel.ListChildren.OfType<ICItem>().Single(i => i.IsTreeItem);
+
+			catalog.SelectICItem(folder);
+			Assert.DoesNotContain(new[] { catalog.ImageInfoCommand, catalog.BoxArtCommand, catalog.PropertiesCommand }, c => c.CanExecute(null));
+			catalog.DeSelectAll();
+			catalog.SelectICItem(image);
+			Assert.All(new[] { catalog.ImageInfoCommand, catalog.BoxArtCommand, catalog.PropertiesCommand }, c => Assert.True(c.CanExecute(null)));
+		}
 	}
 }

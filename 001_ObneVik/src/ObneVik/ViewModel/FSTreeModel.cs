@@ -370,7 +370,9 @@ namespace ObneVik.ViewModel
         #endregion
         void ExecuteInProperThread(MethodInvoker d, bool fromThread)
         {
-            if (fromThread)
+            // The data wizard adds its files on a worker thread without the flag: the tree's items and the replace
+            // prompt still go to the window's thread.
+            if (fromThread || !BaseApp.m_MainWnd.Dispatcher.CheckAccess())
             {
                 BaseApp.m_MainWnd.Dispatcher.Invoke(d);
             }

@@ -76,8 +76,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         public ICommand AddToCatalogCommand => _addToCatalogCommand ?? (_addToCatalogCommand = new RelayCommand(AddToCatalog));
         public ICommand RefreshCommand => _refreshCommand ?? (_refreshCommand = new RelayCommand(Refresh));
         public ICommand DeleteCommand => _deleteCommand ?? (_deleteCommand = new RelayCommand(DeleteSelected, () => SelectedItems.Count > 0));
-        public ICommand ImageInfoCommand => _imageInfoCommand ?? (_imageInfoCommand = new RelayCommand(ShowImageInfo, () => SelectedImage != null));
-        public ICommand BoxArtCommand => _boxArtCommand ?? (_boxArtCommand = new RelayCommand(ShowBoxArt, () => SelectedImage != null));
+        public ICommand ImageInfoCommand => _imageInfoCommand ?? (_imageInfoCommand = new RelayCommand(ShowImageInfo, () => SelectedImage != null && SelectedImage.IsImage));
+        public ICommand BoxArtCommand => _boxArtCommand ?? (_boxArtCommand = new RelayCommand(ShowBoxArt, () => SelectedImage != null && SelectedImage.IsImage));
         public ICommand PropertiesCommand => _propertiesCommand ?? (_propertiesCommand = new RelayCommand(ShowImageProperties, () => SelectedImage != null && SelectedImage.IsImage));
 
         /// <summary>The item selected last, or null.</summary>
@@ -150,7 +150,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
 
         public void DeSelectAll()
         {
-            foreach (ItemModel item in SelectedItems)
+            // A copy: the list view deselects each row back through DeSelectICItem (its IsSelected binding).
+            foreach (ItemModel item in SelectedItems.ToList())
                 item.IsSelectedInList = false;
             SelectedItems.Clear();
         }

@@ -1255,7 +1255,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                                 foreach (LUNItem oldItem in _LUNsCollection)
                                 {
                                     LUNItem newItem = new LUNItem();
-                                    newItem.Name = oldItem.Name;
+                                    newItem.IQNName = oldItem.IQNName;
                                     newItem.IsChecked = oldItem.IsChecked;
                                     _oldItems.Add(newItem);
                                 }

@@ -214,6 +214,12 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         protected override string RegistrySaveKey => "ISCSISort";
         protected override bool IsICList => true;
 
+        /// <summary>The page's State column sorts by the state shown; every other column by the name.</summary>
+        protected override IComparable SortKey(ItemModel item, SortBy sortBy)
+        {
+            return sortBy == SortBy.State ? (item as ISCSIItem)?.State ?? "" : item.Name ?? "";
+        }
+
         private void GetISCSIServersFromRegistry()
         {
             string sServerPort = "";
