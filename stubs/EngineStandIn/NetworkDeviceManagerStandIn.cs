@@ -283,25 +283,31 @@ namespace EngineStandIn
 		public void SubscribeToProgress(string bsDevId, string bsMap) { GetDeviceById(bsDevId); }
 		public void UnSubscribeFromProgress(string bsDevId, string bsMap) { GetDeviceById(bsDevId); }
 
-		/// <summary>bsMap is a file's map; the thumbnail of the file at its Path is a copy under network/thumbnails.</summary>
+		/// <summary>bsMap lists file maps (count, 0..n-1); the thumbnail of the file at each one's Path is a copy under network/thumbnails.</summary>
 		public void AddToThumbnailQueue(string bsDevId, string bsMap)
 		{
 			Online(bsDevId);
-			Queued.Add(bsDevId + "/" + bsMap);
-			string path;
-			ReadMap(bsMap).TryGetValue("Path", out path);
-			var file = LocalPath(bsDevId, path);
-			var thumbnail = Path.Combine(_folder, "thumbnails", bsDevId.Replace(':', '_') + "_" + (path ?? "").Replace('/', '_'));
-			if (File.Exists(file))
+			foreach (string path in QueuedPaths(bsMap))
 			{
-				Directory.CreateDirectory(Path.GetDirectoryName(thumbnail));
-				File.Copy(file, thumbnail, true);
+				Queued.Add(bsDevId + "/" + path);
+				var file = LocalPath(bsDevId, path);
+				var thumbnail = Path.Combine(_folder, "thumbnails", bsDevId.Replace(':', '_') + "_" + path.Replace('/', '_'));
+				if (File.Exists(file))
+				{
+					Directory.CreateDirectory(Path.GetDirectoryName(thumbnail));
+					File.Copy(file, thumbnail, true);
+				}
+				Raise(h => h.OnThumbnailGot(bsDevId, path, File.Exists(file) ? thumbnail : "", File.Exists(file) ? 0 : Operation.ErrorFileNotFound));
 			}
-			Raise(h => h.OnThumbnailGot(bsDevId, path, File.Exists(file) ? thumbnail : "", File.Exists(file) ? 0 : Operation.ErrorFileNotFound));
 		}
 
-		public void RemoveFromThumbnailQueue(string bsDevId, string bsMap) { Queued.Remove(bsDevId + "/" + bsMap); }
-		public void RemoveFromPreviewQueue(string bsDevId, string bsMap) { Queued.Remove(bsDevId + "/" + bsMap); }
+		private static IEnumerable<string> QueuedPaths(string bsMap)
+		{
+			return ReadList(bsMap).Select(f => { string path; ReadMap(f).TryGetValue("Path", out path); return path ?? ""; }).ToList();
+		}
+
+		public void RemoveFromThumbnailQueue(string bsDevId, string bsMap) { Queued.ExceptWith(QueuedPaths(bsMap).Select(p => bsDevId + "/" + p)); }
+		public void RemoveFromPreviewQueue(string bsDevId, string bsMap) { Queued.ExceptWith(QueuedPaths(bsMap).Select(p => bsDevId + "/" + p)); }
 
 		public void CancelTask(TTaskIdent taskIdent) { EndTask(taskIdent.taskId, Operation.ErrorCancelled, 0); }
 		public void ResendTask(int nTaskId) { EndTask(nTaskId, 0, 1); }

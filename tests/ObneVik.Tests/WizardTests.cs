@@ -77,6 +77,16 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
+		public void OnlyTheLastPageOfTheAdvancedMountCarriesTheMountText()
+		{
+			var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
+			wizard.Pages[0].Model.SetNextButtonText();
+			wizard.Pages[1].Model.SetNextButtonText();
+			Assert.NotEqual(9288, wizard.Pages[0].Model.NextButtonText.TranslationId);
+			Assert.Equal(9288, wizard.Pages[1].Model.NextButtonText.TranslationId);
+		}
+
+		[Fact]
 		public void EmulationPageRules()
 		{
 			var page = new AdvancedMountEmuTypeVM(null, new Localizable(9288));
@@ -146,7 +156,7 @@ namespace ObneVik.Tests
 	[Collection("start")]
 	public class WizardPageTests : IDisposable
 	{
-		private static readonly string[] SettingsKeys = { "GuiNamespace", "Config\\CustomFolders" };
+		private static readonly string[] SettingsKeys = { "GuiNamespace", "Config\\CustomFolders", "Config" };
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), "dtwizpage-" + Guid.NewGuid().ToString("N"));
 		private readonly Dictionary<string, Dictionary<string, object>> _savedSettings = new Dictionary<string, Dictionary<string, object>>();
 
@@ -198,6 +208,15 @@ namespace ObneVik.Tests
 			Assert.Equal(8687, page.ErrorText.TranslationId);
 			// A dynamic disk grows as it is written, so its size is not checked.
 			Assert.True(WizardPageValidations.IsVHDSizeValid(page, false));
+		}
+
+		[Fact]
+		public void APageAddsItsImageToTheCatalogAsTheGeneralPreferenceSays()
+		{
+			DotNetCommon.Utils.Settings.SetBool(SettingsOption.AddToIC, false);
+			Assert.False(new CreateVHDVM(null).IsAddToICEnabled);
+			DotNetCommon.Utils.Settings.SetBool(SettingsOption.AddToIC, true);
+			Assert.True(new CreateVHDVM(null).IsAddToICEnabled);
 		}
 
 		[Fact]

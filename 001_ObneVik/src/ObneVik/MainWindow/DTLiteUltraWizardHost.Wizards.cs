@@ -4,6 +4,7 @@
  * (DTWizardViewModel), which the program never created.
  */
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using DotNetCommon.ViewModel.Wizards.Base;
@@ -140,7 +141,13 @@ namespace ObneVik.MainWindow
 
         public void CreateGrabDiskWizard(string devicePath)
         {
-            RestartWizard(ProjectType.GrabImage, 0);
+            DTWizardBase wizard = RestartWizard(ProjectType.GrabImage, 0);
+            if (wizard != null && !string.IsNullOrEmpty(devicePath))
+            {
+                // The disc is read from the drive the command line names (by its letter); another keeps the page's own.
+                MakeDiscImageVM page = (MakeDiscImageVM)wizard.FirstPage.Model;
+                page.CurrentPhysicalDevice = page.PhysicalDevices.FirstOrDefault(device => char.ToUpperInvariant((char)device.Value.GetLetter()) == char.ToUpperInvariant(devicePath[0])) ?? page.CurrentPhysicalDevice;
+            }
         }
 
         public void CreateRamWizard(string imagePath)
@@ -188,7 +195,8 @@ namespace ObneVik.MainWindow
                 FilteredWizard wizard = new FilteredWizard(type, this);
                 launchers.Children.Add(new Button { Content = wizard.WizardName, Command = wizard.LaunchCommand });
             }
-            catalog.Content = new WizardCatalogContainerUserControl { WizardCatalogType = catalogType, Column1 = launchers };
+            // The type of the first wizard is set first: the USB catalog gates its buttons by it.
+            catalog.Content = new WizardCatalogContainerUserControl { ProjectType = wizards[0], WizardCatalogType = catalogType, Column1 = launchers };
         }
     }
 }

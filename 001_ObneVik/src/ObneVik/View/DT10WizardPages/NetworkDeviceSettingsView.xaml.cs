@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -54,10 +55,12 @@ namespace ObneVik.View.DT10WizardPages
                 var programFilesX86Folder = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86).TrimEnd('\\');
                 var perfLogFolder = @"C:\PerfLogs";
 
-                bool isWindowsFolder = directoryInfo.FullName.ToLower().Contains(windowsFolder.ToLower());
-                bool isProgramFilesFolder = directoryInfo.FullName.ToLower().Contains(programFilesFolder.ToLower());
-                bool isProgramFilesX86Folder = directoryInfo.FullName.ToLower().Contains(programFilesX86Folder.ToLower());
-                bool isPerfLogFolder = directoryInfo.FullName.ToLower().Contains(perfLogFolder.ToLower());
+                // The folder itself or one inside it ("C:\Program Files Data" is neither).
+                Func<string, bool> isIn = folder => (directoryInfo.FullName.TrimEnd('\\') + "\\").StartsWith(folder.TrimEnd('\\') + "\\", StringComparison.OrdinalIgnoreCase);
+                bool isWindowsFolder = isIn(windowsFolder);
+                bool isProgramFilesFolder = isIn(programFilesFolder);
+                bool isProgramFilesX86Folder = isIn(programFilesX86Folder);
+                bool isPerfLogFolder = isIn(perfLogFolder);
 
                 if (isWindowsFolder || isProgramFilesFolder || isProgramFilesX86Folder || isPerfLogFolder)
                 {
@@ -88,6 +91,13 @@ namespace ObneVik.View.DT10WizardPages
                 _dataContext.RemoveAuthDeviceCommand.Execute(null);
                 AuthDevicesListView.Focus();
             }
+        }
+
+        /// <summary>Each menu item's header is the program's text named by the item (its x:Name).</summary>
+        private void ContextMenu_Opened(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in ((ContextMenu)sender).Items.OfType<MenuItem>())
+                item.Header = DTLocalization.GetString(item.Name);
         }
 
         private void MenuItem_OnClick(object sender, RoutedEventArgs e)

@@ -95,6 +95,7 @@ namespace ObneVik.View.WizardCatalogs
                         //Not free features
                         case ProjectType.NewVHDX:
                         case ProjectType.BootableUSB:
+                        case ProjectType.WriteImageUSB: // the program's bootable-USB wizard, which the USB catalog opens first
                         case ProjectType.NewISOFromDisc:
 
                         case ProjectType.VHDConverter:

@@ -55,10 +55,10 @@ namespace ObneVik.View.WizardPages
 
         private void progressBar_Loaded(object sender, RoutedEventArgs e)
         {
-            // On Windows 8 or later the bar keeps the style set in XAML.
+            // On Windows 8 or later the bar keeps the style set in XAML; so does it where no resource holds the older style.
             if (!UACHelper.IsWindows8OrHigher())
             {
-                this.progressBar.Style = Application.Current.FindResource("ProgressBarWin7") as Style;
+                this.progressBar.Style = Application.Current.TryFindResource("ProgressBarWin7") as Style;
             }
         }
     }

@@ -63,7 +63,7 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 		private ViewModelPair<NetDeviceCategory> _selectedCategory;
 		/// <summary>
 		/// True while a category request is in flight. It disables RefreshCategoriesCommand and is
-		/// cleared only by OnCategoriesRequestFinished.
+		/// cleared by OnCategoriesRequestFinished (or a failed request).
 		/// </summary>
 		private bool _isCatListRefreshing;
 		/// <summary>
@@ -174,14 +174,15 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 			try
 			{
-				// The flag is raised only after the request call returns. When the call throws
-				// COMException, the flag keeps its old value and the service is treated as
-				// stopped.
-				BaseDSServiceApp.networkDeviceManager.RequestCategories(Device.Id);
+				// The flag is raised before the request, since the service may answer (and
+				// OnCategoriesRequestFinished clear it) before the call returns. When the call
+				// throws COMException, the flag is cleared and the service is treated as stopped.
 				IsCatListRefreshing = true;
+				BaseDSServiceApp.networkDeviceManager.RequestCategories(Device.Id);
 			}
 			catch (COMException)
 			{
+				IsCatListRefreshing = false;
 				BaseDSServiceApp.OnServiceStopped();
 			}
 		}

@@ -194,9 +194,11 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
                 }
                 catch (COMException)
                 {
-                    // On a COM failure the new view is dropped, the app is told the service
-                    // stopped, and the current view stays unchanged.
+                    // On a COM failure the new view is dropped (and disposed, so it stops taking
+                    // the device's events), the app is told the service stopped, and the current
+                    // view stays unchanged.
                     DeviceFilesVMs.Remove(networkDeviceFilesVM);
+                    networkDeviceFilesVM.Dispose();
                     BaseDSServiceApp.OnServiceStopped();
                     return;
                 }

@@ -97,6 +97,8 @@ namespace ObneVik.ViewModel.Wizards {
                         return;
                 }
 
+                // The letter is taken afresh at each Add: the one found when the wizard was made may be in use by now.
+                _sourcePage.FillDriveLetters();
                 SerializableMap map = new SerializableMap();
                 // AttachPhysDevice is added only when attaching is both chosen and enabled and a
                 // physical device is selected, so a reader must treat the key as optional even

@@ -22,8 +22,6 @@ namespace ObneVik.ViewModel.Wizards
 
         public override string FeatureGUID => "free";
 
-        public override int PreProgressPageNextBtnTextTranslationId => 9288;
-
         protected override void CreatePages()
         {
             base.CreatePages();

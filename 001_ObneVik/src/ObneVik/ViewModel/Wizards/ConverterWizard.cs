@@ -62,7 +62,7 @@ namespace ObneVik.ViewModel.Wizards
                 }
                 
                 //Will encrypt?
-                if (converterParamsPage.IsSetPasswordEnabled)
+                if (converterParamsPage.IsSetPasswordChecked && converterParamsPage.IsSetPasswordEnabled)
                 {
                     password = converterParamsPage.Password;
                 }

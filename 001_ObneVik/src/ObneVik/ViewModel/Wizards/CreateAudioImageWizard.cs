@@ -36,7 +36,7 @@ namespace ObneVik.ViewModel.Wizards
             if (WizardType == ProjectType.EditAudioImage)
             {
                 EngineHelper.GoUrl("http://help.example/advanced\\EditImage");
-                new SenderGoogleAnalytics().SendMessageEvent("Wizards", ProjectType.EditDataImage.ToString(), "Help", 0, false);
+                new SenderGoogleAnalytics().SendMessageEvent("Wizards", ProjectType.EditAudioImage.ToString(), "Help", 0, false);
             }
             else base.WizardHelp();
         }

@@ -124,6 +124,7 @@ namespace ObneVik.ViewModel.Wizards
                                         _progressPageVM.LogTextItems.Add(new LogTextItem(Localization.GetString(8761), DateTime.Now.ToLongTimeString()));
                                         break;
                                     case WriteFlashResult.FlashWriteError:
+                                    default: // a result the helper gives besides these (not formatted, no connection, volume in use) is a failure too
                                         _progressPageVM.LogTextItems.Add(new LogTextItem(Localization.GetString(8763), DateTime.Now.ToLongTimeString()));
                                         formatSuccess = false;
                                         break;
@@ -139,8 +140,6 @@ namespace ObneVik.ViewModel.Wizards
                                         _progressPageVM.LogTextItems.Add(new LogTextItem(Localization.GetString(8777), DateTime.Now.ToLongTimeString()));
                                         formatSuccess = false;
                                         break;
-                                    default:
-                                        throw new ArgumentOutOfRangeException();
                                 }
                                 _progressPageVM.IsIndeterminate = false;
                             }, true);

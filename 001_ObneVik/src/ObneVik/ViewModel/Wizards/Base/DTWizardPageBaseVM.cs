@@ -23,7 +23,8 @@ namespace ObneVik.ViewModel.Wizards.Base
 		private bool _currentPlannedOperationFinished;
 		private bool _firstStepEnabled = true;
 		private bool _closeEnabled = true;
-		private bool _isAddToICEnabled;
+		// A new page adds its result to the image catalog as the general preference says (on when never set).
+		private bool _isAddToICEnabled = DotNetCommon.Utils.Settings.GetBool(DotNetCommon.Utils.SettingsOption.AddToIC, true);
 		private string _pathInIC = "";
 
 		public DTWizardPageBaseVM(DTWizardBase wizard)

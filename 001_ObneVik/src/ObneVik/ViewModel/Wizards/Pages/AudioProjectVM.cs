@@ -101,13 +101,16 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 return;
             }
+            // The engine's list is what is burnt or saved, so the track takes the new text there too.
             if (column == 1)
             {
                 ListViewAudio[index].Name = value;
+                m_AudioList.SetTitle(index, value);
             }
             else if (column == 2)
             {
                 ListViewAudio[index].Author = value;
+                m_AudioList.SetAuthor(index, value);
             }
         }
 
@@ -138,6 +141,17 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 _player.Play();
                 ListViewAudio[index].IsPlaying = true;
             }
+        }
+
+        /// <summary>The licence gate, as on the data project page: without the wizard's feature the operation is not started.</summary>
+        public override bool MoveNextPageCommandExecute()
+        {
+            BaseApp.m_License.CheckLicense();
+            if (!Wizard.CheckFeatureState())
+            {
+                return false;
+            }
+            return base.MoveNextPageCommandExecute();
         }
 
         /// <summary>Reads the rows back from the engine's list; the planned space is their total size.</summary>
