@@ -29,5 +29,7 @@ namespace DotNetCommon.Interfaces
 		UserControl CreateAddNetworkDrivePage();
 		UserControl CreateAdvancedMountVhdPage();
 		UserControl CreateAdvancedMountEmuTypePage();
+		UserControl CreateBackupTypePage();
+		UserControl CreateBackupSourcePage();
 	}
 }

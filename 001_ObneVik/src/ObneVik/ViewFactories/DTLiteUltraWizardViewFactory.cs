@@ -134,5 +134,15 @@ namespace ObneVik.ViewFactories
 		{
 			return new AdvancedMountEmuTypeView();
 		}
+
+		public UserControl CreateBackupTypePage()
+		{
+			return new ObneVik.View.DT10WizardPages.BackupTypeView();
+		}
+
+		public UserControl CreateBackupSourcePage()
+		{
+			return new ObneVik.View.DT10WizardPages.BackupSourceView();
+		}
 	}
 }

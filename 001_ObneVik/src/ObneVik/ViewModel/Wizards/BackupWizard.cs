@@ -1,9 +1,9 @@
 /*
  * Makes a backup task: the task page (name; this PC or a network device as the target), the source page (a folder
  * with the sub-folders left out, or the device's categories), then the progress page. Next into the progress page
- * creates the task: through the bus service's backup manager for a local task, or by finishing the task the network
- * device prepared. The page that chooses a local task's destination is not in the repository, so a local task is
- * created without one.
+ * creates the task: through the bus service's backup manager for a local task (an edited one gets its parameters
+ * set), or by finishing the task the network device prepared. The page that chooses a local task's destination is
+ * not in the repository, so a local task is created without one.
  */
 using System;
 using System.Diagnostics;
@@ -34,10 +34,10 @@ namespace ObneVik.ViewModel.Wizards
         {
             base.CreatePages();
             _typePage = new BackupTypeVM(this);
-            pages.Add(new WizardPageViewAndModel(() => null, _typePage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateBackupTypePage(), _typePage));
             _sourcePage = new BackupSourceVM(this);
             _sourcePage.BackupTypeVM = _typePage;
-            pages.Add(new WizardPageViewAndModel(() => null, _sourcePage));
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateBackupSourcePage(), _sourcePage));
             _progressPageVM = new ProgressPageVM(this);
             pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));
         }
@@ -91,7 +91,10 @@ namespace ObneVik.ViewModel.Wizards
                         task.bsSourceExceptions = _sourcePage.GetExceptionFoldersInbase64();
                         task.startDate = DateTime.Now;
                         task.bStartTask = 1;
-                        BaseApp.dsBusService.BackupManager.CreateTask(task, (uint)Process.GetCurrentProcess().Id, _progressPageVM);
+                        if (_sourcePage.EditableBackupItem is BackupItem edited)
+                            BaseApp.dsBusService.BackupManager.SetTaskParameters(edited.GUID, task, _progressPageVM);
+                        else
+                            BaseApp.dsBusService.BackupManager.CreateTask(task, (uint)Process.GetCurrentProcess().Id, _progressPageVM);
                     }
                 }
                 catch (COMException)

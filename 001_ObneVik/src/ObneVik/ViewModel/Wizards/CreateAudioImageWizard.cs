@@ -59,6 +59,7 @@ namespace ObneVik.ViewModel.Wizards
 
             _editImageAdvancedOptionsVM = new EditImageAdvancedOptionsVM(this);
             _audioProjectVM.LinkedViewModelVM = _editImageAdvancedOptionsVM;
+            pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CrateEditImageAdvancedOptionsPage(), _editImageAdvancedOptionsVM));
 
             _progressPageVM = new ProgressPageVM(this);
             pages.Add(new WizardPageViewAndModel(() => WizardViewFactory.CreateProgressPage(), _progressPageVM));

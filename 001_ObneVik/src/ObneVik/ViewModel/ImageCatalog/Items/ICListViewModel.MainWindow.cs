@@ -23,7 +23,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         /// <summary>Opens the scan-this-PC wizard, which adds the images it finds to the catalog.</summary>
         public void ScanPC(object parameter)
         {
-            MainWindow.DTLiteUltraMainWindowVM.Instance.HomeHost.Model.ActivateWizard(ProjectType.ScanThisPC);
+            MainWindow.DTLiteUltraMainWindowVM.Instance.HomeHost.Model.CreateScanThisPCWizard();
             ObneVik.Utils.EventAggregator.FireShowWizardPanel();
         }
     }
