@@ -21,6 +21,7 @@ namespace DotNetCommon
 			Closing += (s, e) => WindowClosing(s, e);
 			SourceInitialized += (s, e) => HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
 			Loaded += (s, e) => FixMinHeightWidthAccordingToDPIAndResolution();
+			StateChanged += (s, e) => ObneVik.Utils.EventAggregator.FireWindowStateChanged();
 		}
 
 		public BaseMainWindowVM MainWindowViewModel => DataContext as BaseMainWindowVM;
@@ -106,6 +107,7 @@ namespace DotNetCommon
 						BaseAppCore.FireDeviceChanged((char)('A' + i) + ":", false);
 					}
 				}
+				ObneVik.Utils.EventAggregator.FireDiskAddedRemoved();
 			}
 			if (msg == RestoreWindow)
 			{

@@ -74,6 +74,10 @@ namespace DotNetCommon.Licensing
 			_info = new LicenseInfo(result);
 			OnPropertyChanged("Info");
 			EventAggregator.FireLicenseUpdated();
+			if (result.NewVersionAvailable != 0)
+			{
+				EventAggregator.FireUpdateIsAvailable();
+			}
 		}
 
 		/// <summary>The features as the engine lists them; force asks the engine to check again rather than answer from its last check.</summary>

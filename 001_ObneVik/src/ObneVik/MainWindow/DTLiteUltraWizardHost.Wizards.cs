@@ -180,7 +180,7 @@ namespace ObneVik.MainWindow
         /// </summary>
         private void FillWizardCatalogs()
         {
-            FillWizardCatalog(_wizardCatalogs[1], WizardCatalogType.Drives, ProjectType.DriveCreate, ProjectType.AdvancedMount, ProjectType.AddNetworkDevice);
+            FillWizardCatalog(_wizardCatalogs[1], WizardCatalogType.Drives, ProjectType.AdvancedMount, ProjectType.AddNetworkDevice);
             FillWizardCatalog(_wizardCatalogs[3], WizardCatalogType.ImageEditor, ProjectType.GrabImage, ProjectType.ConvertImage, ProjectType.CreateDataImage, ProjectType.CreateAudioImage);
             FillWizardCatalog(_wizardCatalogs[4], WizardCatalogType.Burn, ProjectType.BurnImage, ProjectType.BurnData, ProjectType.BurnAudio, ProjectType.CopyDisc, ProjectType.EraseDisc);
             FillWizardCatalog(_wizardCatalogs[5], WizardCatalogType.VHD, ProjectType.CreateVHD, ProjectType.CreateTrueCryptImage, ProjectType.CreateRAMDisc, ProjectType.WritableROM);

@@ -29,6 +29,7 @@ namespace ObneVik.ViewModel.Wizards.Base
 			MovePreviousCommand = new RelayCommand(MoveToPreviousPage);
 			MoveFirstCommand = new RelayCommand(() => CurrentPage = FirstPage);
 			WizardHelpCommand = new RelayCommand(WizardHelp);
+			MainWindowCommand = new RelayCommand(() => ObneVik.Utils.EventAggregator.FireHideWizardPanel(this));
 		}
 
 		public DTWizardHostBase Host { get; private set; }
@@ -42,6 +43,9 @@ namespace ObneVik.ViewModel.Wizards.Base
 		public ICommand MoveFirstCommand { get; private set; }
 
 		public ICommand WizardHelpCommand { get; private set; }
+
+		/// <summary>The page's main-window button: back to the main window (MainWindowButtonText).</summary>
+		public ICommand MainWindowCommand { get; private set; }
 
 		public IList<WizardPageViewAndModel> Pages
 		{
