@@ -58,6 +58,8 @@ namespace ObneVik.ViewModel.Wizards
             {
                 _typePage.EditableBackupItem = item;
                 _sourcePage.EditableBackupItem = item;
+                _typePage.TaskName = item.Name;
+                _sourcePage.SourcePath = item.SourceName;
             }
         }
 
@@ -92,7 +94,11 @@ namespace ObneVik.ViewModel.Wizards
                         task.startDate = DateTime.Now;
                         task.bStartTask = 1;
                         if (_sourcePage.EditableBackupItem is BackupItem edited)
+                        {
+                            // An edited task keeps the destination it has.
+                            task.bsDestination = edited.DestinationPath;
                             BaseApp.dsBusService.BackupManager.SetTaskParameters(edited.GUID, task, _progressPageVM);
+                        }
                         else
                             BaseApp.dsBusService.BackupManager.CreateTask(task, (uint)Process.GetCurrentProcess().Id, _progressPageVM);
                     }
