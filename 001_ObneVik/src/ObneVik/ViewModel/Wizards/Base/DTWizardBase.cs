@@ -30,6 +30,7 @@ namespace ObneVik.ViewModel.Wizards.Base
 			MoveFirstCommand = new RelayCommand(() => CurrentPage = FirstPage);
 			WizardHelpCommand = new RelayCommand(WizardHelp);
 			MainWindowCommand = new RelayCommand(() => ObneVik.Utils.EventAggregator.FireHideWizardPanel(this));
+			LearnMoreCommand = new RelayCommand(() => BaseApp.LearnMore(FeatureGUID));
 		}
 
 		public DTWizardHostBase Host { get; private set; }
@@ -46,6 +47,9 @@ namespace ObneVik.ViewModel.Wizards.Base
 
 		/// <summary>The page's main-window button: back to the main window (MainWindowButtonText).</summary>
 		public ICommand MainWindowCommand { get; private set; }
+
+		/// <summary>The licence page with the wizard's feature, offered while IsVisibleLearnMoreBtn.</summary>
+		public ICommand LearnMoreCommand { get; private set; }
 
 		public IList<WizardPageViewAndModel> Pages
 		{
