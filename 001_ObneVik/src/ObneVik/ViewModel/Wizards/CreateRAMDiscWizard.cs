@@ -137,7 +137,7 @@ namespace ObneVik.ViewModel.Wizards
             this.ramPage.ImagePath = imagePath;
 
             //check if everything is ok to create a drive silently
-            if (!this.ramPage.Wizard.IsWizardUnlocked || !this.ramPage.CanMoveToNextPage(true, true) || this.ramPage.Size * Math.Pow(1024, (int)this.ramPage.SizeMeasurement - 2) > this.ramPage.ReccommendedRAM) 
+            if (!this.ramPage.Wizard.IsWizardUnlocked || !this.ramPage.CanMoveToNextPage(true, true) || this.ramPage.PlannedSpace > this.ramPage.ReccommendedRAM) 
             {
                 // On any failed check the settings page is shown instead, so the user can correct
                 // the input, and 1 is returned.
