@@ -1,10 +1,20 @@
 using System;
+using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using DotNetCommon;
 using DotNetCommon.Utils;
+using ElriNex;
 using EngineLib;
 using EngineStandIn;
 using JalraLia.NET.Common.Utils;
+using ObneVik.Utils;
+using ObneVik.ViewModel;
+using ObneVik.ViewModel.ImageCatalog.Items;
+using ObneVik.ViewModel.Wizards;
+using ObneVik.ViewModel.Wizards.Base;
+using ObneVik.ViewModel.Wizards.Pages;
 using Xunit;
 
 namespace ObneVik.Tests
@@ -72,6 +82,54 @@ namespace ObneVik.Tests
 		{
 			Assert.False(BaseAppCore.IsFeatureActivated("catch"));
 			Assert.False(BaseAppCore.FeatureCanBeTrial("catch"));
+		}
+
+		[Fact]
+		public void WithNoServiceHandedInTheStartsListsReadItNotStartedAndMountsAskNothing()
+		{
+			BaseAppCore.Prepare(new string[0]);
+			string image = Path.Combine(_folder, "disc.iso");
+			File.WriteAllBytes(image, new byte[4096]);
+
+			// What the main window's model makes first: the network device list (announcement flag set) and the devices panel.
+			RegistryHelper.SetValue("GuiNamespace", "CatchAnnouncement", true);
+			var list = new NetworkDevicesViewModel();
+			list.Init();
+			Assert.Empty(list.NetworkDevicesCollection);
+			Assert.False(list.IsAnnouncement);
+			list.RemoveAnnouncement();
+			list.Dispose();
+			var devices = new DevicesViewModel();
+
+			var catalog = new ICListViewModel();
+			catalog.LoadImageCatalog();
+			catalog.SelectICItem(catalog.AddImages(new StringCollection { image }).Single());
+			catalog.MountImage();
+			devices.AdvancedMount(image, TDeviceEmulationType.etStandard, "", null);
+			devices.Unmount(new VirtualDevice(null, new TDevice()));
+			Assert.Empty(devices.Devices);
+		}
+
+		[Fact]
+		public void TheDiskPagesStartWithAFileSystemTheirListOffers()
+		{
+			var offered = Enum.GetValues(typeof(BaseAppCore.HDDFS)).Cast<BaseAppCore.HDDFS>();
+
+			Assert.Contains(new CreateVHDVM(null).FileSystem, offered);
+			Assert.Contains(new CreateTrueCryptParamsVM(null).FileSystem, offered);
+		}
+
+		[Fact]
+		public void ADestroyedWizardNoLongerHearsTheEventsItsConstructorSubscribed()
+		{
+			DTWizardBase[] wizards = { new ConverterWizard(null), new MakeDiscImageWizard(null), new CreateDataImageWizard(null, true),
+				new CreateAudioImageWizard(null), new CreateVHDWizard(null), new CreateTrueCryptImageWizard(null), new ProtectedDataWizard(null) };
+
+			foreach (DTWizardBase wizard in wizards)
+				wizard.Destroy();
+
+			foreach (FieldInfo field in typeof(EventAggregator).GetFields(BindingFlags.Static | BindingFlags.NonPublic).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+				Assert.DoesNotContain(((Delegate)field.GetValue(null))?.GetInvocationList() ?? new Delegate[0], handler => wizards.Contains(handler.Target));
 		}
 	}
 }

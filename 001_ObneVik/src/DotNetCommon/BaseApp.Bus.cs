@@ -6,7 +6,7 @@ namespace DotNetCommon
 	{
 		/// <summary>
 		/// The bus service and its network-device manager. How the program activates them on Windows is not in the repo,
-		/// so the start keeps what was handed in.
+		/// so the start keeps what was handed in; null reads as a service that is not started.
 		/// </summary>
 		public static IDSBusService BusService;
 

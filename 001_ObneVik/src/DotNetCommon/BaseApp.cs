@@ -43,8 +43,8 @@ namespace DotNetCommon
 
 		public enum WritableDiscType { CD, DVD }
 
-		// Cast to ElriNex.EHDDFSType, so the values are the engine's.
-		public enum HDDFS { FAT32 = 3, NTFS = 1, TYPE_RAW = 0 }
+		// Cast to ElriNex.EHDDFSType, so the values are the engine's; 2 is the pages' default.
+		public enum HDDFS { FAT32 = 3, NTFS = 1, exFAT = 2, TYPE_RAW = 0 }
 
 		public enum HDDTD { None, MBR }
 

@@ -272,14 +272,14 @@ namespace ObneVik.MainWindow
         }
 
         /// <summary>
-        /// Adding is possible only while the service reports started; a COM failure while asking
-        /// counts as not started.
+        /// Adding is possible only while the service reports started; a COM failure while asking,
+        /// or no service at all, counts as not started.
         /// </summary>
         private bool AddNetworkDeviceCanExecute()
         {
             try
             {
-                return BaseDSServiceApp.networkDeviceManager.ServiceStatus == EFTServiceStatus.efsStarted;
+                return BaseDSServiceApp.networkDeviceManager?.ServiceStatus == EFTServiceStatus.efsStarted;
             }
             catch (COMException)
             {
@@ -307,7 +307,7 @@ namespace ObneVik.MainWindow
         {
             try
             {
-                return BaseDSServiceApp.networkDeviceManager.ServiceStatus == EFTServiceStatus.efsStarted;
+                return BaseDSServiceApp.networkDeviceManager?.ServiceStatus == EFTServiceStatus.efsStarted;
             }
             catch (COMException)
             {

@@ -150,11 +150,13 @@ namespace ObneVik.MainWindow
             }
         }
 
+        /// <summary>The RAM wizard keeps its page: a mount still running is the silent try's own case.</summary>
         public void CreateRamWizard(string imagePath)
         {
-            DTWizardBase wizard = RestartWizard(ProjectType.CreateRAMDisc, 0);
+            DTWizardBase wizard = GetCurrentOrCreateNewWizard(ProjectType.CreateRAMDisc);
             if (wizard != null)
             {
+                ActivateWizard(wizard);
                 ((CreateRAMDiscWizard)wizard).TryCreateRamSilent(imagePath);
             }
         }

@@ -87,7 +87,7 @@ namespace ObneVik.ViewModel
         {
             try
             {
-                BaseAppCore.BusService.DeviceManager.Mount(imagePath, password, 0, emulationType, this, parameters);
+                BaseAppCore.BusService?.DeviceManager.Mount(imagePath, password, 0, emulationType, this, parameters);
             }
             catch (COMException)
             {
@@ -99,7 +99,7 @@ namespace ObneVik.ViewModel
         {
             try
             {
-                BaseAppCore.BusService.DeviceManager.Unmount(device.Id, this);
+                BaseAppCore.BusService?.DeviceManager.Unmount(device.Id, this);
             }
             catch (COMException)
             {

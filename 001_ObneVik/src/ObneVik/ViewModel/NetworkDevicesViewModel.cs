@@ -187,7 +187,7 @@ namespace ObneVik.ViewModel
                 try
                 {
                     var isDeviceEmulationInCollection = false;
-                    for (int i = 0; i < BaseDSServiceApp.networkDeviceManager.DeviceCount; i++)
+                    for (int i = 0; i < (BaseDSServiceApp.networkDeviceManager?.DeviceCount ?? 0); i++)
                     {
                         TNetworkDevice networkDevice = BaseDSServiceApp.networkDeviceManager.GetDeviceByIdx(i);
 
@@ -198,7 +198,7 @@ namespace ObneVik.ViewModel
                             break;
                         }
                     }
-                    this.IsAnnouncement = !isDeviceEmulationInCollection && BaseDSServiceApp.networkDeviceManager.ServiceStatus == EFTServiceStatus.efsStarted;
+                    this.IsAnnouncement = !isDeviceEmulationInCollection && BaseDSServiceApp.networkDeviceManager?.ServiceStatus == EFTServiceStatus.efsStarted;
                 }
                 catch (System.Runtime.InteropServices.COMException)
                 {
@@ -222,7 +222,7 @@ namespace ObneVik.ViewModel
                 // A start is attempted only when the service is in the failed-init state. If the
                 // retry also fails, an error is shown, OK runs the preferences command, and Init
                 // returns without starting the timer or checking the announcement.
-                if (BaseDSServiceApp.networkDeviceManager.ServiceStatus == EFTServiceStatus.efsFailedInit)
+                if (BaseDSServiceApp.networkDeviceManager?.ServiceStatus == EFTServiceStatus.efsFailedInit)
                 {
                     if (BaseDSServiceApp.networkDeviceManager.Start(0) == EFTServiceStatus.efsFailedInit)
                     {
@@ -231,7 +231,8 @@ namespace ObneVik.ViewModel
                     }
                 }
 
-                for (int i = 0; i < BaseDSServiceApp.networkDeviceManager.DeviceCount; i++)
+                // No service at all (the start got none) lists nothing, as a stopped one.
+                for (int i = 0; i < (BaseDSServiceApp.networkDeviceManager?.DeviceCount ?? 0); i++)
                 {
                     TNetworkDevice networkDevice = BaseDSServiceApp.networkDeviceManager.GetDeviceByIdx(i);
                     // Devices are matched by bsId against Device.Id. A device already listed
@@ -261,7 +262,8 @@ namespace ObneVik.ViewModel
         }
 
         /// <summary>
-        /// The service could not be started: the error is shown, and OK opens its settings.
+        /// The service could not be started: the error is shown, and OK opens its settings once the
+        /// window is up (the start's main page and side bar would drop a page opened before).
         /// (A method of its own, so Init also runs where there is no WPF.)
         /// </summary>
         private static void ShowServiceStartFailed()
@@ -272,7 +274,7 @@ namespace ObneVik.ViewModel
                                null,
                                false) == MessageBoxResult.OK)
             {
-                ObneVik.MainWindow.DTLiteUltraMainWindowVM.Instance.PreferencesCatchCommand.Execute(null);
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() => ObneVik.MainWindow.DTLiteUltraMainWindowVM.Instance.PreferencesCatchCommand.Execute(null)));
             }
         }
 

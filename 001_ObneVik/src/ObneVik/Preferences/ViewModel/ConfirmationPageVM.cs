@@ -175,7 +175,7 @@ namespace ObneVik.Preferences.ViewModel
             // value defaults to 1, which becomes true, and any nonzero value reads as true.
             ImageInUseCheck = _imageInUseCheckOld = Convert.ToBoolean(BaseApp.settings.GetInt("AskImageInUse", "GuiNamespace", 1));
             ConfirmDeleteImage = _confirmDeleteImageOld = BaseApp.UserPreferencesManager.ConfirmDeleteImage;
-            ConfirmExit = _confirmExitOld = BaseApp.UserPreferencesManager.ConfirmExit;
+            ConfirmExit = _confirmExitOld = BaseApp.UserPreferencesManager.ConfirmExitGui;
             ConfirmUnmountAll = _confirmUnmountAllOld = BaseApp.UserPreferencesManager.ConfirmUnmountAll;
             ConfirmDeleteInvalidImages = _confirmDeleteInvalidImagesOld = BaseApp.UserPreferencesManager.ConfirmDeleteInvalidImages;
 
@@ -213,7 +213,7 @@ namespace ObneVik.Preferences.ViewModel
         public override void Apply(bool throwErrorMessages)
         {
             BaseApp.UserPreferencesManager.ConfirmDeleteImage = ConfirmDeleteImage;
-            BaseApp.UserPreferencesManager.ConfirmExit = ConfirmExit;
+            BaseApp.UserPreferencesManager.ConfirmExitGui = ConfirmExit;
             BaseApp.UserPreferencesManager.ConfirmUnmountAll = ConfirmUnmountAll;
             BaseApp.UserPreferencesManager.ConfirmDeleteInvalidImages = ConfirmDeleteInvalidImages;
             // Stored as 1 or 0, matching the GetInt read in InitValues.

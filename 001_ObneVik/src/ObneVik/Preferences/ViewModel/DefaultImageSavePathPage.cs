@@ -317,10 +317,11 @@ namespace ObneVik.Preferences.ViewModel
         public override void Apply(bool throwErrorMessages)
         {
             RegistryHelper.SetValue("Config\\CustomFolders", "CustomFoldersEnabled", IsCustomFoldersChecked);
-            RegistryHelper.SetString("Config\\CustomFolders", "Images", ImagesPath);
-            RegistryHelper.SetString("Config\\CustomFolders", "VHD", VHDPath);
-            RegistryHelper.SetString("Config\\CustomFolders", "TC", TCPath);
-            RegistryHelper.SetString("Config\\CustomFolders", "VirtualBurner", VirtualBurnerPath);
+            // Stored with the closing separator, as the wizards store the last folder: the readers append a file name.
+            RegistryHelper.SetString("Config\\CustomFolders", "Images", ImagesPath.TrimEnd('\\') + "\\");
+            RegistryHelper.SetString("Config\\CustomFolders", "VHD", VHDPath.TrimEnd('\\') + "\\");
+            RegistryHelper.SetString("Config\\CustomFolders", "TC", TCPath.TrimEnd('\\') + "\\");
+            RegistryHelper.SetString("Config\\CustomFolders", "VirtualBurner", VirtualBurnerPath.TrimEnd('\\') + "\\");
             // Reloads through Settings so the snapshots match what was written and no changes
             // remain pending.
             InitValues();

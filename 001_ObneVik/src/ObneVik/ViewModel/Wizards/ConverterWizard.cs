@@ -30,6 +30,12 @@ namespace ObneVik.ViewModel.Wizards
             EventAggregator.OnConvertFinished += EventAggregatorOnConvertFinished;
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnConvertFinished -= EventAggregatorOnConvertFinished;
+            base.Destroy();
+        }
+
         protected override void CreatePages()
         {
             base.CreatePages();

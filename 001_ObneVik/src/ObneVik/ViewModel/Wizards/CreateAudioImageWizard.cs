@@ -31,6 +31,13 @@ namespace ObneVik.ViewModel.Wizards
             }
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnEditAudioImageFinished -= OnCreateEditAudioImageFinished;
+            EventAggregator.OnCreateAudioImageFinished -= OnCreateEditAudioImageFinished;
+            base.Destroy();
+        }
+
         protected override void WizardHelp()
         {
             if (WizardType == ProjectType.EditAudioImage)

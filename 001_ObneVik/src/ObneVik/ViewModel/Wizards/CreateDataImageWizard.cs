@@ -33,6 +33,13 @@ namespace ObneVik.ViewModel.Wizards
             }
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnEditDataImageFinished -= OnCreateEditDataImageFinished;
+            EventAggregator.OnCreateDataImageFinished -= OnCreateEditDataImageFinished;
+            base.Destroy();
+        }
+
         protected override void WizardHelp()
         {
             if (WizardType == ProjectType.EditDataImage)

@@ -31,6 +31,12 @@ namespace ObneVik.ViewModel.Wizards
             EventAggregator.OnCreateTrueCryptFinished += EventAggregator_OnCreateTrueCryptSucceded;
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnCreateTrueCryptFinished -= EventAggregator_OnCreateTrueCryptSucceded;
+            base.Destroy();
+        }
+
         protected override void CreatePages()
         {
             base.CreatePages();

@@ -36,6 +36,12 @@ namespace ObneVik.ViewModel.Wizards
             EventAggregator.OnCreateVHDFinished += EventAggregator_OnCreateVHDSucceded;
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnCreateVHDFinished -= EventAggregator_OnCreateVHDSucceded;
+            base.Destroy();
+        }
+
         
 
         protected override void CreatePages()

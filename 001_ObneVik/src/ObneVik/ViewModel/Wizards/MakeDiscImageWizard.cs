@@ -28,6 +28,12 @@ namespace ObneVik.ViewModel.Wizards
             EventAggregator.OnMakeDiscImageFinished += EventAggregator_OnMakeDiscImageSucceded;
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnMakeDiscImageFinished -= EventAggregator_OnMakeDiscImageSucceded;
+            base.Destroy();
+        }
+
         protected override void CreatePages()
         {
             base.CreatePages();

@@ -35,6 +35,12 @@ namespace ObneVik.ViewModel.Wizards
             EventAggregator.OnWriteProtectedDataFinished += OnWriteProtectedDataFinishedParams;
         }
 
+        public override void Destroy()
+        {
+            EventAggregator.OnWriteProtectedDataFinished -= OnWriteProtectedDataFinishedParams;
+            base.Destroy();
+        }
+
         public void OnWriteProtectedDataFinishedParams(bool isCanceling, int result)
         {
             if (result == 0)

@@ -193,7 +193,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             if (image == null || image.IsTreeItem) return;
             try
             {
-                BaseAppCore.BusService.DeviceManager.Mount(image.ImagePath, null, 0, TDeviceEmulationType.etStandard, DevicesViewModel.Instance, "");
+                BaseAppCore.BusService?.DeviceManager.Mount(image.ImagePath, null, 0, TDeviceEmulationType.etStandard, DevicesViewModel.Instance, "");
             }
             catch (COMException)
             {

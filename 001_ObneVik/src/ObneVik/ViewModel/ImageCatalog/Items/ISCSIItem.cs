@@ -982,7 +982,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         {
             try
             {
-                int Count = BaseDSServiceApp.dsBusService.GetSessionsCount();
+                int Count = BaseDSServiceApp.dsBusService?.GetSessionsCount() ?? 0;
                 for (int i = 0; i < Count; i++)
                 {
                     TiSCSISessionInfo si = BaseDSServiceApp.dsBusService.GetSessionInfo(i);
@@ -1569,9 +1569,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             {
                 BaseDSServiceApp.dsBusService.DiscoverTargets(IP, (int)Port, this);
             }
-            catch (COMException)
+            catch (Exception ex) when (ex is COMException || BaseDSServiceApp.dsBusService == null)
             {
-                // No callback comes after a failed call: the server reads as offline.
+                // No callback comes after a failed call, nor without a bus service: the server reads as offline.
                 ISCSITargets = null;
                 eDiscoverFinished.Set();
                 BaseDSServiceApp.OnServiceStopped();

@@ -38,7 +38,6 @@ namespace JalraLia.NET.Common.Utils.PreferencesUtils
         private const string Section = "GuiNamespace";
 
         private readonly BooleanSetting _confirmDeleteImage = Load("ConfirmDeleteImage");
-        private readonly BooleanSetting _confirmExit = Load("ConfirmExit");
         private readonly BooleanSetting _confirmExitGui = Load("ConfirmExitGui");
         private readonly BooleanSetting _confirmExitTray = Load("ConfirmExitTray");
         private readonly BooleanSetting _confirmUnmountAll = Load("ConfirmUnmountAll");
@@ -55,7 +54,6 @@ namespace JalraLia.NET.Common.Utils.PreferencesUtils
         }
 
         public BooleanSetting ConfirmDeleteImage { get { return _confirmDeleteImage; } set { _confirmDeleteImage.Value = value; } }
-        public BooleanSetting ConfirmExit { get { return _confirmExit; } set { _confirmExit.Value = value; } }
         public BooleanSetting ConfirmExitGui { get { return _confirmExitGui; } set { _confirmExitGui.Value = value; } }
         public BooleanSetting ConfirmExitTray { get { return _confirmExitTray; } set { _confirmExitTray.Value = value; } }
         public BooleanSetting ConfirmUnmountAll { get { return _confirmUnmountAll; } set { _confirmUnmountAll.Value = value; } }
@@ -68,7 +66,7 @@ namespace JalraLia.NET.Common.Utils.PreferencesUtils
 
         public void Save()
         {
-            foreach (BooleanSetting setting in new[] { _confirmDeleteImage, _confirmExit, _confirmExitGui, _confirmExitTray,
+            foreach (BooleanSetting setting in new[] { _confirmDeleteImage, _confirmExitGui, _confirmExitTray,
                 _confirmUnmountAll, _confirmRemoveAll, _confirmDeleteInvalidImages, _confirmImageIsInUse,
                 _confirmEnableBackupTasks, _confirmRemoveBackupTasks, _confirmStartBackupTasks })
             {
