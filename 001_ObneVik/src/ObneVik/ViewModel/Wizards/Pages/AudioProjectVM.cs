@@ -49,7 +49,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             Reload();
         }
 
-        /// <summary>Inserts the files at the index (an audio image adds its own tracks there).</summary>
+        /// <summary>Inserts the files at the index, or after the last row for -1 (an audio image adds its own tracks there).</summary>
         public void AddFiles(int index, StringCollection files)
         {
             IMediaManager mediaManager = BaseApp.daemonEngine.GetMediaManager();
@@ -57,7 +57,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 int count;
                 m_AudioList.Count(out count);
-                int at = System.Math.Min(System.Math.Max(index, 0), count);
+                int at = index < 0 ? count : System.Math.Min(index, count);
                 if (EngineHelper.IsAudioImage(file))
                 {
                     mediaManager.ImportAudioList(file, m_AudioList);
@@ -114,16 +114,21 @@ namespace ObneVik.ViewModel.Wizards.Pages
             }
         }
 
-        /// <summary>Orders the tracks by the column's member, in the engine's list too.</summary>
+        /// <summary>Orders the tracks by the column's member in its direction, moving them in the engine's list too, so each
+        /// keeps its author and pause.</summary>
         public void SortItems(DataGridColumn column)
         {
             string member = column.SortMemberPath;
             System.Func<AudioData, object> key = row => typeof(AudioData).GetProperty(member)?.GetValue(row, null);
-            System.Collections.Generic.List<AudioData> sorted = ListViewAudio.OrderBy(key).ToList();
-            m_AudioList.DeleteAll();
-            foreach (AudioData row in sorted)
+            System.Collections.Generic.List<AudioData> order = ListViewAudio.ToList();
+            System.Collections.Generic.List<AudioData> sorted = (column.SortDirection == System.ComponentModel.ListSortDirection.Descending
+                ? order.OrderByDescending(key) : order.OrderBy(key)).ToList();
+            for (int i = 0; i < sorted.Count; i++)
             {
-                m_AudioList.AddFile(row.Name, row.FileName, row.StartPos, row.FileSize);
+                int at = order.IndexOf(sorted[i]);
+                m_AudioList.SwapElements(i, at);
+                order[at] = order[i];
+                order[i] = sorted[i];
             }
             Reload();
         }

@@ -289,6 +289,27 @@ namespace ObneVik.ViewModel.Wizards.Pages
             }
         }
 
+        // An image project has no device: it has the room of the disc it is sized for.
+        public override long MaxSpace
+        {
+            get
+            {
+                if (!IsBurnMode && !IsUsbMode)
+                    return ImageTargetDiscSize;
+                return base.MaxSpace;
+            }
+        }
+
+        public override long FreeSpace
+        {
+            get
+            {
+                if (!IsBurnMode && !IsUsbMode)
+                    return MaxSpace;
+                return base.FreeSpace;
+            }
+        }
+
 
     }
 }

@@ -816,11 +816,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                         }
                         if (
                             DTMessageBox.Show(Wizard.WizardWindow, message, MessageBoxButton.YesNo,
-                                MessageBoxImage.Question) == MessageBoxResult.Yes)
-                        {
-                            return true;
-                        }
-                        else
+                                MessageBoxImage.Question) != MessageBoxResult.Yes)
                         {
                             return false;
                         }

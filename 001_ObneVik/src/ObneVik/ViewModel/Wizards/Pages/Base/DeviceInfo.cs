@@ -158,6 +158,13 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
 			}
 		}
 
+		/// <summary>What each target disc holds, in DiscType order: a CD of 360,000 sectors, a DVD as the data pages size it,
+		/// a dual-layer DVD and a BD of their standard sector counts.</summary>
+		private static readonly long[] TargetDiscSizes = { 360000L * 2048, DVD_4448_MB_IN_BYTES, 4173824L * 2048, 12219392L * 2048 };
+
+		/// <summary>The room of the disc an image project is sized for.</summary>
+		public long ImageTargetDiscSize => TargetDiscSizes[(int)ImageTargetDiscType.Value];
+
 		public ViewModelItem<DiskFileSystemType> CurrentFileSystem
 		{
 			get { return _currentFileSystem; }
@@ -210,9 +217,10 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
 			{
 				IDeviceInfo info = device.GetDeviceInfo(TypeVolumeProperties.vdpFull);
 				CurrentDiskType = info.GetDiskType();
+				// The media's size is the data on the disc (as CopyDiscVM reads it); the disc holds that and its free space.
 				_freeSpace = info.GetDiskFreespace();
-				_maxSpace = info.GetMediaInfo().GetSize();
-				_usedSpace = Math.Max(0, _maxSpace - _freeSpace);
+				_usedSpace = info.GetMediaInfo().GetSize();
+				_maxSpace = _usedSpace + _freeSpace;
 				int readSpeeds = IsBurnMode ? 0 : 1;
 				for (int i = 0; i < info.GetSupportedSpeedsCount(readSpeeds); i++)
 				{
