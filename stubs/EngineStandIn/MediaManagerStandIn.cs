@@ -23,15 +23,19 @@ namespace EngineStandIn
 		private readonly string _stateFolder;
 		private readonly Dictionary<string, string> _deviceOfVolume = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		private readonly HashSet<string> _heldVolumes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		internal readonly HashSet<string> Rewritable = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
 		public MediaManagerStandIn(string stateFolder)
 		{
 			_stateFolder = stateFolder;
 		}
 
-		/// <summary>Plugs a physical device of the given size with one volume under the given letter.</summary>
-		public void PlugDevice(string physicalDeviceName, string driveLetter, ulong diskSize)
+		/// <summary>Plugs a physical device of the given size with one volume under the given letter; as a disc drive it
+		/// holds a rewritable disc when asked.</summary>
+		public void PlugDevice(string physicalDeviceName, string driveLetter, ulong diskSize, bool rewritable = false)
 		{
+			if (rewritable)
+				Rewritable.Add(physicalDeviceName);
 			Directory.CreateDirectory(Path.Combine(_stateFolder, "devices"));
 			using (var disk = new FileStream(DevicePath(physicalDeviceName), FileMode.Create))
 				disk.SetLength((long)diskSize);
@@ -331,7 +335,8 @@ namespace EngineStandIn
 		public void CheckImageFile(string bsFileName, string bsPassword, long nFileSize, out MountResult pMountResult)
 		{
 			var info = new ImageInfoStandIn(bsFileName);
-			pMountResult = info.ImageValidation == ImageValidation.ivValid && (nFileSize <= 0 || nFileSize == info.FileSize) ? MountResult.mrSuccess : MountResult.mrFailed;
+			// nFileSize is the room the image goes into (a stick's free space); 0 asks for no room.
+			pMountResult = info.ImageValidation == ImageValidation.ivValid && (nFileSize <= 0 || info.FileSize <= nFileSize) ? MountResult.mrSuccess : MountResult.mrFailed;
 		}
 
 		public void CheckImageForRMPS(string bsFileName, out int pbHaveRMPSData, out int pbHaveSpace)

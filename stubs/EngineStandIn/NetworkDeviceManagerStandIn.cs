@@ -24,7 +24,7 @@ namespace EngineStandIn
 		private readonly Dictionary<string, int[]> _auth = new Dictionary<string, int[]>();
 		private readonly Dictionary<string, string> _authNames = new Dictionary<string, string>();
 		private string _devName, _storage, _sharedFolders;
-		private readonly HashSet<string> _creatingBackup = new HashSet<string>();
+		private readonly Dictionary<string, List<string>> _creatingBackup = new Dictionary<string, List<string>>();
 		private EFTServiceStatus _status = EFTServiceStatus.efsStopped;
 
 		/// <summary>A service that keeps its files under stateFolder/network and listens on defaultPort once started.</summary>
@@ -349,7 +349,7 @@ namespace EngineStandIn
 		public void RequestBackupCategories(string bsDevId)
 		{
 			Online(bsDevId);
-			_creatingBackup.Add(bsDevId);
+			_creatingBackup[bsDevId] = new List<string>();
 			var categories = Categories(bsDevId).Select((c, i) => Map("name", c, "path", c, "formattedPath", c, "readablePath", c, "type", i.ToString()));
 			Raise(h => h.OnBackupCategoriesGot(bsDevId, new TFTCategoriesList { bsCatList = List(categories) }, 0));
 		}
@@ -359,14 +359,36 @@ namespace EngineStandIn
 		{
 			Online(bsDevId);
 			Raise(h => h.OnRequestFoldersStarted(bsDevId));
+			List<string> opened;
+			if (_creatingBackup.TryGetValue(bsDevId, out opened) && !opened.Contains(bsCategoryRoot))
+				opened.Add(bsCategoryRoot);
 			var exists = Directory.Exists(LocalPath(bsDevId, bsPath));
 			var folders = exists ? List(Entries(bsDevId, bsPath, true).Select(f => FileMap(bsDevId, f))) : "";
 			Raise(h => h.OnRequestFoldersFinished(bsDevId, new TFSList { bsParent = bsPath, bsStructure = folders }, exists ? 0 : Operation.ErrorPathNotFound));
 		}
 
+		/// <summary>
+		/// Creates the task the backup pages made for the device: its source is the categories they opened (all of the
+		/// device's categories when none was opened), backed up into this PC's receive folder.
+		/// </summary>
 		public void FinishBackupTaskCreation(string bsDevId)
 		{
-			bool started = _creatingBackup.Remove(bsDevId);
+			List<string> opened;
+			bool started = _creatingBackup.TryGetValue(bsDevId, out opened) && _creatingBackup.Remove(bsDevId);
+			if (started)
+			{
+				var device = GetDeviceById(bsDevId);
+				TFTParameters parameters;
+				GetParameters(out parameters);
+				var sources = (opened.Count > 0 ? opened : Categories(bsDevId).ToList()).Select(c => Map("name", c, "path", c));
+				BackupTasks.Add(new TBackupTaskInfo
+				{
+					baseInfo = new TBackupTaskBaseInfo { bsId = Guid.NewGuid().ToString("N"), bsSourceDevId = bsDevId, bsDestDevId = parameters.bsDevName },
+					bsName = device.bsName, bsSource = List(sources), bsDestination = Map("name", parameters.bsDevName, "path", parameters.bsStorage),
+					bsConnDeviceInfo = Map("name", device.bsName), devType = device.type,
+					creationTime = (ulong)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds,
+				});
+			}
 			Raise(h => h.OnBackupTaskCreationFinished(bsDevId, started ? 0 : Operation.ErrorNotFound));
 		}
 

@@ -43,10 +43,12 @@ namespace EngineStandIn
 		public TSpeed GetSupportedSpeed(int IsReadSpeed, int idx) { return new TSpeed { ulSpeedInKBps = 8 * 1385, pSpeedX = SpeedLabel }; }
 		public int GetBufUnderrunProtectionSupporting() { return 1; }
 
-		/// <summary>The kind of disc follows from the drive's capacity.</summary>
+		/// <summary>The kind of disc follows from the drive's capacity and whether it is rewritable.</summary>
 		public DiskType GetDiskType()
 		{
-			return Capacity <= 0 ? DiskType.dtNO_MEDIA : Capacity <= 900L << 20 ? DiskType.dtCDR : Capacity <= 9L << 30 ? DiskType.dtDVDR : DiskType.dtBDR;
+			bool rw = _owner.Rewritable.Contains(_name);
+			return Capacity <= 0 ? DiskType.dtNO_MEDIA : Capacity <= 900L << 20 ? (rw ? DiskType.dtCDRW : DiskType.dtCDR)
+				: Capacity <= 9L << 30 ? (rw ? DiskType.dtDVDPLUSRW : DiskType.dtDVDR) : rw ? DiskType.dtBDRE : DiskType.dtBDR;
 		}
 
 		public TMediaDiskStatus GetDiskStatus() { return Written > 0 ? TMediaDiskStatus.msComplete : TMediaDiskStatus.msEmpty; }
@@ -56,7 +58,7 @@ namespace EngineStandIn
 		public int GetDiskIsWritable() { return Written < Capacity ? 1 : 0; }
 		public int GetDiskIsBlank() { return Written == 0 ? 1 : 0; }
 		public long GetDiskFreespace() { return Capacity - Written; }
-		public int GetDiskIsCD() { return GetDiskType() == DiskType.dtCDR ? 1 : 0; }
+		public int GetDiskIsCD() { return GetDiskType() == DiskType.dtCDR || GetDiskType() == DiskType.dtCDRW ? 1 : 0; }
 		public IMediaInfo GetMediaInfo() { return this; }
 		public string GetMediaCode() { return GetDiskTypeStr(); }
 

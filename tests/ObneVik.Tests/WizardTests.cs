@@ -273,5 +273,16 @@ namespace ObneVik.Tests
 			page.IsBootable = false;
 			Assert.True(WizardPageValidations.IsBootableParamsValid(page));
 		}
+
+		[Fact]
+		public void AnEditedLocalBackupTaskStartsFromTheFoldersItLeftOut()
+		{
+			var folders = new List<string> { @"C:\data\cache", @"C:\data\temp files" };
+			var created = new BackupSourceVM(null) { SourcePath = @"C:\data" };
+			created.FSExplorerTransportForVM.SetExceptionFolders(folders);
+			var edited = new BackupSourceVM(null) { SourcePath = @"C:\data" };
+			edited.SetExceptionFoldersInbase64(created.GetExceptionFoldersInbase64());
+			Assert.Equal(folders, edited.FSExplorerTransportForVM.GetExceptedFileFolders());
+		}
 	}
 }

@@ -52,7 +52,7 @@ namespace ObneVik.ViewFactories
 
 		public UserControl CreateConverterPage()
 		{
-			return new ConverterParamsView();
+			return new ObneVik.View.DT10WizardPages.ConverterParamsView();
 		}
 
 		public UserControl CreateCopyDiscPage()

@@ -75,7 +75,7 @@ namespace ObneVik.View.DT10WizardPages
                     // assigns S\y.iso, then F\x.iso.
                     if (Validators.ValidateDragNDropImage(strData))
                     {
-                        Action act = () => { _dataContext.SourceImagePath = strData; };
+                        Action act = () => { _dataContext.ImagePath = strData; };
                         ThreadHelper.ExecuteInMainDispatcher(act, true);
                     }
                     else
@@ -86,7 +86,7 @@ namespace ObneVik.View.DT10WizardPages
                         {
                             if (Validators.ValidateDragNDropImage(str))
                             {
-                                Action act = () => { _dataContext.SourceImagePath = str; };
+                                Action act = () => { _dataContext.ImagePath = str; };
                                 ThreadHelper.ExecuteInMainDispatcher(act, true);
                             }
                         }
@@ -167,7 +167,7 @@ namespace ObneVik.View.DT10WizardPages
                 // view model one by one in dialog order.
                 Thread loadingThread = new Thread(() => {
                     foreach (var name in openDialog.FileNames) {
-                        Application.Current.Dispatcher.Invoke(new Action(() => { _dataContext.SourceImagePath = name; }));
+                        Application.Current.Dispatcher.Invoke(new Action(() => { _dataContext.ImagePath = name; }));
                     }
                     WaitDialog.TryCloseWaitDialog();
                 });
@@ -192,7 +192,7 @@ namespace ObneVik.View.DT10WizardPages
             {
                 // Focus goes back to the list so that repeated Delete presses keep acting on it.
                 if (this.DataContext != null) {
-                    _dataContext.DeleteItem();
+                    _dataContext.RemoveItem();
                     lvSourceImageFiles.Focus();
                 }
             }
@@ -200,7 +200,7 @@ namespace ObneVik.View.DT10WizardPages
 
         private void DeleteItem_Click(object sender, RoutedEventArgs e)
         {
-            _dataContext.DeleteItem();
+            _dataContext.RemoveItem();
             lvSourceImageFiles.Focus();
         }
 
@@ -221,22 +221,22 @@ namespace ObneVik.View.DT10WizardPages
         /// </summary>
         private void AddToIC_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _dataContext.ChangeAddToIC();
+            _dataContext.IsAddToICEnabled = !_dataContext.IsAddToICEnabled;
         }
 
         private void ChangePassword_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _dataContext.ChangePassword();
+            _dataContext.IsSetPasswordChecked = !_dataContext.IsSetPasswordChecked;
         }
 
         private void SplitSize_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _dataContext.ChangeSplitSize();
+            _dataContext.IsSplitFileChecked = !_dataContext.IsSplitFileChecked;
         }
 
         private void ClearSectors_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            _dataContext.ChangeSectors();
+            _dataContext.IsClearSectorsChecked = !_dataContext.IsClearSectorsChecked;
         }
         #endregion
 
@@ -268,7 +268,7 @@ namespace ObneVik.View.DT10WizardPages
             {
                 // The whole password text is pushed on every change. The confirmation goes to a
                 // separate property.
-                _dataContext.DestinationImagePassword = tbPassword.Password;
+                _dataContext.Password = tbPassword.Password;
             }
         }
 
@@ -276,7 +276,7 @@ namespace ObneVik.View.DT10WizardPages
         {
             if (this.DataContext != null)
             {
-                _dataContext.DestinationConfirmImagePassword = tbPasswordConfirm.Password;
+                _dataContext.PasswordConfirm = tbPasswordConfirm.Password;
             }
         }
 

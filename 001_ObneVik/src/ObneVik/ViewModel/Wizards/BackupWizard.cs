@@ -1,9 +1,10 @@
 /*
  * Makes a backup task: the task page (name; this PC or a network device as the target), the source page (a folder
  * with the sub-folders left out, or the device's categories), then the progress page. Next into the progress page
- * creates the task: through the bus service's backup manager for a local task (an edited one gets its parameters
- * set), or by finishing the task the network device prepared. The page that chooses a local task's destination is
- * not in the repository, so a local task is created without one.
+ * creates the task: through the bus service's backup manager for a local task (an edited one gets its own parameters
+ * with what the pages changed), or by finishing the task the network device prepared, whose answer the source page
+ * hears. The page that chooses a local task's destination is not in the repository, so a local task is created
+ * without one.
  */
 using System;
 using System.Diagnostics;
@@ -60,6 +61,7 @@ namespace ObneVik.ViewModel.Wizards
                 _sourcePage.EditableBackupItem = item;
                 _typePage.TaskName = item.Name;
                 _sourcePage.SourcePath = item.SourceName;
+                _sourcePage.SetExceptionFoldersInbase64(item.TaskParameters.bsSourceExceptions);
             }
         }
 
@@ -72,11 +74,14 @@ namespace ObneVik.ViewModel.Wizards
             }
             _typePage.EditableBackupItem = item;
             _sourcePage.EditableBackupItem = item;
-            return _typePage.IsNetworkDeviceTarget;
+            _typePage.SetNetworkDevice(new NetworkDevice { Id = item.BaseInfo.bsSourceDevId });
+            return _typePage.SelectedNetworkDevice?.Device.Id == item.BaseInfo.bsSourceDevId;
         }
 
         public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
         {
+            // The progress page shows first: the answer to a network task's finish closes the wizard.
+            base.OnShowPage(pageViewAndModelPair);
             if (_progressPageVM == pageViewAndModelPair.Model && BaseApp.NextPressed)
             {
                 try
@@ -88,17 +93,33 @@ namespace ObneVik.ViewModel.Wizards
                     else
                     {
                         TSetBackupTaskParameters task = new TSetBackupTaskParameters();
+                        task.startDate = DateTime.Now;
+                        BackupItem edited = _sourcePage.EditableBackupItem as BackupItem;
+                        if (edited != null)
+                        {
+                            // An edited task starts from its own parameters: schedule, options and destination stay.
+                            TBackupTaskParameters own = edited.TaskParameters;
+                            task.bsDestination = own.bsDestination;
+                            task.bsDestinationParam = own.bsDestinationParam;
+                            task.bsMailAgentGuid = own.bsMailAgentGuid;
+                            task.bsMailRecipient = own.bsMailRecipient;
+                            task.startDate = own.startDate;
+                            task.startEventType = own.startEventType;
+                            task.eventType = own.eventType;
+                            task.periodMinutes = own.periodMinutes;
+                            task.bDeleteFilesOnSync = own.bDeleteFilesOnSync;
+                            task.bAlwaysExecute = own.bAlwaysExecute;
+                            task.bOverrideFilesOnSync = own.bOverrideFilesOnSync;
+                            task.bSendMailOnStart = own.bSendMailOnStart;
+                            task.bSendMailOnFinish = own.bSendMailOnFinish;
+                            task.bSendMailOnFail = own.bSendMailOnFail;
+                        }
                         task.bsName = _typePage.TaskName;
                         task.bsSource = _sourcePage.SourcePath;
                         task.bsSourceExceptions = _sourcePage.GetExceptionFoldersInbase64();
-                        task.startDate = DateTime.Now;
                         task.bStartTask = 1;
-                        if (_sourcePage.EditableBackupItem is BackupItem edited)
-                        {
-                            // An edited task keeps the destination it has.
-                            task.bsDestination = edited.DestinationPath;
+                        if (edited != null)
                             BaseApp.dsBusService.BackupManager.SetTaskParameters(edited.GUID, task, _progressPageVM);
-                        }
                         else
                             BaseApp.dsBusService.BackupManager.CreateTask(task, (uint)Process.GetCurrentProcess().Id, _progressPageVM);
                     }
@@ -108,7 +129,6 @@ namespace ObneVik.ViewModel.Wizards
                     BaseDSServiceApp.OnServiceStopped();
                 }
             }
-            base.OnShowPage(pageViewAndModelPair);
         }
     }
 }

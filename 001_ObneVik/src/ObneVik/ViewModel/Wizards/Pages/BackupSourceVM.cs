@@ -523,15 +523,17 @@ namespace ObneVik.ViewModel.Wizards.Pages
         public override void OnHidePage()
         {
             base.OnHidePage();
-            // Mirrors the registration condition of OnShowPage.
-            if (BackupTypeVM.SelectedNetworkDevice != null && EditableBackupItem == null)
+            // Mirrors the registration condition of OnShowPage. Moving on to the progress page,
+            // the page stays registered and the wizard finishes the creation there, so the answer
+            // reaches OnBackupTaskCreationFinished.
+            if (BackupTypeVM.SelectedNetworkDevice != null && EditableBackupItem == null && !BaseApp.NextPressed)
                 FileTransferHelper.Instance.RemoveBackupCreationEventHandler(this);
-            if (BackupTypeVM.SelectedNetworkDevice != null)
+            if (BackupTypeVM.SelectedNetworkDevice != null && !BaseApp.NextPressed)
             {
                 try
                 {
-                    // Every time the page is hidden, the service is told that task creation on
-                    // this device is finished; a COMException is not acted on here.
+                    // Every other time the page is hidden, the service is told that task creation
+                    // on this device is finished; a COMException is not acted on here.
                     BaseDSServiceApp.networkDeviceManager.FinishBackupTaskCreation(BackupTypeVM.SelectedNetworkDevice.Device.Id);
                 }
                 catch (COMException e)
@@ -835,6 +837,9 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
             if (BackupTypeVM.SelectedNetworkDevice?.Device.Id != devId)
                 return;
+            // The answer to the finish asked on the progress page is the last one a hidden page hears.
+            if (Wizard.CurrentPage?.Model != this)
+                FileTransferHelper.Instance.RemoveBackupCreationEventHandler(this);
 
             ThreadHelper.ExecuteInMainDispatcher(() =>
             {
