@@ -1,6 +1,7 @@
 // Stand-in for the file-transfer service's network device manager (networkDeviceManager): the devices it can reach
 // and has added, kept in memory; a device's files are the folder network/<device id>/ under the state folder (its
-// categories are the folders in it); answers go to the IDSNetworkDeviceManagerEvents handlers on the calling thread.
+// categories are the folders in it, pictures and videos alone make a gallery); answers go to the
+// IDSNetworkDeviceManagerEvents handlers on the calling thread, the progress of a copy after each of its steps.
 // Not the real service.
 //
 // Text the service exchanges is a map "key=value;" ('\', '=' and ';' escaped by '\'); a list is a map of "count" and
@@ -25,6 +26,9 @@ namespace EngineStandIn
 		private readonly Dictionary<string, string> _authNames = new Dictionary<string, string>();
 		private string _devName, _storage, _sharedFolders;
 		private readonly HashSet<string> _creatingBackup = new HashSet<string>();
+		private readonly Dictionary<string, string> _shown = new Dictionary<string, string>();
+		private readonly HashSet<string> _subscribed = new HashSet<string>();
+		private static readonly string[] Pictures = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".heic" }, Videos = { ".mp4", ".mov", ".avi", ".mkv", ".3gp" };
 		private EFTServiceStatus _status = EFTServiceStatus.efsStopped;
 
 		/// <summary>A service that keeps its files under stateFolder/network and listens on defaultPort once started.</summary>
@@ -264,24 +268,51 @@ namespace EngineStandIn
 			return Directory.GetDirectories(DeviceFolder(devId)).Select(Path.GetFileName).OrderBy(n => n).ToArray();
 		}
 
+		/// <summary>The kind of a category from the files in it: Images (1) or Video (2) when they are all pictures or videos, else Other (0).</summary>
+		private int Kind(string devId, string category)
+		{
+			var types = Directory.GetFiles(LocalPath(devId, category), "*", SearchOption.AllDirectories).Select(f => Path.GetExtension(f).ToLowerInvariant()).ToList();
+			if (types.Count == 0 || types.Any(t => !Pictures.Contains(t) && !Videos.Contains(t)))
+				return 0;
+			return types.Any(Pictures.Contains) ? 1 : 2;
+		}
+
+		/// <summary>Each category with its kind and the listing of its root, which the client then shows.</summary>
 		public void RequestCategories(string bsDevId)
 		{
 			var device = Online(bsDevId);
 			Browsing.Add(bsDevId);
 			Raise(h => h.OnCategoriesRequestStarted(bsDevId));
-			var categories = Categories(bsDevId);
-			for (int i = 0; i < categories.Length; i++)
+			foreach (var name in Categories(bsDevId))
 			{
-				var category = new TFSCategory { bsPath = categories[i], bsName = categories[i], bsFormattedPath = categories[i], bsReadablePath = categories[i], type = i, bsStructure = "" };
+				_shown.Remove(bsDevId + "/" + name);
+				var category = new TFSCategory { bsPath = name, bsName = name, bsFormattedPath = name, bsReadablePath = name, type = Kind(bsDevId, name),
+					bsStructure = List(Entries(bsDevId, name, false).Select(e => FileMap(bsDevId, e))) };
 				Raise(h => h.OnCategoryFound(bsDevId, category));
 			}
 			Raise(h => h.OnCategoriesRequestFinished(bsDevId, device.bsName, 0));
 		}
 
-		public void FinishBrowse(string bsDevId) { Browsing.Remove(bsDevId); }
+		public void FinishBrowse(string bsDevId)
+		{
+			if (Browsing.Remove(bsDevId))
+				Raise(h => h.OnFinishedBrowsingSmb(bsDevId, 0));
+		}
+
 		public void CancelFilesRemove(string bsDevId) { GetDeviceById(bsDevId); }
-		public void SubscribeToProgress(string bsDevId, string bsMap) { GetDeviceById(bsDevId); }
-		public void UnSubscribeFromProgress(string bsDevId, string bsMap) { GetDeviceById(bsDevId); }
+
+		/// <summary>bsMap lists formatted paths; each step of a later copy of such a file is told to its task's subscribers.</summary>
+		public void SubscribeToProgress(string bsDevId, string bsMap)
+		{
+			GetDeviceById(bsDevId);
+			_subscribed.UnionWith(ReadList(bsMap).Select(p => bsDevId + "/" + p));
+		}
+
+		public void UnSubscribeFromProgress(string bsDevId, string bsMap)
+		{
+			GetDeviceById(bsDevId);
+			_subscribed.ExceptWith(ReadList(bsMap).Select(p => bsDevId + "/" + p));
+		}
 
 		/// <summary>bsMap lists file maps (count, 0..n-1); the thumbnail of the file at each one's Path is a copy under network/thumbnails.</summary>
 		public void AddToThumbnailQueue(string bsDevId, string bsMap)
@@ -331,9 +362,13 @@ namespace EngineStandIn
 
 		public void UpdateAuthDevice(string bsDevId, int nBrowseLevel, int nTransferLevel)
 		{
+			bool added = !_auth.ContainsKey(bsDevId);
 			_auth[bsDevId] = new[] { nBrowseLevel, nTransferLevel };
 			var name = _devices.Where(d => d.bsId == bsDevId).Select(d => d.bsName).FirstOrDefault() ?? bsDevId;
-			Raise(h => h.OnAuthDeviceUpdated(bsDevId, name, nBrowseLevel, nTransferLevel));
+			if (added)
+				Raise(h => h.OnAuthDeviceAdded(bsDevId, name, nBrowseLevel, nTransferLevel));
+			else
+				Raise(h => h.OnAuthDeviceUpdated(bsDevId, name, nBrowseLevel, nTransferLevel));
 		}
 
 		public void StopBrowsingMe(string bsDevId) { BrowsingMe.Remove(bsDevId); }
@@ -350,7 +385,7 @@ namespace EngineStandIn
 		{
 			Online(bsDevId);
 			_creatingBackup.Add(bsDevId);
-			var categories = Categories(bsDevId).Select((c, i) => Map("name", c, "path", c, "formattedPath", c, "readablePath", c, "type", i.ToString()));
+			var categories = Categories(bsDevId).Select(c => Map("name", c, "path", c, "formattedPath", c, "readablePath", c, "type", Kind(bsDevId, c).ToString()));
 			Raise(h => h.OnBackupCategoriesGot(bsDevId, new TFTCategoriesList { bsCatList = List(categories) }, 0));
 		}
 
@@ -391,10 +426,25 @@ namespace EngineStandIn
 		{
 			Online(bsDevId);
 			Browsing.Add(bsDevId);
+			_shown[bsDevId + "/" + (bsPath ?? "").Split('/')[0]] = bsPath;
 			Raise(h => h.OnRequestContentStarted(bsDevId));
 			var exists = Directory.Exists(LocalPath(bsDevId, bsPath));
 			var list = new TFSList { bsParent = bsPath, bsStructure = exists ? List(Entries(bsDevId, bsPath, false).Select(e => FileMap(bsDevId, e))) : "" };
 			Raise(h => h.OnRequestContentFinished(bsDevId, list, exists ? 0 : Operation.ErrorPathNotFound));
+		}
+
+		/// <summary>
+		/// The entries a send into target adds to what the client lists (its last listing in the target's category, else
+		/// the category's root): the files, with no Path yet, when it lists the target; else the listed folder the target is in.
+		/// </summary>
+		private IEnumerable<string> Placeholders(string devId, string target, List<string> files, List<string> targets, int taskId)
+		{
+			string category = target.Split('/')[0], shown, task = Map("TaskId", taskId.ToString());
+			if (!_shown.TryGetValue(devId + "/" + category, out shown))
+				shown = category;
+			if (target == shown)
+				return files.Select((f, i) => Map("Name", Path.GetFileName(f), "FormattedPath", targets[i], "Size", (File.Exists(f) ? new FileInfo(f).Length : 0).ToString()) + task);
+			return target.StartsWith(shown + "/") ? new[] { FileMap(devId, shown + "/" + target.Substring(shown.Length + 1).Split('/')[0]) + task } : new string[0];
 		}
 
 		/// <summary>Copies local files into the device folder bsTargetPath; the task is finished when this returns.</summary>
@@ -402,47 +452,90 @@ namespace EngineStandIn
 		{
 			var device = Online(bsDevId);
 			var files = ReadList(bsPathsMap);
+			var targets = files.Select(f => (bsTargetPath + "/" + Path.GetFileName(f)).TrimStart('/')).ToList();
 			var ident = new TTaskIdent { taskId = AddTask(bsDevId), bsDevId = bsDevId };
 			Raise(h => h.OnSendingTaskStarted(ident, device.bsName, files.Count));
+			var placeholders = new TPlaceholdersList { bsStructure = List(Placeholders(bsDevId, bsTargetPath ?? "", files, targets, ident.taskId)) };
+			Raise(h => h.OnAddProgressPlaceholders(bsDevId, placeholders, 0));
 			int result = 0;
-			foreach (var file in files)
+			for (int i = 0; i < files.Count; i++)
 			{
-				var target = (bsTargetPath + "/" + Path.GetFileName(file)).TrimStart('/');
-				int error = Copy(file, LocalPath(bsDevId, target));
+				int error = Copy(files[i], LocalPath(bsDevId, targets[i]), Progress(ident, true, targets[i], i, files));
 				result = result == 0 ? error : result;
-				Raise(h => h.OnFileSendingFinished(ident, error, 0, default(TFSItem), Item(bsDevId, target)));
+				var placeholder = new TFSItem { Name = Path.GetFileName(targets[i]), FormattedPath = targets[i], RelPathWithFileName = targets[i] };
+				Raise(h => h.OnFileSendingFinished(ident, error, 0, placeholder, Item(bsDevId, targets[i])));
 			}
 			_tasks.Remove(ident.taskId);
 			Raise(h => h.OnSendingTaskFinished(ident, result, 0, 1));
 			return ident.taskId;
 		}
 
-		/// <summary>Copies device files into the local folder bsToFolder; the task is finished when this returns.</summary>
+		/// <summary>Copies device files into the local folder bsToFolder (the receiving of the download); the task is finished when this returns.</summary>
 		public int DownloadFiles(string bsDevId, string bsPathsMap, string bsToFolder)
 		{
 			var device = Online(bsDevId);
+			var paths = ReadList(bsPathsMap);
+			var sources = paths.Select(p => LocalPath(bsDevId, p)).ToList();
 			var ident = new TTaskIdent { taskId = AddTask(bsDevId), bsDevId = bsDevId };
 			Raise(h => h.OnDownloadTaskStarted(ident, device.bsName));
 			int result = 0;
-			foreach (var path in ReadList(bsPathsMap))
+			for (int i = 0; i < paths.Count; i++)
 			{
-				var saved = Path.Combine(bsToFolder, Path.GetFileName(path));
-				int error = Copy(LocalPath(bsDevId, path), saved);
+				var saved = Path.Combine(bsToFolder, Path.GetFileName(paths[i]));
+				int error = Copy(sources[i], saved, Progress(ident, false, paths[i], i, sources));
 				result = result == 0 ? error : result;
-				Raise(h => h.OnFileReceivingFinished(ident, error, 0, saved, path));
+				Raise(h => h.OnFileReceivingFinished(ident, error, 0, saved, paths[i]));
 			}
 			_tasks.Remove(ident.taskId);
+			Raise(h => h.OnReceivingTaskFinished(ident, result));
 			Raise(h => h.OnDownloadTaskFinished(ident, result));
 			return ident.taskId;
 		}
 
-		private static int Copy(string from, string to)
+		/// <summary>
+		/// Tells the step of a task's copy of its file at index: the file's percent to the task's listeners and, when the
+		/// client subscribed to the file, as its progress; the task's progress over all its files.
+		/// </summary>
+		private Action<int> Progress(TTaskIdent ident, bool sending, string path, int index, List<string> sources)
+		{
+			var task = new TTaskProgressInfo { filesNumb = (ulong)sources.Count, currentFileNumb = (ulong)index + 1, bsCurrFilePath = path, bsCurrFileName = Path.GetFileName(path),
+				taskSize = (ulong)sources.Where(File.Exists).Sum(f => new FileInfo(f).Length) };
+			return percent =>
+			{
+				task.percentage = (index * 100 + percent) / sources.Count;
+				if (sending)
+				{
+					Raise(h => h.OnFileSendingUpdateProgress(ident, path, percent));
+					Raise(h => h.OnSendingTaskProgress(ident, task));
+				}
+				else
+				{
+					Raise(h => h.OnFileReceivingUpdateProgress(ident, path, percent));
+					Raise(h => h.OnReceivingTaskProgress(ident, task));
+				}
+				if (_subscribed.Contains(ident.bsDevId + "/" + path))
+					Raise(h => h.OnFileSubscribedToProgress(ident, path, percent));
+			};
+		}
+
+		/// <summary>Copies a file in steps of 64 KiB, telling the percent done after each; the error, or 0.</summary>
+		private static int Copy(string from, string to, Action<int> progress)
 		{
 			if (!File.Exists(from))
 				return Operation.ErrorFileNotFound;
 			if (!Directory.Exists(Path.GetDirectoryName(to)))
 				return Operation.ErrorPathNotFound;
-			File.Copy(from, to, true);
+			using (var source = File.OpenRead(from))
+			using (var target = File.Create(to))
+			{
+				var buffer = new byte[65536];
+				do
+				{
+					target.Write(buffer, 0, source.Read(buffer, 0, buffer.Length));
+					progress(source.Length == 0 ? 100 : (int)(source.Position * 100 / source.Length));
+				}
+				while (source.Position < source.Length);
+			}
 			return 0;
 		}
 

@@ -209,6 +209,24 @@ namespace ObneVik.Tests
 			Assert.Equal(GenericUacOperationResult.ErrorOccured, _service.DeleteMountPoint(_folder));
 		}
 
+		/// <summary>
+		/// With administrator rights the decider runs an operation on the service it made, whose question goes to the
+		/// decider's default callback (which declines). The decider's own methods also name message boxes, which Mono cannot
+		/// compile, so its service is called as they call it.
+		/// </summary>
+		[Fact]
+		public void TheDecidersInProcessServiceAsksTheDecidersCallback()
+		{
+			var decider = new ObneVik.AdminRightsFeatures.AdminOperationsDecider();
+			var service = (AdminOperationsService)decider.GetType().GetField("adminOperationsService", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(decider);
+			AdminOperationsService.DaemonEngine = _engine;
+			AdminOperationsService.SynchronizationContext = null;
+			_media.PlugDevice("disk1", "F", 1UL << 20);
+			_media.HoldVolume("F");
+
+			Assert.Equal(1, service.CreateMBR("disk1", "F", 1, 1UL << 20));
+		}
+
 		[Fact]
 		public void InstallBusServiceSwallowsAMissingServiceProgram()
 		{

@@ -114,27 +114,64 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void DownloadAndSendAreReportedThroughTheirEvents()
+		public void OpeningADeviceListsEachCategoryWithItsFilesAsAGalleryOrATreeUntilBrowsingEnds()
+		{
+			Directory.CreateDirectory(DeviceFile("Camera"));
+			Directory.CreateDirectory(DeviceFile("Notes"));
+			File.WriteAllText(DeviceFile("Camera/clip.mp4"), "c");
+			File.WriteAllText(DeviceFile("Notes/a.txt"), "a");
+			FileTransferHelper.Instance.AddCategoriesHandler(_events);
+
+			_service.RequestCategories(_phone.bsId);
+
+			// Each category as the device page makes it: a gallery or a tree, with the sorted entries of its root.
+			Func<TFSCategory, string> shown = c => c.bsName + " " + NetDeviceCategory.IsGalleryLikeType((eFSCategory)c.type) + " " + string.Join(" ",
+				FileTransferUtils.SortNetworkFiles((eFSCategory)c.type, FileTransferUtils.ParseNetDeviceFiles(Photos(), "", c.bsStructure)).Select(f => f.FileName));
+			Assert.Equal(new[] { "Camera True clip.mp4", "Notes False a.txt", "Photos True Trip b.jpg" }, _events.Categories.Select(shown));
+			_service.FinishBrowse(_phone.bsId);
+			Assert.Equal("browsing finished 0", _events.Log.Last());
+		}
+
+		/// <summary>The list view subscribes to the progress of the files on screen; a download that ends at once leaves none in transfer.</summary>
+		[Fact]
+		public void ADownloadReportsItsProgressAndLeavesNoFileInTransferWhenItEndsAtOnce()
 		{
 			NetDeviceCategory category = Photos();
-			var file = new BaseNetDeviceFileVM { FileName = "b.jpg", Path = "Photos/b.jpg" };
+			var file = new BaseNetDeviceFileVM { FileName = "b.jpg", Path = "Photos/b.jpg", FormattedPath = "Photos/b.jpg" };
 			string local = Path.Combine(_folder, "local");
 			Directory.CreateDirectory(local);
+			_service.SubscribeToProgress(_phone.bsId, FileTransferUtils.GetPathsMapStr(new[] { "Photos/b.jpg" }));
 
-			int taskId = category.Download(new[] { file }, local);
+			int id = category.Download(new[] { file }, local);
 
 			Assert.Equal("bb", File.ReadAllText(Path.Combine(local, "b.jpg")));
-			Assert.Contains(taskId, file.BeingTransferredTaskIds);
-			Assert.Equal(new[] { "download started " + taskId, "received " + taskId + " Photos/b.jpg 0", "download finished " + taskId + " 0" },
-				_events.Log.Skip(1));
+			Assert.False(file.IsBeingTransferred);
+			Assert.Equal(new[] { "download started " + id, "receiving Photos/b.jpg 100", "task " + id + " file 1/1 100", "progress " + id + " Photos/b.jpg 100",
+				"received " + id + " Photos/b.jpg 0", "receiving finished " + id + " 0", "download finished " + id + " 0" }, _events.Log.Skip(1));
+		}
 
-			_events.Log.Clear();
+		[Fact]
+		public void ASentFileIsListedInTheOpenFolderFromItsStartAndADropOnAFolderMarksThatFolder()
+		{
+			NetDeviceCategory category = Photos();
 			category.RequestContent(null);
-			int sendId = category.SendFiles(new[] { Path.Combine(local, "b.jpg") }, new BaseNetDeviceFileVM { Path = "Photos/Trip", IsDirectory = true });
+			string local = Path.Combine(_folder, "c.jpg");
+			File.WriteAllText(local, "ccc");
+			_events.Log.Clear();
 
-			Assert.Equal("bb", File.ReadAllText(DeviceFile("Photos/Trip/b.jpg")));
-			Assert.Equal(new[] { "sending started " + sendId, "sent " + sendId + " Photos/Trip/b.jpg 0", "sending finished " + sendId + " 0" },
-				_events.Log.Skip(2));
+			int id = category.SendFiles(new[] { local }, null);
+
+			var placeholder = FileTransferUtils.ParsePlaceholders(category, _events.Placeholders.bsStructure).Single();
+			Assert.Equal("Photos/c.jpg", placeholder.FormattedPath);
+			Assert.True(string.IsNullOrEmpty(placeholder.Path) && placeholder.IsBeingSent && placeholder.BeingTransferredTaskIds.Contains(id));
+			Assert.Equal(new[] { "sending started " + id, "placeholders 0", "sending Photos/c.jpg 100", "task " + id + " file 1/1 100",
+				"sent " + id + " Photos/c.jpg as Photos/c.jpg 0", "sending finished " + id + " 0" }, _events.Log);
+
+			category.SendFiles(new[] { local }, new BaseNetDeviceFileVM { Path = "Photos/Trip", IsDirectory = true });
+
+			Assert.Equal("ccc", File.ReadAllText(DeviceFile("Photos/Trip/c.jpg")));
+			var folder = FileTransferUtils.ParsePlaceholders(category, _events.Placeholders.bsStructure).Single();
+			Assert.True(folder.IsDirectory && folder.FormattedPath == "Photos/Trip");
 		}
 
 		[Fact]
@@ -183,6 +220,7 @@ namespace ObneVik.Tests
 		{
 			var handler = new NetworkDeviceLogActionHandler();
 			_service.BrowsingMe.Add(_phone.bsId);
+			FileTransferHelper.Instance.AddDevicePermissionsHandler(_events);
 
 			handler.AuthDevice(_phone.bsId, 1, true, true);
 			handler.BlockDevice(_phone.bsId);
@@ -193,6 +231,7 @@ namespace ObneVik.Tests
 			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN, device.BrowseAccessLevel);
 			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_TRUSTED, device.TransferAccessLevel);
 			Assert.DoesNotContain(_phone.bsId, _service.BrowsingMe);
+			Assert.Equal(new[] { "auth added " + _phone.bsId, "auth updated " + _phone.bsId }, _events.Log.Skip(1));
 		}
 
 		[Fact]
@@ -339,11 +378,14 @@ namespace ObneVik.Tests
 		}
 
 		/// <summary>Records the service's answers as FileTransferHelper hands them on.</summary>
-		private class Events : IFileTransferDeviceEvents, IFileTransferBrowseEvents, IFTFilePreciseProgressEvents
+		private class Events : IFileTransferDeviceEvents, IFileTransferBrowseEvents, IFTFilePreciseProgressEvents, IFTFileProgressEvents, IFTTaskProgressEvents,
+			IFileTransferCategoriesEvents, IFileTransferDevicePermissionsEvents
 		{
 			public readonly List<string> Log = new List<string>();
+			public readonly List<TFSCategory> Categories = new List<TFSCategory>();
 			public bool Fail;
 			public TFSList LastList;
+			public TPlaceholdersList Placeholders;
 			public int LastError;
 
 			private void Add(string entry)
@@ -362,7 +404,7 @@ namespace ObneVik.Tests
 			public void OnRequestContentFinished(string devID, TFSList list, int err) { LastList = list; LastError = err; Add("content " + list.bsParent + " " + err); }
 			public void OnRequestContentContinues(string devId, TFSList list, int err) { }
 			public void OnStartedBrowsingSmb(string devId, string devName) { }
-			public void OnFinishedBrowsingSmb(string devId, int err) { }
+			public void OnFinishedBrowsingSmb(string devId, int err) { Add("browsing finished " + err); }
 			public void OnRemoveFilesStarted(string devId) { }
 			public void OnFileRemoved(string devId, int err, string path) { Add("removed file " + path + " " + err); }
 			public void OnRemoveFilesFinished(string devId, int err) { }
@@ -370,22 +412,39 @@ namespace ObneVik.Tests
 			public void OnMkDirFinished(string devId, string parentPath, TFSItem newItem, int err) { LastError = err; Add("mkdir " + parentPath + " " + err); }
 			public void OnRenameFileStarted(string devId) { }
 			public void OnRenameFileFinished(string devId, string oldPath, TFSItem newItem, int err) { Add("renamed " + oldPath + " " + err); }
-			public void OnDownloadTaskStarted(TTaskIdent id, string devName) { Add("download started " + id.taskId); }
+			public void OnDownloadTaskStarted(TTaskIdent id, string devName) { Add("download started " + id.taskId); ListenTo(id.taskId); }
 			public void OnDownloadTaskFinished(TTaskIdent id, int err) { Add("download finished " + id.taskId + " " + err); }
 			public void OnFileImported(string devId, string oldPath, TFSItem newItem, int err) { }
-			public void OnAddProgressPlaceholders(string devId, TPlaceholdersList list, int err) { }
+			public void OnAddProgressPlaceholders(string devId, TPlaceholdersList list, int err) { Placeholders = list; Add("placeholders " + err); }
 			public void OnWillBeSentToAnotherCategory(string devId) { }
 			public void OnPreparingSendingTask(TTaskIdent id, string devName) { }
-			public void OnSendingTaskStarted(TTaskIdent id, string devName, int fileCnt) { Add("sending started " + id.taskId); }
+			public void OnSendingTaskStarted(TTaskIdent id, string devName, int fileCnt) { Add("sending started " + id.taskId); ListenTo(id.taskId); }
 			public void OnSendingTaskFinished(TTaskIdent id, int err, bool repeat, bool isInitiator) { Add("sending finished " + id.taskId + " " + err); }
 			public void OnReceivingTaskStarted(TTaskIdent id, string devName, int fileCnt) { }
-			public void OnReceivingTaskFinished(TTaskIdent id, int err) { }
+			public void OnReceivingTaskFinished(TTaskIdent id, int err) { Add("receiving finished " + id.taskId + " " + err); }
 			public void OnNonGalleryFilesSend(TTaskIdent taskId, string devName, int fileCnt) { }
 			public void OnFileSendingStarted(TTaskIdent id, string path) { }
-			public void OnFileSendingFinished(TTaskIdent id, int err, int warn, TFSItem oldItem, TFSItem newItem) { Add("sent " + id.taskId + " " + newItem.Path + " " + err); }
+			public void OnFileSendingFinished(TTaskIdent id, int err, int warn, TFSItem oldItem, TFSItem newItem) { Add("sent " + id.taskId + " " + oldItem.FormattedPath + " as " + newItem.Path + " " + err); }
 			public void OnFileReceivingStarted(TTaskIdent id, string path, string tmpPath) { }
 			public void OnFileReceivingFinished(TTaskIdent id, int err, int warn, string savedToPath, string formattedPath) { Add("received " + id.taskId + " " + formattedPath + " " + err); }
 			public void OnFileSubscribedToProgress(TTaskIdent id, string formattedPath, int value) { Add("progress " + id.taskId + " " + formattedPath + " " + value); }
+			public void OnFileSendingUpdateProgress(TTaskIdent id, string formattedPath, int value) { Add("sending " + formattedPath + " " + value); }
+			public void OnFileReceivingUpdateProgress(TTaskIdent id, string formattedPath, int value) { Add("receiving " + formattedPath + " " + value); }
+			public void OnSendingTaskProgress(TTaskIdent id, TTaskProgressInfo progress) { Add("task " + id.taskId + " file " + progress.currentFileNumb + "/" + progress.filesNumb + " " + progress.percentage); }
+			public void OnReceivingTaskProgress(TTaskIdent id, TTaskProgressInfo progress) { OnSendingTaskProgress(id, progress); }
+			public void OnCategoriesRequestStarted(string devId) { }
+			public void OnCategoryFound(string devId, TFSCategory cat) { Categories.Add(cat); }
+			public void OnCategoriesRequestFinished(string devId, string devName, int err) { }
+			public void OnAuthDeviceAdded(string devId, string devName, int browseAccessLevel, int transferAccessLevel) { Add("auth added " + devId); }
+			public void OnAuthDeviceUpdated(string devId, string devName, int browseAccLevel, int transferAccLevel) { Add("auth updated " + devId); }
+
+			/// <summary>As the device page does when one of its tasks starts.</summary>
+			private void ListenTo(int taskId)
+			{
+				FileTransferHelper.Instance.AddTaskProgressHandler(this, taskId);
+				FileTransferHelper.Instance.AddFileProgressHandler(this, taskId);
+				FileTransferHelper.Instance.AddFilePreciseProgressHandler(this, taskId);
+			}
 		}
 	}
 }

@@ -345,5 +345,30 @@ namespace ElriNex
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         void OnDownloadTaskFinished([In] TTaskIdent taskIdent, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnFinishedBrowsingSmb([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnAddProgressPlaceholders([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In] TPlaceholdersList list, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnReceivingTaskFinished([In] TTaskIdent taskIdent, [In] int nError);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnAuthDeviceAdded([In, MarshalAs(UnmanagedType.BStr)] string bsDevId, [In, MarshalAs(UnmanagedType.BStr)] string bsName,
+            [In] int nBrowseLevel, [In] int nTransferLevel);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnSendingTaskProgress([In] TTaskIdent taskIdent, [In] TTaskProgressInfo progress);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnReceivingTaskProgress([In] TTaskIdent taskIdent, [In] TTaskProgressInfo progress);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnFileSendingUpdateProgress([In] TTaskIdent taskIdent, [In, MarshalAs(UnmanagedType.BStr)] string bsFormattedPath, [In] int nPercent);
+
+        [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
+        void OnFileReceivingUpdateProgress([In] TTaskIdent taskIdent, [In, MarshalAs(UnmanagedType.BStr)] string bsFormattedPath, [In] int nPercent);
     }
 }

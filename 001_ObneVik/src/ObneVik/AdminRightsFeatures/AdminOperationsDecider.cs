@@ -81,9 +81,8 @@ namespace ObneVik.AdminRightsFeatures
             process.StartInfo = new ProcessStartInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\DTLiteHelper.exe");
             process.StartInfo.Verb = "runas";
 
-            CallbackInstance = new ViewModel.Wizards.CallbackHandlerDummy();
-
             adminOperationsService = new AdminOperationsService();
+            CallbackInstance = new ViewModel.Wizards.CallbackHandlerDummy();
             AdminOperationsService.DaemonEngine = BaseApp.daemonEngine;
             AdminOperationsService.SynchronizationContext = System.Threading.SynchronizationContext.Current;
         }

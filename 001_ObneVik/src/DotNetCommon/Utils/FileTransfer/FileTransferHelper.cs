@@ -22,6 +22,7 @@ namespace DotNetCommon.Utils.FileTransfer
 		private IDSNetworkDeviceManager _service;
 		private readonly Dictionary<Type, List<object>> _handlers = new Dictionary<Type, List<object>>();
 		private readonly Dictionary<Type, Dictionary<int, List<object>>> _taskHandlers = new Dictionary<Type, Dictionary<int, List<object>>>();
+		private readonly HashSet<int> _downloadEnds = new HashSet<int>();
 
 		public static FileTransferHelper Instance
 		{
@@ -164,6 +165,18 @@ namespace DotNetCommon.Utils.FileTransfer
 		public void AddFilePreciseProgressHandler(IFTFilePreciseProgressEvents handler, int taskId) { AddForTask(handler, taskId); }
 		public void RemoveFilePreciseProgressHandler(IFTFilePreciseProgressEvents handler, int taskId) { RemoveForTask(handler, taskId); }
 
+		/// <summary>
+		/// Whether the service reported the end of a download before the call that started it returned with its id (a
+		/// service may answer at once). The end and this check each note the id, and whichever comes second clears it.
+		/// </summary>
+		public bool DownloadEndedAlready(int taskId) { return !ToggleDownloadEnd(taskId); }
+
+		private bool ToggleDownloadEnd(int taskId)
+		{
+			lock (_lock)
+				return _downloadEnds.Add(taskId) || !_downloadEnds.Remove(taskId);
+		}
+
 		/// <summary>Leaves the service and forgets every listener (at exit); the next Instance is a new sink.</summary>
 		public void Dispose()
 		{
@@ -238,7 +251,11 @@ namespace DotNetCommon.Utils.FileTransfer
 		public void OnRenameFileStarted(string devId) { Raise<IFileTransferBrowseEvents>(h => h.OnRenameFileStarted(devId)); }
 		public void OnRenameFileFinished(string devId, string oldPath, TFSItem newItem, int err) { Raise<IFileTransferBrowseEvents>(h => h.OnRenameFileFinished(devId, oldPath, newItem, err)); }
 		public void OnDownloadTaskStarted(TTaskIdent id, string devName) { Raise<IFileTransferBrowseEvents>(h => h.OnDownloadTaskStarted(id, devName)); }
-		public void OnDownloadTaskFinished(TTaskIdent id, int err) { Raise<IFileTransferBrowseEvents>(h => h.OnDownloadTaskFinished(id, err)); }
+		public void OnDownloadTaskFinished(TTaskIdent id, int err)
+		{
+			ToggleDownloadEnd(id.taskId);
+			Raise<IFileTransferBrowseEvents>(h => h.OnDownloadTaskFinished(id, err));
+		}
 		public void OnAddProgressPlaceholders(string devId, TPlaceholdersList list, int err) { Raise<IFileTransferBrowseEvents>(h => h.OnAddProgressPlaceholders(devId, list, err)); }
 		public void OnSendingTaskStarted(TTaskIdent id, string devName, int fileCnt) { Raise<IFileTransferBrowseEvents>(h => h.OnSendingTaskStarted(id, devName, fileCnt)); }
 		public void OnSendingTaskFinished(TTaskIdent taskIdent, int nError, int bRepeat, int bIsInitiator)
@@ -248,6 +265,11 @@ namespace DotNetCommon.Utils.FileTransfer
 		public void OnFileSendingFinished(TTaskIdent id, int err, int warn, TFSItem oldItem, TFSItem newItem) { Raise<IFileTransferBrowseEvents>(h => h.OnFileSendingFinished(id, err, warn, oldItem, newItem)); }
 		public void OnFileReceivingFinished(TTaskIdent id, int err, int warn, string savedToPath, string formattedPath) { Raise<IFileTransferBrowseEvents>(h => h.OnFileReceivingFinished(id, err, warn, savedToPath, formattedPath)); }
 		public void OnReceivingTaskFinished(TTaskIdent id, int err) { Raise<IFileTransferBrowseEvents>(h => h.OnReceivingTaskFinished(id, err)); }
+
+		public void OnSendingTaskProgress(TTaskIdent id, TTaskProgressInfo progress) { RaiseForTask<IFTTaskProgressEvents>(id.taskId, h => h.OnSendingTaskProgress(id, progress)); }
+		public void OnReceivingTaskProgress(TTaskIdent id, TTaskProgressInfo progress) { RaiseForTask<IFTTaskProgressEvents>(id.taskId, h => h.OnReceivingTaskProgress(id, progress)); }
+		public void OnFileSendingUpdateProgress(TTaskIdent id, string path, int value) { RaiseForTask<IFTFileProgressEvents>(id.taskId, h => h.OnFileSendingUpdateProgress(id, path, value)); }
+		public void OnFileReceivingUpdateProgress(TTaskIdent id, string path, int value) { RaiseForTask<IFTFileProgressEvents>(id.taskId, h => h.OnFileReceivingUpdateProgress(id, path, value)); }
 
 		public void OnFileSubscribedToProgress(TTaskIdent taskIdent, string bsFileUri, int nPercent)
 		{

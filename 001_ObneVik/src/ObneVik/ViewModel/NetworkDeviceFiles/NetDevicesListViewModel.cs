@@ -182,8 +182,8 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
                 DeviceFilesVMs.Add(networkDeviceFilesVM);
                 try
                 {
-                    BaseDSServiceApp.networkDeviceManager.RequestCategories(device.Id);
-                    // Displays the wait dialog while the network device is getting the categories.
+                    // Displays the wait dialog while the network device is getting the categories;
+                    // it opens before the request, so an answer that comes at once closes it.
                     WaitDialog.ShowDialogStatic(DTLocalization.GetString(6581), DTLocalization.GetString(5005), () =>
                         {
                            // The callback reads CurrentDeviceFilesVM when it runs, and this method
@@ -191,12 +191,14 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
                            EventAggregator.FireNetworkDevicePageClosed(CurrentDeviceFilesVM.Device);
                         }
                     );
+                    BaseDSServiceApp.networkDeviceManager.RequestCategories(device.Id);
                 }
                 catch (COMException)
                 {
-                    // On a COM failure the new view is dropped (and disposed, so it stops taking
-                    // the device's events), the app is told the service stopped, and the current
-                    // view stays unchanged.
+                    // On a COM failure the wait dialog closes, the new view is dropped (and
+                    // disposed, so it stops taking the device's events), the app is told the
+                    // service stopped, and the current view stays unchanged.
+                    WaitDialog.TryCloseWaitDialog();
                     DeviceFilesVMs.Remove(networkDeviceFilesVM);
                     networkDeviceFilesVM.Dispose();
                     BaseDSServiceApp.OnServiceStopped();

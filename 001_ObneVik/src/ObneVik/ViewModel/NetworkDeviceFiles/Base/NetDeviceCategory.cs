@@ -177,8 +177,9 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles.Base
 				toFolder = parameters.bsStorage;
 			}
 			int taskId = CallService(() => Service.DownloadFiles(_device.Id, FileTransferUtils.GetPathsMapStr(list.Select(f => f.Path)), toFolder), -1);
-			if (taskId == -1)
-				return -1;
+			// A download the service ended before this returned has had its finish already: nothing is left in transfer.
+			if (taskId == -1 || FileTransferHelper.Instance.DownloadEndedAlready(taskId))
+				return taskId;
 			foreach (var file in list)
 			{
 				file.BeingTransferredTaskIds.Add(taskId);
