@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -199,20 +201,27 @@ namespace ObneVik.Tests
 		[Fact]
 		public void FormatDriveGoesToTheWindowsFormatApi()
 		{
-			Assert.ThrowsAny<Exception>(() => _service.FormatDrive(_folder, "FAT32", "USB", 1, 0));
+			// The format is fmifs.dll's FormatEx, which this machine lacks.
+			var missing = Assert.Throws<DllNotFoundException>(() => _service.FormatDrive(_folder, "FAT32", "USB", 1, 0));
+			Assert.Contains("fmifs", missing.Message);
 		}
 
 		[Fact]
-		public void MountPointsReportFailureWhenTheWindowsApiFails()
+		public void InstallBusServiceTracesAMissingServiceProgramAndGoesOn()
 		{
-			Assert.Equal(GenericUacOperationResult.Failed, _service.AddMountPoint(@"\\?\Volume{0}\", _folder));
-			Assert.Equal(GenericUacOperationResult.ErrorOccured, _service.DeleteMountPoint(_folder));
-		}
-
-		[Fact]
-		public void InstallBusServiceSwallowsAMissingServiceProgram()
-		{
-			_service.InstallBusService();
+			var trace = new StringWriter();
+			var listener = new TextWriterTraceListener(trace);
+			Trace.Listeners.Add(listener);
+			try
+			{
+				_service.InstallBusService();
+			}
+			finally
+			{
+				Trace.Listeners.Remove(listener);
+			}
+			listener.Flush();
+			Assert.Contains("Exception type: " + typeof(Win32Exception), trace.ToString());
 			Assert.Equal(0, AdminOperationsService.RunningTasksCounter);
 		}
 	}

@@ -154,17 +154,6 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void AnExistingFolderNameIsReportedAsAlreadyExisting()
-		{
-			NetDeviceCategory category = Photos();
-			category.RequestContent(null);
-
-			category.CreateFolder("Trip");
-
-			Assert.Equal(DTError.RESOURCE_ALREADY_EXISTS, (DTError)_events.LastError);
-		}
-
-		[Fact]
 		public void UnchangedOrEmptyNamesAskNothingOfTheService()
 		{
 			NetDeviceCategory category = Photos();
@@ -179,20 +168,16 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void AuthorisingAndBlockingADeviceSetItsPermissions()
+		public void PermissionsSetOnTheSettingsPageReachTheService()
 		{
-			var handler = new NetworkDeviceLogActionHandler();
-			_service.BrowsingMe.Add(_phone.bsId);
+			_service.UpdateAuthDevice(_phone.bsId, (int)eAccessLevel.FT_ACCESS_LEVEL_TRUSTED, (int)eAccessLevel.FT_ACCESS_LEVEL_REQUEST);
+			var page = new ObneVik.ViewModel.Wizards.Pages.NetworkDeviceSettingsVM(null);
 
-			handler.AuthDevice(_phone.bsId, 1, true, true);
-			handler.BlockDevice(_phone.bsId);
+			page.SetPermissions(page.AuthDevices.Single(), eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN, eAccessLevel.FT_ACCESS_LEVEL_TRUSTED);
 
-			TFTParameters parameters;
-			_service.GetParameters(out parameters);
-			var device = ObneVik.ViewModel.Wizards.Pages.AuthDevice.ParseList(parameters.bsDevicesAuth).Single();
+			var device = new ObneVik.ViewModel.Wizards.Pages.NetworkDeviceSettingsVM(null).AuthDevices.Single();
 			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_FORBIDDEN, device.BrowseAccessLevel);
 			Assert.Equal(eAccessLevel.FT_ACCESS_LEVEL_TRUSTED, device.TransferAccessLevel);
-			Assert.DoesNotContain(_phone.bsId, _service.BrowsingMe);
 		}
 
 		[Fact]

@@ -15,9 +15,11 @@ namespace ObneVik.Tests
 {
 	/// <summary>
 	/// The licence against the engine stand-in, which reports every check not activated and refuses every activation.
-	/// What Mono can run: LicensePage.CheckLicenseError (the page selection), the preference pages and the decider name
-	/// PresentationFramework types (message boxes, the WPF Application BaseApp derives from, ImageSource fields), so
-	/// Mono cannot load them.
+	/// The tests reach the licence page's model (LicenseViewModel: the licence info, the features and their try and buy
+	/// commands), LicenseUtils.CheckAddNewDevice, and the licence wizard's model with its pages (LicenseWizardVM). The
+	/// check's page selection (LicensePage.CheckLicenseError), the preference pages and AdminOperationsDecider name
+	/// PresentationFramework types (message boxes, the WPF Application BaseApp derives from, ImageSource fields), so Mono
+	/// cannot load them.
 	/// </summary>
 	[Collection("start")]
 	public class PrefsLicenseTests : IDisposable

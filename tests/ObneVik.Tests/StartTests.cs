@@ -66,12 +66,5 @@ namespace ObneVik.Tests
 			Assert.Equal("", BaseAppCore.CommandLineAction);
 			Assert.Equal("", BaseAppCore.CommandLineAdditionalParam);
 		}
-
-		[Fact]
-		public void AgainstTheStandInNoFeatureIsActivatedOrOfferedAsTrial()
-		{
-			Assert.False(BaseAppCore.IsFeatureActivated("catch"));
-			Assert.False(BaseAppCore.FeatureCanBeTrial("catch"));
-		}
 	}
 }

@@ -10,6 +10,7 @@ using EngineStandIn;
 using JalraLia.NET.Common.Localization;
 using JalraLia.NET.Common.Utils;
 using Microsoft.Win32;
+using ObneVik.ViewModel;
 using ObneVik.ViewModel.Wizards;
 using ObneVik.ViewModel.Wizards.Base;
 using ObneVik.ViewModel.Wizards.Pages;
@@ -150,6 +151,40 @@ namespace ObneVik.Tests
 			Assert.False(wizard.IsWizardUnlocked);
 			Assert.False(wizard.CheckFeatureState());
 		}
+
+		/// <summary>
+		/// Next on the emulation page (the last) mounts through the devices panel. The source page's check sets a
+		/// MessageBoxImage, which Mono cannot load, so the test shows the emulation page itself. The panel is made before
+		/// the bus service is handed in, so it does not subscribe (its event sink calls into the WPF application).
+		/// </summary>
+		[Fact]
+		public void NextOnTheLastAdvancedMountPageMountsTheImageWithTheChosenOptions()
+		{
+			string image = Path.Combine(_folder, "disc.iso");
+			File.WriteAllBytes(image, new byte[4096]);
+			var devices = new DevicesViewModel();
+			BaseAppCore.BusService = new BusServiceStandIn();
+			try
+			{
+				var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
+				wizard.SetImagePath(image);
+				var emulation = (AdvancedMountEmuTypeVM)wizard.Pages[1].Model;
+				emulation.CurrentDvdRegion = emulation.DvdRegions[2];
+				wizard.CurrentPage = wizard.Pages[1];
+
+				wizard.MoveNextCommand.Execute(null);
+
+				devices.Refresh();
+				VirtualDevice device = devices.Devices.Single();
+				Assert.Equal(image, device.Source);
+				Assert.Equal(((AdvancedMountVM)wizard.Pages[0].Model).CurrentDrive.Value[0], device.DeviceLetter);
+				Assert.Equal(2, device.DvdRegion);
+			}
+			finally
+			{
+				BaseAppCore.BusService = null;
+			}
+		}
 	}
 
 	/// <summary>The page models of the operation wizards, with the engine stand-in; the settings they save are restored.</summary>
@@ -257,6 +292,25 @@ namespace ObneVik.Tests
 			Assert.Equal(0, page.IsCompressDataEnabled);
 			Assert.True(WizardPageValidations.IsSplitParamsValid(page));
 			Assert.True(WizardPageValidations.IsClearSectorsParamsValid(page));
+		}
+
+		/// <summary>A chosen image is read through the engine once; the images the converter cannot take are left out.</summary>
+		[Fact]
+		public void ConverterListsEachChosenImageOnceWithTheSizeTheEngineReads()
+		{
+			string image = Path.Combine(_folder, "disc.iso");
+			File.WriteAllBytes(image, new byte[3000]);
+			string disk = Path.Combine(_folder, "disk.vhd");
+			File.WriteAllBytes(disk, new byte[512]);
+			var page = new ConverterParamsVM(null);
+
+			page.ImagePath = image;
+			page.ImagePath = image;
+			page.ImagePath = disk;
+
+			ImageItem item = page.SourceItemsCollection.Single();
+			Assert.Equal(image, item.Path);
+			Assert.Equal(3000, item.lSize);
 		}
 
 		[Fact]
