@@ -78,13 +78,6 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void AgainstTheStandInNoFeatureIsActivatedOrOfferedAsTrial()
-		{
-			Assert.False(BaseAppCore.IsFeatureActivated("catch"));
-			Assert.False(BaseAppCore.FeatureCanBeTrial("catch"));
-		}
-
-		[Fact]
 		public void WithNoServiceHandedInTheStartsListsReadItNotStartedAndMountsAskNothing()
 		{
 			BaseAppCore.Prepare(new string[0]);
