@@ -153,8 +153,9 @@ namespace ObneVik.Tests
 		}
 
 		/// <summary>
-		/// Next on the emulation page (the last) mounts through the devices panel. The source page's check sets a
-		/// MessageBoxImage, which Mono cannot load, so the test shows the emulation page itself. The panel is made before
+		/// Next on the source page shows the emulation page, whose options are chosen there; Next on it (the last) mounts
+		/// through the devices panel, once. The source page's check sets a MessageBoxImage, which Mono cannot load, so the
+		/// move from it skips the check. The panel is made before
 		/// the bus service is handed in, so it does not subscribe (its event sink calls into the WPF application).
 		/// </summary>
 		[Fact]
@@ -168,9 +169,9 @@ namespace ObneVik.Tests
 			{
 				var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
 				wizard.SetImagePath(image);
+				wizard.MoveToNextPage(false);
 				var emulation = (AdvancedMountEmuTypeVM)wizard.Pages[1].Model;
 				emulation.CurrentDvdRegion = emulation.DvdRegions[2];
-				wizard.CurrentPage = wizard.Pages[1];
 
 				wizard.MoveNextCommand.Execute(null);
 

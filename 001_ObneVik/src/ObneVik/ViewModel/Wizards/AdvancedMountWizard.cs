@@ -69,15 +69,16 @@ namespace ObneVik.ViewModel.Wizards
             }
         }
 
-        public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair)
+        public override void OnShowPage(WizardPageViewAndModel pageViewAndModelPair, WizardPageViewAndModel oldPageViewAndModelPair)
         {
-            // Next on the emulation page (the last) shows it again with NextPressed: that is the mount.
-            if (pageViewAndModelPair.Model == _emulationTypePage && BaseApp.NextPressed)
+            // Next on the emulation page (the last) shows it again with NextPressed: that is the mount. Next on the source
+            // page shows the emulation page with NextPressed too, but from the other page.
+            if (pageViewAndModelPair == oldPageViewAndModelPair && pageViewAndModelPair.Model == _emulationTypePage && BaseApp.NextPressed)
             {
                 ObneVik.ViewModel.DevicesViewModel.Instance.AdvancedMount(_sourcePage.ImagePath, EmulationType, MountParameters(), null);
                 return;
             }
-            base.OnShowPage(pageViewAndModelPair);
+            base.OnShowPage(pageViewAndModelPair, oldPageViewAndModelPair);
         }
     }
 }
