@@ -91,6 +91,7 @@ namespace EngineStandIn
 				foreach (var lun in target.Luns.Where(l => names.Length == 0 || names.Contains(l.Key)))
 					AddDevice(new TDevice { edDeviceType = lun.Value, bsSource = target.Name + "/" + lun.Key, bsAttachedId = session.bsSessionId, bIsiSCSI = 1 });
 				report(100);
+				DevicesChanged(null);
 				return 0;
 			});
 		}

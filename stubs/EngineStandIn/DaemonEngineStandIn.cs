@@ -81,7 +81,11 @@ namespace EngineStandIn
 		public ISupportedAudioFiles GetSupportedAudio() { return new SupportedImagesStandIn(true); }
 		public ITree CreateFilesTree() { return new FilesTreeStandIn(); }
 		public void GetCryptInfo(out ICryptInfo ppCryptInfo) { ppCryptInfo = new CryptInfoStandIn(); }
-		public void GetImageInfo(string bsFileName, out IImageInfo ppImageInfo) { ppImageInfo = new ImageInfoStandIn(bsFileName); }
+		/// <summary>A catalogued image answers with its catalog item's information (defaults, title, genre, box art).</summary>
+		public void GetImageInfo(string bsFileName, out IImageInfo ppImageInfo)
+		{
+			ppImageInfo = _imageCatalog.Root.Find(bsFileName, FieldType.ftFileName)?.Info ?? new ImageInfoStandIn(bsFileName);
+		}
 		public IHashManager GetHashManager() { return _hashManager; }
 		public IImageCatalog GetImageCatalog() { return _imageCatalog; }
 

@@ -178,8 +178,10 @@ namespace EngineStandIn
 				Children.GetFullSize(out pnSize, out pnImportedSize, out files, out folders);
 				return;
 			}
-			pnSize = _size ?? (File.Exists(source) ? new FileInfo(source).Length : 0);
-			pnImportedSize = Imported ? pnSize : 0;
+			// An imported node's bytes count as imported size only.
+			long bytes = _size ?? (File.Exists(source) ? new FileInfo(source).Length : 0);
+			pnSize = Imported ? 0 : bytes;
+			pnImportedSize = Imported ? bytes : 0;
 		}
 
 		public void GetParentNodeList(out INodeList ppNodeList) { ppNodeList = Parent; }

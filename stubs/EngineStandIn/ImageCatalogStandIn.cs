@@ -1,5 +1,6 @@
 // Stand-in for the native engine's image catalog and image information: a tree of folders and items kept in memory
-// and written to catalog.xml under the state folder on CommitChanges; image information is read from the real file.
+// and written to catalog.xml under the state folder on CommitChanges (with each image's title, genre and box art); image
+// information is read from the real file.
 // The image search walks the real folders and adds what it finds to the catalog.
 // Not the real engine.
 using System;
@@ -208,6 +209,10 @@ namespace EngineStandIn
 				new XAttribute("path", Info.Path ?? ""), new XAttribute("device", Info.DefaultDevice ?? ""),
 				new XAttribute("letter", Info.DefaultLetter ?? ""), new XAttribute("folder", Info.DefaultMountFolder ?? ""),
 				new XAttribute("region", Info.DefaultDVDRegion), new XAttribute("burner", Info.IsVirtualBurner),
+				new XElement("net", new XAttribute("fromNet", Info.FromNet), new XAttribute("title", Info.Name ?? ""),
+					new XAttribute("description", Info.Description ?? ""), new XAttribute("genre", Info.Genre ?? ""), new XAttribute("url", Info.URL ?? ""),
+					new XAttribute("small", Info.PictureSmall ?? ""), new XAttribute("big", Info.PictureBig ?? ""), new XAttribute("medium", Info.PictureMedium ?? ""),
+					new XAttribute("position", (int)Info.ImagePositionType), new XAttribute("source", (int)Info.ImageSourceType)),
 				Children.Select(c => c.ToXml()));
 		}
 
@@ -225,6 +230,11 @@ namespace EngineStandIn
 			item.Info.DefaultMountFolder = NullIfEmpty((string)element.Attribute("folder"));
 			item.Info.DefaultDVDRegion = (int)element.Attribute("region");
 			item.Info.IsVirtualBurner = (bool)element.Attribute("burner");
+			var net = element.Element("net");
+			if (net != null)
+				item.Info.SetImageInfo((int)net.Attribute("fromNet"), (string)net.Attribute("title"), (string)net.Attribute("description"),
+					(string)net.Attribute("genre"), (string)net.Attribute("url"), (string)net.Attribute("small"), (string)net.Attribute("big"),
+					(string)net.Attribute("medium"), (BoxArtImagePosition)(int)net.Attribute("position"), (BoxArtImageSource)(int)net.Attribute("source"));
 			item.Children.AddRange(element.Elements("item").Select(e => FromXml(e, item)));
 			return item;
 		}

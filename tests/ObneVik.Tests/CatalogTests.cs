@@ -146,7 +146,8 @@ namespace ObneVik.Tests
 		/// Scan this PC (Ctrl+F): the engine search the wizard's progress step starts, then the catalog list. The step
 		/// (ScanThisPCWizard.OnShowPage), its progress page and the scan page's folder list (ScanFolderList reads the Windows
 		/// folder's root) cannot run under Mono, so the test makes the step's calls for one chosen folder, with the program's
-		/// non-GUI log handler in place of the progress page, and reads the result through the catalog's view model.
+		/// non-GUI log handler in place of the progress page, and reads the result in the catalog list loaded before, shown
+		/// again as the catalog page does when the user comes back to it.
 		/// </summary>
 		[Fact]
 		public void ScanThisPC_AddsTheImagesFoundInTheChosenFoldersToTheCatalog()
@@ -155,7 +156,8 @@ namespace ObneVik.Tests
 			string found = Image("scan/games/deep/game.mds");
 			Image("scan/notes.txt");
 			Image("elsewhere/other.iso");
-			LoadedCatalog().AddImages(Files(known));
+			ICListViewModel catalog = LoadedCatalog();
+			catalog.AddImages(Files(known));
 
 			IImageCatalog engineCatalog = _engine.GetImageCatalog();
 			ISearchImagesParameters search = engineCatalog.CreateSearchImagesParameters();
@@ -175,7 +177,61 @@ namespace ObneVik.Tests
 			int count;
 			search.GetFindedCount(out count);
 			Assert.Equal(2, count);
-			Assert.Equal(new[] { known, found }, LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Select(i => i.ImagePath));
+			catalog.OnShow();
+			Assert.Equal(new[] { known, found }, catalog.ItemsModel.ListChildren.OfType<ICItem>().Select(i => i.ImagePath));
+		}
+
+		/// <summary>The add-to-catalog dialog names a new folder by a folder item without its catalog item.</summary>
+		[Fact]
+		public void AddToCatalog_IntoANewFolder_MakesTheFolderWithTheImageInIt()
+		{
+			string path = Image("disc.iso");
+
+			LoadedCatalog().AddToCatalog(path, new ObneVik.View.SecondaryWindows.ICFolderItem { Name = "Games" }, "Disc");
+
+			ICItem folder = LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Single();
+			Assert.True(folder.IsTreeItem);
+			Assert.Equal("Games", folder.Name);
+			ICItem image = folder.ListChildren.OfType<ICItem>().Single();
+			Assert.Equal(("Disc", path), (image.Name, image.ImagePath));
+		}
+
+		/// <summary>
+		/// Box art, title and genre: the calls the dialog's OK makes (the dialog cannot load under Mono), read back by the
+		/// catalog item, and by the catalog the engine loads the next time.
+		/// </summary>
+		[Fact]
+		public void BoxArt_TitleAndGenre_ShowOnTheImageAndAreKeptByTheCatalog()
+		{
+			string path = Image("game.iso");
+			ICItem image = LoadedCatalog().AddImages(Files(path)).Single();
+
+			IImageInfo info;
+			_engine.GetImageInfo(path, out info);
+			info.GetNetImageInfo().SetImageInfo(1, "Game", "", "Arcade", "", "", "", "", BoxArtImagePosition.posFit, BoxArtImageSource.typeCustom);
+			_engine.GetImageCatalog().CommitChanges();
+			image.RefreshNetInfo();
+
+			Assert.Equal(("Game", "Arcade"), (image.NetName, image.Genre));
+			BaseAppCore.DaemonEngine = new DaemonEngineStandIn(Path.Combine(_folder, "engine"));
+			ICItem reloaded = LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Single();
+			Assert.Equal(("Game", "Arcade", BoxArtImageSource.typeCustom), (reloaded.NetName, reloaded.Genre, reloaded.BAImageSource));
+		}
+
+		/// <summary>
+		/// An iSCSI target's LUNs mounted (the device-manager call ISCSIItem.MountTarget makes; the item cannot load under
+		/// Mono) appear in the devices panel through the service's event.
+		/// </summary>
+		[Fact]
+		public void MountTarget_TheLunDrivesAppearInTheDevicesPanel()
+		{
+			BusServiceStandIn bus = (BusServiceStandIn)BaseAppCore.BusService;
+			bus.AddTarget("nas", 3260, "iqn.2024-01.nas:store").Luns.Add(new KeyValuePair<string, EDeviceType>("lun0", EDeviceType.enHDD));
+			DevicesViewModel devices = new DevicesViewModel();
+
+			bus.DeviceManager.MountTarget(new TiSCSIConnectionParams { bsPortal = "nas", nPort = 3260, bsTargetName = "iqn.2024-01.nas:store" }, "", null);
+
+			Assert.Contains(devices.Devices, d => d.Source == "iqn.2024-01.nas:store/lun0");
 		}
 
 		[Fact]

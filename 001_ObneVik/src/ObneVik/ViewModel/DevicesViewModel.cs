@@ -8,6 +8,7 @@ using DotNetCommon.App;
 using ElriNex;
 using JalraLia.NET.Common.Utils;
 using JalraLia.NET.Common.Utils.Clases;
+using JalraLia.NET.Common.View.SecondaryWindows.WaitDialog;
 using ObneVik.Utils;
 
 namespace ObneVik.ViewModel
@@ -147,6 +148,16 @@ namespace ObneVik.ViewModel
         {
             LastResult = nErrorCode;
             OnPropertyChanged("LastResult");
+            if (ThreadHelper.HasApplication)
+                ShowResult(nErrorCode);
+        }
+
+        /// <summary>Closes the wait dialog of the VHD and TrueCrypt mount steps and reports a failed mount or unmount.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ShowResult(int errorCode)
+        {
+            WaitDialog.TryCloseWaitDialog();
+            ErrorHandler.ProcessError(errorCode);
         }
 
         public void OnDevicesChanged()

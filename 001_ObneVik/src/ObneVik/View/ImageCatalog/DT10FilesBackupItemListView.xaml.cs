@@ -56,6 +56,11 @@ namespace ObneVik.View.ImageCatalog
 
     private void ListBox_KeyDown(object sender, KeyEventArgs e)
     {
+      if (e.Key == Key.F5)
+      {
+        _dataContext.Refresh();
+        e.Handled = true;
+      }
     }
 
     private void ListViewCatalog_OnSelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -52,14 +52,13 @@ namespace ObneVik.View.SecondaryWindows
         }
 
         /// <summary>
-        /// OK applies the parameters to the device and closes the window.
+        /// OK applies the parameters to the device; the view model closes the window once they are applied.
         /// </summary>
         protected override void OkButton_Click(object sender, RoutedEventArgs e)
         {
             if (!_dataContext.IsApplyEnabled)
                 return;
             _dataContext.ApplyCommand.Execute(null);
-            Close();
         }
     }
 }

@@ -218,22 +218,35 @@ namespace ObneVik.ViewModel.SecondaryWindows
             // Each setting is sent to the device only when it differs from the device's current
             // value, so unchanged settings cause no calls. The letter is set before the mount
             // point.
-            if (Device.DeviceLetter != letter)
-                Device.SetDeviceLetter(letter);
-            if (Device.MountFolder != mountPoint)
-                Device.SetMountPoint(mountPoint);
+            try
+            {
+                if (Device.DeviceLetter != letter)
+                    Device.SetDeviceLetter(letter);
+                if (Device.MountFolder != mountPoint)
+                    Device.SetMountPoint(mountPoint);
 
-            // The DVD region is sent only when the device reports attach support. Otherwise the
-            // region chosen in the list is ignored.
-            if (Device.IsAttachSupported && CurrentDvdRegion != null && Device.DvdRegion != CurrentDvdRegion.Value)
-                Device.SetDVDRegion(CurrentDvdRegion.Value);
+                // The DVD region is sent only when the device reports attach support. Otherwise the
+                // region chosen in the list is ignored.
+                if (Device.IsAttachSupported && CurrentDvdRegion != null && Device.DvdRegion != CurrentDvdRegion.Value)
+                    Device.SetDVDRegion(CurrentDvdRegion.Value);
 
-            if (Device.IsWorkAfterEject != IsWorkAfterEject)
-                Device.SetWorkAfterEject(IsWorkAfterEject);
-
-            // Device info is refreshed after all the setters so the rest of the client sees the
-            // new state.
-            BaseDSServiceApp.deviceManager.RefreshDevicesInfo();
+                if (Device.IsWorkAfterEject != IsWorkAfterEject)
+                    Device.SetWorkAfterEject(IsWorkAfterEject);
+            }
+            catch (COMException e)
+            {
+                // A setting the device manager refuses (a letter another virtual drive holds) is
+                // reported, and the dialog stays open to choose again.
+                ObneVik.Utils.ErrorHandler.ProcessError(e.ErrorCode & 0xFFFF);
+                return;
+            }
+            finally
+            {
+                // Device info is refreshed after all the setters so the rest of the client sees
+                // the new state.
+                BaseDSServiceApp.deviceManager.RefreshDevicesInfo();
+            }
+            OnClose(this, new EventArgs());
         }
 
         bool ApplyCanExecute()

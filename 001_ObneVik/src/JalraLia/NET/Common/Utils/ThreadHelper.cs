@@ -31,6 +31,9 @@ namespace JalraLia.NET.Common.Utils
                 dispatcher.BeginInvoke(action);
         }
 
+        /// <summary>True in the application, where windows are shown; false in a test or a console.</summary>
+        public static bool HasApplication => MainDispatcher != null;
+
         private static Dispatcher MainDispatcher
         {
             get

@@ -67,6 +67,12 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             InitFilteredImageCollection();
         }
 
+        /// <summary>A task the backup wizard created or edited shows when the list is shown.</summary>
+        public override void OnShow()
+        {
+            Refresh();
+        }
+
         public void DeSelectAll()
         {
             foreach (BaseBackupItem item in SelectedItems)

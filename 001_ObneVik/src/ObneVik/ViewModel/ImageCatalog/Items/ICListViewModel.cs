@@ -146,6 +146,12 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             LoadImageCatalog();
         }
 
+        /// <summary>The list shows what others changed in the catalog meanwhile (a scan, a wizard's add-to-catalog step).</summary>
+        public override void OnShow()
+        {
+            LoadImageCatalog();
+        }
+
         #region Selection
 
         public void DeSelectAll()
@@ -232,7 +238,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             return added;
         }
 
-        /// <summary>Adds one image to a catalog folder under a name made unique in that folder.</summary>
+        /// <summary>Adds one image (no path: a folder) to a catalog folder under a name made unique in that folder.</summary>
         public ICItem AddItem(ICItem folder, string imagePath, string name)
         {
             string uniqueName;
@@ -244,6 +250,8 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             info.Path = imagePath;
             treeItem.Name = uniqueName;
             ICItem item = new ICItem(treeItem, folder);
+            if (item.IsTreeItem)
+                item.Folder = (ITreeItems)treeItem;
             folder.ListChildren.Add(item);
             return item;
         }
@@ -271,9 +279,18 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             AddToICDialog dialog = new AddToICDialog(BaseApp.m_MainWnd);
             dialog.NameInIC = Path.GetFileNameWithoutExtension(files.FileName);
             dialog.ShowDialog();
-            if (dialog.WindowResult != MessageBoxResult.OK) return;
-            ICItem folder = Find(_rootItem, i => i.IsTreeItem && i.TreeItem == dialog.selectedICFolder.treeItem) ?? _rootItem;
-            AddItem(folder, files.FileName, dialog.NameInIC);
+            if (dialog.WindowResult == MessageBoxResult.OK)
+                AddToCatalog(files.FileName, dialog.selectedICFolder, dialog.NameInIC);
+            // Folders renamed or deleted in the dialog's folder chooser show at once.
+            LoadImageCatalog();
+        }
+
+        /// <summary>Adds the image into the folder the dialog chose; a folder without its catalog item is made in the root.</summary>
+        public void AddToCatalog(string imagePath, ICFolderItem folderItem, string name)
+        {
+            ICItem folder = folderItem.treeItem == null ? AddItem(_rootItem, null, folderItem.Name)
+                : Find(_rootItem, i => i.IsTreeItem && i.TreeItem == folderItem.treeItem) ?? _rootItem;
+            AddItem(folder, imagePath, name);
             Catalog.CommitChanges();
         }
 
