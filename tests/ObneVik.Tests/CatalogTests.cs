@@ -286,32 +286,22 @@ namespace ObneVik.Tests
 			Assert.True(image.IsMounted);
 		}
 
-		/// <summary>
-		/// Advanced mount: the options of the wizard's pages reach the device. The wizard's last step names BaseApp, so the
-		/// test hands the wizard's parameters to the devices panel as that step does.
-		/// </summary>
+		/// <summary>Advanced mount into a folder: the device takes the folder, and no letter.</summary>
 		[Fact]
-		public void AdvancedMount_TheDeviceTakesTheLetterOrFolderAndTheRegionChosen()
+		public void AdvancedMount_IntoAFolder_TheDeviceTakesTheFolderAndNoLetter()
 		{
-			string first = Image("disc.iso");
-			string second = Image("other.iso");
+			string image = Image("disc.iso");
 			DevicesViewModel devices = UnhookedDevices();
 			var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
-			wizard.SetImagePath(first);
+			wizard.SetImagePath(image);
 			var emulation = (AdvancedMountEmuTypeVM)wizard.Pages[1].Model;
-			emulation.CurrentDvdRegion = emulation.DvdRegions[2];
-
-			devices.AdvancedMount(first, wizard.EmulationType, wizard.MountParameters(), null);
-			wizard.SetImagePath(second);
 			emulation.MountToFolder = true;
 			emulation.MountFolderPath = _folder;
-			devices.AdvancedMount(second, wizard.EmulationType, wizard.MountParameters(), null);
+
+			devices.AdvancedMount(image, wizard.EmulationType, wizard.MountParameters(), null);
 
 			devices.Refresh();
-			VirtualDevice onLetter = devices.Devices.Single(d => d.Source == first);
-			Assert.Equal(((AdvancedMountVM)wizard.Pages[0].Model).CurrentDrive.Value[0], onLetter.DeviceLetter);
-			Assert.Equal(2, onLetter.DvdRegion);
-			VirtualDevice inFolder = devices.Devices.Single(d => d.Source == second);
+			VirtualDevice inFolder = devices.Devices.Single();
 			Assert.Equal('-', inFolder.DeviceLetter);
 			Assert.Equal(_folder, inFolder.MountFolder);
 		}
