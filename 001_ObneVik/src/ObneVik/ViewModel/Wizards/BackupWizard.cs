@@ -2,9 +2,9 @@
  * Makes a backup task: the task page (name; this PC or a network device as the target), the source page (a folder
  * with the sub-folders left out, or the device's categories), then the progress page. Next into the progress page
  * creates the task: through the bus service's backup manager for a local task (an edited one gets its own parameters
- * with what the pages changed), or by finishing the task the network device prepared, whose answer the source page
- * hears. The page that chooses a local task's destination is not in the repository, so a local task is created
- * without one.
+ * with what the pages changed), or by finishing the task the network device prepared, whose answer a new task's
+ * source page hears (an edit ends once its finish is asked). The page that chooses a local task's destination is not
+ * in the repository, so a local task is created without one.
  */
 using System;
 using System.Diagnostics;
@@ -89,6 +89,9 @@ namespace ObneVik.ViewModel.Wizards
                     if (_typePage.IsNetworkDeviceTarget)
                     {
                         BaseDSServiceApp.networkDeviceManager.FinishBackupTaskCreation(_typePage.SelectedNetworkDevice.Device.Id);
+                        // Only a new task's source page hears the answer; an edit ends once its finish is asked.
+                        if (_sourcePage.EditableBackupItem != null)
+                            _sourcePage.CloseWizard();
                     }
                     else
                     {

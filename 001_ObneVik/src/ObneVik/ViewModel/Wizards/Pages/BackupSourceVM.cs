@@ -668,7 +668,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             FSExplorerTransportForVM.SetExceptionFolders(exceptedFileFolders);
         }
 
-        private void CloseWizard()
+        internal void CloseWizard()
         {
             // Sends a fixed wizard identifier as the changed-wizard event, then reports this
             // wizard's type as closed before switching the catalog to the backup page.

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -25,7 +26,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 			{
 				BaseDSServiceApp.networkDeviceManager.GetParameters(out _parameters);
 			}
-			catch (COMException)
+			catch (Exception ex) when (ex is COMException || BaseDSServiceApp.networkDeviceManager == null)
 			{
 				BaseDSServiceApp.OnServiceStopped();
 			}
@@ -81,7 +82,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 			{
 				BaseDSServiceApp.networkDeviceManager.UpdateAuthDevice(device.Id, (int)browse, (int)transfer);
 			}
-			catch (COMException)
+			catch (Exception ex) when (ex is COMException || BaseDSServiceApp.networkDeviceManager == null)
 			{
 				BaseDSServiceApp.OnServiceStopped();
 			}
@@ -104,7 +105,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 			{
 				BaseDSServiceApp.networkDeviceManager.SetParameters(_parameters);
 			}
-			catch (COMException)
+			catch (Exception ex) when (ex is COMException || BaseDSServiceApp.networkDeviceManager == null)
 			{
 				BaseDSServiceApp.OnServiceStopped();
 			}
