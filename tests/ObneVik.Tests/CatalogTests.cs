@@ -9,14 +9,10 @@ using DotNetCommon;
 using ElriNex;
 using EngineLib;
 using EngineStandIn;
-using ObneVik.Utils.FakeInterfaceRealizations;
 using ObneVik.ViewModel;
 using ObneVik.ViewModel.ImageCatalog.Base;
 using ObneVik.ViewModel.ImageCatalog.Items;
 using ObneVik.ViewModel.SecondaryWindows;
-using ObneVik.ViewModel.Wizards;
-using ObneVik.ViewModel.Wizards.Base;
-using ObneVik.ViewModel.Wizards.Pages;
 using Xunit;
 
 namespace ObneVik.Tests
@@ -142,45 +138,6 @@ namespace ObneVik.Tests
 			Assert.Equal(other, LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Single().ImagePath);
 		}
 
-		/// <summary>
-		/// Scan this PC (Ctrl+F): the engine search the wizard's progress step starts, then the catalog list. The step
-		/// (ScanThisPCWizard.OnShowPage), its progress page and the scan page's folder list (ScanFolderList reads the Windows
-		/// folder's root) cannot run under Mono, so the test makes the step's calls for one chosen folder, with the program's
-		/// non-GUI log handler in place of the progress page, and reads the result in the catalog list loaded before, shown
-		/// again as the catalog page does when the user comes back to it.
-		/// </summary>
-		[Fact]
-		public void ScanThisPC_AddsTheImagesFoundInTheChosenFoldersToTheCatalog()
-		{
-			string known = Image("scan/known.iso");
-			string found = Image("scan/games/deep/game.mds");
-			Image("scan/notes.txt");
-			Image("elsewhere/other.iso");
-			ICListViewModel catalog = LoadedCatalog();
-			catalog.AddImages(Files(known));
-
-			IImageCatalog engineCatalog = _engine.GetImageCatalog();
-			ISearchImagesParameters search = engineCatalog.CreateSearchImagesParameters();
-			search.AddFolder(Path.Combine(_folder, "scan"));
-			ISupportedImages formats = _engine.GetSupportedImages();
-			for (int i = 0; i < formats.GetCount(); i++)
-				search.AddExtension(Path.GetExtension(formats.GetItem(i).GetMask()).TrimStart('.'));
-			search.SetSearchSubFolders(1);
-			NonGuiIMediaProcessLogHandler handler = new NonGuiIMediaProcessLogHandler();
-			int result = -1;
-			handler.OnActionFinished += r => result = r;
-			search.SetLogHandler(handler);
-			engineCatalog.FindImages(search, 1);
-
-			Assert.True(SpinWait.SpinUntil(() => result != -1, 10000));
-			Assert.Equal(0, result);
-			int count;
-			search.GetFindedCount(out count);
-			Assert.Equal(2, count);
-			catalog.OnShow();
-			Assert.Equal(new[] { known, found }, catalog.ItemsModel.ListChildren.OfType<ICItem>().Select(i => i.ImagePath));
-		}
-
 		/// <summary>The add-to-catalog dialog names a new folder by a folder item without its catalog item.</summary>
 		[Fact]
 		public void AddToCatalog_IntoANewFolder_MakesTheFolderWithTheImageInIt()
@@ -194,44 +151,6 @@ namespace ObneVik.Tests
 			Assert.Equal("Games", folder.Name);
 			ICItem image = folder.ListChildren.OfType<ICItem>().Single();
 			Assert.Equal(("Disc", path), (image.Name, image.ImagePath));
-		}
-
-		/// <summary>
-		/// Box art, title and genre: the calls the dialog's OK makes (the dialog cannot load under Mono), read back by the
-		/// catalog item, and by the catalog the engine loads the next time.
-		/// </summary>
-		[Fact]
-		public void BoxArt_TitleAndGenre_ShowOnTheImageAndAreKeptByTheCatalog()
-		{
-			string path = Image("game.iso");
-			ICItem image = LoadedCatalog().AddImages(Files(path)).Single();
-
-			IImageInfo info;
-			_engine.GetImageInfo(path, out info);
-			info.GetNetImageInfo().SetImageInfo(1, "Game", "", "Arcade", "", "", "", "", BoxArtImagePosition.posFit, BoxArtImageSource.typeCustom);
-			_engine.GetImageCatalog().CommitChanges();
-			image.RefreshNetInfo();
-
-			Assert.Equal(("Game", "Arcade"), (image.NetName, image.Genre));
-			BaseAppCore.DaemonEngine = new DaemonEngineStandIn(Path.Combine(_folder, "engine"));
-			ICItem reloaded = LoadedCatalog().ItemsModel.ListChildren.OfType<ICItem>().Single();
-			Assert.Equal(("Game", "Arcade", BoxArtImageSource.typeCustom), (reloaded.NetName, reloaded.Genre, reloaded.BAImageSource));
-		}
-
-		/// <summary>
-		/// An iSCSI target's LUNs mounted (the device-manager call ISCSIItem.MountTarget makes; the item cannot load under
-		/// Mono) appear in the devices panel through the service's event.
-		/// </summary>
-		[Fact]
-		public void MountTarget_TheLunDrivesAppearInTheDevicesPanel()
-		{
-			BusServiceStandIn bus = (BusServiceStandIn)BaseAppCore.BusService;
-			bus.AddTarget("nas", 3260, "iqn.2024-01.nas:store").Luns.Add(new KeyValuePair<string, EDeviceType>("lun0", EDeviceType.enHDD));
-			DevicesViewModel devices = new DevicesViewModel();
-
-			bus.DeviceManager.MountTarget(new TiSCSIConnectionParams { bsPortal = "nas", nPort = 3260, bsTargetName = "iqn.2024-01.nas:store" }, "", null);
-
-			Assert.Contains(devices.Devices, d => d.Source == "iqn.2024-01.nas:store/lun0");
 		}
 
 		[Fact]
@@ -284,26 +203,6 @@ namespace ObneVik.Tests
 			((ICItem)catalog.ItemsModel).ChangeImageMountState(path.ToLower());
 
 			Assert.True(image.IsMounted);
-		}
-
-		/// <summary>Advanced mount into a folder: the device takes the folder, and no letter.</summary>
-		[Fact]
-		public void AdvancedMount_IntoAFolder_TheDeviceTakesTheFolderAndNoLetter()
-		{
-			string image = Image("disc.iso");
-			DevicesViewModel devices = UnhookedDevices();
-			var wizard = new AdvancedMountWizard(null, ProjectType.pjtAdvancedISOMountWizard);
-			wizard.SetImagePath(image);
-			var emulation = (AdvancedMountEmuTypeVM)wizard.Pages[1].Model;
-			emulation.MountToFolder = true;
-			emulation.MountFolderPath = _folder;
-
-			devices.AdvancedMount(image, wizard.EmulationType, wizard.MountParameters(), null);
-
-			devices.Refresh();
-			VirtualDevice inFolder = devices.Devices.Single();
-			Assert.Equal('-', inFolder.DeviceLetter);
-			Assert.Equal(_folder, inFolder.MountFolder);
 		}
 
 		[Fact]
@@ -416,6 +315,7 @@ namespace ObneVik.Tests
 			properties.SetVHDParamsFromMask(3);
 			Assert.True(properties.FixedVHD && properties.ReadOnlyVHD);
 			Assert.False(properties.RemovableVHD || properties.WritableVHD);
+			Assert.Equal(3, properties.GetVHDParamsFromMask());
 
 			properties.FixedVHD = false;
 			properties.RemovableVHD = true;

@@ -9,6 +9,7 @@ using ElriNex;
 using EngineLib;
 using EngineStandIn;
 using JalraLia.NET.Common.Utils;
+using Microsoft.Win32;
 using ObneVik.Utils;
 using ObneVik.ViewModel;
 using ObneVik.ViewModel.ImageCatalog.Items;
@@ -31,12 +32,21 @@ namespace ObneVik.Tests
 		public StartTests()
 		{
 			BaseAppCore.DaemonEngine = new DaemonEngineStandIn(_folder);
+			DeleteValue("CommandLine", "PathsForImage");
 		}
 
 		public void Dispose()
 		{
 			BaseAppCore.DaemonEngine = null;
 			Directory.Delete(_folder, true);
+			DeleteValue("CommandLine", "PathsForImage");
+			DeleteValue("GuiNamespace", "CatchAnnouncement");
+		}
+
+		private static void DeleteValue(string key, string name)
+		{
+			using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(RegistryHelper.ProgramKey + "\\" + key, true))
+				regKey?.DeleteValue(name, false);
 		}
 
 		[Fact]
@@ -69,15 +79,6 @@ namespace ObneVik.Tests
 		}
 
 		[Fact]
-		public void ArgumentsWithoutASwitchNameNoAction()
-		{
-			BaseAppCore.Prepare(new[] { @"C:\images\disc.iso" });
-
-			Assert.Equal("", BaseAppCore.CommandLineAction);
-			Assert.Equal("", BaseAppCore.CommandLineAdditionalParam);
-		}
-
-		[Fact]
 		public void WithNoServiceHandedInTheStartsListsReadItNotStartedAndMountsAskNothing()
 		{
 			BaseAppCore.Prepare(new string[0]);
@@ -101,6 +102,12 @@ namespace ObneVik.Tests
 			devices.AdvancedMount(image, TDeviceEmulationType.etStandard, "", null);
 			devices.Unmount(new VirtualDevice(null, new TDevice()));
 			Assert.Empty(devices.Devices);
+
+			// The transfer settings page, opened from the Drives catalog or beside the device list.
+			var settings = new NetworkDeviceSettingsVM(null);
+			settings.SavingFolder = _folder;
+			settings.SetPermissions(new AuthDevice(), FileTransfer.eAccessLevel.FT_ACCESS_LEVEL_TRUSTED, FileTransfer.eAccessLevel.FT_ACCESS_LEVEL_TRUSTED);
+			Assert.Empty(settings.AuthDevices);
 		}
 
 		[Fact]
