@@ -418,15 +418,17 @@ namespace EngineStandIn
 				var sources = (opened.Count > 0 ? opened : Categories(bsDevId).ToList()).Select(c => Map("name", c, "path", c));
 				// A device that has a task already (an edit) gets that task updated, under its own id.
 				int edited = BackupTasks.FindIndex(t => t.baseInfo.bsSourceDevId == bsDevId);
-				string id = edited >= 0 ? BackupTasks[edited].baseInfo.bsId : Guid.NewGuid().ToString("N");
-				BackupTasks.RemoveAll(t => t.baseInfo.bsId == id);
-				BackupTasks.Insert(edited >= 0 ? edited : BackupTasks.Count, new TBackupTaskInfo
+				var task = new TBackupTaskInfo
 				{
-					baseInfo = new TBackupTaskBaseInfo { bsId = id, bsSourceDevId = bsDevId, bsDestDevId = parameters.bsDevName },
+					baseInfo = new TBackupTaskBaseInfo { bsId = edited >= 0 ? BackupTasks[edited].baseInfo.bsId : Guid.NewGuid().ToString("N"), bsSourceDevId = bsDevId, bsDestDevId = parameters.bsDevName },
 					bsName = device.bsName, bsSource = List(sources), bsDestination = Map("name", parameters.bsDevName, "path", parameters.bsStorage),
 					bsConnDeviceInfo = Map("name", device.bsName), devType = device.type,
 					creationTime = (ulong)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds,
-				});
+				};
+				if (edited >= 0)
+					BackupTasks[edited] = task;
+				else
+					BackupTasks.Add(task);
 			}
 			Raise(h => h.OnBackupTaskCreationFinished(bsDevId, started ? 0 : Operation.ErrorNotFound));
 		}

@@ -11,7 +11,7 @@ namespace ObneVik.Tests
 	public class FrameworkTests
 	{
 		/// <summary>Removes a value the test wrote into the program's store.</summary>
-		private static void DeleteValue(string section, string name)
+		internal static void DeleteValue(string section, string name)
 		{
 			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryHelper.ProgramKey + "\\" + section, true))
 				key?.DeleteValue(name, false);

@@ -9,7 +9,6 @@ using ElriNex;
 using EngineLib;
 using EngineStandIn;
 using JalraLia.NET.Common.Utils;
-using Microsoft.Win32;
 using ObneVik.Utils;
 using ObneVik.ViewModel;
 using ObneVik.ViewModel.ImageCatalog.Items;
@@ -32,21 +31,15 @@ namespace ObneVik.Tests
 		public StartTests()
 		{
 			BaseAppCore.DaemonEngine = new DaemonEngineStandIn(_folder);
-			DeleteValue("CommandLine", "PathsForImage");
+			FrameworkTests.DeleteValue("CommandLine", "PathsForImage");
 		}
 
 		public void Dispose()
 		{
 			BaseAppCore.DaemonEngine = null;
 			Directory.Delete(_folder, true);
-			DeleteValue("CommandLine", "PathsForImage");
-			DeleteValue("GuiNamespace", "CatchAnnouncement");
-		}
-
-		private static void DeleteValue(string key, string name)
-		{
-			using (RegistryKey regKey = Registry.CurrentUser.OpenSubKey(RegistryHelper.ProgramKey + "\\" + key, true))
-				regKey?.DeleteValue(name, false);
+			FrameworkTests.DeleteValue("CommandLine", "PathsForImage");
+			FrameworkTests.DeleteValue("GuiNamespace", "CatchAnnouncement");
 		}
 
 		[Fact]
