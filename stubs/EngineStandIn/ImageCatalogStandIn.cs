@@ -304,6 +304,8 @@ namespace EngineStandIn
 		public string PictureSmall { get; private set; }
 		public string PictureMedium { get; private set; }
 		public string PictureBig { get; private set; }
+		/// <summary>Fills the unused slot before ImageSourceType: the compiler hides it, and Mono loads the type only when a public virtual method of its name is there.</summary>
+		public virtual void _VtblGap1_1() { }
 		public BoxArtImageSource ImageSourceType { get; private set; }
 		public BoxArtImagePosition ImagePositionType { get; private set; }
 		public int FromNet { get; private set; }

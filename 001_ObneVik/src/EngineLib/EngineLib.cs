@@ -193,6 +193,8 @@ namespace EngineLib
             get;
         }
 
+        void _VtblGap1_1();
+
         /// <summary>
         /// ImageSourceType and ImagePositionType are read-only here and are set only through
         /// SetImageInfo.
