@@ -43,6 +43,8 @@ namespace ObneVik.AdminRightsFeatures
                     {
                         if (pipeProxy != null)
                         {
+                            if (channel.State == CommunicationState.Faulted)
+                                channel.Abort();
                             if (channel.State == CommunicationState.Closed)
                             {
                                 channel.Dispose();
@@ -198,7 +200,7 @@ namespace ObneVik.AdminRightsFeatures
 
         public int SetMarkerOfBootablePartition(string driveLetter)
         {
-            int result = 0;
+            int result = 1;
             if (IsAdminRigts)
                 result = adminOperationsService.SetMarkerOfBootablePartition(driveLetter);
             else
@@ -260,6 +262,7 @@ namespace ObneVik.AdminRightsFeatures
             try
             {
                 Mutex mutex = Mutex.OpenExisting("DT10MutexName");
+                mutex.Close();
                 return true;
             }
             catch (WaitHandleCannotBeOpenedException ex)
@@ -301,7 +304,7 @@ namespace ObneVik.AdminRightsFeatures
 
         public GenericUacOperationResult AddMountPoint(string volumeName, string mountPoint)
         {
-            var result = GenericUacOperationResult.OK;
+            var result = GenericUacOperationResult.ErrorOccured;
             if (IsAdminRigts)
                 result = adminOperationsService.AddMountPoint(volumeName, mountPoint);
             else
@@ -321,7 +324,7 @@ namespace ObneVik.AdminRightsFeatures
 
         public GenericUacOperationResult DeleteMountPoint(string mountPoint)
         {
-            var result = GenericUacOperationResult.OK;
+            var result = GenericUacOperationResult.ErrorOccured;
             if (IsAdminRigts)
                 result = adminOperationsService.DeleteMountPoint(mountPoint);
             else
