@@ -60,6 +60,7 @@ namespace ObneVik.DT10FirstRunGuide
         private void InitCarousel()
         {
             
+            CarouselControl.Children.Clear();
             for (int i = 0; i < CarouselItems.Count; i++)
             {
                 CarouselButton carouselButton = new CarouselButton();
@@ -70,6 +71,7 @@ namespace ObneVik.DT10FirstRunGuide
             }
 
             //by default display first element.
+            _currentItemIndex = -1;
             CurrentItemIndex = 0;
         }
 
