@@ -352,9 +352,11 @@ namespace ObneVik.MainWindow
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, AdapterRAM FROM Win32_VideoController");
                 Int32 number = 0;
-                foreach (ManagementObject obj in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT Name, AdapterRAM FROM Win32_VideoController"))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject obj in results)
+                using (obj)
                 {
                     String name = obj["Name"].ToString();
                     String description = name;
@@ -435,8 +437,10 @@ namespace ObneVik.MainWindow
                     SenderGoogleAnalytics.SendMessageEvent("GUI", "VideoAdapterNumber", number.ToString());
                 }
 
-                ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("SELECT Name, MaxClockSpeed FROM Win32_Processor");
-                foreach (ManagementObject obj in searcher2.Get())
+                using (ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("SELECT Name, MaxClockSpeed FROM Win32_Processor"))
+                using (ManagementObjectCollection results2 = searcher2.Get())
+                foreach (ManagementObject obj in results2)
+                using (obj)
                 {
                     String name = obj["Name"].ToString();
                     String description = name;
