@@ -130,7 +130,8 @@ namespace ObneVik.Preferences.ViewModel
         /// </summary>
         private void BrowseFolder(CustomFolder folder)
         {
-            FolderBrowserDialog folderBrowser = new FolderBrowserDialog();
+            using (FolderBrowserDialog folderBrowser = new FolderBrowserDialog())
+            {
 
             // The dialog opens at the folder's current path, and the value is checked before the
             // dialog is shown.
@@ -187,6 +188,7 @@ namespace ObneVik.Preferences.ViewModel
                     default:
                         throw new ArgumentOutOfRangeException("folder", folder, null);
                 }
+            }
             }
         }
 
