@@ -269,7 +269,7 @@ namespace ObneVik.Preferences.ViewModel
             }
             _checkAllLocalizable = new Localizable
             {
-                TranslationId = 5085
+                TranslationId = IsAllExtensionsChecked ? 5086 : 5085
             };
             OnPropertyChanged("CheckAllLocalizable");
         }
