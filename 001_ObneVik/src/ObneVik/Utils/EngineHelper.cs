@@ -251,7 +251,7 @@ namespace ObneVik.Utils
 			}
 			else
 			{
-				string nHour = Convert.ToString(temp % 60);
+				string nHour = Convert.ToString(temp);
 				if (nHour.Length == 1)
 				{
 					nHour = "0" + nHour;
@@ -334,12 +334,12 @@ namespace ObneVik.Utils
 						name = fi.Name.Remove(0, fi.Name.LastIndexOf('\\') + 1);
 					}
 				
-					string nameWithoutExtention = name.Remove(name.LastIndexOf('.'));
+					string nameWithoutExtention = name.LastIndexOf('.') < 0 ? name : name.Remove(name.LastIndexOf('.'));
 					
 					int number = 2;
 					while (File.Exists(directoryPath + "\\" + name))
 					{
-						string extention = name.Remove(0, name.LastIndexOf('.'));
+						string extention = name.LastIndexOf('.') < 0 ? string.Empty : name.Remove(0, name.LastIndexOf('.'));
 						name = string.Format("{0}({2}){1}", nameWithoutExtention, extention, number++);
 					}
 
@@ -656,7 +656,7 @@ namespace ObneVik.Utils
 		/// </summary>
 		public static bool IsSPTDImage(string imagePath)
 		{
-			string extension = Path.GetExtension(imagePath);
+			string extension = (Path.GetExtension(imagePath) ?? string.Empty).ToLowerInvariant();
 			if (extension == ".vhd" || extension == ".iscsi" || extension == ".tc" || extension == ".vmdk" || extension == ".vdi")
 				return false;
 			return true;
@@ -923,10 +923,14 @@ namespace ObneVik.Utils
 			string extractorPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Extractor.exe";
 			if (File.Exists(extractorPath))
 			{
-				Task.Factory.StartNew(() =>
+				try
 				{
 					File.Copy(extractorPath, imageDirectory + "Extractor.exe", true);
-				});
+				}
+				catch (Exception)
+				{
+					return false;
+				}
 				return true;
 			}
 			return false;
@@ -953,9 +957,11 @@ namespace ObneVik.Utils
 
 		public static void GoUrl(string url)
 		{
-			Process browser = new Process();
-			browser.StartInfo.FileName = url;
-			browser.Start();
+			using (Process browser = new Process())
+			{
+				browser.StartInfo.FileName = url;
+				browser.Start();
+			}
 		}
 
 		/// <summary>
@@ -1101,9 +1107,12 @@ namespace ObneVik.Utils
 			bool result = false;
 			try
 			{
-				using (FileStream fs = File.OpenWrite(fullName))
+				using (FileStream fs = File.Open(fullName, FileMode.Open, FileAccess.Write))
 				{
 				}
+			}
+			catch (FileNotFoundException)
+			{
 			}
 			catch (Exception)
 			{
