@@ -320,8 +320,11 @@ namespace ObneVik.View.Controls
             {
                 // Moving the selection to the "IC" entry raises SelectionChanged, which runs that
                 // entry's command.
-                SideListBox.SelectedItem = _dt10SideBarItems
+                if (SideListBox != null)
+                {
+                    SideListBox.SelectedItem = _dt10SideBarItems
                                 .FirstOrDefault(item => item.AssocatedTypeString == "IC");
+                }
                 return;
             }
             // The parsed value is used below only when parsing succeeded.
@@ -341,7 +344,7 @@ namespace ObneVik.View.Controls
             var wizardSideBar = _dt10SideBarItems.FirstOrDefault(item => item.AssocatedTypeString == wizardProjectType || (projectTypeParsed && item.AssocatedTypeString == DotNetCommon.BaseAppCore.GetWizardCatalogTypeFromProjectType(wizardTypeParseResult).ToString()));
 
             // With no matching entry, the current selection is left unchanged.
-            if (wizardSideBar != null)
+            if (wizardSideBar != null && SideListBox != null)
             {
                 // WPF raises SelectionChanged only when the selection actually changes. Choosing a
                 // different entry therefore runs its command, while choosing the entry already
