@@ -19,7 +19,7 @@ namespace ObneVik.View.Controls
             FocusVisualStyle = null;
 
             // To notify changes in the IsInEditMode property
-            dpdescIsInEditModeProperty = DependencyPropertyDescriptor.FromProperty(IsInEditModeProperty, typeof(FrameworkElement));
+            dpdescIsInEditModeProperty = DependencyPropertyDescriptor.FromProperty(IsInEditModeProperty, typeof(EditableTextBlock));
 
             Loaded += OnLoaded;
             Unloaded += OnUnloaded;
@@ -192,6 +192,7 @@ namespace ObneVik.View.Controls
             }
             else if (e.Key == Key.Escape)
             {
+                Text = oldText;
                 IsInEditMode = false;
                 if (OwnerObject != null)
                     OwnerObject.Focus();
