@@ -16,11 +16,17 @@ namespace ObneVik.View.Controls
 		{
 			Loaded += OnLoaded;
 			Unloaded += OnUnloaded;
-			EventAggregator.OnApplicationClosing +=()=> OnUnloaded(null, null);
+		}
+
+		private void OnApplicationClosing()
+		{
+			OnUnloaded(null, null);
 		}
 
 		private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
 		{
+			EventAggregator.OnApplicationClosing -= OnApplicationClosing;
+			EventAggregator.OnApplicationClosing += OnApplicationClosing;
 			if (string.IsNullOrEmpty(Name))
 			{
 				return;
@@ -63,6 +69,7 @@ namespace ObneVik.View.Controls
 
 		private void OnUnloaded(object sender, RoutedEventArgs routedEventArgs)
 		{
+			EventAggregator.OnApplicationClosing -= OnApplicationClosing;
 			if (string.IsNullOrEmpty(Name))
 			{
 				return;
