@@ -31,6 +31,7 @@ namespace ObneVik.View.Controls
       Loaded += (o, e) =>
       {
         var dataContext = ((NetDeviceCategory)DataContext);
+        dataContext.PropertyChanged -= MediaPreviewControl_PropertyChanged;
         dataContext.PropertyChanged += MediaPreviewControl_PropertyChanged;
         sliderVolume.Value = mElement.Volume * 100;
       };
@@ -210,6 +211,15 @@ namespace ObneVik.View.Controls
       // Keys are hooked on the window itself so that Escape and the other shortcuts still reach
       // UserControl_PreviewKeyDown in fullscreen.
       _fullScreenWindow.PreviewKeyDown += UserControl_PreviewKeyDown;
+      // Closing the window by other means still returns the control through ExitFullscreen.
+      _fullScreenWindow.Closing += (o, e) =>
+      {
+        if (Parent == o)
+        {
+          e.Cancel = true;
+          Dispatcher.BeginInvoke(new Action(() => { if (_fullScreenWindow == o) ExitFullscreen(); }));
+        }
+      };
 
       ((NetDeviceCategory)DataContext)?.OpenedDialogs?.Add(_fullScreenWindow);
       _fullScreenWindow.Show();
@@ -326,6 +336,7 @@ namespace ObneVik.View.Controls
     {
       if (mElement.NaturalDuration.HasTimeSpan)
       {
+        sliderPlayPos.Maximum = mElement.NaturalDuration.TimeSpan.TotalMilliseconds;
         // Need when switch preview control (not the same control)
         mElement.Position = new TimeSpan(0, 0, 0, 0, (int)_videoPosValue);
         // Play is repeated here because earlier calls could not start the timer before the
