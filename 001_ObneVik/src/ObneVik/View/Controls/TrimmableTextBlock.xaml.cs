@@ -39,14 +39,18 @@ namespace ObneVik.View.Controls
             DependencyProperty.Register("IsTextTrimmed", typeof(bool), typeof(TrimmableTextBlock), new PropertyMetadata(false));
 
 
-        public TrimmableTextBlock()
+        static TrimmableTextBlock()
         {
-            InitializeComponent();
             // RegisterClassHandler attaches the handler to the type rather than to this instance,
             // so it runs for every TrimmableTextBlock; the final false means events already marked
             // handled are not passed to it.
             EventManager.RegisterClassHandler(typeof(TrimmableTextBlock), SizeChangedEvent,
                                              new SizeChangedEventHandler(OnTextBlockSizeChanged), false);
+        }
+
+        public TrimmableTextBlock()
+        {
+            InitializeComponent();
         }
 
         public string Text
