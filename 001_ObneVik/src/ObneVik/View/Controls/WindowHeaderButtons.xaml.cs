@@ -60,14 +60,16 @@ namespace ObneVik.View.Controls
             InitializeComponent();
 
             Loaded += WindowHeaderButtons_Loaded;
-            // The icon properties are computed and have no setter that could notify, so they are
-            // announced by name here; the strings must match the property names exactly or bound
-            // images will not update.
-            EventAggregator.OnWindowStateChanged += () =>
-                {
-                    OnPropertyChanged("MaximizeIcoDefault");
-                    OnPropertyChanged("MaximizeIcoHover");
-                };
+            Unloaded += WindowHeaderButtons_Unloaded;
+        }
+
+        // The icon properties are computed and have no setter that could notify, so they are
+        // announced by name here; the strings must match the property names exactly or bound
+        // images will not update.
+        private void EventAggregator_OnWindowStateChanged()
+        {
+            OnPropertyChanged("MaximizeIcoDefault");
+            OnPropertyChanged("MaximizeIcoHover");
         }
 
         private void WindowHeaderButtons_Loaded(object sender, RoutedEventArgs e)
@@ -86,6 +88,14 @@ namespace ObneVik.View.Controls
             // Set only after the fields above are filled, so when bindings first read the icon
             // properties, the host window and the images are already in place.
             DataContext = this;
+
+            EventAggregator.OnWindowStateChanged -= EventAggregator_OnWindowStateChanged;
+            EventAggregator.OnWindowStateChanged += EventAggregator_OnWindowStateChanged;
+        }
+
+        private void WindowHeaderButtons_Unloaded(object sender, RoutedEventArgs e)
+        {
+            EventAggregator.OnWindowStateChanged -= EventAggregator_OnWindowStateChanged;
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
