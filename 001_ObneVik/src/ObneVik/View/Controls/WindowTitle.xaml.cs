@@ -42,10 +42,13 @@ namespace ObneVik.View.Controls
             _hostWindow = Parent.FindParent<Window>();
 
             //First we need to listen to mousedown by the user to handle both individual clicks and dragging to a new state
+            MouseDown -= Header_MouseLeftButtonDown;
             MouseDown += Header_MouseLeftButtonDown;
             //To handle dragging from maximized state we listen to the mouse move as well
+            MouseMove -= Header_MouseMove;
             MouseMove += Header_MouseMove;
             //On double click the window state is also changed automatically  but this needs to be only when the window allows dynamic resizing
+            MouseDoubleClick -= OnMouseDoubleClick;
             MouseDoubleClick += OnMouseDoubleClick;
         }
 
@@ -73,8 +76,14 @@ namespace ObneVik.View.Controls
             //When the window is maximized we need to handle the case when it's dragged down from the header
             if (_hostWindow.WindowState == WindowState.Maximized && e.LeftButton == MouseButtonState.Pressed)
             {
-                //First get the mouse position relative to the title (because we drag the window relative to the mouse position on the title)
-                var pointToHost = e.GetPosition(this).X;
+                //First get the mouse position on the screen in device-independent units (because we drag the window relative to the mouse position)
+                var screenPoint = PointToScreen(e.GetPosition(this));
+                var source = PresentationSource.FromVisual(this);
+                if (source != null && source.CompositionTarget != null)
+                {
+                    screenPoint = source.CompositionTarget.TransformFromDevice.Transform(screenPoint);
+                }
+                var pointToHost = screenPoint.X;
 
                 //Get the width of the window when it is in normal state
                 var restoredWidth = _hostWindow.RestoreBounds.Width;
@@ -83,19 +92,19 @@ namespace ObneVik.View.Controls
                 var restoredPoint = pointToHost - restoredWidth / 2;
 
                 //Then we just arrange things so the window and the mouse are dragged correctly when in normal state
-                if (restoredPoint < 0)
+                if (restoredPoint < SystemParameters.VirtualScreenLeft)
                 {
-                    // The restored window is centred horizontally on the pointer's X within the
-                    // title. For example, X 200 with a restored width of 600 gives -100, which is
-                    // clamped here to 0.
-                    restoredPoint = 0;
+                    // The restored window is centred horizontally on the pointer's screen X.
+                    // For example, X 200 with a restored width of 600 gives -100, which is
+                    // clamped here to the virtual screen's left edge (0 when it starts at the origin).
+                    restoredPoint = SystemParameters.VirtualScreenLeft;
                 }
-                else if (restoredPoint + restoredWidth > SystemParameters.VirtualScreenWidth)
+                else if (restoredPoint + restoredWidth > SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
                 {
                     // With X 1800, a width of 600 and a 1920-wide virtual screen, the left edge
                     // would be 1500 and the right edge 2100, so the left edge is pulled back to
                     // 1320.
-                    restoredPoint = SystemParameters.VirtualScreenWidth - restoredWidth;
+                    restoredPoint = SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - restoredWidth;
                 }
 
                 _hostWindow.Left = restoredPoint;
