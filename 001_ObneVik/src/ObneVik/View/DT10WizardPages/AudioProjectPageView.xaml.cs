@@ -44,6 +44,11 @@ namespace ObneVik.View.DT10WizardPages
             // callback are handed to the view model once the page has loaded.
             Loaded += (s, e) =>
             {
+                _hostWindow = VisualTreeHelperExt.FindParent<Window>(this);
+                BaseApp.deviceChangedEvent -= HideContextMenu;
+                BaseApp.deviceChangedEvent += HideContextMenu;
+                EventAggregator.OnScrollingIntoView -= EventAggregator_OnScrollingIntoView;
+                EventAggregator.OnScrollingIntoView += EventAggregator_OnScrollingIntoView;
                 ((AudioProjectVM) this.DataContext).AudioDataGrid = AudioListView;
                 ((AudioProjectVM) this.DataContext).OnItemRemoved = (i) =>
                 { 
@@ -51,6 +56,11 @@ namespace ObneVik.View.DT10WizardPages
                     // now holds that index counts as a click on the selected row.
                     prevSelectedByList = i;
                 };
+            };
+            Unloaded += (s, e) =>
+            {
+                BaseApp.deviceChangedEvent -= HideContextMenu;
+                EventAggregator.OnScrollingIntoView -= EventAggregator_OnScrollingIntoView;
             };
         }
 
@@ -271,14 +281,12 @@ namespace ObneVik.View.DT10WizardPages
             int hour = 0, min = 0, sec = 0;
             if (items.Length == 3)
             {
-                hour = int.Parse(items[0]);
-                min = int.Parse(items[1]);
-                sec = int.Parse(items[2]);
+                if (!int.TryParse(items[0], out hour) || !int.TryParse(items[1], out min) ||
+                    !int.TryParse(items[2], out sec)) return false;
             }
             else
             {
-                min = int.Parse(items[0]);
-                sec = int.Parse(items[1]);
+                if (!int.TryParse(items[0], out min) || !int.TryParse(items[1], out sec)) return false;
             }
 
             if (hour >= 24 || min >= 60 || sec >= 60) return false;
@@ -292,7 +300,10 @@ namespace ObneVik.View.DT10WizardPages
         private void AudioListView_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
             if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                bIsInEditMode = false;
                 return;
+            }
 
             DataGridCell gridCell = e.EditingElement.Parent as DataGridCell;
             var cellIndex = gridCell.Column.DisplayIndex;
@@ -364,10 +375,9 @@ namespace ObneVik.View.DT10WizardPages
         private void AudioListView_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             var dg = (DataGrid)sender;
-            if (dg.CurrentCell.Column.DisplayIndex == 4)
+            if (dg.CurrentCell.Column != null && dg.CurrentCell.Column.DisplayIndex == 4)
             {
-                // In the pause column, only digits and colons reach the cell, which keeps
-                // int.Parse in IsInDurationFormat fed with digit pairs.
+                // In the pause column, only digits and colons reach the cell.
                 if (!Char.IsDigit(e.Text.ElementAt(0)) && !e.Text.Equals(":"))
                 {
                     e.Handled = true;
@@ -398,7 +408,7 @@ namespace ObneVik.View.DT10WizardPages
                 var cell = AudioListView.CurrentCell;
                 // F2 on column 0 or 3 moves the current cell to the second selected cell of the
                 // row before editing starts.
-                if (cell.Column.DisplayIndex == 0 || AudioListView.CurrentCell.Column.DisplayIndex == 3)
+                if (cell.Column != null && (cell.Column.DisplayIndex == 0 || AudioListView.CurrentCell.Column.DisplayIndex == 3))
                 {
                     AudioListView.CurrentCell = AudioListView.SelectedCells[1];
                 }
