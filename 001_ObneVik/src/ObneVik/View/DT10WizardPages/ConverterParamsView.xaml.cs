@@ -117,10 +117,17 @@ namespace ObneVik.View.DT10WizardPages
             if (dir.Exists)
             {
                 List<FileInfo> files = new List<FileInfo>();
-                files = dir.GetFiles().ToList();
-
                 List<DirectoryInfo> subDir = new List<DirectoryInfo>();
-                subDir = dir.GetDirectories().ToList();
+                try
+                {
+                    files = dir.GetFiles().ToList();
+                    subDir = dir.GetDirectories().ToList();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // A folder that cannot be read contributes no files.
+                    return stringCollection;
+                }
 
                 foreach (DirectoryInfo item in subDir)
                 {
