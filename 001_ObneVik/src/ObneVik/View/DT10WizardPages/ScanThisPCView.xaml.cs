@@ -92,8 +92,8 @@ namespace ObneVik.View.DT10WizardPages
         private void SourceImageBrowseButton_Click(object sender, RoutedEventArgs e)
         {
             BaseApp.bFileDialogOpened = true;
-            BaseApp.bFileDialogOpened = false;
             _dataContext.AddItem();
+            BaseApp.bFileDialogOpened = false;
         }
 
         #endregion
