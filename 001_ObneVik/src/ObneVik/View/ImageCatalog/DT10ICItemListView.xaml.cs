@@ -359,6 +359,7 @@ namespace ObneVik.View.ImageCatalog
                         e.Handled = true;
                         return;
                     }
+                    _currentDragDropEffects = DragDropEffects.Copy;
                 }
             }
 
