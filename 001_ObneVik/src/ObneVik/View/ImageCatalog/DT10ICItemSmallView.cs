@@ -236,6 +236,8 @@ namespace ObneVik.View.ImageCatalog
                         e.Handled = true;
                         return;
                     }
+
+                    _currentDragDropEffects = DragDropEffects.Copy;
                 }
             }
 
