@@ -34,6 +34,7 @@ namespace ObneVik.View.ImageCatalog
         /// starts from an empty view-model selection instead of merging with stale state.
         /// </summary>
         private bool _bMustDeleteAll = false;
+        private bool _bDragSelectionAttached = false;
 
         public ICItemListBox()
         {
@@ -53,6 +54,8 @@ namespace ObneVik.View.ImageCatalog
             {
                 // Hooked in Loaded rather than the constructor because the view model passed here
                 // is read from DataContext, which is usually not bound yet at construction.
+                if (_bDragSelectionAttached)
+                    return;
                 var dragControl = DragSelection.AttachDragSelection(
                     MainGrid, 
                     ListViewCatalog,
@@ -61,6 +64,7 @@ namespace ObneVik.View.ImageCatalog
                 );
                 if(dragControl != null)
                 {
+                    _bDragSelectionAttached = true;
                     // A pending rubber-band selection must be cancelled once an item drag starts,
                     // otherwise both gestures would track the same mouse movement.
                     OnDragNDropStarted += delegate
@@ -353,6 +357,7 @@ namespace ObneVik.View.ImageCatalog
                         e.Handled = true;
                         return;
                     }
+                    _currentDragDropEffects = DragDropEffects.Copy;
                 }
             }
             e.Effects = _currentDragDropEffects;
