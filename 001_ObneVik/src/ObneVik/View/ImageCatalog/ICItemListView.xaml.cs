@@ -385,6 +385,7 @@ namespace ObneVik.View.ImageCatalog
                         e.Handled = true;
                         return;
                     }
+                    _currentDragDropEffects = DragDropEffects.Copy;
                 }
             }
             e.Effects = _currentDragDropEffects;
@@ -445,7 +446,7 @@ namespace ObneVik.View.ImageCatalog
         {
             _currentDragDropEffects = DragDropEffects.None;
 
-            if (DTLiteUltraBaseApp.m_MainWnd.OwnedWindows.Count == 0 || !BaseApp.bFileDialogOpened)
+            if (DTLiteUltraBaseApp.m_MainWnd.OwnedWindows.Count == 0 && !BaseApp.bFileDialogOpened)
             {
                 //Scroll in ListView
                 Point point = e.GetPosition(ListViewCatalog);
