@@ -44,9 +44,8 @@ namespace ObneVik.View.NetworkDeviceFiles
                         var scrollViewer = _listView.FindChild<ScrollViewer>();
                         if (scrollViewer != null) {
                             UpdateVisibleItems(scrollViewer);
-                            scrollViewer.ScrollChanged += (o, args) => {
-                                UpdateVisibleItems(scrollViewer);
-                            };
+                            scrollViewer.ScrollChanged -= ScrollViewer_ScrollChanged;
+                            scrollViewer.ScrollChanged += ScrollViewer_ScrollChanged;
                         }
                     };
                 }
@@ -54,10 +53,15 @@ namespace ObneVik.View.NetworkDeviceFiles
         }
 
         protected Grid _listViewGrid;
+        private bool _loadedHandlersAttached;
 
         public BaseNetDeviceFilesListView()
         {
             Loaded += (s, e) => {
+                if (_loadedHandlersAttached) {
+                    return;
+                }
+                _loadedHandlersAttached = true;
                 // Pending drag selection is cancelled when a drag-and-drop starts, so the rubber
                 // band does not also select while files are being dragged.
                 var dragControl = DragSelection.AttachDragSelection(_listViewGrid, ListView, this, GetItemByMousePoint);
@@ -69,6 +73,11 @@ namespace ObneVik.View.NetworkDeviceFiles
                 
                 ((INotifyCollectionChanged)_listView.Items).CollectionChanged += ListView_CollectionChanged;
             };
+        }
+
+        private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            UpdateVisibleItems((ScrollViewer)sender);
         }
 
         /// <summary>
