@@ -112,6 +112,7 @@ namespace ObneVik.View.SecondaryWindows
 
             // Every header click flips the direction, even when moving to another column.
             IsAscending = !IsAscending;
+            CurrentSortBy = clickedItem.Name;
 
             BackupLogItems.Sort(clickedItem.Name);
         }
