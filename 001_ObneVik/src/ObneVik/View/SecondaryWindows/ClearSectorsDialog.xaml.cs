@@ -29,8 +29,8 @@ namespace ObneVik.View.SecondaryWindows
         }
 
         /// <summary>
-        /// uint.Parse throws on empty text or on values above 4294967295; OkButton_Click rejects
-        /// only the empty case.
+        /// uint.Parse throws on empty text or on values above 4294967295; OkIsEnabled keeps OK
+        /// disabled until both fields parse.
         /// </summary>
         public uint StartSector
         {
@@ -91,13 +91,14 @@ namespace ObneVik.View.SecondaryWindows
         }
 
         /// <summary>
-        /// Always true, so the OK button is always enabled and Return always runs OK.
+        /// True only when both fields hold valid sector numbers, so the OK button and Return run OK only then.
         /// </summary>
         public bool OkIsEnabled
         {
             get
             {
-                return true;
+                uint value;
+                return uint.TryParse(StartSectorString, out value) && uint.TryParse(EndSectorString, out value);
             }
         }
 
