@@ -251,12 +251,13 @@ namespace ObneVik.View.SecondaryWindows
             editingItem.Focus();
             editingItem.IsSelected = true;
             tbICFolder.Text = itemName;
-            // editingItem is moved up to the top node while the path is rebuilt, so after this it
-            // no longer points at the renamed item.
-            while (editingItem.Parent is TreeViewItem)
+            // The path is rebuilt by walking a separate reference up to the top node, so after this
+            // editingItem still points at the renamed item.
+            TreeViewItem _node = editingItem;
+            while (_node.Parent is TreeViewItem)
             {
-                editingItem = editingItem.Parent as TreeViewItem;
-                tbICFolder.Text = tbICFolder.Text.Insert(0, String.Concat((((editingItem.Header as StackPanel).Children[1]) as EditableTextBlock).Text, "\\"));
+                _node = _node.Parent as TreeViewItem;
+                tbICFolder.Text = tbICFolder.Text.Insert(0, String.Concat((((_node.Header as StackPanel).Children[1]) as EditableTextBlock).Text, "\\"));
             }
         }
         private void Remove(TreeViewItem item)
