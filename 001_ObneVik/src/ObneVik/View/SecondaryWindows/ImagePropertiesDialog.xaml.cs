@@ -134,6 +134,12 @@ namespace ObneVik.View.SecondaryWindows
 
             }
 
+            if (_icItem == null)
+            {
+                Close();
+                return;
+            }
+
             var _engine = EngineHelper.DaemonEngine;
             var iCat = _engine.GetImageCatalog();
             var icItemInfo = EngineHelper.GetImageInfoForICImage(_icItem.ImagePath);
@@ -176,10 +182,12 @@ namespace ObneVik.View.SecondaryWindows
 
         private void btnBrowseMountFolder_Click(object sender, RoutedEventArgs e)
         {
-            var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog();
-            if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (var folderBrowserDialog = new System.Windows.Forms.FolderBrowserDialog())
             {
-                _dataContext.MountFolderPath = folderBrowserDialog.SelectedPath;
+                if (folderBrowserDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    _dataContext.MountFolderPath = folderBrowserDialog.SelectedPath;
+                }
             }
         }
     }
