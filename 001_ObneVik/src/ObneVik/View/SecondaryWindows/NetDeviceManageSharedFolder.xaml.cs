@@ -35,17 +35,19 @@ namespace ObneVik.View.SecondaryWindows
 
         private void btnBrowseFolder_Click(object sender, RoutedEventArgs e)
         {
-            var folderDialog = new FolderBrowserDialog();
-            // MyComputer as root lets the user pick any drive, and SelectedPath opens the browser
-            // at the current folder.
-            folderDialog.RootFolder = Environment.SpecialFolder.MyComputer;
-            folderDialog.SelectedPath = Path;
-            if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (var folderDialog = new FolderBrowserDialog())
             {
-                Path = folderDialog.SelectedPath;
-                // Path has no change notification of its own, so the one-way binding is refreshed
-                // by hand.
-                OnPropertyChanged("Path");
+                // MyComputer as root lets the user pick any drive, and SelectedPath opens the browser
+                // at the current folder.
+                folderDialog.RootFolder = Environment.SpecialFolder.MyComputer;
+                folderDialog.SelectedPath = Path;
+                if (folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    Path = folderDialog.SelectedPath;
+                    // Path has no change notification of its own, so the one-way binding is refreshed
+                    // by hand.
+                    OnPropertyChanged("Path");
+                }
             }
         }
     }
