@@ -67,10 +67,16 @@ namespace ObneVik.View.WizardControls
             InitializeComponent();
 
             // Any device change reported by this app-level event closes the command popup.
-            BaseApp.deviceChangedEvent += HideContextMenu;
+            this.Unloaded += new RoutedEventHandler((s, e) =>
+            {
+                BaseApp.deviceChangedEvent -= HideContextMenu;
+            });
 
             this.Loaded += new RoutedEventHandler((s, e) =>
             {
+                BaseApp.deviceChangedEvent -= HideContextMenu;
+                BaseApp.deviceChangedEvent += HideContextMenu;
+
                 // Runs on Loaded so the inherited DataContext is available; the view model
                 // receives the grid itself.
                 _dataContext.AudioDataGrid = AudioListView;
@@ -199,6 +205,10 @@ namespace ObneVik.View.WizardControls
                 previewMouseDownSelectedItem = prevItem;
                 mouseClickEqualsDataGridSelectedItemIndex = this.previewMouseDownSelectedItem == this.prevSelectedByList;
             }
+            else
+            {
+                mouseClickEqualsDataGridSelectedItemIndex = false;
+            }
         }
 
         private void AudioListView_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -244,7 +254,7 @@ namespace ObneVik.View.WizardControls
         /// <summary>
         /// Accepts mm:ss or hh:mm:ss with exactly two characters per part. For example, "01:30"
         /// passes, "1:30" fails on length, "00:75" fails on seconds and "24:00:00" fails on hours.
-        /// Int32.Parse needs numeric parts, and PreviewTextInput limits typing to digits and
+        /// Non-numeric parts are rejected, and PreviewTextInput limits typing to digits and
         /// colons.
         /// </summary>
         private bool IsInDurationFormat(string text)
@@ -268,14 +278,16 @@ namespace ObneVik.View.WizardControls
             // With two parts the first is minutes, so "05:00" is five minutes.
             if (components.Length == 3)
             {
-                hour = Int32.Parse(components[0]);
-                minute = Int32.Parse(components[1]);
-                seconds = Int32.Parse(components[2]);
+                if (!Int32.TryParse(components[0], out hour) ||
+                    !Int32.TryParse(components[1], out minute) ||
+                    !Int32.TryParse(components[2], out seconds))
+                    return false;
             }
             else
             {
-                minute = Int32.Parse(components[0]);
-                seconds = Int32.Parse(components[1]);
+                if (!Int32.TryParse(components[0], out minute) ||
+                    !Int32.TryParse(components[1], out seconds))
+                    return false;
             }
 
             if (hour >= 24 || minute >= 60 || seconds >= 60)
@@ -416,10 +428,12 @@ namespace ObneVik.View.WizardControls
             if (e.Key == Key.F2) // handle F2 rename
             {
                 // if Index or Length is selected
-                if (AudioListView.CurrentCell.Column.DisplayIndex == 0 || AudioListView.CurrentCell.Column.DisplayIndex == 3)
+                if (AudioListView.CurrentCell.Column != null &&
+                    (AudioListView.CurrentCell.Column.DisplayIndex == 0 || AudioListView.CurrentCell.Column.DisplayIndex == 3))
                 {
                     // bring back the selection to the current column
-                    AudioListView.CurrentCell = AudioListView.SelectedCells[1];
+                    if (AudioListView.SelectedCells.Count > 1)
+                        AudioListView.CurrentCell = AudioListView.SelectedCells[1];
                 }
 
                 // Marking the key handled keeps the grid from running its own F2 handling after
