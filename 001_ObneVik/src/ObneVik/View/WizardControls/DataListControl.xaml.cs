@@ -371,7 +371,10 @@ namespace ObneVik.View.WizardControls
 
 				_treeDataContext.OnCanExecuteButtonsChanged();
 			}
-			catch (Exception) { }
+			catch (Exception ex)
+			{
+				BaseApp.TraceWrite("TreeViewItem_Selected: " + ex);
+			}
 		}
 
 
@@ -504,7 +507,7 @@ namespace ObneVik.View.WizardControls
 
 			if (foundItem == _previousMouseUpSelectedItem)
 			{
-				_bEditModePending = true;
+				_bEditModePending = _clickCounter == 1;
 				return;
 			}
 
@@ -638,7 +641,8 @@ namespace ObneVik.View.WizardControls
 				{
 					if (KeysState.IsShiftHold)
 					{
-						PreviousSelectedItem.bSelected = false;
+						if (PreviousSelectedItem != null)
+							PreviousSelectedItem.bSelected = false;
 						CurrentSelectedItem = itemsList[currentItemIndex - 1];
 						CurrentSelectedItem.bSelected = true;
 						_treeDataContext.SelectItemShiftMode(CurrentSelectedItem, false);
@@ -671,7 +675,8 @@ namespace ObneVik.View.WizardControls
 				{
 					if (KeysState.IsShiftHold)
 					{
-						PreviousSelectedItem.bSelected = false;
+						if (PreviousSelectedItem != null)
+							PreviousSelectedItem.bSelected = false;
 						CurrentSelectedItem = itemsList[currentItemIndex + 1];
 						CurrentSelectedItem.bSelected = true;
 						_treeDataContext.SelectItemShiftMode(CurrentSelectedItem, false);
@@ -993,17 +998,17 @@ namespace ObneVik.View.WizardControls
 		/// </summary>
 		private void EvaluateClicks(object source, ElapsedEventArgs e)
 		{
-			MouseDoubleClickTimer.Stop();
-			_clickCounter = 0;
-
-			if (_bEditModePending)
+			ThreadHelper.ExecuteInMainDispatcher(() =>
 			{
-				ThreadHelper.ExecuteInMainDispatcher(() =>
+				MouseDoubleClickTimer.Stop();
+				_clickCounter = 0;
+
+				if (_bEditModePending)
 				{
 					SetItemInEditMode(PreviousSelectedItem);				
 					_bEditModePending = false;
-				}, true);
-			}
+				}
+			}, true);
 		}
 	}
 }
