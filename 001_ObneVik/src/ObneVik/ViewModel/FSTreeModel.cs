@@ -449,6 +449,11 @@ namespace ObneVik.ViewModel
                         catch (Exception ex)
                         {
                             string aaaaa = ex.Message;
+                            ExecuteInProperThread(() =>
+                            {
+                                DTMessageBox.Show(_ownerWindow, aaaaa,
+                                    MessageBoxButton.OK, MessageBoxImage.Error);
+                            }, fromThread);
                             continue;
                         }
 
@@ -554,12 +559,21 @@ namespace ObneVik.ViewModel
                         }
                     }
                 }
-                catch (IOException)
+                catch (IOException ex)
                 {
-                    return;
+                    ExecuteInProperThread(() =>
+                    {
+                        DTMessageBox.Show(_ownerWindow, ex.Message,
+                            MessageBoxButton.OK, MessageBoxImage.Error);
+                    }, fromThread);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ExecuteInProperThread(() =>
+                    {
+                        DTMessageBox.Show(_ownerWindow, ex.Message,
+                            MessageBoxButton.OK, MessageBoxImage.Error);
+                    }, fromThread);
                 }
             }
             UpdateSizes(parentItem, fromThread);
