@@ -106,6 +106,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items.Base
 					return;
 				_backupProgress = value;
 				OnPropertyChanged("BackupProgress");
+				OnPropertyChanged("CurrentStatusText");
 			}
 		}
 
