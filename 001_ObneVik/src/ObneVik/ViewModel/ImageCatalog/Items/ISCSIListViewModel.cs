@@ -68,9 +68,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             threadMonitorSessions.Start();
             _selectedItems = new ObservableCollection<ISCSIItem>();
             Icon = System.Windows.Application.Current.TryFindResource("ICSideBarISCSI") as ImageSource;
-            // Raising a change for Icon makes bindings read the property again after a theme
-            // switch. The resource lookup itself runs only once, here in the constructor.
-            ThemeManager.Instance.OnThemeChanged += () => OnPropertyChanged("Icon");
+            // After a theme switch the resource is looked up again; the setter announces the new
+            // image to the bindings.
+            ThemeManager.Instance.OnThemeChanged += () => Icon = System.Windows.Application.Current.TryFindResource("ICSideBarISCSI") as ImageSource;
 
             // Keeps IsEmptyDataShown in step with the number of listed servers.
             rootItem.ListChildren.CollectionChanged += (s, e) => OnPropertyChanged("IsEmptyDataShown");
@@ -330,9 +330,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         }
 
         /// <summary>
-        /// One polling pass. It returns false when the exit flag is set, when a server removal is
-        /// in progress, or when any exception is thrown. The calling loop then ends, so a single
-        /// failed pass stops monitoring for good.
+        /// One polling pass. It returns false when the exit flag is set, and the calling loop then
+        /// ends. A session on a server being removed is skipped, and a pass that throws returns
+        /// true so that polling goes on.
         /// </summary>
         private bool MonitorSessionsState(ISCSIItem parent)
         {
@@ -452,10 +452,10 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                         else
                         {
                             // A session on a server that is not listed. While a server is being
-                            // removed, the whole pass is abandoned and monitoring stops.
+                            // removed, this session is skipped.
                             if (ISCSIItem.bServerIsRemoving == true)
                             {
-                                return false;
+                                continue;
                             }
                             // The shared bServerIsAdding flag allows only one automatic add at a
                             // time. This thread then blocks on eServerAddingFinished until the add
@@ -512,7 +512,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             }
             catch (Exception )
             {
-                return false;
+                return true;
             }
             return true;
         }
