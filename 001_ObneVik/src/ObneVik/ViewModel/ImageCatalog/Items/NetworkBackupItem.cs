@@ -79,10 +79,10 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
 
         public NetworkBackupItem(TBackupTaskInfo task)
         {
-            // The handler captures the constructor's task, so after UpdateParameters a language
-            // change recomputes the schedule text from the first task's values. The handler is
+            // The handler reads the current task parameters, so a language change recomputes the
+            // schedule text from the latest values. The handler is
             // never removed, so the manager keeps this item reachable.
-            TranslationManager.Instance.LanguageChanged += (s, a) => { UpdateFrequency(task.days, task.dailyAt, task.every); OnPropertyChanged("Header"); };
+            TranslationManager.Instance.LanguageChanged += (s, a) => { UpdateFrequency(BackupTaskParameters.days, BackupTaskParameters.dailyAt, BackupTaskParameters.every); OnPropertyChanged("Header"); };
             // The icons are looked up through TryFindResource on each read, so raising the change
             // makes bindings fetch the new theme's brushes.
             ThemeManager.Instance.OnThemeChanged += () => OnPropertyChanged("BigIcon");
@@ -124,8 +124,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 string str;
                 mapSource.GetValue(i.ToString(), out str);
 
-                // An empty entry is skipped. The separator depends on i rather than on entries
-                // added, so skipping entry 0 gives a name starting with "; ".
+                // An empty entry is skipped. The separator depends on the entries already added.
                 if (string.IsNullOrEmpty(str))
                 {
                     continue;
@@ -139,7 +138,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 map.GetValue("path", out path);
                 SourceList.Add(path);
 
-                if (i != 0)
+                if (SourceList.Count > 1)
                 {
                     SourceName += "; ";
                 }
@@ -193,7 +192,14 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             // dailyAt is treated as UTC milliseconds after midnight and is shifted by the local
             // offset before display. Example: at UTC+2, 3,600,000 (01:00 UTC) becomes 10,800,000,
             // shown as 03:00.
+            if (days <= 0 && dailyAt <= 0 && every == 0)
+            {
+                DisplayFrequency = "";
+                Frequency = 0;
+            }
+
             var utcOffset = (int)DateTime.Now.Subtract(DateTime.UtcNow).TotalMilliseconds;
+            var utcDailyAt = dailyAt;
             dailyAt += utcOffset;
 
             if (days > 0)
@@ -225,9 +231,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 Frequency = 24*60;
             }
 
-            // This test uses the already shifted dailyAt, so a UTC time of zero still counts as
-            // set whenever the local offset is positive.
-            if (dailyAt > 0 && days == 0)
+            // This test uses the unshifted UTC value, so the local offset does not decide whether
+            // a daily time is set.
+            if (utcDailyAt > 0 && days == 0)
             {
                 var time = DateTime.Today.AddMilliseconds(dailyAt);
                 DisplayFrequency = string.Format(DTLocalization.GetString("SETTINGS_BACKUP_PAGE_DAILY_AT_A_TIME_ALLDAY"), time.ToString("HH:mm"));
