@@ -186,9 +186,9 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
                     // it opens before the request, so an answer that comes at once closes it.
                     WaitDialog.ShowDialogStatic(DTLocalization.GetString(6581), DTLocalization.GetString(5005), () =>
                         {
-                           // The callback reads CurrentDeviceFilesVM when it runs, and this method
-                           // makes the new device's view current only after the dialog call.
-                           EventAggregator.FireNetworkDevicePageClosed(CurrentDeviceFilesVM.Device);
+                           // The callback closes the page of the device being opened, since this
+                           // method makes its view current only after the dialog call.
+                           EventAggregator.FireNetworkDevicePageClosed(device);
                         }
                     );
                     BaseDSServiceApp.networkDeviceManager.RequestCategories(device.Id);
