@@ -380,8 +380,13 @@ namespace ObneVik.ViewModel.Wizards.Pages
             // gets a cancel handler.
             FSExplorerTransportForVM.PropertyChanged += FsExplorerTransportForVMOnPropertyChanged;
 
-            // Subscribed with a lambda, so it cannot be removed by reference later.
-            EventAggregator.OnBackupSourceDeviceChanged += () => OnPropertyChanged(nameof(IsNetworkDeviceTarget));
+            // Subscribed with a method, so Dispose can remove it by reference later.
+            EventAggregator.OnBackupSourceDeviceChanged += HandleBackupSourceDeviceChanged;
+        }
+
+        private void HandleBackupSourceDeviceChanged()
+        {
+            OnPropertyChanged(nameof(IsNetworkDeviceTarget));
         }
 
         public void Dispose()
@@ -404,6 +409,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 // callbacks from reaching this page; each category is then disposed, skipping null
                 // entries.
                 FileTransferHelper.Instance.RemoveBackupCreationEventHandler(this);
+                EventAggregator.OnBackupSourceDeviceChanged -= HandleBackupSourceDeviceChanged;
                 foreach (var item in NetDeviceCategories)
                     item?.Value?.Dispose();
             }
@@ -465,7 +471,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             TmpNetworkEditSourcePath = null;
             // Restores the previously saved category by comparing Values with ==; if no item
             // matches, the selection becomes null.
-            SelectedCategory = NetDeviceCategories.FirstOrDefault(item => item.Value == saved_selectedCategory.Value);
+            SelectedCategory = NetDeviceCategories.FirstOrDefault(item => item.Value == saved_selectedCategory?.Value);
         }
 
         public override void SaveFieldStates()
