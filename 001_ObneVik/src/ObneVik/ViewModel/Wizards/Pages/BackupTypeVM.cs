@@ -337,6 +337,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             NetworkDevicesCollection.Clear();
             NetworkDevicesCollection.Add(new ViewModelItem<NetworkDeviceViewModel>(DTLocalization.GetString(6529), null));
             CurrentNetworkDevice = NetworkDevicesCollection[0];
+            SelectedNetworkDevice = null;
         }
 
         private void PopulateNetworkDevices()
@@ -367,7 +368,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             ErrorDescription.TranslationId = 0;
             if (SelectedBackupType == BackupTypeEnum.Network)
             {
-                if (NetworkDevicesCollection == null || NetworkDevicesCollection.Count == 0)
+                if (NetworkDevicesCollection == null || !IsAnyDeviceFound)
                 {
                     ErrorText.TranslationId = 6529;
                     ErrorDescription.TranslationId = 6530;
