@@ -207,9 +207,11 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             var devices = new List<UsbInfo>();
             try
             {
-                var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive" +
-                                                            " WHERE InterfaceType='USB'");
-                foreach (ManagementObject wmi_HD in searcher.Get())
+                using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive" +
+                                                            " WHERE InterfaceType='USB'"))
+                using (var results = searcher.Get())
+                foreach (ManagementObject wmi_HD in results)
+                using (wmi_HD)
                 {
                     string deviceId = (string)wmi_HD["DeviceID"]; // Example: \\.\PHYSICALDRIVE0
                     string serialNumber = (string)wmi_HD["SerialNumber"];
@@ -220,9 +222,13 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
                         // Some pendrive models return, for example, "KINGSTON USB Device", we have to extract pendrive name from this content
                         model = model.Remove(usbIndex).TrimEnd();
                     }
-                    foreach (ManagementObject partition in wmi_HD.GetRelated("Win32_DiskPartition"))
+                    using (var partitions = wmi_HD.GetRelated("Win32_DiskPartition"))
+                    foreach (ManagementObject partition in partitions)
+                    using (partition)
+                    using (var logicalDisks = partition.GetRelated("Win32_LogicalDisk"))
                     {
-                        foreach (ManagementObject logicalDisk in partition.GetRelated("Win32_LogicalDisk"))
+                        foreach (ManagementObject logicalDisk in logicalDisks)
+                        using (logicalDisk)
                         {
                             var usbDeviceInfo = new UsbInfo(new DriveInfo((string)logicalDisk["Name"]))
                             {
