@@ -87,7 +87,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     {
                         imgInfo.RefreshValidation(1);
                     }
-                    SourceItemsCollection.Add(new ImageItem() { Path = _imagePath, Size = EngineHelper.GetFileSizeString(imgInfo.FileSize), lSize = imgInfo.FileSize });
+                    if (imgInfo != null)
+                        SourceItemsCollection.Add(new ImageItem() { Path = _imagePath, Size = EngineHelper.GetFileSizeString(imgInfo.FileSize), lSize = imgInfo.FileSize });
                 }
                 OnPropertyChanged("ImagePath");
                 OnPropertyChanged("NextIsEnabled");
@@ -430,7 +431,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 long sizeToBurn = ii.lSize;
                 if (IsSplitFileChecked)
-                    sizeToBurn = Math.Max((SplitSize * 1024 * 1024), (ii.lSize - (SplitSize * 1024 * 1024)));
+                    sizeToBurn = Math.Min(((long)SplitSize * 1024 * 1024), ii.lSize);
                 int fatResult = Validators.ValidateFat32DestinationImageSize(DestinationImagePath, sizeToBurn);
                 if (fatResult != 0)
                 {
@@ -444,7 +445,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     totalSize += ii.lSize;
                     IImageInfo imgInfo;
                     BaseApp.daemonEngine.GetImageInfo(ii.Path, out imgInfo);
-                    IMediaInfo mdinfo = imgInfo.GetMediaInfo();
+                    IMediaInfo mdinfo = imgInfo != null ? imgInfo.GetMediaInfo() : null;
                     if (mdinfo != null)
                     {
                         if (mdinfo.GetAudioLen() > 0)
