@@ -116,7 +116,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
         {
             get
             {
-                if (CopyOnFlyEnabled && EngineHelper.IsRWDisc(CurrentDiskType))
+                if (CopyOnFlyEnabled && CopyOnFly == 1 && EngineHelper.IsRWDisc(CurrentDiskType))
                 {
                     base.Finalize = false;
                     return false;
@@ -254,6 +254,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
             OnPropertyChanged("SourcePhysicalDevices");
 
+            BaseApp.deviceChangedEvent -= OnSourceDeviceChanged;
             BaseApp.deviceChangedEvent += OnSourceDeviceChanged;
 
             timer.Stop();
@@ -630,6 +631,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     ImagePath = dlg.SelectedPath + "\\" + fileName;
                 }
             }
+            dlg.Dispose();
         }
 
         private bool BrowseCanExecute()
@@ -669,7 +671,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 from device in SourcePhysicalDevicesCollection orderby device.DisplayName select device
             );
 
-            if (count != 0)
+            if (SourcePhysicalDevicesCollection.Count != 0)
                 CurrentSourcePhysicalDevice = SourcePhysicalDevicesCollection[0];
             else
             {
@@ -677,7 +679,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 SourcePhysicalDevicesCollection.Add(new ViewModelItemIPhysicalDevice(8324, null));
 
                 CurrentSourcePhysicalDevice = SourcePhysicalDevicesCollection.ElementAt(0);
-                CurrentDiscType = wrongText;
+                CurrentSourceDiscType = wrongText;
             }
         }
 
