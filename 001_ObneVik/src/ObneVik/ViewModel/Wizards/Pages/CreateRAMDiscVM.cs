@@ -441,8 +441,17 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 }
                 catch (Exception)
                 {
-                    // Any failure while inspecting the file, including in GetImageInfo, falls back
-                    // to treating the target as a new image with size selection and formatting on.
+                    // An existing image that cannot be read stops the page with formatting left
+                    // off; any other failure falls back to treating the target as a new image with
+                    // size selection and formatting on.
+                    if (File.Exists(ImagePath))
+                    {
+                        IsSizeSelectionEnabled = false;
+                        IsFormatting = false;
+                        ErrorText.TranslationName = UID.DT40WP2_ERR_INCORRECT_PATH;
+                        ErrorMessageImage = MessageBoxImage.Exclamation;
+                        return false;
+                    }
                     IsSizeSelectionEnabled = true;
                     IsFormatting = true;
                 }
