@@ -121,9 +121,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
                 if (usedSpace != 0 && freeSpace == 0)
                 {
-                    ErrorText.TranslationId = bAudio ?
-                        8257 : // The image does not contain audio tracks. Please select a CD-Disc device instead and try again.
-                        8721; // The selected device has insufficient room for writing the current configuration.
+                    ErrorText.TranslationId = 8721; // The selected device has insufficient room for writing the current configuration.
                     ErrorMessageImage = MessageBoxImage.Warning;
                     return false;
                 }
