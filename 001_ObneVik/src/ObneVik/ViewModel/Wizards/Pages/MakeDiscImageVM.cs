@@ -146,7 +146,6 @@ namespace ObneVik.ViewModel.Wizards.Pages
             return false;
           CurrentImageType = AvailableImageTypes.ElementAt(3); //3 equals 'APE'
                                                                
-          return true;
         }
         else
         {
@@ -154,8 +153,6 @@ namespace ObneVik.ViewModel.Wizards.Pages
           if (DTMessageBox.Show(Wizard.WizardWindow, question + questionDetail, MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
             return false;
           CurrentImageType = AvailableImageTypes.ElementAt(0);
-
-          return true;
         }
       }
       else
