@@ -172,8 +172,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
         }
 
         /// <summary>
-        /// Equality uses Path only, while GetHashCode also mixes in IsLogical, so two equal objects
-        /// can hash differently.
+        /// Equality uses Path only, and GetHashCode uses Path only as well, so equal objects hash
+        /// the same.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -188,10 +188,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                return ((Path != null ? Path.GetHashCode() : 0) * 397) ^ IsLogical.GetHashCode();
-            }
+            return Path != null ? Path.GetHashCode() : 0;
         }
 
         public int CompareTo(ScanFolder obj)
