@@ -971,15 +971,15 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     node.GetSize(out plannedSize, out realSize);
                     if (plannedSize == 0)
                     {
-                        return false;
+                        return true;
                     }
                 }
 
                 EngineLib.INodeList children;
                 node.GetNodeList(out children);
-                if (children != null)
+                if (children != null && HasPlannedItems(children))
                 {
-                    return HasPlannedItems(children);
+                    return true;
                 }
             }
 
@@ -1156,8 +1156,11 @@ namespace ObneVik.ViewModel.Wizards.Pages
                             }
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        WaitDialog.TryCloseWaitDialog();
+                        DTMessageBox.Show(Wizard.WizardWindow, ex.Message, MessageBoxButton.OK, MessageBoxImage.Hand);
+                        return;
                     }
                 }
 
