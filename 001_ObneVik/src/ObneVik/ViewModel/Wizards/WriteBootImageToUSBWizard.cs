@@ -166,7 +166,19 @@ namespace ObneVik.ViewModel.Wizards
                     {
                         tasksList.Add((Task) formatTask);
                     }
-                    Task.WaitAll(tasksList.ToArray());
+                    try
+                    {
+                        Task.WaitAll(tasksList.ToArray());
+                    }
+                    catch (AggregateException ex)
+                    {
+                        BaseApp.TraceWrite(ex.ToString());
+                        ThreadHelper.ExecuteInMainDispatcher(() =>
+                        {
+                            _progressPageVM.OnFinish((int)WriteFlashResult.FlashWriteError);
+                        }, true);
+                        return;
+                    }
 
                     BaseApp.TraceWrite("WriteImage Thread Started");
                     ThreadHelper.ExecuteInMainDispatcher(() =>
