@@ -85,7 +85,8 @@ namespace ObneVik.ViewModel.Wizards
 
                 ITreeItem treeItem = null;
                 string UniqueName = _writableRomVM.ImageNameInIC;
-                UniqueName = Path.GetFileNameWithoutExtension(_writableRomVM.ImagePath);
+                if (string.IsNullOrEmpty(UniqueName))
+                    UniqueName = Path.GetFileNameWithoutExtension(_writableRomVM.ImagePath);
                 itreeItems.GetUniqueName(UniqueName, out UniqueName);
                 ic.AddItem(itreeItems, ref treeItem);
                 IImageInfo ImageInfo;
