@@ -216,6 +216,7 @@ namespace ObneVik.View.ImageCatalog
                         e.Handled = true;
                         return;
                     }
+                    _currentDragDropEffects = DragDropEffects.Copy;
                 }
             }
             e.Effects = _currentDragDropEffects;
