@@ -393,6 +393,8 @@ namespace ObneVik.View.WizardControls
             // are blocked in columns 1 and 2, and column 4 accepts only input starting with a
             // digit or exactly ":".
             DataGridCellInfo selectedCell = ((DataGrid)sender).CurrentCell;
+            if (selectedCell.Column == null)
+                return;
             if (selectedCell.Column.DisplayIndex == 1 || selectedCell.Column.DisplayIndex == 2)
             {
                 if (e.Text.Any(c => "/\\:*?|\"<>".Contains(c)))
