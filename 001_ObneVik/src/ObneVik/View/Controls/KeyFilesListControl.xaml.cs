@@ -119,8 +119,18 @@ namespace ObneVik.View.Controls
             if (dirInfolocal.Exists)
             {
                 List<FileInfo> imags = new List<FileInfo>();
-                imags = dirInfolocal.GetFiles().ToList();
-                foreach (DirectoryInfo fldr in dirInfolocal.GetDirectories().ToList())
+                List<DirectoryInfo> fldrs;
+                try
+                {
+                    imags = dirInfolocal.GetFiles().ToList();
+                    fldrs = dirInfolocal.GetDirectories().ToList();
+                }
+                catch (System.UnauthorizedAccessException)
+                {
+                    // A folder that cannot be read contributes no files.
+                    return newCollection;
+                }
+                foreach (DirectoryInfo fldr in fldrs)
                 {
                     foreach (string e in AddImagesFromFolder(fldr.FullName))
                     {
