@@ -611,13 +611,13 @@ namespace ObneVik.ViewModel.Wizards.Pages
                     node.GetSize(out var logicalSize, out _);
                     if (logicalSize == 0)
                     {
-                        return false;
+                        return true;
                     }
                 }
                 node.GetNodeList(out var nl);
-                if (nl != null)
+                if (nl != null && HasPlannedItems(nl))
                 {
-                    return HasPlannedItems(nl);
+                    return true;
                 }
             }
             return false;
