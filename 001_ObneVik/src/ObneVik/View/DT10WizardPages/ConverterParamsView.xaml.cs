@@ -154,6 +154,7 @@ namespace ObneVik.View.DT10WizardPages
             if ( folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ) {
                 _dataContext.DestinationImagePath = folderDialog.SelectedPath;
             }
+            folderDialog.Dispose();
         }
 
         private void SourceImageBrowseButton_Click(object sender, RoutedEventArgs e)

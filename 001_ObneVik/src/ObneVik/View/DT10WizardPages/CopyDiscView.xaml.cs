@@ -41,6 +41,7 @@ namespace ObneVik.View.DT10WizardPages
                     vm.ImagePath = folderDialog.SelectedPath + "\\" + fileName;
                 }
             }
+            folderDialog.Dispose();
         }
 
         /// <summary>

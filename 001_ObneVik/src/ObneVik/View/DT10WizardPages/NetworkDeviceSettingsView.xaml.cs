@@ -40,6 +40,7 @@ namespace ObneVik.View.DT10WizardPages
                 SelectedPath = _dataContext.SavingFolder
             };
 
+            using (browseFolder)
             if (browseFolder.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 DirectoryInfo directoryInfo = new DirectoryInfo(browseFolder.SelectedPath);

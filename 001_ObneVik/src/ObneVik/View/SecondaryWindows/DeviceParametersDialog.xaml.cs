@@ -44,6 +44,7 @@ namespace ObneVik.View.SecondaryWindows
                 // The path's setter also announces IsApplyEnabled, which depends on the folder.
                 _dataContext.MountFolderPath = browseFolder.SelectedPath;
             }
+            browseFolder.Dispose();
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)

@@ -134,6 +134,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 DestinationImagePath = dialog.SelectedPath;
             }
+            dialog.Dispose();
         }
 
         private bool BrowseCanExecute()
