@@ -30,17 +30,17 @@ namespace ObneVik.View.SecondaryWindows
         /// </summary>
         private void GooglePlay_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://play.google.com/store/apps/details?id=ANDROID_APP_ID_PLACEHOLDER");
+            Process.Start("https://play.google.com/store/apps/details?id=ANDROID_APP_ID_PLACEHOLDER")?.Dispose();
         }
 
         private void AppleStore_OnClick(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://itunes.apple.com/us/app/IOS_APP_ID_PLACEHOLDER");
+            Process.Start("https://itunes.apple.com/us/app/IOS_APP_ID_PLACEHOLDER")?.Dispose();
         }
 
         private void AndroidTV_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("https://play.google.com/store/apps/details?id=ANDROID_TV_APP_ID_PLACEHOLDER");
+            Process.Start("https://play.google.com/store/apps/details?id=ANDROID_TV_APP_ID_PLACEHOLDER")?.Dispose();
         }
     }
 }

@@ -22,7 +22,7 @@ namespace JalraLia.NET.Common.Utils
 
         public static void GoUrl(string url)
         {
-            Process.Start(url);
+            Process.Start(url)?.Dispose();
         }
 
         public static bool IsFileFolderNameValid(string name)
