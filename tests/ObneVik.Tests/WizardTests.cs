@@ -246,6 +246,18 @@ namespace ObneVik.Tests
 			Assert.True(WizardPageValidations.IsVHDSizeValid(page, false));
 		}
 
+		/// <summary>A page never names its new image after a file that is there, whether or not the name has an extension.</summary>
+		[Fact]
+		public void ATakenImageNameGetsTheFirstFreeNumber()
+		{
+			foreach (string name in new[] { "disc.iso", "disc" })
+			{
+				string taken = Path.Combine(_folder, name);
+				File.WriteAllBytes(taken, new byte[1]);
+				Assert.Equal(Path.Combine(_folder, name.Replace("disc", "disc(2)")), ObneVik.Utils.EngineHelper.GetUniqueFileName(taken));
+			}
+		}
+
 		[Fact]
 		public void APageAddsItsImageToTheCatalogAsTheGeneralPreferenceSays()
 		{
