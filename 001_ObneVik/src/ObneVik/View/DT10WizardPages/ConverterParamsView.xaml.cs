@@ -117,10 +117,17 @@ namespace ObneVik.View.DT10WizardPages
             if (dir.Exists)
             {
                 List<FileInfo> files = new List<FileInfo>();
-                files = dir.GetFiles().ToList();
-
                 List<DirectoryInfo> subDir = new List<DirectoryInfo>();
-                subDir = dir.GetDirectories().ToList();
+                try
+                {
+                    files = dir.GetFiles().ToList();
+                    subDir = dir.GetDirectories().ToList();
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // A folder that cannot be read contributes no files.
+                    return stringCollection;
+                }
 
                 foreach (DirectoryInfo item in subDir)
                 {
@@ -147,6 +154,7 @@ namespace ObneVik.View.DT10WizardPages
             if ( folderDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ) {
                 _dataContext.DestinationImagePath = folderDialog.SelectedPath;
             }
+            folderDialog.Dispose();
         }
 
         private void SourceImageBrowseButton_Click(object sender, RoutedEventArgs e)
