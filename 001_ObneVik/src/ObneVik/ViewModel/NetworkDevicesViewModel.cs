@@ -274,7 +274,7 @@ namespace ObneVik.ViewModel
                                null,
                                false) == MessageBoxResult.OK)
             {
-                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, (Action)(() => ObneVik.MainWindow.DTLiteUltraMainWindowVM.Instance.PreferencesCatchCommand.Execute(null)));
+                Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, () => ObneVik.MainWindow.DTLiteUltraMainWindowVM.Instance.PreferencesCatchCommand.Execute(null));
             }
         }
 

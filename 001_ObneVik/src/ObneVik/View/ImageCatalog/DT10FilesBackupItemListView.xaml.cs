@@ -150,7 +150,7 @@ namespace ObneVik.View.ImageCatalog
         {
           // A click on empty space also removes the last view-model selection, because UnselectAll
           // may raise no change when the list was already empty.
-          var selectedEntity = _dataContext.SelectedItems.LastOrDefault() as BaseBackupItem;
+          var selectedEntity = _dataContext.SelectedItems.LastOrDefault();
           if (selectedEntity != null)
             _dataContext.DeselectItem(selectedEntity);
         }

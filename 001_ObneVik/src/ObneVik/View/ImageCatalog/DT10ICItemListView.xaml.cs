@@ -183,7 +183,7 @@ namespace ObneVik.View.ImageCatalog
             // look who's sender
             if (((DependencyObject)e.OriginalSource).FindParent<ListViewItem>() != null)
             {
-                var item = (((DependencyObject)e.OriginalSource).FindParent<ListViewItem>() as ListViewItem).Content as ICItem;
+                var item = ((DependencyObject)e.OriginalSource).FindParent<ListViewItem>().Content as ICItem;
 
                 // Without Ctrl, a press on a row inside a multi-row selection is swallowed so the
                 // group stays selected and can be dragged as one. If no drag follows,
@@ -620,7 +620,7 @@ namespace ObneVik.View.ImageCatalog
                     ListViewCatalog.UnselectAll();
                     if (((DependencyObject)e.OriginalSource).FindParent<ListViewItem>() != null)
                     {
-                        ICItem item = (((DependencyObject)e.OriginalSource).FindParent<ListViewItem>() as ListViewItem).Content as ICItem;
+                        ICItem item = ((DependencyObject)e.OriginalSource).FindParent<ListViewItem>().Content as ICItem;
                         item.IsSelectedInList = true;
                     }
                 }

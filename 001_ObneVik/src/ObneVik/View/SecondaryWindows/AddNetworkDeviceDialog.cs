@@ -40,7 +40,7 @@ namespace ObneVik.View.SecondaryWindows
             {
                 TFTParameters network;
                 BaseDSServiceApp.networkDeviceManager.GetParameters(out network);
-                ((BaseRestrictingTextBox)PortBox).Text = network.port.ToString();
+                PortBox.Text = network.port.ToString();
             }
             catch (COMException e)
             {
@@ -68,12 +68,12 @@ namespace ObneVik.View.SecondaryWindows
 
         protected override void OkButton_Click(object sender, RoutedEventArgs e)
         {
-            if (string.IsNullOrEmpty(((BaseRestrictingTextBox)ServerBox).Text))
+            if (string.IsNullOrEmpty(ServerBox.Text))
                 DTMessageBox.Show(DTLocalization.GetString(4597));
             else
             {
-                var match = Regex.Match(((BaseRestrictingTextBox)ServerBox).Text, "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
-                if (!DSUtils.IsFileFolderNameValid(((BaseRestrictingTextBox)ServerBox).Text) && !match.Success)
+                var match = Regex.Match(ServerBox.Text, "^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
+                if (!DSUtils.IsFileFolderNameValid(ServerBox.Text) && !match.Success)
                     DTMessageBox.Show(DTLocalization.GetString(4747));
                 else
                 {
@@ -85,14 +85,14 @@ namespace ObneVik.View.SecondaryWindows
 
         public NetworkDevice? TryGetSelectedItem()
         {
-            foreach (NetworkDevice networkDevice in (ItemCollection)((ItemsControl)ServersList).Items)
+            foreach (NetworkDevice networkDevice in ServersList.Items)
             {
                 if (ServersList.SelectedItem != null)
                 {
-                    if (networkDevice.Name.Equals(((BaseRestrictingTextBox)ServerBox).Text) || networkDevice.Ip.Equals(((BaseRestrictingTextBox)ServerBox).Text))
+                    if (networkDevice.Name.Equals(ServerBox.Text) || networkDevice.Ip.Equals(ServerBox.Text))
                         return networkDevice;
                 }
-                else if (networkDevice.Name.ToLower().Equals(((BaseRestrictingTextBox)ServerBox).Text.ToLower()) || networkDevice.Ip.ToLower().Equals(((BaseRestrictingTextBox)ServerBox).Text.ToLower()))
+                else if (networkDevice.Name.ToLower().Equals(ServerBox.Text.ToLower()) || networkDevice.Ip.ToLower().Equals(ServerBox.Text.ToLower()))
                 {
                     if (networkDevice.IsLiteInstalled)
                         return networkDevice;
@@ -103,13 +103,13 @@ namespace ObneVik.View.SecondaryWindows
 
         public string GetIP()
         {
-            return ((BaseRestrictingTextBox)ServerBox).Text;
+            return ServerBox.Text;
         }
 
         public int GetPort()
         {
             int result;
-            if (!int.TryParse(((BaseRestrictingTextBox)PortBox).Text, out result))
+            if (!int.TryParse(PortBox.Text, out result))
             {
                 try
                 {
@@ -146,7 +146,7 @@ namespace ObneVik.View.SecondaryWindows
             if (ServersList.SelectedItem == null)
                 return false;
             var device = (NetworkDevice)ServersList.SelectedItem;
-            ((BaseRestrictingTextBox)ServerBox).Text = device.Name;
+            ServerBox.Text = device.Name;
             return true;
         }
 

@@ -59,7 +59,7 @@ namespace ObneVik.View.SecondaryWindows
 
         public void Refresh()
         {
-            ((Collection<NetworkDevice?>)_discoveredDevices).Clear();
+            _discoveredDevices.Clear();
             // The list is emptied before discovery restarts, so only devices found again reappear.
             OnPropertyChanged("DiscoveredDevices");
             try
@@ -82,18 +82,18 @@ namespace ObneVik.View.SecondaryWindows
         {
             // Devices are matched by IP only, so a LAN scan hit and a service report for the same
             // host share one entry.
-            var networkDevice = _discoveredDevices.FirstOrDefault((Func<NetworkDevice?, bool>)(d => ((NetworkDevice)d).Ip == device.Ip));
+            var networkDevice = _discoveredDevices.FirstOrDefault(d => ((NetworkDevice)d).Ip == device.Ip);
             // Keep the existing entry unless it lacks Lite and the new report has it. A Lite entry
             // is never downgraded, and a second non-Lite report for the same IP is dropped.
             if (networkDevice.HasValue && (((NetworkDevice)networkDevice).IsLiteInstalled || !device.IsLiteInstalled))
                 return;
             if (networkDevice.HasValue && !((NetworkDevice)networkDevice).IsLiteInstalled && device.IsLiteInstalled)
-                ((Collection<NetworkDevice?>)_discoveredDevices).Remove(networkDevice);
-            ((Collection<NetworkDevice?>)_discoveredDevices).Add(device);
+                _discoveredDevices.Remove(networkDevice);
+            _discoveredDevices.Add(device);
             // Rebuild the list sorted: entries with Lite installed first (false sorts before
             // true), then by name. This replaces the instance, so the notification below is what
             // makes bindings pick up the new collection.
-            _discoveredDevices = new ObservableCollection<NetworkDevice?>((IEnumerable<NetworkDevice?>)((IEnumerable<NetworkDevice?>)_discoveredDevices).OrderBy(a =>
+            _discoveredDevices = new ObservableCollection<NetworkDevice?>(_discoveredDevices.OrderBy(a =>
           {
               if (!a.HasValue)
                   return false;
@@ -108,14 +108,14 @@ namespace ObneVik.View.SecondaryWindows
             // Service callbacks may arrive off the UI thread; the bound collection is only changed
             // on the main dispatcher. Any device reported here is treated as having Lite
             // installed.
-            ThreadHelper.ExecuteInMainDispatcher((Action)(() => {
+            ThreadHelper.ExecuteInMainDispatcher(() => {
                 NetworkDevice device1 = new NetworkDevice();
                 device1.Id = device.bsId;
                 device1.Name = device.bsName;
                 device1.Ip = device.bsIp; device1.Port = device.port;
                 device1.IsLiteInstalled = true;
                 OnDeviceFound(device1);
-            }), false);
+            }, false);
         }
 
         public void OnDeviceNotFound(int err)

@@ -52,12 +52,12 @@ namespace ObneVik.View.SecondaryWindows
         private DeleteImageDialog(Window owner, string imageName, bool isPhysDeleteAvailable)
         {
             InitializeComponent();
-            DataContext = (object)this;
+            DataContext = this;
             string str = DTLocalization.GetString(526);
             if (!string.IsNullOrEmpty(imageName))
             {
                 str = DTLocalization.GetString(9003);
-                str = string.Format(str, (object)imageName);
+                str = string.Format(str, imageName);
                 str = str.Replace("\"", string.Empty);
             }
 

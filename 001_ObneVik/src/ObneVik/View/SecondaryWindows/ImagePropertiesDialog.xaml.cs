@@ -83,7 +83,7 @@ namespace ObneVik.View.SecondaryWindows
                     }
 
                     var currentRegion = icImageInfo.DefaultDVDRegion;
-                    _dataContext.FillDvdRegions((int)currentRegion);
+                    _dataContext.FillDvdRegions(currentRegion);
                 }
             }
             else

@@ -132,7 +132,7 @@ namespace ObneVik.View.WizardControls
 		{
 			treeView.SelectItem(
 				((FSItem)treeView.Items.CurrentItem)
-					.FindPathForItem((FSItem)_treeDataContext.SelectedItems.LastOrDefault()));
+					.FindPathForItem(_treeDataContext.SelectedItems.LastOrDefault()));
 		}
 		
 		/// <summary>
@@ -859,7 +859,7 @@ namespace ObneVik.View.WizardControls
 								{
 									// If any dragged item is already a direct child of the target,
 									// the whole move is abandoned.
-									if ((FSItem)selectedItem.Parent == (FSItem)targetItem)
+									if (selectedItem.Parent == targetItem)
 									{
 										targetItem = null;
 										draggedItems = null;
@@ -928,7 +928,7 @@ namespace ObneVik.View.WizardControls
 			}
 			if (draggedItems != null && targetItem == null)
 			{
-				targetItem = (FSItem)(treeView.Items[0] as FSItem);
+				targetItem = treeView.Items[0] as FSItem;
 			}
 			treeView.Focus();
 		}

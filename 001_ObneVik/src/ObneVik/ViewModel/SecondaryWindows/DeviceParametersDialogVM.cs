@@ -213,7 +213,7 @@ namespace ObneVik.ViewModel.SecondaryWindows
             string mountPoint = MountToFolder ? MountFolderPath : "";
             // '-' is the "not set" letter. It matches the value of the "not set" item that
             // FillDriveLetters puts first in the list.
-            char letter = (MountToLetter && CurrentDeviceLetter != null) ? (char)(CurrentDeviceLetter.Value) : '-';
+            char letter = (MountToLetter && CurrentDeviceLetter != null) ? CurrentDeviceLetter.Value : '-';
 
             // Each setting is sent to the device only when it differs from the device's current
             // value, so unchanged settings cause no calls. The letter is set before the mount

@@ -41,7 +41,7 @@ namespace ObneVik.ViewModel.Wizards {
         {
             get
             {
-                MainWindow.DTLiteUltraMainWindowVM dataContext = (MainWindow.DTLiteUltraMainWindowVM)((FrameworkElement)DTLiteUltraBaseApp.m_MainWnd).DataContext;
+                MainWindow.DTLiteUltraMainWindowVM dataContext = (MainWindow.DTLiteUltraMainWindowVM)DTLiteUltraBaseApp.m_MainWnd.DataContext;
                 return dataContext.DevicesHost;
             }
         }
@@ -125,7 +125,7 @@ namespace ObneVik.ViewModel.Wizards {
                 // picked only when neither standard nor VHD applies, and IDE is the remaining
                 // case.
                 TDeviceEmulationType DevType = (_emulationTypePage.StandardIsChecked || _sourcePage.IsVHD) ? TDeviceEmulationType.DeviceEmulationType_Standard : _emulationTypePage.SCSIIsChecked ? TDeviceEmulationType.DeviceEmulationType_SCSI : TDeviceEmulationType.DeviceEmulationType_IDE;
-                (devicesViewModel as DevicesViewModel).AdvancedMount("", DevType, sMap, null);
+                devicesViewModel.AdvancedMount("", DevType, sMap, null);
             }
             else
                 base.OnShowPage(pageViewAndModelPair);

@@ -50,7 +50,7 @@ namespace ObneVik.ViewModel.Wizards
             //Prepare for mass conversion - immidiately convert images
             if (ReferenceEquals(_progressPageVM, pageViewAndModelPair.Model) && BaseApp.NextPressed)
             {
-                IMediaManager media = (IMediaManager) BaseApp.daemonEngine.GetMediaManager();
+                IMediaManager media = BaseApp.daemonEngine.GetMediaManager();
                 media.CreateConvertCollection(out convertCollection);
                 convertCollection.SetLogHandler(_progressPageVM);
                 convertCollection.SetAsynchronous(1);
@@ -180,7 +180,7 @@ namespace ObneVik.ViewModel.Wizards
                
                 if (bAddToIC == 1)
                 {
-                    IImageCatalog imageCatalog = (IImageCatalog)BaseApp.daemonEngine.GetImageCatalog();
+                    IImageCatalog imageCatalog = BaseApp.daemonEngine.GetImageCatalog();
                     for (int nItem = 0; nItem < nStage; nItem++)
                     {
                         convertCollection.GetItem(nItem).GetDestImagePath(out dest);

@@ -37,7 +37,7 @@ namespace ObneVik.ViewModel.Wizards
             if (ReferenceEquals(_progressPageVM, pageViewAndModelPair.Model) && BaseApp.NextPressed)
             {
                 IMediaManager media;
-                media = (IMediaManager)BaseApp.daemonEngine.GetMediaManager();
+                media = BaseApp.daemonEngine.GetMediaManager();
 
                 IDiskCopyParameters copyParams;
                 media.CreateDiskCopyParameters(out copyParams);

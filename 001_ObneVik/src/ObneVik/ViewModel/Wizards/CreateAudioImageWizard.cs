@@ -85,7 +85,7 @@ namespace ObneVik.ViewModel.Wizards
 
                     if (_editImageAdvancedOptionsVM.CompressImageEnabled == true)
                     {
-                        saveImageParameters.SetCompress((int)_editImageAdvancedOptionsVM.CompressImage);
+                        saveImageParameters.SetCompress(_editImageAdvancedOptionsVM.CompressImage);
                     }
 
                     if (_editImageAdvancedOptionsVM.IsSplitFileEnabled == true)

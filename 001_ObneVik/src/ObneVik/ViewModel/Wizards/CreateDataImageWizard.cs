@@ -82,12 +82,12 @@ namespace ObneVik.ViewModel.Wizards
                 {
 					IMediaManager iMM = BaseApp.daemonEngine.GetMediaManager();
 					iMM.CreateSaveImageParameters(out saveImageParameters);
-                    saveImageParameters.SetTree(WriteDataProjectVM.ProjectTree, (DiskFileSystemType)WriteDataProjectVM.CurrentFileSystem.Value);
+                    saveImageParameters.SetTree(WriteDataProjectVM.ProjectTree, WriteDataProjectVM.CurrentFileSystem.Value);
                     saveImageParameters.SetDiskType(WriteDataProjectVM.CurrentDiskType);
 
                     if (_editImageAdvancedOptionsVM.CompressImageEnabled == true)
                     {
-                        saveImageParameters.SetCompress((int)_editImageAdvancedOptionsVM.CompressImage);
+                        saveImageParameters.SetCompress(_editImageAdvancedOptionsVM.CompressImage);
                     }
 
                     if (_editImageAdvancedOptionsVM.IsSplitFileEnabled == true)

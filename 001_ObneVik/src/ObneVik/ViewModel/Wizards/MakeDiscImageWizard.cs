@@ -54,7 +54,7 @@ namespace ObneVik.ViewModel.Wizards
 
                 Settings.SetValue("GuiNamespace", "MakeImageType", (int)MakeDiscImageVm.CurrentImageType.Value);
 
-                IMediaManager media = (IMediaManager)BaseApp.daemonEngine.GetMediaManager();
+                IMediaManager media = BaseApp.daemonEngine.GetMediaManager();
                 media.CreateGrabParameters(out grabParameters);
                 grabParameters.SetDevice(MakeDiscImageVm.CurrentPhysicalDevice.Value);
                 grabParameters.SetOutputFileName(MakeDiscImageVm.ImagePath);

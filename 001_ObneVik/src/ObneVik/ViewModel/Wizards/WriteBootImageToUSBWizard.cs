@@ -160,11 +160,11 @@ namespace ObneVik.ViewModel.Wizards
                     List<Task> tasksList = new List<Task>();
                     if (rewriteMBRTask != null)
                     {
-                        tasksList.Add((Task)rewriteMBRTask);
+                        tasksList.Add(rewriteMBRTask);
                     }
                     if (formatTask != null)
                     {
-                        tasksList.Add((Task) formatTask);
+                        tasksList.Add(formatTask);
                     }
                     try
                     {
@@ -291,7 +291,7 @@ namespace ObneVik.ViewModel.Wizards
             {
                 if (question == WriteFlashResult.FlashWriteNotEnoughSpace)
                 {
-                    confirm = DTMessageBox.Show((Window)BaseApp.m_MainWnd, Localization.GetString(7524), MessageBoxButton.YesNo, MessageBoxImage.Question) ==
+                    confirm = DTMessageBox.Show(BaseApp.m_MainWnd, Localization.GetString(7524), MessageBoxButton.YesNo, MessageBoxImage.Question) ==
                               MessageBoxResult.Yes;
                 }
             }, true);

@@ -47,7 +47,7 @@ namespace ObneVik.View.WizardControls.ScanPC
         /// </summary>
         private void lvSourceImageFile_PreviewDragOver(object sender, DragEventArgs e)
         {
-            if (((Window) BaseApp.m_MainWnd).OwnedWindows.Count != 0 || BaseApp.bFileDialogOpened)
+            if (BaseApp.m_MainWnd.OwnedWindows.Count != 0 || BaseApp.bFileDialogOpened)
             {
                 e.Effects = DragDropEffects.None;
                 e.Handled = true;

@@ -556,7 +556,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                         // Reset before the request so a Set left over from an earlier report does
                         // not release the wait early.
                         eReportLunsFinished.Reset();
-                        BaseDSServiceApp.dsBusService.ReportLuns(p, (IDSAsyncReportLunsResultHandler)this);
+                        BaseDSServiceApp.dsBusService.ReportLuns(p, this);
                         eReportLunsFinished.WaitOne();
                         Luns = TargetLuns;
                         // Null means the callback saw a nonzero error code. ReportingLunsFinished
@@ -1096,7 +1096,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             {
                 try
                 {
-                    BaseDSServiceApp.dsBusService.DeviceManager.MountTarget(p, "", (IDSAsyncResultHandler)this);
+                    BaseDSServiceApp.dsBusService.DeviceManager.MountTarget(p, "", this);
                 }
                 catch (COMException)
                 {
@@ -1115,7 +1115,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 }
                 try
                 {
-                    BaseDSServiceApp.dsBusService.DeviceManager.MountTarget(p, sLunNamesUsed, (IDSAsyncResultHandler)this);
+                    BaseDSServiceApp.dsBusService.DeviceManager.MountTarget(p, sLunNamesUsed, this);
                 }
                 catch (COMException)
                 {
@@ -1164,7 +1164,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         {
             if (Parent != null)
             {
-                ThreadHelper.ExecuteInMainDispatcher(() => Alias = (string)BaseApp.settings.GetStringGlobal("Alias:" + IQNName, "Ini", ""), true);
+                ThreadHelper.ExecuteInMainDispatcher(() => Alias = BaseApp.settings.GetStringGlobal("Alias:" + IQNName, "Ini", ""), true);
             }
         }
 
@@ -1334,7 +1334,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             string[] nametemp = Name.Split(':');
             string cmpname = ((ISCSIItem)(Parent)).ComputerName;
             string ip = ((ISCSIItem)(Parent)).IP;
-            fileDialog.FileName = (string)(nametemp[nametemp.Length - 1] + " (" + (string.IsNullOrEmpty(cmpname) ? ip : cmpname) + ").iscsi");
+            fileDialog.FileName = nametemp[nametemp.Length - 1] + " (" + (string.IsNullOrEmpty(cmpname) ? ip : cmpname) + ").iscsi";
             fileDialog.Filter =  DTLocalization.GetString(4532);
             fileDialog.Filter = fileDialog.Filter + " (*.iscsi)|*.iscsi";
             fileDialog.InitialDirectory = Settings.IsCustomFoldersChecked ? Settings.ImagesCustomFolder : Settings.DefaultImagesFolder;

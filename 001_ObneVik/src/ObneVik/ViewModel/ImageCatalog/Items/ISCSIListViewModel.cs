@@ -108,7 +108,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         /// </summary>
         private ISCSIItem parentItemsModel;
 
-        public override ItemModel ItemsModel => rootItem as ItemModel;
+        public override ItemModel ItemsModel => rootItem;
         /// <summary>
         /// The getter falls back to rootItem when nothing has been set. Because the setter casts
         /// with as, a value that is not an ISCSIItem is stored as null, and the getter then returns
@@ -122,7 +122,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
                 {
                     parentItemsModel = rootItem;
                 }
-                return parentItemsModel as ItemModel;
+                return parentItemsModel;
             }
             set
             {
@@ -797,7 +797,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
         {
             if (_selectedItems.Count == 1 && _selectedItems[0].IsTreeItem)
             {
-                ISCSIItem item = _selectedItems[0] as ISCSIItem;
+                ISCSIItem item = _selectedItems[0];
                 if (item != null)
                 {
                     item.PropertiesServer();

@@ -344,7 +344,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
                 if (result == MountResult.mrInvalidPassword)
                 {
                     DevicePasswordRequest devicePassword = new DevicePasswordRequest();
-                    devicePassword.Owner = (Window)BaseApp.m_MainWnd;
+                    devicePassword.Owner = BaseApp.m_MainWnd;
                     devicePassword.ShowDialog();
                     if (devicePassword != null && devicePassword.WindowResult != MessageBoxResult.OK)
                     {

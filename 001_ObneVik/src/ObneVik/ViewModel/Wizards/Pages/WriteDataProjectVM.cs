@@ -62,8 +62,8 @@ namespace ObneVik.ViewModel.Wizards.Pages
             }
         }
 
-        private const long SIZE_4GB = (long)4294967296;
-        private const long SIZE_2GB = (long)2147483648;
+        private const long SIZE_4GB = 4294967296;
+        private const long SIZE_2GB = 2147483648;
 
         public Wrapper<FrameworkElement> ElementToReturnFocusTo = new Wrapper<FrameworkElement>(null);
 
@@ -1408,7 +1408,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
 
         public IEnumerable<ISelectable> ISelectedItems
         {
-            get { return SelectedItems as IEnumerable<ISelectable>; }
+            get { return SelectedItems; }
         }
 
         public void SelectAll()

@@ -210,13 +210,13 @@ namespace ObneVik.ViewModel.ImageCatalog.Items.Base
 				// below use it; without an application, a main window or an OrangeBrush resource
 				// the chain yields null.
 				string warningColor =
-					(string) (Application.Current?.MainWindow?.TryFindResource("OrangeBrush") as SolidColorBrush)?.Color
+					(Application.Current?.MainWindow?.TryFindResource("OrangeBrush") as SolidColorBrush)?.Color
 					.ToString();
 
 				switch (_lastTaskStatus)
 				{
 					case EBackupTaskChangingEvent.ebcSuccessFinish:
-						errorColor = (string) (Application.Current?.MainWindow?.TryFindResource("AllowedGreenBrush") as SolidColorBrush)?.Color
+						errorColor = (Application.Current?.MainWindow?.TryFindResource("AllowedGreenBrush") as SolidColorBrush)?.Color
 							.ToString();
 						break;
 
@@ -225,7 +225,7 @@ namespace ObneVik.ViewModel.ImageCatalog.Items.Base
 						break;
 
 					default:
-						errorColor = (string) (Application.Current?.MainWindow?.TryFindResource("BlockedRedBrush") as SolidColorBrush)?.Color
+						errorColor = (Application.Current?.MainWindow?.TryFindResource("BlockedRedBrush") as SolidColorBrush)?.Color
 							.ToString();
 						break;
 				}
