@@ -448,10 +448,9 @@ namespace ObneVik.ViewModel
                         }
                         catch (Exception ex)
                         {
-                            string aaaaa = ex.Message;
                             ExecuteInProperThread(() =>
                             {
-                                DTMessageBox.Show(_ownerWindow, aaaaa,
+                                DTMessageBox.Show(_ownerWindow, ex.Message,
                                     MessageBoxButton.OK, MessageBoxImage.Error);
                             }, fromThread);
                             continue;
