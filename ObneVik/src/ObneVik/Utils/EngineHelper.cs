@@ -10,7 +10,6 @@ using System.Windows;
 using System.Diagnostics;
 using System.Reflection;
 using ObneVik.ViewModel.Wizards.Base;
-using System.Threading.Tasks;
 using DotNetCommon;
 using DotNetCommon.Utils;
 using JalraLia.NET.Common.Utils;
