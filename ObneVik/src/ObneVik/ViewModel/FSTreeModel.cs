@@ -558,14 +558,6 @@ namespace ObneVik.ViewModel
                         }
                     }
                 }
-                catch (IOException ex)
-                {
-                    ExecuteInProperThread(() =>
-                    {
-                        DTMessageBox.Show(_ownerWindow, ex.Message,
-                            MessageBoxButton.OK, MessageBoxImage.Error);
-                    }, fromThread);
-                }
                 catch (Exception ex)
                 {
                     ExecuteInProperThread(() =>
