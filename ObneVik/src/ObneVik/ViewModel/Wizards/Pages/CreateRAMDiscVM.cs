@@ -818,7 +818,7 @@ namespace ObneVik.ViewModel.Wizards.Pages
             {
                 // The planned bar stacks on top of used memory: total 8000, free 5000 and planned
                 // 1000 give (1000 + 3000) / 8000 * 100 = 50.
-                return (double)(((double)PlannedSpace + TotalRAM - FreeRAM) / TotalRAM * 100.0);
+                return ((double)PlannedSpace + TotalRAM - FreeRAM) / TotalRAM * 100.0;
             }
         }
 

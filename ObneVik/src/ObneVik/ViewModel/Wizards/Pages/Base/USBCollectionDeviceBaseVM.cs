@@ -743,7 +743,7 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             {
                 if (CurrentPhysicalDevice != null && CurrentPhysicalDevice.Value != null)
                 {
-                    return (double)(PlannedSpace + (double)UsedSpace) / MaxSpace * 100;
+                    return (PlannedSpace + (double)UsedSpace) / MaxSpace * 100;
                 }
                 else
                 {
@@ -758,7 +758,7 @@ namespace ObneVik.ViewModel.Wizards.Pages.Base
             {
                 if (CurrentPhysicalDevice != null && CurrentPhysicalDevice.Value != null)
                 {
-                    return (double)((double)UsedSpace) / MaxSpace * 100;
+                    return (double)UsedSpace / MaxSpace * 100;
                 }
                 else
                 {
