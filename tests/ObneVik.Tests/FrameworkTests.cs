@@ -8,6 +8,7 @@ using Xunit;
 
 namespace ObneVik.Tests
 {
+	[Collection("start")]
 	public class FrameworkTests
 	{
 		/// <summary>Removes a value the test wrote into the program's store.</summary>
