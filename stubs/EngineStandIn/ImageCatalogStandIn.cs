@@ -166,6 +166,8 @@ namespace EngineStandIn
 		public List<CatalogItemStandIn> Children { get; } = new List<CatalogItemStandIn>();
 		public ImageInfoStandIn Info { get; } = new ImageInfoStandIn(null);
 		public string Name { get; set; } = "";
+		/// <summary>Fills the two unused slots before IsFavorite, as ImageInfoStandIn does for its own.</summary>
+		public virtual void _VtblGap1_2() { }
 		public int IsFavorite { get; set; }
 		public string Guid { get; private set; } = System.Guid.NewGuid().ToString("B");
 

@@ -368,6 +368,8 @@ namespace EngineLib
             set;
         }
 
+        void _VtblGap1_2();
+
         /// <summary>
         /// This is a BOOL-style int, not a bool, so it keeps the native four-byte layout.
         /// </summary>
