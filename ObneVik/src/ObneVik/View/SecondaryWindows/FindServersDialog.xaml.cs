@@ -93,7 +93,8 @@ namespace ObneVik.View.SecondaryWindows
         private void StopSearch()
         {
             // Checking Enabled makes a second call a no-op, so the finished label and button are
-            // set once per scan.
+            // set once per scan. The timer thread calls this holding the thread list's lock, so it
+            // posts the update and does not wait for the UI thread, which may be waiting for that lock.
             if (aTimer.Enabled)
             {
                 aTimer.Stop();
@@ -101,7 +102,7 @@ namespace ObneVik.View.SecondaryWindows
                                           {
                                               LabelServersFound.Text = DTLocalization.GetString(DTLocalization.StringID.IDS_FIND_SERVERS_FINISHED);
                                               (DataContext as FindServersDialogVM).IsRefreshing = true;
-                                          }, true);
+                                          });
             }
         }
 
