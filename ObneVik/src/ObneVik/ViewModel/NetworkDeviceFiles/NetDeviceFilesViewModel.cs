@@ -595,29 +595,29 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 				return;
 			}
 
-			// Every category is searched, not just the selected one. Entries with empty Path never
-			// match. Each removal and preview update is dispatched separately.
-			foreach (var cat in Categories)
+			// Every category is searched, not just the selected one, on the UI thread that edits
+			// them. Entries with empty Path never match.
+			ThreadHelper.ExecuteInMainDispatcher(() =>
 			{
-				if (cat.Model?.Files == null)
+				foreach (var cat in Categories)
 				{
-					continue;
-				}
+					if (cat.Model?.Files == null)
+					{
+						continue;
+					}
 
-				var file = cat.Model.Files
-					.FirstOrDefault(f => !string.IsNullOrWhiteSpace(f.Path) && f.Path.Equals(path));
+					var file = cat.Model.Files
+						.FirstOrDefault(f => !string.IsNullOrWhiteSpace(f.Path) && f.Path.Equals(path));
 
-				if (file == null)
-				{
-					continue;
-				}
+					if (file == null)
+					{
+						continue;
+					}
 
-				ThreadHelper.ExecuteInMainDispatcher(() =>
-				{
 					cat.Model.Files.Remove(file);
 					UpdatePreviewOnFileChange(cat.Model, path);
-				}, true);
-			}
+				}
+			}, true);
 		}
 
 
@@ -1605,11 +1605,11 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 				return;
 			}
 
-			foreach (var cat in Categories)
-			{ 
-				foreach (var file in cat.Model.Files.Where(f => f.Path == forFileUri))
+			ThreadHelper.ExecuteInMainDispatcher(() =>
+			{
+				foreach (var cat in Categories)
 				{
-					ThreadHelper.ExecuteInMainDispatcher(() =>
+					foreach (var file in cat.Model.Files.Where(f => f.Path == forFileUri))
 					{
 						var bImg = new BitmapImage();
 						try
@@ -1639,9 +1639,9 @@ namespace ObneVik.ViewModel.NetworkDeviceFiles
 
 						file.ThumbnailPath = thumbnailPath;
 						file.Thumbnail = bImg;
-					});
+					}
 				}
-			}
+			});
 		}
 		#endregion
 	}
