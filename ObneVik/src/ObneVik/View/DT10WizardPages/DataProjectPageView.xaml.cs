@@ -913,7 +913,8 @@ namespace ObneVik.View.DT10WizardPages
 								targetItem = null;
 								draggedItems = null;
 
-								PreviousSelectedItem.bSelected = false;
+								if (PreviousSelectedItem != null)
+									PreviousSelectedItem.bSelected = false;
 								CurrentSelectedItem = prevDragSelected;
 							}
 

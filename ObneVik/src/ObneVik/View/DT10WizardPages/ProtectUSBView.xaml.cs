@@ -611,7 +611,7 @@ namespace ObneVik.View.DT10WizardPages
                             if (finalDropEffect == DragDropEffects.None) //Drag was stopped before Drop - mouse over window area
                             {
                                 targetItem = null; draggedItems = null;
-                                PreviousSelectedItem.bSelected = false;//remove blue selection                        
+                                if (PreviousSelectedItem != null) PreviousSelectedItem.bSelected = false;//remove blue selection                        
                                 CurrentSelectedItem = prevDragSelected;
                             }
                             if (finalDropEffect == DragDropEffects.Copy && targetItem != null)

@@ -850,7 +850,10 @@ namespace ObneVik.View.WizardControls
 							{
 								targetItem = null;
 								draggedItems = null;
-								PreviousSelectedItem.bSelected = false;
+								if (PreviousSelectedItem != null)
+								{
+									PreviousSelectedItem.bSelected = false;
+								}
 								CurrentSelectedItem = prevDragSelected;
 							}
 							if (effect == DragDropEffects.Copy && targetItem != null)
