@@ -518,9 +518,9 @@ namespace ObneVik.ViewModel.ImageCatalog.Items
             if (!bGettingLuns)
             {
                 _firstTry = firstTry;
+                bGettingLuns = true;
                 viewLunsThread = new Thread(() =>
                 {
-                    bGettingLuns = true;
                     ThreadHelper.ExecuteInMainDispatcher(() =>
                     {
                         WaitDialog.ShowDialogStatic(DTLocalization.GetString(5238), DTLocalization.GetString(5005), buttonCancel_ClickForLunsProperties);
