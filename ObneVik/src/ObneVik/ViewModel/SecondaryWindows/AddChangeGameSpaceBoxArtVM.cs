@@ -222,6 +222,8 @@ namespace ObneVik.ViewModel.SecondaryWindows
 				}
 				_iconMedium = value;
 				OnPropertyChanged();
+				OnPropertyChanged("IsIconPresent");
+				OnPropertyChanged("IcoMediumStretch");
 			}
 		}
 
