@@ -545,7 +545,8 @@ namespace ObneVik.View.DT10WizardPages
 
 		/// <summary>
 		/// After a rubber band this finishes the rectangle. After an item click, releasing over the
-		/// same item as the last release marks a rename as pending, and a plain release on the
+		/// same item as the last release marks a rename as pending while the press's timer runs (not
+		/// after the second press of a double-click stopped it), and a plain release on the
 		/// current item makes it the only selection, which completes the narrowing the press
 		/// deferred. For example, a first click on A records A; a later, slow click on A finds A
 		/// equal to _previousMouseUpSelectedItem, and the timer started by that press turns the
@@ -567,7 +568,7 @@ namespace ObneVik.View.DT10WizardPages
                 }
                 if (mouseUpItem == _previousMouseUpSelectedItem)
                 {
-                    _bEditModePending = true;
+                    _bEditModePending = MouseDoubleClickTimer.Enabled;
                     return;
                 }
                 else if (   mouseUpItem == CurrentSelectedItem && 

@@ -413,7 +413,7 @@ namespace ObneVik.View.DT10WizardPages
         /// <summary>
         /// A release while the rubber band is active only ends the band. Otherwise a release on
         /// empty space forgets the last released item, and a second release on the same item arms
-        /// rename.
+        /// rename while the press's timer runs (not after a double-click stopped it).
         /// </summary>
         void TreeView_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
@@ -432,7 +432,7 @@ namespace ObneVik.View.DT10WizardPages
             {
                 if (fsItem == _previousMouseUpSelectedItem)
                 {
-                    _bEditModePending = true;
+                    _bEditModePending = MouseDoubleClickTimer.Enabled;
                     return;
                 }
             }
